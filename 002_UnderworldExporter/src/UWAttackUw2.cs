@@ -134,7 +134,7 @@ public sealed class UWAttackUw2 : MonoBehaviour, IUWLookHost, IUWMissileHost, IU
             case 3: // fireball on the tile beneath the hit
                 if (lbCreature && liTargetX > 0 && lOLoader.CurrentLevel != null)
                 {
-                    UWObject lOTile = lOLoader.CurrentLevel.GetTile(
+                    UWTile lOTile = lOLoader.CurrentLevel.GetTile(
                         liTargetX, lOTarget.TileY);
                     UWAreaSpellRulesUw2.WeaponFireball(lOWorld, lOTile);
                 }
@@ -434,7 +434,7 @@ public sealed class UWAttackUw2 : MonoBehaviour, IUWLookHost, IUWMissileHost, IU
             UWScene.LevelLoader, lOFeet, liDx, liDy, liRange,
             UWReachRules.GetDistanceSquared(lbUseOnKey, lbTelekinesis),
             lbUseOnKey, UWReachMeasure.SwimLoweringUw2(), true)
-            == UWReach.ReachResult.Sucess;
+            == UWReachMeasure.Result.Reached;
         if (!lbReach)
         {
             // Out of reach: a use-on ends here, while a target spell keeps waiting.
@@ -1025,7 +1025,7 @@ public sealed class UWAttackUw2 : MonoBehaviour, IUWLookHost, IUWMissileHost, IU
                 || UWModernUi.Session == null || UWModernUi.Session.World.IsMouseInWorld);
         }
         Mouse lORight = UWMouseButtons.GameMouse;
-        return UWGameScreenUw2.Command == UWCmdE.Default
+        return UWGameScreenUw2.Command == UWGameScreenUw2.CommandEnum.None
             && lORight != null && UWPointer.Pressed(lORight.rightButton)
             && pOScreen.IsInView(UWPointer.Position);
     }

@@ -35,7 +35,7 @@ public static class UWAudioService
 
             if (Data != null && Data.Sound != null && Data.Sound.Game == UWGame.UW2)
             {
-                Debug.Log("[Music] Theme " + piTheme + " (" + UWSoundsDat.MusicName(UWGame.UW2, piTheme, false) + ").");
+                Debug.Log("[Music] Theme " + piTheme + " (" + UWSoundsDat.MusicName(UWGame.UW2, UWMusicSelector.GetFileNumber(piTheme), false) + ").");
             }
 
             // The theme number is mapped to a file number here. Without data, a null sound set is

@@ -133,7 +133,7 @@ public sealed class UWAutomapPictures : IUWMinimapPictures {
         UWMapNotesModel.Layout(lONotes, psText => MeasureNote(lOFont, psText), mOLayout);
         foreach (UWMapNotesModel.ShownNote lOShown in mOLayout) {
             UWTextTextures.Handle lOHandle = UWTextTextures.Acquire(lOFont, new[] { lOShown.Text }, lOShown.Width,
-                new[] { NoteColour }, UWTextRaster.ColoursEnum.Plain, false, FilterMode.Point, false);
+                new[] { NoteColour }, UWTextRaster.ColoursEnum.PerLine, false, FilterMode.Point, false);
             // A failed acquire drops that note. mONotes and mONoteTexts then only hold notes that
             // got a texture.
             if (lOHandle == null)

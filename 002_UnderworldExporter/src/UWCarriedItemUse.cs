@@ -26,7 +26,7 @@ public static class UWCarriedItemUse {
             UWItemTargetRules.Classify(pOItem, pODrag.GameData);
 
         if (peContext == Context.ActionBar
-            && leKind == UWItemTargetRules.TargetKind.Crosshair) {
+            && leKind == UWItemTargetRules.TargetKind.World) {
             UWItemTargetUse.OnCrosshair(lOInteraction, pOItem);
             return true;
         }

@@ -419,7 +419,7 @@ public class UWCharacterCreationScreenUw2 : MonoBehaviour
         int iX = 0, iY = 0;
         for (int iChoice = 0; iChoice < mOArrangement.Count; iChoice++)
         {
-            UWChargenLayoutUw2.Place(mOArrangement, iChoice, ref iX, ref iY);
+            UWChargenLayoutUw2.Place(mOArrangement, iChoice, out iX, out iY);
             Answer pOAnswer = new Answer { Image = UWUiKit.CreateRawImageAt(mOFrame, "Answer", iX, fRow(iY)) };
             UWScreenUi.SetTexture(pOAnswer.Image, pOBackground);
             if (bFaces)

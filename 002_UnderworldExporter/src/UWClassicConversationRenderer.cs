@@ -255,9 +255,8 @@ public sealed class UWClassicConversationRenderer : IUWConversationChoiceRows
                 mOChoiceHitboxes.Add(oNewHead);
             }
 
-            // iFirstRow and iTextRows carry over by ref from one choice to the next, starting at
-            // 0.
-            UWConversationLayout.ChoiceRows(pOLineOfChoice, i, ref iFirstRow, ref iTextRows);
+            // ChoiceRows sets iFirstRow and iTextRows afresh for each choice.
+            UWConversationLayout.ChoiceRows(pOLineOfChoice, i, out iFirstRow, out iTextRows);
 
             RectTransform oHead2 = mOChoiceHitboxes[i];
             oHead2.sizeDelta = new Vector2(0f, iTextRows * iLineHeight);
@@ -323,7 +322,7 @@ public sealed class UWClassicConversationRenderer : IUWConversationChoiceRows
             pOLines,
             piWidth,
             pyColours,
-            UWDataImport.UWData.UWTextRaster.ColoursEnum.Monochrome,
+            UWDataImport.UWData.UWTextRaster.ColoursEnum.PerLine,
             false,
             FilterMode.Point,
             false,

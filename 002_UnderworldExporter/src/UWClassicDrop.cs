@@ -53,9 +53,9 @@ public sealed class UWClassicDrop
         // The trade slots first.
         UWClassicTradeDrag.PlaceEnum ePlaced = mOTrade.TryPlace(mOInventory, pOMousePos);
 
-        // Miss means the mouse is not over the trade slots. Any other outcome ends the search, and
+        // NotHere means the mouse is not over the trade slots. Any other outcome ends the search, and
         // only Placed counts as success.
-        if (ePlaced != UWClassicTradeDrag.PlaceEnum.Miss)
+        if (ePlaced != UWClassicTradeDrag.PlaceEnum.NotHere)
         {
             return ePlaced == UWClassicTradeDrag.PlaceEnum.Placed;
         }

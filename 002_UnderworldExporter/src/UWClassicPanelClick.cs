@@ -76,7 +76,7 @@ public sealed class UWClassicPanelClick
     public void Use(UWDragSource pOSource, UWObject pOPendingItem)
     {
         UWObject lOItem = pOPendingItem;
-        UWConversationTrade lOTrade = pOSource.Kind == UWDragSource.KindEnum.TradeItem ? mOTrade.Trade : null;
+        UWConversationTrade lOTrade = pOSource.Kind == UWDragSource.KindEnum.PlayerTrade ? mOTrade.Trade : null;
         // trade sources pick/unpick for the conversation's trade
         if (lOTrade != null) { lOTrade.TogglePlayerSelected(pOSource.Index); return; }
         // the rune book (#143) toggles the rune panel unless a trade is open

@@ -467,7 +467,7 @@ public sealed class UWConversationScreenUw2 : MonoBehaviour
             lOColours[lii] = fPalette(fInk(pORoles != null ? pORoles[lii] : 0));
         }
         UWTextLabel.Get(pOImage).SetText(fFont, pOLines, piWidth, lOColours,
-            UWTextRaster.ColoursEnum.eTransparent, false, FilterMode.Point, false, FontStyle.Normal, -0.5f, 0f);
+            UWTextRaster.ColoursEnum.PerLine, false, FilterMode.Point, false, FontStyle.Normal, -0.5f, 0f);
     }
 
     /// <summary>
@@ -479,7 +479,7 @@ public sealed class UWConversationScreenUw2 : MonoBehaviour
         {
             case UWConversationLayout.RoleEnum.Npc: return 104;
             case UWConversationLayout.RoleEnum.Player: return 1;
-            case UWConversationLayout.RoleEnum.KeepGoing: return 18;
+            case UWConversationLayout.RoleEnum.Ui: return 18;
             default: return 117;
         }
     }
@@ -784,7 +784,7 @@ public sealed class UWConversationScreenUw2 : MonoBehaviour
         if (lbOnMore)
         {
             mOLines.Add(UWText.T("msg.scroll.more"));
-            lORoles.Add(UWConversationLayout.RoleEnum.KeepGoing);
+            lORoles.Add(UWConversationLayout.RoleEnum.Ui);
         }
         fDrawLines(mOAnswers, mOLines, lORoles, 302);
     }

@@ -1,4 +1,5 @@
 using UWDataImport;
+using UWData = UWDataImport.UWData;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

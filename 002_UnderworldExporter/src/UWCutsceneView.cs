@@ -658,7 +658,7 @@ public sealed class UWCutsceneView
 		System.Collections.Generic.List<string> pOLines = UWFontRenderer.WrapText( pOFont, psText, SubtitleWidth );
 		UWTextLabel.Get( mOSubtitleImage ).SetText( pOFont, pOLines, SubtitleWidth,
 			new Color32[] { pOColour },
-			UWDataImport.UWData.UWTextRaster.ColoursEnum.first,
+			UWDataImport.UWData.UWTextRaster.ColoursEnum.PerLine,
 			true, FilterMode.Point, false, FontStyle.Normal, -0.5f, 0f );
 	}
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using UWP.Runtime;
-using UWP.Runtime.Audio;
 using UWDataImport.UWData;
 using UnityEngine;
 
@@ -75,7 +74,7 @@ public sealed class UWDeathUw2 : MonoBehaviour
         // known killer.
         UWNpc lOKiller = (lOMapLevel != null && liLastHit > 0 && liLastHit < lOMapLevel.Masterlist.Count) ? lOMapLevel.Masterlist[liLastHit] as UWNpc : null;
 
-        if (UWDeathRulesUw2.Decide(liLevel, lOKiller) == UWDeathRulesUw2.OutcomeEnum.Imprisoned)
+        if (UWDeathRulesUw2.Decide(liLevel, lOKiller) == UWDeathRulesUw2.OutcomeEnum.Jail)
         {
             fPutInJail(lOLoader, lOSession, liLevel);
             return;
@@ -105,7 +104,7 @@ public sealed class UWDeathUw2 : MonoBehaviour
         if (UWWorldViewUw2.Current != null) UWWorldViewUw2.Current.DropCursorItem();
 
         // This second Decide is given no killer; jail was already ruled out above.
-        if (UWDeathRulesUw2.Decide(liLevel) == UWDeathRulesUw2.OutcomeEnum.Resurrected)
+        if (UWDeathRulesUw2.Decide(liLevel) == UWDeathRulesUw2.OutcomeEnum.Gem)
         {
             // Blink runs the wake through its callback. When it returns false, the wake runs here
             // instead, so it happens exactly once.
@@ -136,7 +135,7 @@ public sealed class UWDeathUw2 : MonoBehaviour
         {
             Vector3 lOAnkhSpot = new Vector3(UWUnits.TileCentreToWorldAxis(liX), 0f, UWUnits.TileCentreToWorldAxis(liY));
             lOAnkhSpot.y = pOLoader.GetFloorHeightAt(lOAnkhSpot);
-            pOLoader.SpawnObjectById(223, liX, liY, 0, -1, lOAnkhSpot, UWWorldEdit.Arrival.Dropped);
+            pOLoader.SpawnObjectById(223, liX, liY, 0, -1, lOAnkhSpot, UWWorldEdit.Arrival.Created);
         }
 
         UWAutomapStateUw2.TurnOn(pOSession.PlayerFileUw2);

@@ -37,7 +37,7 @@ public static class UWDebris
         pOLoader.SpawnObjectById(UWGameSession.Current.Game.Combat.DebrisOf((int)pOObject.ID, PileClass, pOLoader.UWDataImporter),
             pOTile.X, pOTile.Y, 0, UWGameSession.Current.Game.Combat.DebrisQuality,
             spawnPosition: new Vector3(pOPosition.x, 0f, pOPosition.z),
-            arrival: UWWorldEdit.Arrival.DebrisPile,
+            arrival: UWWorldEdit.Arrival.Created,
             configure: (pOPile) => UWObjectDamageRules.CarryIntoPile(pOObject, pOPile, lOCommon),
             editSlotToReuse: liSlot);
     }

@@ -6,6 +6,7 @@ using System.Text;
 using UnityEngine;
 
 using UWDataImport;
+using UWData = UWDataImport.UWData;
 using UnderworldRevisited;
 
 /// <summary>
@@ -52,7 +53,7 @@ public sealed class UWEffectsScreen
 	}
 
 	private static readonly UWSliderColumns SliderColumns = new UWSliderColumns(
-		leftAt: 0f, leftWidth: 200f, slideX: 210f, slideWidth: 300f, numberX: 0f, buttonWidth: 80f, buttonGap: 80f);
+		0f, 200f, 210f, 300f, 0f, 80f, 80f);
 
 	/// <summary>The columns of a row that offers one of several named choices.</summary>
 	private static readonly UWChoiceColumns ChoiceColumns = new UWChoiceColumns(0f, 200f, 210f, 210f);

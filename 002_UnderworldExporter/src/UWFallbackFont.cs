@@ -66,7 +66,7 @@ public sealed class UWFallbackFont : UWDataImport.UWData.IUWGlyphSource
             // The raster is built lazily, at whatever size Build asks for, from this entry only.
             if ( UWFallbackGlyphs.Build( pOFont, lfCapRatio,
                     delegate ( int piSize ) { return fRaster( loEntry, (char)piCode, piSize ); },
-                    ref pOGlyph, piCode ) )
+                    out pOGlyph, piCode ) )
             {
                 return true;
             }

@@ -388,8 +388,8 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
 			// already on the rune bag.
 			if (!IsClassicScheme)
 				UWModernBags.OpenRunes(pOItem);
-			else if (!mOSlide.IsTurning && mOSlide.Side != UWPanelTurn.SideEnum.RuneBag)
-				fStartSlide(UWPanelTurn.SideEnum.RuneBag);
+			else if (!mOSlide.IsTurning && mOSlide.Side != UWPanelTurn.SideEnum.Runes)
+				fStartSlide(UWPanelTurn.SideEnum.Runes);
 		}
 		else if (pOItem.GetCategory() == UWObject.ObjectCategoryEnum.Containers)
 		{
@@ -459,7 +459,7 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
 			UWCarriedSpellRulesUw2.CastEnum lCast = UWCarriedSpellRulesUw2.CheckSpell(pOBook, null, fCastClock, fCastCarriedSpell);
 			fAfterCarriedCast(lCast);
 			// The book is used up only when its spell actually cast.
-			if (lCast == UWCarriedSpellRulesUw2.CastEnum.CastSucceeded)
+			if (lCast == UWCarriedSpellRulesUw2.CastEnum.Cast)
 				UWToolUseUw2.UseUp(pOBook, mOInventory);
 		}
 		else
@@ -475,14 +475,14 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
 			case UWReadRulesUw2.ReadEnum.Cutscene:
 				if (UWScene.IntroPlayer != null) UWScene.IntroPlayer.PlayCutscene(pORead.Cutscene);
 				break;
-			case UWReadRulesUw2.ReadEnum.Book:
+			case UWReadRulesUw2.ReadEnum.HeaderAndText:
 				Say(UWItemMessages.ReadHeader(mOData, (int) pOBook.ID));
 				if (pORead.SetsQuest && UWGameSession.Current != null)
 					UWDataImport.UWData.UWPlayerRecordUw2.SetQuest(UWGameSession.Current.PlayerFileUw2, 106, 1);
 				// The book text is fetched one past Text; for example, Text 3 reads book text 4.
 				SayPaged(mOData.GetBookText(pORead.Text + 1));
 				break;
-			case UWReadRulesUw2.ReadEnum.Text:
+			case UWReadRulesUw2.ReadEnum.TextAlone:
 				SayPaged(mOData.GetBookText(pORead.Text + 1));
 				break;
 		}
@@ -558,12 +558,12 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
 	/// </summary>
 	void fAfterCarriedCast(UWCarriedSpellRulesUw2.CastEnum peCast)
 	{
-		if (peCast == UWCarriedSpellRulesUw2.CastEnum.ScrollByPointer)
+		if (peCast == UWCarriedSpellRulesUw2.CastEnum.NotReady)
 		{
 			UWAudioService.PlayEffect(21, 0);
 			Say(UWText.Block(mOData, 1, 0xC, string.Empty));
 		}
-		else if (peCast == UWCarriedSpellRulesUw2.CastEnum.CastSucceeded && UWVitalsUw2.Current != null)
+		else if (peCast == UWCarriedSpellRulesUw2.CastEnum.Cast && UWVitalsUw2.Current != null)
 		{
 			UWVitalsUw2.Current.WriteToRecord();
 			fShowRunes();

@@ -6,6 +6,7 @@ using UWDataImport;
 using UWDataImport.Localization;
 using UWDataImport.Presentation;
 using UWDataImport.UWData;
+using UWEngine;
 
 public sealed partial class UWGameScreenUw2 : MonoBehaviour {
 
@@ -59,7 +60,7 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour {
             InputAction loFight = loControls[UWAct.CombatFocus];
             // A gamepad combat-focus press counts as Fight only while a character command is
             // already active and the pad pointer has not claimed the action.
-            bool lbFallback = Command != UWGameCharacterCommand.None
+            bool lbFallback = Command != CommandEnum.None
                 && loFight.WasPressedThisFrame()
                 && UWGamepad.IsFromGamepad(loFight)
                 && !UWInput.PadPointerTakes(loFight);
@@ -101,9 +102,9 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour {
             loTalk = UWTalkRulesUw2.WispSpeaker();
         UWTalkRulesUw2.AnswerEnum leAnswer =
             UWTalkRulesUw2.Answer(loTalk, mOData.Conversations, UWCharacter.TimeIsFrozen, UWGameProfiles.Uw2.Conversation, out int liHandRole);
-        if (leAnswer == UWTalkRulesUw2.AnswerEnum.Frozen || leAnswer == UWTalkRulesUw2.AnswerEnum.Apprentice) {
-            // Frozen picks entry 1 of block 7 (0 + 1) and Apprentice picks entry 2 (1 + 1).
-            Say(UWText.Block(mOData, 7, (leAnswer == UWTalkRulesUw2.AnswerEnum.Frozen ? 0 : 1) + 1, string.Empty));
+        if (leAnswer == UWTalkRulesUw2.AnswerEnum.NotACreature || leAnswer == UWTalkRulesUw2.AnswerEnum.NoResponse) {
+            // NotACreature picks entry 1 of block 7 (0 + 1) and NoResponse picks entry 2 (1 + 1).
+            Say(UWText.Block(mOData, 7, (leAnswer == UWTalkRulesUw2.AnswerEnum.NotACreature ? 0 : 1) + 1, string.Empty));
             return;
         }
         if (mOConversation == null)

@@ -482,7 +482,7 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
 
     private bool fScrollSkills(int piX, int piY)
     {
-        if (!mOSlide.IsAtRestOn(UWDataImport.UWData.UWPanelTurn.SideEnum.Statistics) || mOShownPlayer == null
+        if (!mOSlide.IsAtRestOn(UWDataImport.UWData.UWPanelTurn.SideEnum.Stats) || mOShownPlayer == null
             || piX < 240 || piX > 315 || piY < 81 || piY >= 91)
         {
             return false;
@@ -563,7 +563,7 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
         // Set to one full step so fSlideStep below brings it back to zero and the first frame
         // shows at once.
         mfSlideTime = 0.125f;
-        if (peSide == UWDataImport.UWData.UWPanelTurn.SideEnum.Statistics)
+        if (peSide == UWDataImport.UWData.UWPanelTurn.SideEnum.Stats)
         {
             fUpdateStatistics();
         }
@@ -587,7 +587,7 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
             }
         }
         fShowPage(oShown, 0);
-        if (peSide == UWDataImport.UWData.UWPanelTurn.SideEnum.Statistics)
+        if (peSide == UWDataImport.UWData.UWPanelTurn.SideEnum.Stats)
         {
             fUpdateStatistics();
         }

@@ -486,7 +486,7 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour {
         // Options opens the panel and leaves Command as it was.
         if (peCommand == UWGameScreenUw2.CommandEnum.Options) {
             fBeginOptions();
-            mOOptions.Open(UWOptionsPanelUw2.GroupEnum.Main);
+            mOOptions.Open(UWOptionsPanelUw2.GroupEnum.Game);
             fShowOptions();
             return;
         }
@@ -545,7 +545,7 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour {
         fPlace(mOOptionsBase, fOptionsSprite(
             3 + iGroup,
             0, 80, 116), 0f, 0f);
-        fPlace(mOOptionsTitle, (mOOptions.Group == UWOptionsPanelUw2.GroupEnum.Sound)
+        fPlace(mOOptionsTitle, (mOOptions.Group == UWOptionsPanelUw2.GroupEnum.MusicSound)
             && mOOptions.SoundPage
             ? fOptionsSprite(14, 32, 79, ClearPointerSize) : null,
             0f, fButtonTop(1));
@@ -655,8 +655,8 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour {
             mOOptions.Open(bDetail
                 ? UWOptionsPanelUw2.GroupEnum.Detail
                 : bColours
-                    ? UWOptionsPanelUw2.GroupEnum.Vision
-                    : UWOptionsPanelUw2.GroupEnum.Main);
+                    ? UWOptionsPanelUw2.GroupEnum.Quit
+                    : UWOptionsPanelUw2.GroupEnum.Game);
         }
         fShowOptions();
         return true;
@@ -709,10 +709,10 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour {
                    || oKeys.numpadEnterKey.wasPressedThisFrame) {
             fPressOption(mOOptions.Highlight);
         } else if (oKeys.altKey.isPressed && oKeys.xKey.wasPressedThisFrame
-                   && ((mOOptions.Group == UWOptionsPanelUw2.GroupEnum.Vision))) {
+                   && ((mOOptions.Group == UWOptionsPanelUw2.GroupEnum.Quit))) {
             fPressOption(2);
         } else if ((oKeys.f6Key.wasPressedThisFrame)
-                   && (mOOptions.Group == UWOptionsPanelUw2.GroupEnum.Main)) {
+                   && (mOOptions.Group == UWOptionsPanelUw2.GroupEnum.Game)) {
             fPressOption(6);
         } else {
             // No key moved anything, so there is nothing to redraw.

@@ -186,33 +186,33 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
     UWDataImport.UWData.UWOptionsPanelUw2.Outcome loOutcome = mOOptions.Press(piButton);
     switch(loOutcome.Action)
     {
-      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.ReturnToGame:
+      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.Close:
         // The scroll is cleared before the panel closes, so no text from the panel is left showing
         // in the game.
         ClearScroll();
         fCloseOptions();
         return;
-      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.ShowSlots:
+      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.ListSaves:
         fListSaves();
         return;
-      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.SaveSlot:
+      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.Save:
         // Kept in a static, so the slot is still known after the scene reload that a restore
         // starts.
         msiLastSlot = loOutcome.Value;
         fBeginTyping(loOutcome.Value);
         return;
-      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.RestoreSlot:
+      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.Restore:
         msiLastSlot = loOutcome.Value;
         fRestore(loOutcome.Value);
         return;
-      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.Music:
+      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.SetMusic:
         // Any nonzero value turns it on.
         UWSoundOptions.MusicEnabled = loOutcome.Value != 0;
         return;
-      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.Sound:
+      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.SetSound:
         UWSoundOptions.SoundEnabled = loOutcome.Value != 0;
         return;
-      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.Detail:
+      case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.SetDetail:
         UWGraphicsDetail.Choose((UWGraphicsDetail.LevelEnum)loOutcome.Value, null, UWSetupMenu.OpenEffectsWindow);
         return;
       case UWDataImport.UWData.UWOptionsPanelUw2.ActionEnum.Quit:

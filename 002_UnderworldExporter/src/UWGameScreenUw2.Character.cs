@@ -148,7 +148,7 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
 
         //  Any command in hand lifts the weapon away; so does a conversation in the
         //  modern scheme.
-        bool lbHandFree = Command == UWInput.CommandEnum.None && !(IsModernScheme && UWConversationScreenUw2.IsOpen);
+        bool lbHandFree = Command == CommandEnum.None && !(IsModernScheme && UWConversationScreenUw2.IsOpen);
         if ( meWeapon == WeaponStateEnum.Hidden )
         {
             if ( lbHandFree )
@@ -868,7 +868,7 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
     {
         switch ( peSide )
         {
-            case UWPanelTurn.SideEnum.RuneWindow:
+            case UWPanelTurn.SideEnum.Runes:
                 return mORunesPage;
             case UWPanelTurn.SideEnum.Stats:
                 return mOStatisticsPage;

@@ -5,6 +5,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using UWDataImport;
 using UWDataImport.UWData;
+using UWEngine;
 
 /// <summary>
 /// Renders the classic UW2 game screen: the 320 by 200 screen picture with its view window,
@@ -602,7 +603,7 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
     internal void OpenOptions()
     {
         fBeginOptions();
-        mOOptions.Open(UWOptionsPanelUw2.GroupEnum.SaveRestore);
+        mOOptions.Open(UWOptionsPanelUw2.GroupEnum.Game);
         fShowOptions();
     }
     internal void CloseOptions() { fCloseOptions(); }

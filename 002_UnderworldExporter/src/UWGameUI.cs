@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UWDataImport;
+using UWData = UWDataImport.UWData;
 using UWDataImport.UWData;
 
 /// <summary>

@@ -131,7 +131,7 @@ public static class UWGuiTheme
         // Pixels are uploaded as opaque with no palette. The picture's own size is passed both to
         // the pixel conversion and to the texture.
         return UWTextureFactory.Upload(UWUploadPixels.FromColours(pOPicture.Pixels, pOPicture.Width, pOPicture.Height, null,
-            UWUploadPixels.TransparentEnum.Opaque), pOPicture.Width, pOPicture.Height, peFilter, peWrap, psName, false);
+            UWUploadPixels.TransparentEnum.Keep), pOPicture.Width, pOPicture.Height, peFilter, peWrap, psName, false);
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using UWDataImport;
+using UWData = UWDataImport.UWData;
 
 /// <summary>
 /// The controls reference, for the modern or the classic control scheme.

@@ -10,7 +10,7 @@ public static class UWHelpKnowledge
                 return UWText.T("help.knowledge.from_book");
             case SourceEnum.Writing:
                 return UWText.T("help.knowledge.from_writing");
-            case SourceEnum.Dialog:
+            case SourceEnum.Talk:
                 // Only these two spellings get the door text. Any other non-empty speaker is
                 // named. An empty speaker falls back to the generic talk text.
                 if (pOEntry.Who == "door" || pOEntry.Who == "Door")

@@ -102,7 +102,7 @@ public sealed class UWHelpMantrasTab : UWHelpTab
         for (liIndex = 0; liIndex < 20; liIndex++)
         {
             ++liTotal;
-            if (!loK.KnowsMantra(liIndex, ref loEntry))
+            if (!loK.KnowsMantra(liIndex, out loEntry))
             {
                 continue;
             }
@@ -116,7 +116,7 @@ public sealed class UWHelpMantrasTab : UWHelpTab
         // Adds the two quest mantras, so the total is 20 + 2 = 22.
         liTotal += 2;
         loEntry = default(Entry);
-        if (loK.KnowsMantra(20, ref loEntry))
+        if (loK.KnowsMantra(20, out loEntry))
         {
             ++liFound;
             pOFlow.Line("<b>" + UWShrineRules.GetMantra(20, pOData) + "</b>", UWHelpLookEnum.Text);
@@ -132,7 +132,7 @@ public sealed class UWHelpMantrasTab : UWHelpTab
         }
         bool lbFanlo = false;
         loEntry = default(Entry);
-        if (loK.KnowsMantra(21, ref loEntry))
+        if (loK.KnowsMantra(21, out loEntry))
         {
             if (loK.ChantedFanlo)
             {
@@ -181,7 +181,7 @@ public sealed class UWHelpMantrasTab : UWHelpTab
         Met loMeta = default(Met);
         foreach (int liTeacher in loAll.Keys)
         {
-            if (loK.HasMetTeacher(liTeacher, ref loMeta))
+            if (loK.HasMetTeacher(liTeacher, out loMeta))
             {
                 loMet.Add(new KeyValuePair<int, Met>(liTeacher, loMeta));
             }

@@ -47,13 +47,13 @@ public sealed class UWHelpManualTab : UWHelpTab
     {
         switch (peKind)
         {
-            case UWGameDocuments.KindEnum.Reference:
+            case UWGameDocuments.KindEnum.ReferenceCard:
                 return UWText.T("help.manual.doc.reference");
             case UWGameDocuments.KindEnum.Map:
                 return UWText.T("help.manual.doc.map");
             case UWGameDocuments.KindEnum.Memoirs:
                 return UWText.T("help.manual.doc.memoirs");
-            case UWGameDocuments.KindEnum.Passage:
+            case UWGameDocuments.KindEnum.SafePassage:
                 return UWText.T("help.manual.doc.passage");
             case UWGameDocuments.KindEnum.Cluebook:
                 return UWText.T("help.manual.doc.cluebook");

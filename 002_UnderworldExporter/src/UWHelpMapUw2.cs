@@ -102,7 +102,7 @@ public sealed class UWHelpMapUw2
         {
             UWTextTextures.Handle lOTexture = UWTextTextures.Acquire(loFont,
                 new[] { loNote.Text }, loNote.Width, new[] { loInk },
-                UWTextRaster.ColoursEnum.DuplicatePlusOutline, false,
+                UWTextRaster.ColoursEnum.PerLine, false,
                 FilterMode.Point, false);
             // A note whose text could not be rendered is left out.
             if (lOTexture == null)

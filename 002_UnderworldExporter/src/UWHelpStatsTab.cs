@@ -460,7 +460,7 @@ public sealed class UWHelpStatsTab : UWHelpTab
     }
 
     /// <summary>The character sheet, bound to the current data on every pass.</summary>
-    private readonly UWCharacterSheet mOSheet = new UWCharacterSheet(UWCharacterSheet.SpellingEnum.Uw2, 0);
+    private readonly UWCharacterSheet mOSheet = new UWCharacterSheet(UWCharacterSheet.SpellingEnum.Readable, 0);
 
 
     /// <summary>The worn-magic totals, reused by every readout.</summary>

@@ -160,16 +160,16 @@ public abstract class UWHotkeyHost : IUWHotkeyHost
     /// </summary>
     bool IUWHotkeyHost.Gate(UWHotkeyGate peGate, UWHotkeyRow pORow)
     {
-        // These shared gates are answered first, so a game's Gate never sees KeyHeld or
-        // UsesKeyboard.
-        if (peGate == UWHotkeyGate.KeyHeld)
+        // These shared gates are answered first, so a game's Gate never sees Rebinding or
+        // DebugKeysOff.
+        if (peGate == UWHotkeyGate.Rebinding)
         {
             return UWKeyBindings.HoldsKeys;
         }
 
-        if (peGate == UWHotkeyGate.UsesKeyboard)
+        if (peGate == UWHotkeyGate.DebugKeysOff)
         {
-            // While debug keys are on, rows gated on keyboard use report it as not in use.
+            // True while debug keys are off.
             return !UWUserSettings.DebugKeys;
         }
 

@@ -151,7 +151,7 @@ public sealed class UWHudMap
     private float fLevelNumberCentre()
     {
         var oWords = mOUi.mOUWData?.Textures?.Words;
-        var aoBoxes = oWords?.BoxesOf(UWTexture.TextureTypes.Map);
+        var aoBoxes = oWords?.BoxesOf(UWTexture.TextureTypes.BLNKMAP, 0);
         // The numeral moves only when the first word box of the map picture is the level word.
         if (aoBoxes == null || aoBoxes.Length == 0 || aoBoxes[0].TextId != LevelWordId)
             return MapLevelNumberCentre;

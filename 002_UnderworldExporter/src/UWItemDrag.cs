@@ -343,7 +343,7 @@ public class UWItemDrag : MonoBehaviour
         // moment, and is kept for the click on release.
         mbPendingIsUseClick = fIsUseClick(pbRightButton);
         bool lbPressed = mOTrade.TryPress(pbRightButton, mouseScreenPos, out UWDragSource lOPressed);
-        if (lbPressed && lOPressed.Kind != UWDragSource.KindEnum.SidePanelTextOption)
+        if (lbPressed && lOPressed.Kind != UWDragSource.KindEnum.TradeClick)
         {
             return;
         }
@@ -436,13 +436,13 @@ public class UWItemDrag : MonoBehaviour
     {
         meState = DragState.Idle;
 
-        if (mOSource.Kind == UWDragSource.KindEnum.SidePanelTextOption)
+        if (mOSource.Kind == UWDragSource.KindEnum.TradeClick)
         {
             mOSource.Click.Invoke();   // take the reply's choice as one
                                        // button click, like a spell's button
             return;
         }
-        if (mOSource.Kind == UWDragSource.KindEnum.TradeOffer)
+        if (mOSource.Kind == UWDragSource.KindEnum.NpcTrade)
         {
             // Clicking an item the NPC has offered takes it.
             int liHowMany = fGetPendingStackCount();
@@ -459,12 +459,12 @@ public class UWItemDrag : MonoBehaviour
             }
             return;
         }
-        if (mOSource.Kind == UWDragSource.KindEnum.ContainerScrollUp)
+        if (mOSource.Kind == UWDragSource.KindEnum.ScrollArrow)
         {
             mOInventory.ScrollContainer(mOSource.Index);
             return;
         }
-        if (mOSource.Kind == UWDragSource.KindEnum.ContainerLid)
+        if (mOSource.Kind == UWDragSource.KindEnum.ContainerIcon)
         {
             mOInventory.CloseContainer();
             return;
@@ -744,7 +744,7 @@ public class UWItemDrag : MonoBehaviour
         // The host carries the current source, so settling after the use refers to where the
         // pressed item came from.
         UWItemUseHost lOHost = new UWItemUseHost(mOUseServices, pOItem,
-            pbConsumeAnywhere ? UWItemUseHost.ConsumptionEnum.Everywhere : UWItemUseHost.ConsumptionEnum.Nothing,
+            pbConsumeAnywhere ? UWItemUseHost.ConsumptionEnum.Anywhere : UWItemUseHost.ConsumptionEnum.Nothing,
             mOSource);
 
         return UWItemUse.TryUseImmediately(pOItem, mOUWData, lOCharacter != null ? lOCharacter.Vitals : null,

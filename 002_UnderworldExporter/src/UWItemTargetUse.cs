@@ -14,7 +14,7 @@ public static class UWItemTargetUse
     /// Returns whether the item stays in use mode. Only the carried path can return true; the world
     /// path always returns false once it has acted.
     /// </summary>
-    public static bool Apply(Interaction pOInteraction, UWObject pOItem, UWObject pOCarriedTarget, Vector2? pOWorldPoint)
+    public static bool Apply(Interaction pOInteraction, UWObject pOItem, UWObject pOCarriedTarget, Vector2? pOWorldPoint = null)
     {
         if (pOInteraction == null || pOItem == null)
         {
@@ -99,14 +99,14 @@ public static class UWItemTargetUse
                     pOInteraction.AddGeneralMessage(178);
                 }
                 break;
-            case UWItemTargetRules.Action.NotDegraded:
+            case UWItemTargetRules.Action.NoEffect:
                 pOInteraction.AddGeneralMessage(133);
                 break;
-            case UWItemTargetRules.Action.PearlOnCarried:
+            case UWItemTargetRules.Action.PoleOnCarried:
                 UWScene.Character?.OnStatusPassDue();
                 pOInteraction.AddGeneralMessage(159);
                 break;
-            case UWItemTargetRules.Action.SpikeDoor:
+            case UWItemTargetRules.Action.Spike:
                 // A carried target is never treated as a closed door. Unlike the world path, the
                 // message index is shown without a negative check.
                 pOInteraction.AddGeneralMessage(
@@ -133,16 +133,16 @@ public static class UWItemTargetUse
     }
 
     /// <summary>
-    /// True means handled, even when nothing visible happened (DoorUnavailable). False makes the
+    /// True means handled, even when nothing visible happened (Ignore). False makes the
     /// caller show the refusal message.
     /// </summary>
     private static bool fApplyToWorld(Interaction pOInteraction, UWObject pOItem, UWEntityInfo pOTarget, UWItemTargetRules.Action peAction)
     {
         switch (peAction)
         {
-            case UWItemTargetRules.Action.DoorUnavailable:
+            case UWItemTargetRules.Action.Ignore:
                 return true;
-            case UWItemTargetRules.Action.NaturalSwitch:
+            case UWItemTargetRules.Action.FireSwitch:
                 // A non-switch target gets its own message and still counts as handled, so no
                 // refusal follows.
                 if (pOTarget.ObjectData == null || pOTarget.ObjectData.GetCategory() != UWObject.ObjectCategoryEnum.Switch)
@@ -156,15 +156,15 @@ public static class UWItemTargetUse
             case UWItemTargetRules.Action.PickLock:
                 fTryPickLock(pOInteraction, pOTarget, pOItem);
                 return true;
-            case UWItemTargetRules.Action.KeyPushOnDoor:
+            case UWItemTargetRules.Action.KeyOfInfinity:
                 return fTryKeyOfInfinity(pOInteraction, pOTarget, pOItem);
-            case UWItemTargetRules.Action.Endgame:
+            case UWItemTargetRules.Action.Bones:
                 return UWEndgame.UseBones(pOItem, pOTarget, pOInteraction, pOInteraction.Inventory, UWScene.LevelLoader);
-            case UWItemTargetRules.Action.SpikeDoor:
+            case UWItemTargetRules.Action.Spike:
                 return fTrySpikeDoor(pOInteraction, pOTarget, pOItem);
             case UWItemTargetRules.Action.BreakRock:
                 return fTryBreakRock(pOInteraction, pOTarget);
-            case UWItemTargetRules.Action.FilterOrb:
+            case UWItemTargetRules.Action.OrbRock:
                 return fTryUseOrbRock(pOInteraction, pOTarget, pOItem);
             case UWItemTargetRules.Action.ToggleLock:
                 fTryToggleDoorLockWithKey(pOInteraction, pOTarget, pOItem);

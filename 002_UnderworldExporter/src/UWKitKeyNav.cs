@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UWDataImport;
+using UWData = UWDataImport.UWData;
 
 /// <summary>
 /// Keyboard focus for a dialog's entries. Up/Down moves focus over the
@@ -19,7 +20,7 @@ public sealed class UWKitKeyNav
 	private bool mbPress, mbFollowNew;
 	private int miCountAtPress;
 	private readonly UWData.UWRepeat mORepeat = new UWData.UWRepeat(
-		RepeatDelay, RepeatEvery, UWData.UWRepeat.RuleEnum.HeldIfOtherPressed);
+		RepeatDelay, RepeatEvery, UWData.UWRepeat.RuleEnum.FromNow);
 	private const int KeyUp = 1, KeyDown = 2, KeyLeft = 3, KeyRight = 4;
 	private int miSlide;
 	private bool mbHeldSlides, mbFocusOnSlider, mbFocusOnSliderNow;

@@ -237,7 +237,7 @@ public sealed class UWKitRows : IUWRows
     /// <summary>
     /// The area's own repeating-key timing.
     /// </summary>
-    private readonly UWRepeat mOAreaRepeat = new UWRepeat(AreaRepeatDelay, AreaRepeatEvery, UWRepeat.RuleEnum.Editing);
+    private readonly UWRepeat mOAreaRepeat = new UWRepeat(AreaRepeatDelay, AreaRepeatEvery, UWRepeat.RuleEnum.FromNow);
 
     private readonly TextGenerator mOAreaGenerator = new TextGenerator();
     private string msAreaGenerated;
@@ -1963,7 +1963,7 @@ public sealed class UWKitRows : IUWRows
         float y = pORect.y;
         float w = pORect.width;
         float h = pORect.height;
-        if (pePicture == UWBarPictureEnum.Window)
+        if (pePicture == UWBarPictureEnum.ClassicScreen)
         {
             fFill(pORect, pOInk);
             // An 18×13 window leaves a 10×7 pane, with ink 3 wide on the left, 5 on the right, 2
@@ -2367,6 +2367,12 @@ public sealed class UWKitRows : IUWRows
         {
             oText.fontStyle = oStyle;
         }
+    }
+
+    /// <summary>A help button in the help's own colours, as the help flow draws its buttons.</summary>
+    public bool HelpButton(Rect pORect, string psText, in HelpLook pOLook)
+    {
+        return HelpButton(pORect, psText, in pOLook, UWGuiTheme.Panel, UWGuiTheme.Hover, UWGuiTheme.Text);
     }
 
     public bool HelpButton(Rect pORect, string psText, in HelpLook pOLook, Color pOGround, Color pOHoverGround, Color pOHoverText)

@@ -1,5 +1,4 @@
 using UWDataImport.UWData;
-using UWDataImport.UWData.Maps;
 
 ////
 /// @file UWLockUseUw2.cs

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UWDataImport;
 using UWDataImport.UWData;
-using UWDataImport.UWData.Maps;
 
 ////
 /// @file UWLookService.cs

@@ -39,7 +39,7 @@ public sealed class UWMapScreenUw2 : MonoBehaviour
         IsOpen     = false;
         if (mOCanvas != null) mOCanvas.gameObject.SetActive(false);
         // Music changes back only when the game returns to play.
-        if (UWGameScreenUw2.Command == UWGameScreenUw2.CommandEnum.Play) UWAudioService.MusicUw2?.RequestNow(5);
+        if (UWGameScreenUw2.Command == UWGameScreenUw2.CommandEnum.None) UWAudioService.MusicUw2?.RequestNow(5);
     }
 
     void OnDestroy()
@@ -82,7 +82,7 @@ public sealed class UWMapScreenUw2 : MonoBehaviour
         if (lOCursor == null) return null;
         byte[] lyIndices = lOCursor.GetMainPaletteIndices();
         int liWidth = lOCursor.Width, liHeight = lOCursor.Height;
-        int liPalette = UWScreensUw2.PaletteOf(UWScreensUw2.ScreenEnum.AutomapUw2);
+        int liPalette = UWScreensUw2.PaletteOf(UWScreensUw2.ScreenEnum.Automap);
         Color32[] lOPixels = new Color32[liWidth * liHeight];
         for (int liY = 0; liY < liHeight; liY++)
             for (int liX = 0; liX < liWidth; liX++)
@@ -164,7 +164,7 @@ public sealed class UWMapScreenUw2 : MonoBehaviour
         int liWorld;
         switch (UWAutomapScreenUw2.ClickAt(piX, piY, out liWorld))
         {
-        case UWAutomapScreenUw2.ClickEnum.World:
+        case UWAutomapScreenUw2.ClickEnum.Note:
             // A new note starts 2 pixels right of and below the click.
             if (mONotes.Begin(piX + 2, piY + 2))
             {
@@ -180,13 +180,13 @@ public sealed class UWMapScreenUw2 : MonoBehaviour
         case UWAutomapScreenUw2.ClickEnum.Close:
             Close();
             break;
-        case UWAutomapScreenUw2.ClickEnum.Previous:
+        case UWAutomapScreenUw2.ClickEnum.PreviousLevel:
             fShow(UWAutomapScreenUw2.Previous(miLevel));
             break;
-        case UWAutomapScreenUw2.ClickEnum.Next:
+        case UWAutomapScreenUw2.ClickEnum.NextLevel:
             fShow(UWAutomapScreenUw2.Next(miLevel));
             break;
-        case UWAutomapScreenUw2.ClickEnum.Jump:
+        case UWAutomapScreenUw2.ClickEnum.Gem:
             fShow(UWAutomapScreenUw2.InWorld(miLevel, liWorld));
             break;
         }
@@ -269,7 +269,7 @@ public sealed class UWMapScreenUw2 : MonoBehaviour
         int liWidth = 320, liHeight = 200;
         byte[] lyRgba = new byte[liWidth * liHeight * 4];
 
-        int liPalette = UWScreensUw2.PaletteOf(UWScreensUw2.ScreenEnum.AutomapUw2);
+        int liPalette = UWScreensUw2.PaletteOf(UWScreensUw2.ScreenEnum.Automap);
         for (int liY = 0; liY < liHeight; liY++)
         {
             for (int liX = 0; liX < liWidth; liX++)
@@ -291,7 +291,7 @@ public sealed class UWMapScreenUw2 : MonoBehaviour
     public static Color32 InkOf(DataImport pOData)
     {
         return UWColourVision.Apply(
-            UWScreenUi.GetColour(pOData.Palettes, UWScreensUw2.PaletteOf(UWScreensUw2.ScreenEnum.AutomapUw2), 78));
+            UWScreenUi.GetColour(pOData.Palettes, UWScreensUw2.PaletteOf(UWScreensUw2.ScreenEnum.Automap), 78));
     }
 
     void fShowNotes()

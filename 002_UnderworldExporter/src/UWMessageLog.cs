@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UWDataImport;
 using UWDataImport.Presentation;
 using UWDataImport.UWData;
 using UWEngine;

@@ -280,7 +280,7 @@ public class UWModernActiveSpells : UWModernPart
                 continue;
             }
             // Sets col and line in art pixels for slot i. The line is measured from frame.yMax.
-            UWFrameCutBuilder.SpellHollowIcon(i, ref col, ref line);
+            UWFrameCutBuilder.SpellHollowIcon(i, out col, out line);
             Rect fGlyph = new Rect(
                 frame.x + (iBorder + col) * fSceneStretch,
                 frame.yMax - (iBorder + line + texture.height) * fScale,

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnderworldExporter;
 
 /// <summary>The modern HUD: builds its parts and shows each one as its switch allows.</summary>
 public class UWModernHud : MonoBehaviour

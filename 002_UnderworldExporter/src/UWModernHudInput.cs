@@ -1,5 +1,4 @@
 using UnityEngine;
-using UltimaWaning.ExportDataModels;
 
 /// <summary>
 /// Click handling for the modern HUD, split from UWModernHud so the draw class

@@ -151,12 +151,12 @@ public static class UWObjectSpellUw2
             UWPlayerRecordUw2.Moonstone(host.Record, 0),
             UWPlayerRecordUw2.Moonstone(host.Record, 1),
             piDungeonLevel, out int uwLevel);
-        if (gate == UWObjectSpellRulesUw2.GateEnum.Resist)
+        if (gate == UWObjectSpellRulesUw2.GateEnum.NotAvailable)
         {
             pOAttack.AddGeneralMessage(290);
             return true;
         }
-        if (gate == UWObjectSpellRulesUw2.GateEnum.ToAltar)
+        if (gate == UWObjectSpellRulesUw2.GateEnum.OtherLevel)
         {
             UWObject altarMoonstone = pIHost.Data != null && pIHost.Data.Levels != null
                        && uwLevel >= 1 && uwLevel <= pIHost.Data.Levels.Count && pIHost.Data.Levels[uwLevel - 1] != null
@@ -184,13 +184,13 @@ public static class UWObjectSpellUw2
             pOTarget, pbCarried || pOLevel == null ? null : pOLevel.Masterlist,
             pIHost.PlayerLevel, pIHost.PlayerCastingSkill, properties, out UWObject visibleTrap);
         UWGameScreenUw2 screen = UWGameScreenUw2.Current;
-        // ImpossibleTrap and AffectOnly return before any blast. Every other outcome explodes.
-        if (outcome == UWEnchantSpellRulesUw2.OutcomeEnum.ImpossibleTrap)
+        // CannotEnchant and Enchanted return before any blast. Every other outcome explodes.
+        if (outcome == UWEnchantSpellRulesUw2.OutcomeEnum.CannotEnchant)
         {
             pOAttack.AddGeneralMessage(301);
             return;
         }
-        if (outcome == UWEnchantSpellRulesUw2.OutcomeEnum.AffectOnly)
+        if (outcome == UWEnchantSpellRulesUw2.OutcomeEnum.Enchanted)
         {
             pOAttack.AddMessage(UWText.General(objectData, 302, "") + UWText.ObjectName(objectData, pOTarget.ID, false, false, "", UWGrammarCase.Nominative) + UWText.General(objectData, 97, "."));
             // Only carried targets need the inventory view refreshed.
@@ -216,7 +216,7 @@ public static class UWObjectSpellUw2
             blastZ = pOTarget.ZPos;
         }
         fBlast(blastSquare, blastZ, pIHost);
-        if (outcome == UWEnchantSpellRulesUw2.OutcomeEnum.RevealTrap)
+        if (outcome == UWEnchantSpellRulesUw2.OutcomeEnum.Blown)
         {
             if (visibleTrap != null)
             {
@@ -234,7 +234,7 @@ public static class UWObjectSpellUw2
             // floor at the blast tile.
             int destroyedId = pOTarget.ID;
             pIHost.World.Remove(pOTarget);
-            pIHost.World.SpawnNewObject(destroyedId, blastSquare, 1, UWWorldEdit.Arrival.OntoFloor);
+            pIHost.World.SpawnNewObject(destroyedId, blastSquare, 1, UWWorldEdit.Arrival.Created);
             return;
         }
         // Only destruction remains here. A carried item leaves the inventory and its debris lands
@@ -246,7 +246,7 @@ public static class UWObjectSpellUw2
             pOAttack.AddMessage("Your " + itemName + (itemName.EndsWith("s") ? " were" : " was") + " destroyed.");
             pIHost.World.SpawnNewObject(
                 UWEnchantSpellRulesUw2.DebrisOf(pOTarget.ID, objectData != null ? objectData.ObjectClassProperties : null),
-                blastSquare, 1, UWWorldEdit.Arrival.OntoFloor);
+                blastSquare, 1, UWWorldEdit.Arrival.Created);
             if (screen != null) screen.InventoryChanged();
             return;
         }

@@ -241,7 +241,7 @@ public sealed class UWPlayerAttackInput
         UWObjectClassProperties.MeleeWeapon oProperties = default(UWObjectClassProperties.MeleeWeapon);
         // A missing entry, or a speed of zero or less, falls back to 15.
         return oGameData != null && oGameData.ObjectClassProperties != null
-            && oGameData.ObjectClassProperties.TryGetMeleeWeapon(iWeaponId, ref oProperties)
+            && oGameData.ObjectClassProperties.TryGetMeleeWeapon(iWeaponId, out oProperties)
             && oProperties.AttackSpeed > 0
             ? oProperties.AttackSpeed : 15;
     }
@@ -319,7 +319,7 @@ public sealed class UWPlayerAttackInput
         UWObjectClassProperties.MeleeWeapon oProperties = default(UWObjectClassProperties.MeleeWeapon);
         // With no melee entry a right-handed player gets NotAWeapon.
         WeaponTypes eWeaponType = WeaponTypes.NotAWeapon;
-        if (oGameData.ObjectClassProperties.TryGetMeleeWeapon(iWeaponId, ref oProperties))
+        if (oGameData.ObjectClassProperties.TryGetMeleeWeapon(iWeaponId, out oProperties))
         {
             eWeaponType = UWCombat.GetWeaponTypeForWeapon(oProperties, oInventory != null && oInventory.IsLeftHanded);
         }

@@ -4,7 +4,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
 using UnityEngine.InputSystem.Utilities;
 using UWDataImport;
-using static UWDataImport.UWData;
+using UWDataImport.UWData;
 
 
 /// <summary>Player keyboard/gamepad (Unity New Input System) and on screen button events.</summary>
@@ -449,7 +449,7 @@ public sealed class UWPlayerInput
 
     const int EASY_COMMAND_SHIFT = 0x0A;
     readonly UWRepeat mOEasyRepeat = new UWRepeat(
-        0.25f, 0.25f, UWRepeat.RuleEnum.SECONDS);
+        0.25f, 0.25f, UWRepeat.RuleEnum.AccumulateOrNow);
     int               miEasyHoldFrame             = -2;
 
     const int LevitateBit = 0x04;

@@ -578,7 +578,7 @@ public sealed class UWPlayerMelee
                 UWData.UWTilePos lOFeetTile = UWData.UWTileQueries.WorldToTile(lOAt.x, lOAt.z);
                 fLoader().SpawnObjectById(fCombat.DebrisOf((int)lOItem.ID, 4, fData()),
                     lOFeetTile.X, lOFeetTile.Y, 0, -1,
-                    new Vector3(lOAt.x, 0f, lOAt.z), UWData.UWWorldEdit.Arrival.DebrisRemovedRoomFloor, null);
+                    new Vector3(lOAt.x, 0f, lOAt.z), UWData.UWWorldEdit.Arrival.Created, null);
             }
         }
 

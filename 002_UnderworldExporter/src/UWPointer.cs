@@ -4,7 +4,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
 using UnityEngine.InputSystem.LowLevel;
 using UnderworldRevisited;
-using static UWDataImport.UWData;
+using UWDataImport.UWData;
 
 /// <summary>
 /// One pointer for the game, fed by the system mouse and by a stand-in mouse device the gamepad drives.

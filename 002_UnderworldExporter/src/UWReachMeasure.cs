@@ -118,7 +118,7 @@ public static class UWReachMeasure
         }
         // The UW2 table takes precedence; otherwise the class is the upper nibble of the low byte,
         // so 0x2B3 gives 11.
-        return (pOTerrain.GetFloorTerrain(pOTile.TextureFloor) & 0xff) >> 4;
+        return ((int)pOTerrain.GetFloorTerrain(pOTile.TextureFloor) & 0xff) >> 4;
     }
 
     /// <summary>

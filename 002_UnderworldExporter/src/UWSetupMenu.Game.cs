@@ -44,7 +44,7 @@ public partial class UWSetupMenu
         pOPage.Add(new UWSetupRow
         {
             Kind = UWSetupRow.KindEnum.Item, Id = "game.installation.own", Height = 26f, Advance = 28f,
-            TextOf = () => fStoreName(UWInstallations.StoreEnum.Unknown) + " - " + fInstallationInUse(),
+            TextOf = () => fStoreName(UWInstallations.StoreEnum.Other) + " - " + fInstallationInUse(),
             VisibleWhen = () => fInstallationInUse() != null && UWInstallations.IndexOf(mOInstallations, fInstallationInUse()) < 0,
             IsCurrent = () => true, Press = () => { },
         });
@@ -81,7 +81,7 @@ public partial class UWSetupMenu
         {
             case UWInstallations.StoreEnum.Gog: return UWText.T("setup.game.store.gog");
             case UWInstallations.StoreEnum.Steam: return UWText.T("setup.game.store.steam");
-            case UWInstallations.StoreEnum.EaDownloads: return UWText.T("setup.game.store.ea");
+            case UWInstallations.StoreEnum.EaApp: return UWText.T("setup.game.store.ea");
             default: return UWText.T("setup.game.store.other");
         }
     }

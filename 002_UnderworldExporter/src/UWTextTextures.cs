@@ -203,7 +203,7 @@ public static class UWTextTextures
       return false;
 
     pOHandle.Texture = UWTextureFactory.Upload(
-      UWUploadPixels.FromColours(oPic.Pixels, oPic.Width, oPic.Height), oPic.Width, oPic.Height,
+      UWUploadPixels.FromColours(oPic.Pixels, oPic.Width, oPic.Height, UWColourVision.Filter, UWUploadPixels.TransparentEnum.Clear), oPic.Width, oPic.Height,
       pOHandle.meFilter, TextureWrapMode.Clamp, "UWTextTextures " + pOHandle.mlsLines[0]);
     pOHandle.LineColours.Clear();
     foreach (UWColor32 c in lyLineColours)

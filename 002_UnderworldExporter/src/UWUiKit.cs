@@ -318,6 +318,18 @@ public static class UWUiKit
         return image;
     }
 
+    /// <summary>A frame image at its corner, white and sizeless until its sprite gives it a size.</summary>
+    public static Image CreateFrameImage(Transform pOParent, string psName, float pfX, float pfY)
+    {
+        return CreateFrameImage(pOParent, psName, pfX, pfY, 0f, 0f, Color.white);
+    }
+
+    /// <summary>A UI object's transform as the RectTransform it is.</summary>
+    public static RectTransform AsRect(this Transform pOTransform)
+    {
+        return (RectTransform)pOTransform;
+    }
+
     /// <summary>
     /// pfY goes to anchoredPosition as it is, under a top-left anchor, so a caller passes a
     /// negative y to go down the frame.

@@ -57,7 +57,7 @@ public static class UWUpdateChecker
 
         mbRunning = true;
 
-        UnityWebRequest lORequest = UnityWebRequest.Get("https://api.github.com/repos/example-maker/UnderworldRevisited/releases/latest");
+        UnityWebRequest lORequest = UnityWebRequest.Get(UWUpdateCheck.LatestReleaseUrl);
         lORequest.timeout = TimeoutSeconds;
         lORequest.SetRequestHeader("Accept", "application/vnd.github+json");
         lORequest.SetRequestHeader("User-Agent", "UnderworldRevisited/" + Application.version);

@@ -299,19 +299,19 @@ public sealed class UWVitalsUw2 : MonoBehaviour, IUWVitalsHost
     }
 
     /// <summary>
-    /// While the countdown is active, the screen shakes on each swim-check tick. On Crashed, all
+    /// While the countdown is active, the screen shakes on each swim-check tick. On Crash, all
     /// scheduled events run and the player takes a plain 255-point hit.
     /// </summary>
     private void fKillornCountdown()
     {
         UWVoidRulesUw2.CountdownEnum eState = UWVoidRulesUw2.KillornCountdown(
             mOFile, mbTimeFrozen);
-        if (eState == UWVoidRulesUw2.CountdownEnum.Idle)
+        if (eState == UWVoidRulesUw2.CountdownEnum.None)
             return;
         UWScreenShake oShake = UWScreenShake.Ensure();
         if (oShake != null)
             oShake.Shake(1, 88);
-        if (eState != UWVoidRulesUw2.CountdownEnum.Crashed)
+        if (eState != UWVoidRulesUw2.CountdownEnum.Crash)
             return;
         Debug.Log("[Session] Killorn Keep crashes.");
         UWScheduleHostUw2.RunAll(null);

@@ -33,7 +33,7 @@ public sealed class UWWeaponSway
             mfWeaponJitterRollTimer = 0f;
             return 0f;
         }
-        bool bSmoothed = eMode == UWDataImport.UWData.UWHeadBobRules.ModeEnum.Smoothed;
+        bool bSmoothed = eMode == UWDataImport.UWData.UWHeadBobRules.ModeEnum.Smooth;
         // The target is rolled 6 times a second when smoothed and 20 otherwise.
         float fRate = bSmoothed ? 6f : 20f;
         mfWeaponJitterRollTimer -= Time.deltaTime;

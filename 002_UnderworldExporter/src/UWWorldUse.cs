@@ -192,29 +192,29 @@ public sealed class UWWorldUse
         if (pOTarget == null || pOTarget.ObjectData == null || fData() == null) return false;
         switch (UWWorldUseRules.Classify(pOTarget.ObjectData.ID, pOTarget.ObjectData.GetCategory()))
         {
-            case UWWorldUseRules.Effect.Headstone:
+            case UWWorldUseRules.Effect.Gravestone:
                 return mOInteraction.Look.TryShowGravestone(pOTarget);
             case UWWorldUseRules.Effect.Fountain:
                 fUseFountain(pOTarget.ObjectData);
                 return true;
             case UWWorldUseRules.Effect.SilverTree:
                 return UWSilverTree.TryTakeTree(fLoader(), pOTarget.ObjectData, fInventory(), mOInteraction);
-            case UWWorldUseRules.Effect.HangingSkeleton:
+            case UWWorldUseRules.Effect.Cauldron:
                 mOInteraction.AddGeneralMessage(275);
                 return true;
-            case UWWorldUseRules.Effect.SmallAltar:
+            case UWWorldUseRules.Effect.Shrine:
                 mOInteraction.Prompts.BeginMantra();
                 return true;
-            case UWWorldUseRules.Effect.Inventory:
+            case UWWorldUseRules.Effect.UseModeFromWorld:
                 fEnterUseModeFromWorld(pOTarget);
                 return true;
-            case UWWorldUseRules.Effect.Crate:
+            case UWWorldUseRules.Effect.Spill:
                 SpillWorldContainer(pOTarget);
                 return true;
-            case UWWorldUseRules.Effect.LockedLid:
+            case UWWorldUseRules.Effect.LightsOnlyEquipped:
                 mOInteraction.AddGeneralMessage(124);
                 return true;
-            case UWWorldUseRules.Effect.Rock:
+            case UWWorldUseRules.Effect.GlowingRock:
                 // A rock is removed from the world only when gathering succeeds, but the use
                 // counts as handled either way.
                 if (fInventory() != null && fLoader() != null && UWData.UWGlowingRockRules.TryGather(pOTarget.ObjectData, fInventory().Model, fLoader().CurrentLevel))
@@ -223,7 +223,7 @@ public sealed class UWWorldUse
                     fInventory().Model.NotifyChanged();
                 }
                 return true;
-            case UWWorldUseRules.Effect.Incense:
+            case UWWorldUseRules.Effect.BurningIncense:
                 fBurnIncenseInWorld(pOTarget.ObjectData);
                 return true;
             default:
@@ -241,7 +241,7 @@ public sealed class UWWorldUse
         int liListIndex = fLoader().WorldEdit != null ? fLoader().WorldEdit.ListIndexOf(pOIncense) : -1;
         UWData.UWItemUse.BurnIncense(pOIncense, fData(), null, loDrag.UseHostForWorldThing());
         if (fLoader().RemoveObjectFromWorld(pOIncense))
-            fLoader().PlaceRestingObject(pOIncense, liTileX, liTileY, UWData.UWWorldEdit.Arrival.Placed, liListIndex);
+            fLoader().PlaceRestingObject(pOIncense, liTileX, liTileY, UWData.UWWorldEdit.Arrival.PutDown, liListIndex);
     }
 
     private void fEnterUseModeFromWorld(UWEntityInfo pOTarget)
@@ -307,12 +307,12 @@ public sealed class UWWorldUse
             case UWData.UWDoorRules.UseOutcome.Spiked:
                 mOInteraction.ReportSpikedDoor();
                 return;
-            case UWData.UWDoorRules.UseOutcome.UnlockWithKey:
+            case UWData.UWDoorRules.UseOutcome.UnlockAndOpen:
                 loDoor.Unlock();
                 if (fData() != null) mOInteraction.AddMessage(UWData.UWText.Sentence(fData(), "msg.door.unlocked_with", new[] { UWData.UWText.TheObject(fData(), loKey.ID, UWData.UWGrammarCase.With) }));
                 break;
         }
-        loDoor.Toggle();
+        loDoor.Toggle(UWData.UWTrapRules.Setter.Player);
     }
 
     public bool TryTalkToNpcData(UWData.UWObject pONpcData)

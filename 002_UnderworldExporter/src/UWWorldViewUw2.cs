@@ -381,7 +381,7 @@ public class UWWorldViewUw2 : MonoBehaviour
             pOKey.IsPressed(), pOKey.WasReleasedThisFrame(), Time.unscaledTime);
         // A hold that completes uses directly and skips the take. On the UI, a completed hold does
         // nothing.
-        if (lOResult == UWHoldTap.ResultEnum.DoneWithHold)
+        if (lOResult == UWHoldTap.ResultEnum.Hold)
         {
             if (mbModernUseOnUi)
             {
@@ -392,7 +392,7 @@ public class UWWorldViewUw2 : MonoBehaviour
         }
         // A release uses the world with the take allowed. A press that began on the UI acts only
         // if the pointer is still over the UI at release, bags before action bar.
-        if (lOResult == UWHoldTap.ResultEnum.ReleasedAfterHold)
+        if (lOResult == UWHoldTap.ResultEnum.Tap)
         {
             if (!mbModernUseOnUi)
             {
@@ -787,7 +787,7 @@ public class UWWorldViewUw2 : MonoBehaviour
         // which telekinesis changes.
         var lResult = UWReachMeasure.Measure(mOLoader, lOFeet,
             lX, lY, lZ, UWReachRules.GetPickupDistanceSquared(lbTelekinesis),
-            swimLowered: UWReachMeasure.SwimLoweringUw2());
+            pbUsingPole: false, piSwimLowering: UWReachMeasure.SwimLoweringUw2());
 
         // A count of 10 on a stack of 4 takes 4. CountAtLeastOne makes a thing that does not stack
         // count as 1.
@@ -1026,7 +1026,7 @@ public class UWWorldViewUw2 : MonoBehaviour
             UWReachMeasure.TargetGrid(pOTarget.Thing, out ldX, out ldY, out ldZ);
         var lDoorResult = UWReachMeasure.Measure(mOLoader, UWPlayerThrow.GetFeet(lOCamera.transform),
             ldX, ldY, ldZ, UWReachRules.GetDistanceSquared(false, lbTelekinesis),
-            swimLowered: UWReachMeasure.SwimLoweringUw2());
+            pbUsingPole: false, piSwimLowering: UWReachMeasure.SwimLoweringUw2());
         if (lDoorResult == UWReachMeasure.Result.Reached) return true;
         UWDataImport.DataImport lOImporter = mOLoader.UWDataImporter;
         // The mask drops the lowest bit, so IDs 366 and 367 both match TextureMapObjectId and stay
@@ -1072,7 +1072,7 @@ public class UWWorldViewUw2 : MonoBehaviour
             // press open the door.
             if (lOMatchingKey != null && UWLockUseUw2.UnlockDoorWithKey(lOMatchingKey, lODoor) && loLevelPath != null)
                 UWGameScreenUw2.Say(UWText.Sentence(loLevelPath, "msg.door.unlocked_with",
-                    UWText.TheObject(loLevelPath, lOMatchingKey.ID)));
+                    UWText.TheObject(loLevelPath, lOMatchingKey.ID, UWGrammarCase.With)));
             if (lODoor.IsLocked)
             {
                 UWGameScreenUw2.Say(lODoor.Data != null && loLevelPath != null
@@ -1239,7 +1239,7 @@ public class UWWorldViewUw2 : MonoBehaviour
         // object's stored tile.
         int liSpilled = UWSpill.Apply(mOLoader, lOObject, UWSpillRules.Partition(
             lOObject.Contents, UWSpillRules.LocksFreedOnSpill(UWGame.Uw2)), pOEntity.transform.position,
-            mOLoader.WorldPositionToTile(pOEntity.transform.position));
+            mOLoader.WorldPositionToTile(pOEntity.transform.position), true);
         UWTriggerSystem.PlayerDidBadUw2(liDumperOwner, mOLoader, UWGameScreenUw2.Say);
         // With nothing spilled, the empty line is said instead of the emptied one.
         if (pbToPlayer)
@@ -1278,7 +1278,7 @@ public class UWWorldViewUw2 : MonoBehaviour
             ? lOObject.Owner : 0;
         UWSpill.Apply(mOLoader, lOObject, UWSpillRules.Partition(
             lOObject.Contents, UWSpillRules.LocksFreedOnSpill(UWGame.Uw2)),
-            pOEntity.transform.position, lOTile);
+            pOEntity.transform.position, lOTile, true);
         UWTriggerSystem.PlayerDidBadUw2(liDumperOwner, mOLoader, UWGameScreenUw2.Say);
     }
 

@@ -162,6 +162,10 @@ namespace UnityEngine.InputSystem
 
         public KeyControl spaceKey => this[Key.Space];
         public KeyControl enterKey => this[Key.Enter];
+        public KeyControl digit1Key => this[Key.Digit1];
+        public KeyControl digit2Key => this[Key.Digit2];
+        public KeyControl digit3Key => this[Key.Digit3];
+        public KeyControl digit4Key => this[Key.Digit4];
         public KeyControl tabKey => this[Key.Tab];
         public KeyControl escapeKey => this[Key.Escape];
         public KeyControl backspaceKey => this[Key.Backspace];
@@ -288,6 +292,10 @@ namespace UnityEngine.InputSystem
         public static Gamepad current => msOCurrent;
 
         public ButtonControl buttonEast { get; }
+        public ButtonControl buttonSouth { get; }
+        public ButtonControl buttonWest { get; }
+        public ButtonControl buttonNorth { get; }
+        public ButtonControl startButton { get; }
         public DpadControl dpad { get; }
         public StickControl leftStick { get; }
         public StickControl rightStick { get; }
@@ -296,9 +304,13 @@ namespace UnityEngine.InputSystem
         {
             msName = "Gamepad";
             buttonEast = fControl(new ButtonControl(), "buttonEast");
+            buttonSouth = fControl(new ButtonControl(), "buttonSouth");
+            buttonWest = fControl(new ButtonControl(), "buttonWest");
+            buttonNorth = fControl(new ButtonControl(), "buttonNorth");
+            startButton = fControl(new ButtonControl(), "start");
             // The other controls a binding path can name.
-            foreach (string lsName in new[] { "buttonSouth", "buttonWest", "buttonNorth", "leftShoulder", "rightShoulder",
-                "leftTrigger", "rightTrigger", "leftStickPress", "rightStickPress", "start", "select" })
+            foreach (string lsName in new[] { "leftShoulder", "rightShoulder",
+                "leftTrigger", "rightTrigger", "leftStickPress", "rightStickPress", "select" })
                 fControl(new ButtonControl(), lsName);
             dpad = fControl(new DpadControl(), "dpad");
             leftStick = fControl(new StickControl(), "leftStick");

@@ -17,8 +17,9 @@ namespace UnityEngine
         public Vector3 point => mOPoint;
         public Vector3 normal => mONormal;
         public float distance => mfDistance;
-        /// <summary>Boxes have no triangles.</summary>
-        public int triangleIndex => -1;
+        internal int miTrianglePlusOne;
+        /// <summary>The mesh triangle hit; -1 for a box.</summary>
+        public int triangleIndex => miTrianglePlusOne - 1;
     }
 
     /// <summary>A collider is tested as a box in its transform's space.</summary>
@@ -53,7 +54,7 @@ namespace UnityEngine
         }
 
         /// <summary>The ray (unit direction) against the box grown by pfGrow on every side.</summary>
-        internal bool fRaycast(Vector3 pOOrigin, Vector3 pODirection, float pfMax, float pfGrow, out RaycastHit pOHit)
+        internal virtual bool fRaycast(Vector3 pOOrigin, Vector3 pODirection, float pfMax, float pfGrow, out RaycastHit pOHit)
         {
             pOHit = default;
             Matrix4x4 lOToWorld = transform.localToWorldMatrix;
@@ -103,6 +104,60 @@ namespace UnityEngine
 
         internal override Vector3 LocalCenter => center;
         internal override Vector3 LocalSize => size;
+    }
+
+    /// <summary>A mesh's triangles, both faces, tested one by one (a grown cast tests its box).</summary>
+    public sealed class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+
+        internal override Vector3 LocalCenter => sharedMesh != null ? sharedMesh.bounds.center : Vector3.zero;
+        internal override Vector3 LocalSize => sharedMesh != null ? sharedMesh.bounds.size : Vector3.zero;
+
+        internal override bool fRaycast(Vector3 pOOrigin, Vector3 pODirection, float pfMax, float pfGrow, out RaycastHit pOHit)
+        {
+            if (pfGrow > 0f || sharedMesh == null) return base.fRaycast(pOOrigin, pODirection, pfMax, pfGrow, out pOHit);
+            pOHit = default;
+            // The box around the mesh first, so a ray that misses it tests no triangle.
+            if (!base.fRaycast(pOOrigin, pODirection, pfMax, 0f, out RaycastHit lOBox)) return false;
+            Matrix4x4 lOToWorld = transform.localToWorldMatrix;
+            Vector3[] laVertices = sharedMesh.vertices;
+            int[] laTriangles = sharedMesh.triangles;
+            float lfBest = pfMax;
+            int liBest = -1;
+            Vector3 lONormal = Vector3.zero;
+            for (int i = 0; i + 2 < laTriangles.Length; i += 3)
+            {
+                Vector3 lOA = lOToWorld.MultiplyPoint3x4(laVertices[laTriangles[i]]);
+                Vector3 lOB = lOToWorld.MultiplyPoint3x4(laVertices[laTriangles[i + 1]]);
+                Vector3 lOC = lOToWorld.MultiplyPoint3x4(laVertices[laTriangles[i + 2]]);
+                Vector3 lOAB = lOB - lOA, lOAC = lOC - lOA;
+                Vector3 lOP = Vector3.Cross(pODirection, lOAC);
+                float lfDet = Vector3.Dot(lOAB, lOP);
+                if (Math.Abs(lfDet) < 1e-8f) continue;
+                float lfInv = 1f / lfDet;
+                Vector3 lOT = pOOrigin - lOA;
+                float lfU = Vector3.Dot(lOT, lOP) * lfInv;
+                if (lfU < 0f || lfU > 1f) continue;
+                Vector3 lOQ = Vector3.Cross(lOT, lOAB);
+                float lfV = Vector3.Dot(pODirection, lOQ) * lfInv;
+                if (lfV < 0f || lfU + lfV > 1f) continue;
+                float lfT = Vector3.Dot(lOAC, lOQ) * lfInv;
+                if (lfT < 0f || lfT > lfBest) continue;
+                lfBest = lfT;
+                liBest = i / 3;
+                lONormal = Vector3.Cross(lOAB, lOAC).normalized;
+            }
+            if (liBest < 0) return false;
+            // The face the ray comes to, whichever way the triangle is wound.
+            if (Vector3.Dot(lONormal, pODirection) > 0f) lONormal = -lONormal;
+            pOHit.mOCollider = this;
+            pOHit.mfDistance = lfBest;
+            pOHit.mOPoint = pOOrigin + pODirection * lfBest;
+            pOHit.mONormal = lONormal;
+            pOHit.miTrianglePlusOne = liBest + 1;
+            return true;
+        }
     }
 
     /// <summary>Tested as the box around its capsule.</summary>

@@ -27,6 +27,8 @@ namespace UnityEngine
         Camera() { msOAll.Add(this); }
 
         public float fieldOfView { get; set; } = 60f;
+        /// <summary>Cameras draw in order of depth, the highest last.</summary>
+        public float depth { get; set; }
         internal float nearClipPlane => 0.3f;
         internal float farClipPlane => 1000f;
 
@@ -163,6 +165,14 @@ namespace UnityEngine
         static readonly int msiMainTex = Shader.PropertyToID("_MainTex");
 
         public Material(Shader shader) { this.shader = shader; }
+        /// <summary>A copy of another material: its shader, values, textures and keywords.</summary>
+        public Material(Material source)
+        {
+            shader = source.shader;
+            foreach (KeyValuePair<int, float> lO in source.mOFloats) mOFloats[lO.Key] = lO.Value;
+            foreach (KeyValuePair<int, Texture> lO in source.mOTextures) mOTextures[lO.Key] = lO.Value;
+            mOKeywords.UnionWith(source.mOKeywords);
+        }
 
         public Shader shader { get; set; }
         public Texture mainTexture
@@ -202,6 +212,28 @@ namespace UnityEngine
             set { maUv = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
         }
         public int[] GetTriangles(int submesh) => (int[])mOTriangles[submesh].Clone();
+        /// <summary>The first submesh's triangles.</summary>
+        public int[] triangles
+        {
+            get { return (int[])mOTriangles[0].Clone(); }
+            set { mOTriangles.Clear(); mOTriangles.Add(value != null ? (int[])value.Clone() : new int[0]); }
+        }
+        public void SetVertices(List<Vector3> inVertices) { maVertices = inVertices.ToArray(); }
+        public void SetTriangles(List<int> triangles, int submesh)
+        {
+            while (mOTriangles.Count <= submesh) mOTriangles.Add(new int[0]);
+            mOTriangles[submesh] = triangles.ToArray();
+        }
+        /// <summary>The box around the vertices, as the last RecalculateBounds found it.</summary>
+        public Bounds bounds { get; set; }
+        public void RecalculateBounds()
+        {
+            if (maVertices.Length == 0) { bounds = new Bounds(); return; }
+            Bounds lO = new Bounds(maVertices[0], Vector3.zero);
+            foreach (Vector3 lOVertex in maVertices) lO.Encapsulate(lOVertex);
+            bounds = lO;
+        }
+        public void RecalculateNormals() { }
         public void GetColors(List<Color32> colors)
         {
             colors.Clear();
@@ -226,6 +258,20 @@ namespace UnityEngine
     }
 
     public sealed class MeshRenderer : Renderer { }
+
+    public enum LightType { Spot = 0, Directional = 1, Point = 2 }
+    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
+
+    /// <summary>A light in the scene: kept values only, nothing is lit.</summary>
+    public sealed class Light : Behaviour
+    {
+        public LightType type { get; set; } = LightType.Point;
+        public Color color { get; set; } = Color.white;
+        public float intensity { get; set; } = 1f;
+        public float range { get; set; } = 10f;
+        public LightShadows shadows { get; set; }
+        public float shadowStrength { get; set; } = 1f;
+    }
 }
 
 namespace UnityEngine.Rendering

@@ -131,6 +131,9 @@ namespace UnityEngine
             Path.Combine(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar),
                 AppDomain.CurrentDomain.FriendlyName + "_Data").Replace('\\', '/');
 
+        /// <summary>The files shipped with the player, in its data folder.</summary>
+        public static string streamingAssetsPath => dataPath + "/StreamingAssets";
+
         /// <summary>The log goes to standard output, so there is no log file.</summary>
         public static string consoleLogPath => string.Empty;
 

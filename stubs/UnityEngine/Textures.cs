@@ -238,10 +238,27 @@ namespace UnityEngine
             miHeight = height;
             miDepth = depth;
             meFormat = textureFormat;
+            maData = new byte[width * height * depth * fBytesPerPixel(textureFormat)];
         }
+
+        readonly byte[] maData;
 
         public int depth => miDepth;
         public TextureFormat format => meFormat;
+
+        /// <summary>One slice's pixels, laid in as they are.</summary>
+        public void SetPixelData<T>(T[] data, int mipLevel, int element, int sourceDataStartIndex = 0) where T : struct
+        {
+            if (mipLevel != 0 || element < 0 || element >= miDepth) return;
+            byte[] laSlice = new byte[maData.Length / Math.Max(1, miDepth)];
+            fCopyIn(data, sourceDataStartIndex, laSlice);
+            Array.Copy(laSlice, 0, maData, element * laSlice.Length, laSlice.Length);
+        }
+
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
+        {
+            if (makeNoLongerReadable) isReadable = false;
+        }
     }
 
     public sealed class Texture3D : Texture

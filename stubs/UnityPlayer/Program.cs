@@ -38,10 +38,12 @@ namespace UnityPlayer
         const float FrameSeconds = 1f / 60f;
 
         /// <summary>
-        /// What the scene holds. The level loader's object carries the world view, the lighting and the
-        /// critter driver beside it, and the main menu. The player carries the movement and the control
-        /// scheme; its camera carries the interface, the interaction, the character, the inventory and
-        /// the item drag (UWItemDrag reads UWGameUI, Interaction and UWInventory from its own object).
+        /// What the scene holds. The level loader's object carries the settings (the game in use and
+        /// its data folder, read first), the lighting, the critter driver and the main menu; the loader
+        /// adds the second game's world view itself when a second-game world begins. The player carries
+        /// the movement, the control scheme, the look up and down and the terrain under its feet; its
+        /// camera carries the interface, the interaction, the character, the inventory and the item
+        /// drag (UWItemDrag reads UWGameUI, Interaction and UWInventory from its own object).
         /// Every canvas is built by the game's code, so the scene holds none.
         /// </summary>
         static readonly SceneObject[] msaScene =
@@ -49,13 +51,13 @@ namespace UnityPlayer
             new SceneObject
             {
                 Name = "Level Loader",
-                Game = new[] { "UWLevelLoader", "UWWorldViewUw2", "UWLighting", "UWCritterDriver", "UWMainMenu" },
+                Game = new[] { "UWSettings", "UWLevelLoader", "UWLighting", "UWCritterDriver", "UWMainMenu" },
             },
             new SceneObject
             {
                 Name = "Player",
                 Engine = new[] { typeof(CharacterController) },
-                Game = new[] { "UWPlayerMovement", "UWControlScheme" },
+                Game = new[] { "UWPlayerMovement", "UWControlScheme", "UWPlayerLook", "UWPlayerTerrain" },
             },
             new SceneObject
             {

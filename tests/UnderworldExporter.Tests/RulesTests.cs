@@ -3,6 +3,8 @@ using Xunit;
 
 namespace UnderworldExporter.Tests
 {
+    using UWGameClock = UWDataImport.UWData.UWGameClock;
+
     // Small rules that the input, the help window and the clock rest on.
     public class RulesTests
     {

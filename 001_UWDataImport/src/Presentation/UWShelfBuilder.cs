@@ -35,7 +35,7 @@ namespace UWDataImport.Presentation
             // Kept with the shelf, the 12-column gem is mirror-tiled out to 37 columns, making the
             // shelf 106 wide with mana at 72. Set apart, the shelf is 81 wide with mana at 47.
             int liGemWidth = pbGemApart ? loGem.Width : 37;
-            var loGemTile = pbGemApart ? loGem : UWPixelOps.MirrorTile(loGem, liGemWidth, liRows, horizontal: true, vertical: false);
+            var loGemTile = pbGemApart ? loGem : UWPixelOps.MirrorTile(loGem, liGemWidth, liRows, pbFlipX: true, pbFlipY: false);
             var loOut = new UWPicture(loHealth.Width + liGemWidth + loMana.Width, liRows);
             loOut.Paste(loHealth, 0, 0);
             loOut.Paste(loGemTile, loHealth.Width, 0);

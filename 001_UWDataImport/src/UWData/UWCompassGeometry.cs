@@ -59,7 +59,7 @@ namespace UWDataImport.UWData
                 piY = 0;
                 return;
             }
-            Presentation.UWRectInt oBox =
+            UWRectInt oBox =
                 Presentation.UWCompassDiscBuilder.Uw2CompassBox(pOTextures);
             // The cross takes the box minus its anchor: a box at (90,150) puts it at (7,6).
             piX = oBox.X - 83;
@@ -78,7 +78,7 @@ namespace UWDataImport.UWData
             // Without a gem, the offset stays at (0,0).
             if (!HasGem) return;
 
-            Presentation.UWRectInt oBox =
+            UWRectInt oBox =
                 Presentation.UWCompassDiscBuilder.Uw2CompassBox(pOTextures);
             // Here the sign is the other way round, anchor minus box: the same box at (90,150)
             // gives (23,1).

@@ -674,7 +674,7 @@ namespace UWDataImport.UWData
 				return true;
 			}
 			bool flag = iUWDoor.Data != null && UWObjectMechanics.IsDoorSpiked(iUWDoor.Data);
-			if (UWDoorRules.Use(creatureCanUse: true, flag, iUWDoor.LockState.IsLocked) != UWDoorRules.UseResult.Opens)
+			if (UWDoorRules.Use(true, flag, iUWDoor.LockState.IsLocked, false, false) != UWDoorRules.UseOutcome.Toggle)
 			{
 				return false;
 			}
@@ -821,7 +821,7 @@ namespace UWDataImport.UWData
 			int num = pOOther.miIndex;
 			// The side check runs before any roll, so a refused blow has no sound, damage or trace
 			// effect.
-			if (UWAttackResolution.SparesSameSide(includeBarrels: false, UWDefenderKind.Creature, mORecord.IsAlly, pOOther.mORecord.IsAlly))
+			if (UWAttackResolution.SparesSameSide(false, UWDefenderKind.Creature, mORecord.IsAlly, pOOther.mORecord.IsAlly))
 			{
 				fEvent("blow {0} refused: same side as {1}", piAttack, num);
 				return;
@@ -1220,7 +1220,7 @@ namespace UWDataImport.UWData
 		{
 			// One point of resistance type 3 damage is scaled by the creature's resistances. A
 			// result of 0 means the spell has no effect.
-			if (UWDamageTypes.Scale(resistance: mOHealth.Resistances, damage: 1, resistanceType: 3) == 0)
+			if (UWDamageTypes.Scale(mOHealth.Resistances, 1, 3) == 0)
 			{
 				fTrace("resists the {0} spell", psSpell);
 				return false;

@@ -1,4 +1,3 @@
-using DataImport.MIDI;
 
 namespace UWDataImport.UWData;
 

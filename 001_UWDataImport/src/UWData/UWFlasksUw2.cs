@@ -167,7 +167,7 @@ namespace UWDataImport.UWData {
         /// Flask indices to colour pixels, rows bottom-up, with every index-0 pixel
         /// see-through and every other one opaque.
         /// </summary>
-        public static byte[] ToRgba(UWDataImport.Presentation.UWTexture pOFlask, UWColourFilter pOFilter) {
+        public static byte[] ToRgba(UWTexture pOFlask, UWColourFilter pOFilter) {
             // Only byte 3 of each four-byte pixel is written, and source row r lands at row Height
             // − 1 − r.
             byte[] lyBgra = UWUploadPixels.FromTexture(pOFlask, pOFilter);
@@ -187,14 +187,14 @@ namespace UWDataImport.UWData {
         }
 
         /// <summary>A flask picture, or null if the data does not carry it.</summary>
-        private static UWDataImport.Presentation.UWTexture fPicture(UWTextures pOTextures, int piId) {
+        private static UWTexture fPicture(UWTextures pOTextures, int piId) {
             // A null set, a failed lookup or a short picture all give null, and callers skip the
             // picture.
             if (pOTextures == null) {
                 return null;
             }
             try {
-                UWTexture lOPicture = pOTextures.GetTextureByType(UWDataImport.Presentation.UWTexture.TextureTypes.FLASKS, piId);
+                UWTexture lOPicture = pOTextures.GetTextureByType(UWTexture.TextureTypes.FLASKS, piId);
                 return lOPicture != null && lOPicture.PaletteIndices != null && lOPicture.Width > 0
                     && lOPicture.Height > 0 && lOPicture.PaletteIndices.Length >= lOPicture.Width * lOPicture.Height
                     ? lOPicture : null;

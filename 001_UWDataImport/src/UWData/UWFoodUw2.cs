@@ -212,6 +212,6 @@ namespace UWDataImport.UWData
         }
 
         // NotFood: not edible; TooFull: refused for hunger; Eaten: used up.
-        public enum OutcomeEnum { NotFood, TooFull, Eaten }
+        public enum OutcomeEnum { NotFood, TooFull, Eaten, Unknown }
     }
 }

@@ -33,6 +33,22 @@ namespace UWDataImport.UWData
         Interaction = 1L << 21,
         CanCamp = 1L << 22,
         RoamingEndedByEscape = 1L << 23,
+
+        // The names the game's hosts answer the same gates by.
+        TextEntryActive = Typing,
+        ScreenMenuOpen = ScreenMenu,
+        IntroHoldsKeys = Cutscene,
+        ModernHudPresent = ModernHud,
+        ConversationOpen = Conversation,
+        SequenceRunning = Roaming,
+        SequenceEscaped = RoamingEndedByEscape,
+        TargetingActive = Interaction,
+        ModernHudOpen = MenuOpen,
+        PadPointerModernInput = PadPointerTakes,
+        GameKeysBlocked = HelpKeys,
+        FrameOpen = PanelHoldsHelp,
+        SetupPanelOpen = SetupPanel,
+        SceneCovered = HelpCovered,
     }
 
     public enum UWHotkeySite : int
@@ -43,7 +59,9 @@ namespace UWDataImport.UWData
         ModernPanel,
         DebugKeys,
         DebugOverlay,
-        DebugTools
+        DebugTools,
+        // The game screen's keys, as the game's UI routes them.
+        Policy = GameUi
     }
 
     public enum UWHotkeyScheme : int
@@ -72,7 +90,11 @@ namespace UWDataImport.UWData
         Performed,
         Always,
         RawKey,
-        Back
+        Back,
+        // The names the game's hosts read the same triggers by.
+        Down = Back,
+        Named = Always,
+        Raw = RawKey
     }
 
     public enum UWBackOwner : int
@@ -80,7 +102,29 @@ namespace UWDataImport.UWData
         None,
         ModernMap,
         ModernMenu,
-        ModernChain
+        ModernChain,
+        // The screens and prompts that ask UWBack for a back press (UWBackChain ranks them).
+        SetupMenu,
+        SetupKeyboard,
+        KitTextField,
+        CharacterName,
+        MapNote,
+        AutomapNoteUw2,
+        SaveDescription,
+        ModernGameMenu,
+        Dialogue,
+        Interaction,
+        Script,
+        YesNo,
+        CountPrompt,
+        BagSplit,
+        HelpWindow,
+        AutomapUw2,
+        AutomapClassicUw2,
+        GameMenu,
+        OptionsPanel,
+        CharacterCreation,
+        GameScreen
     }
 
     // What a row does. The engine only names the act.
@@ -122,7 +166,32 @@ namespace UWDataImport.UWData
         ForceCast,
         ToggleOverlay,
         ToggleDebugJump,
-        ToggleDebugSearch
+        ToggleDebugSearch,
+
+        // The names the game's hosts run the same acts by.
+        NoOp = None,
+        OpenSavePage = ModernMenuSave,
+        OpenLoadPage = ModernMenuLoad,
+        OpenMainPage = ModernMenuMain,
+        CloseNextUi = CloseChain,
+        ToggleMenu = ToggleModernMenu,
+        ToggleBigMap = ToggleMap,
+        // The options panel's shortcuts by its buttons' places: 0 to 4, then 6 (5 is Return).
+        OptionLook = ShortcutSave,
+        OptionOptions = ShortcutRestore,
+        OptionUseInventory = ShortcutMusic,
+        OptionGetPickUp = ShortcutSound,
+        OptionCastSpell = ShortcutDetail,
+        OptionCommunicate = ShortcutQuit,
+        TogglePanelSide = TurnPanel,
+        OpenModernOptions = OpenOptions,
+        CommandPickUp = ModeGet,
+        CommandExamine = ModeLook,
+        CommandManipulate = ModeFight,
+        CommandUse = ModeUse,
+        CommandTalk = ModeTalk,
+        ToggleNearbyContainer = CastShelf,
+        HelpToggle = ToggleHelp
     }
 
     [Flags]

@@ -1,5 +1,3 @@
-using UWDataImport.UI;
-
 namespace UWDataImport.UWData
 {
     /// <summary>Inventory window state: slot pictures, scroll arrows and remaining weight.</summary>
@@ -12,7 +10,12 @@ namespace UWDataImport.UWData
             None,
             ScrollUp,
             ScrollDown,
-            ContainerIcon
+            ContainerIcon,
+            // The right shoulder's box, where a right click puts the open container away.
+            RightShoulder,
+
+            ContainerScrollUp = ScrollUp,
+            ContainerScrollDown = ScrollDown
 
         }
 
@@ -145,6 +148,7 @@ namespace UWDataImport.UWData
                 case UWClickRules.InventorySpot.ScrollLeft: return ControlEnum.ScrollUp;
                 case UWClickRules.InventorySpot.ScrollRight: return ControlEnum.ScrollDown;
                 case UWClickRules.InventorySpot.ContainerIcon: return ControlEnum.ContainerIcon;
+                case UWClickRules.InventorySpot.RightShoulder: return ControlEnum.RightShoulder;
                 default: return ControlEnum.None;
             }
         }
@@ -173,7 +177,15 @@ namespace UWDataImport.UWData
             Refused,
 
             /// <summary>No free backpack slot to put it in.</summary>
-            NoPlace
+            NoPlace,
+
+            // The names the callers read the same outcomes by.
+            Done = Placed,
+            Nothing = Placed,
+            Rejected = Refused,
+            ContainerRejected = Refused,
+            TooHeavy = NoPlace,
+            DidNotFit = NoPlace
 
         }
 

@@ -99,7 +99,7 @@ namespace UWDataImport.UWData
             }
             int nSet = 0;
             foreach (UWNpc pONpc in UWScheduleRulesUw2.Select(pOLevel,
-                UWScheduleRulesUw2.SelectionSource.SourceMap, pOProperties))
+                UWScheduleRulesUw2.AllCritters, pOProperties))
             {
                 var oCritter = new UWCritterRecord(pONpc);
                 // A critter raises the alarm only if it passes all three filters: attitude 0,

@@ -25,6 +25,12 @@ namespace UWDataImport.UWData
             Paged = 4,
             Close = 5,
             NoteStarted = 6,
+
+            // The names the map page reads the same answers by.
+            TookNote = NoteEnded,
+            NearNote = Erased,
+            Closed = Close,
+            StartedNote = NoteStarted,
         }
 
         /// <summary>A note as it is to be drawn.</summary>

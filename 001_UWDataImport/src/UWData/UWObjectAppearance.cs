@@ -38,7 +38,7 @@ namespace UWDataImport.UWData
         /// Returns true when the object ended with a world picture.
         /// </summary>
         public static bool Apply(UWObject pOObject, UWTextures pOTextures,
-            ushort[] pOTextureInfos)
+            ushort[] pOTextureInfos = null)
         {
             if (pOObject == null || pOTextures == null)
                 return false;

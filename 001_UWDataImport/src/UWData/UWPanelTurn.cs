@@ -34,7 +34,8 @@ public sealed class UWPanelTurn
     /// <returns>Whether the panel shows the side and is not turning.</returns>
     public bool IsAtRestOn(SideEnum peSide) => Side == peSide && !IsTurning;
 
-    public enum SideEnum { Inventory, Stats, Runes }
+    // Side1 to Side3 are the same sides in the order the chain and the rune bag reach them.
+    public enum SideEnum { Inventory, Stats, Runes, Side1 = Inventory, Side2 = Stats, Side3 = Runes }
 
     /// <summary>From the inventory to the stats, from anything else to the inventory.</summary>
     public SideEnum ChainTarget => Side == SideEnum.Inventory ? SideEnum.Stats : SideEnum.Inventory;

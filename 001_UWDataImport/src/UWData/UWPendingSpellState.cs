@@ -136,7 +136,14 @@ namespace UWDataImport.UWData {
       Lost,
 
       /// <summary>The spell keeps waiting - an empty-handed click under the modern policy</summary>
-      KeepsWaiting
+      KeepsWaiting,
+
+      // The names the engine's click handlers read the outcomes by.
+      Unhandled = NotWaiting,
+      AppliedToTarget = CastOnItem,
+      Consumed = CastOnItem,
+      DoneKeepInventoryOpen = CastOnItem,
+      FailedBackToWorld = KeepsWaiting
     }
 
     /// <summary>The mod setting that decides an inventory click on a waiting target spell.</summary>
@@ -145,7 +152,10 @@ namespace UWDataImport.UWData {
       Classic,
 
       /// <summary>The spell keeps waiting</summary>
-      Modern
+      Modern,
+
+      PickItemOrCancel = Classic,
+      Resolve = Modern
     }
   }
 }

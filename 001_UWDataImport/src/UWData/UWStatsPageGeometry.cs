@@ -1,5 +1,3 @@
-using UWShared;
-
 namespace UWDataImport.UWData
 {
     /// <summary>

@@ -22,7 +22,11 @@ namespace UWDataImport.UWData
         {
             Missed,
             Spent,
-            Shown
+            Shown,
+            // The names other callers give a spell that took nothing.
+            NoEffect = Missed,
+            NothingHappens = Missed,
+            Unknown = Missed
         }
     }
 }

@@ -1,5 +1,3 @@
-using UWDataImport.Data.Catalogs;
-
 namespace UWDataImport.UWData
 {
     /// <summary>

@@ -5,6 +5,7 @@ namespace UWEngine
     using UWDataImport;
     using UWDataImport.Presentation;
     using UWDataImport.UWData;
+    using UnderworldExporter;
 
     /// <summary>
     /// The adapter between the modern UI and the game's own services,
@@ -94,35 +95,8 @@ namespace UWEngine
 
         public bool Has(UWModernPartEnum pePart)
         {
-            switch (pePart)
-            {
-                case UWModernPartEnum.Vitals:
-                case UWModernPartEnum.Eye:
-                case UWModernPartEnum.Inventory:
-                case UWModernPartEnum.Commands:
-                case UWModernPartEnum.Compass:
-                case UWModernPartEnum.VitalsFlasks:
-                case UWModernPartEnum.VitalsGem:
-                case UWModernPartEnum.Hand:
-                case UWModernPartEnum.Messages:
-                case UWModernPartEnum.HealthFlask:
-                case UWModernPartEnum.ManaFlask:
-                case UWModernPartEnum.PowerGem:
-                case UWModernPartEnum.Crosshair:
-                case UWModernPartEnum.Figure:
-                case UWModernPartEnum.ActiveSpells:
-                case UWModernPartEnum.Automap:
-                case UWModernPartEnum.MapWindow:
-                case UWModernPartEnum.Conversation:
-                case UWModernPartEnum.MantraField:
-                case UWModernPartEnum.PromptField:
-                case UWModernPartEnum.AimArm:
-                case UWModernPartEnum.UseHold:
-                    return true;
-
-                default:
-                    return false;
-            }
+            // Every modern part has its service here (this game has the spell hollow too).
+            return true;
         }
 
         public bool Supports(UWModernLayout.PresetEnum pePreset)
@@ -188,7 +162,7 @@ namespace UWEngine
                 oData == null ? null : oData.Strings,
                 mOSheetPlayer,
                 UWVitalsUw2.Current == null ? null : UWVitalsUw2.Current.Vitals,
-                UWGame.Game_Ultima_Underworld_II);
+                UWGame.Uw2);
         }
 
         public UWInventoryModel Model
@@ -211,7 +185,7 @@ namespace UWEngine
             {
                 return UWAttackUw2.Current.UseFrom(
                     UWToolUseUw2.TargetsWorld(pOItem)
-                        ? UWAttackUw2.UseOnFromEnum.ActionBar
+                        ? UWAttackUw2.UseOnFromEnum.World
                         : UWAttackUw2.UseOnFromEnum.Carried,
                     delegate { return mOScreen.ModernUse(pOItem); });
             }

@@ -1,5 +1,4 @@
 using UWDataImport.UWData;
-using UWP.Runtime.Game;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -32,7 +31,7 @@ namespace UWP.Runtime.UI
 
             if (mOCanvas == null)
             {
-                mOCanvas = UWUiKit.CreateOverlayCanvas(mOOwner, "Debug Labels Canvas", order: 37);
+                mOCanvas = UWUiKit.CreateOverlayCanvas(mOOwner, "Debug Labels Canvas", 37);
                 // Lines are created first so the later Labels group draws on top of them.
                 mOLineGroup = UWUiKit.CreateStretchedGroup(mOCanvas.transform, "Lines");
                 mOLabelGroup = UWUiKit.CreateStretchedGroup(mOCanvas.transform, "Labels");
@@ -48,7 +47,7 @@ namespace UWP.Runtime.UI
             else
             {
                 lOText = UWUiKit.CreateText(mOLabelGroup, "Label", UWUiKit.BottomLeft, UWUiKit.Centre, TextAnchor.MiddleCenter, LabelColour,
-                    style: new UWUiKit.TextStyle { Font = UWUiKit.TextFontEnum.Interface, Effect = UWUiKit.TextEffectEnum.Shadow, KeepsItsFont = true });
+                    null, new UWUiKit.TextStyle { Font = UWUiKit.TextFontEnum.Interface, Effect = UWUiKit.TextEffectEnum.Shadow, KeepsItsFont = true });
                 // Text is shown literally, with no markup.
                 lOText.supportRichText = false;
                 mOLabels.Add(lOText);
