@@ -668,7 +668,8 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
             int iY = Mathf.Clamp(Mathf.FloorToInt((sPointer.y - sView.yMin) / sView.height * 128f), 0, 127);
             CursorAreaX = iX;
             CursorAreaY = iY;
-            eCursor = RegionCursor(iX, iY);
+            // The grid counts up from the view's bottom; the strips count down from its top.
+            eCursor = RegionCursor(iX, 127 - iY);
         }
         meCursor = eCursor;
         // Later checks override earlier ones: a waiting target spell beats aiming, aiming beats a

@@ -323,6 +323,11 @@ public class UWGameUI : MonoBehaviour
         {
             this.gameObject.AddComponent<UWModernLayoutEditor>();
         }
+
+        if (this.GetComponent<UWDebugHost>() == null)
+        {
+            this.gameObject.AddComponent<UWDebugHost>();
+        }
     }
 
     #endregion

@@ -49,7 +49,8 @@ public sealed class UWPlayerLook : MonoBehaviour
         UWControls lOControls = mOScheme != null ? mOScheme.Controls : null;
         bool lbInWorld = lOControls != null && mOMovement != null && mOMovement.Motion != null && !mOScheme.IsWorldInputBlocked
             && !UWScreenUi.IsScreenMenuOpen && !UnderworldExporter.UWModernUi.IsMenuOpen;
-        bool lbMouseLook = lbInWorld && UWControlScheme.IsModern;
+        // A free modern pointer (UWModernPointer.Free) leaves the mouse to the windows.
+        bool lbMouseLook = lbInWorld && UWControlScheme.IsModern && !UWModernPointer.IsFree;
         UWPointer.IsLookLocked = lbMouseLook;
         if (lbInWorld)
         {

@@ -287,9 +287,9 @@ public sealed class UWPlayerMotion
     }
 
     /// <summary>
-    /// The command of a pointer over the view (width by height, y from the top): the upper two
-    /// thirds walk forward, faster the higher, and turn toward the side; the lower third backs
-    /// away in the middle and slides at the sides.
+    /// The command of a pointer over the view (width by height, y from the bottom as both games'
+    /// pointer areas count it): the upper two thirds walk forward, faster the higher, and turn
+    /// toward the side; the lower third backs away in the middle and slides at the sides.
     /// </summary>
     public static void PointerCommand(int piX, int piY, int piWidth, int piHeight, out Command peCommand,
         out int piWalk, out int piTurn)
@@ -297,10 +297,11 @@ public sealed class UWPlayerMotion
         int liHalf = Math.Max(1, piWidth / 2);
         int liDx = Math.Max(-liHalf, Math.Min(liHalf, piX - liHalf));
         int liBand = Math.Max(1, piHeight * 2 / 3);
-        if (piY < liBand)
+        int liFromTop = piHeight - 1 - piY;
+        if (liFromTop < liBand)
         {
             peCommand = Command.MoveForward;
-            piWalk = FullWalk * (liBand - Math.Max(0, piY)) / liBand;
+            piWalk = FullWalk * (liBand - Math.Max(0, liFromTop)) / liBand;
             piTurn = liDx * 90 / liHalf;
             return;
         }

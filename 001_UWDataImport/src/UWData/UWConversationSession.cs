@@ -480,9 +480,57 @@ namespace UWDataImport.UWData
         // Known functions with no rules yet: a call is noted and answers 0.
         private static readonly string[] msRulesToCome =
         {
-            "set_race_attitude", "set_likes_dislikes", "gronk_door", "x_clock", "x_obj_pos", "x_obj_stuff",
-            "place_object", "respond", "plural", "append", "copy", "find"
+            "set_likes_dislikes", "x_obj_pos", "x_obj_stuff", "place_object", "respond", "plural"
         };
+
+        private void fSetString(int piId, string psText)
+        {
+            if (piId >= 0 && piId < mOStrings.Count) mOStrings[piId] = psText ?? string.Empty;
+        }
+
+        // The live door in the tile acts as the gronk mode says (UWDoorRules.GronkTogglesDoor).
+        private int fGronkDoor(int piTileX, int piTileY, int piMode)
+        {
+            IUWDoors lIDoors = Host?.World?.Doors;
+            if (lIDoors == null) return 0;
+            foreach (IUWDoor lIDoor in lIDoors.All)
+            {
+                if (lIDoor.Data == null || lIDoor.Data.TileX != piTileX || lIDoor.Data.TileY != piTileY) continue;
+                if (!UWDoorRules.GronkTogglesDoor(piMode, lIDoor.IsHeadingClosed, lIDoor.IsMoving)) return 0;
+                lIDoor.Toggle(UWTrapRules.Setter.Thing);
+                return 1;
+            }
+            return 0;
+        }
+
+        // Every active creature of the race on the level whose attitude is not locked; how many.
+        private int fSetRaceAttitude(int piAttitude, int piRace)
+        {
+            UWLevel loLevel = Host?.World?.Level;
+            if (loLevel == null || loLevel.Masterlist == null || loLevel.ActiveMobiles == null) return 0;
+            int liCount = 0;
+            foreach (int liIndex in loLevel.ActiveMobiles)
+            {
+                UWNpc loNpc = liIndex > 0 && liIndex < loLevel.Masterlist.Count ? loLevel.Masterlist[liIndex] as UWNpc : null;
+                if (loNpc == null || !UWObjectIds.IsCreature(loNpc.ID) || new UWCritterRecord(loNpc).AttitudeLocked
+                    || UWScheduleRulesUw2.RaceOf(loNpc, mOData?.ObjectClassProperties) != piRace) continue;
+                loNpc.NPCAttitude = (byte)piAttitude;
+                liCount++;
+            }
+            return liCount;
+        }
+
+        // The record's sixteen clocks after UWPlayerRecordUw2.XClocksOffset.
+        private const int XClockCount = 16;
+
+        // The second game's numbered clocks (UWPlayerRecordUw2.XClock); a value outside a byte only reads.
+        private int fXClock(int piClock, int piValue)
+        {
+            UWPlayerFile loFile = Game.PlayerFileUw2;
+            if (loFile == null || piClock < 0 || piClock >= XClockCount) return 0;
+            if (piValue >= 0 && piValue <= byte.MaxValue) UWPlayerRecordUw2.SetXClock(loFile, piClock, piValue);
+            return UWPlayerRecordUw2.XClock(loFile, piClock);
+        }
 
         public static void RegisterFunctions(UWConversationFunctionTable pOTable)
         {
@@ -536,7 +584,18 @@ namespace UWDataImport.UWData
                     loNpc.NPCAttitude = (byte)c.Argument(0);
                     return 1;
                 })
-                .Register("remove_talker", Session, (s, c) => { s.mbRemoveTalker = true; return 1; });
+                .Register("remove_talker", Session, (s, c) => { s.mbRemoveTalker = true; return 1; })
+                // The strings count as the code numbers them; the first argument is the one changed.
+                .Register("append", Session, (s, c) => { s.fSetString(c.Argument(0), s.String(c.Argument(0)) + s.String(c.Argument(1))); return c.Argument(0); })
+                .Register("copy", Session, (s, c) => { s.fSetString(c.Argument(0), s.String(c.Argument(1))); return c.Argument(0); })
+                // Where the first string stands in the second, from 1 (as contains asks); 0 when it does not.
+                .Register("find", Session, (s, c) =>
+                    s.String(c.Argument(1)).IndexOf(s.String(c.Argument(0)), StringComparison.OrdinalIgnoreCase) + 1)
+                // The door in tile (x, y): mode 0 opens, 1 closes, 2 toggles.
+                .Register("gronk_door", Session, (s, c) => s.fGronkDoor(c.Argument(0), c.Argument(1), c.Argument(2)))
+                // As set_attitude, for a race instead of one whoami.
+                .Register("set_race_attitude", Session, (s, c) => s.fSetRaceAttitude(c.Argument(0), c.Argument(1)))
+                .Register("x_clock", Session, (s, c) => s.fXClock(c.Argument(0), c.Argument(1)));
             foreach (string lsName in msRulesToCome)
             {
                 pOTable.Register(lsName, Session, (s, c) =>

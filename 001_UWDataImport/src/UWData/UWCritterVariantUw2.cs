@@ -6,7 +6,8 @@ namespace UWDataImport.UWData
     // death runs UWSpecialDeathsUw2, whose pit, race and count rules concern any creature.
     public sealed class UWCritterVariantUw2 : IUWCritterVariant
     {
-        private const int FightTheme = 6;
+        // The second game's first combat piece (its theme 6 is the victory piece).
+        private const int FightTheme = UWMusicSelectorUw2.FirstCombat;
         // UWSpecialDeathsUw2.Check's modes: 0 while dying (the death can be undone), 1 once dead.
         private const int DyingMode = 0;
         private const int DeadMode = 1;

@@ -316,7 +316,7 @@ public static class UWPlayerRecordUw2
     public static bool LeftyBit(UWPlayerFile pOFile) =>
         (pOFile.Record[BodyByteOffset] & 1) != 0;
 
-    public static bool IsLeftHanded(UWPlayerFile pOFile) => !LeftyBit(pOFile);
+    public static bool IsLeftHanded(UWPlayerFile pOFile) => LeftyBit(pOFile);
 
     public static bool IsFemale(UWPlayerFile pOFile) =>
         (pOFile.Record[BodyByteOffset] & 2) != 0;
