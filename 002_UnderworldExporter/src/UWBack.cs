@@ -77,6 +77,7 @@ public static class UWBack {
         fSet(ref leStates, UWBackState.FullScreenPlayer, UWScene.IntroPlayer != null && UWScene.IntroPlayer.HoldsKeys);
         fSet(ref leStates, UWBackState.RoamingSight, UWRoamingSight.IsAnyRunning);
         fSet(ref leStates, UWBackState.DebugTyping, UWDebugTools.IsTyping);
+        fSet(ref leStates, UWBackState.DebugTools, UWDebugHost.IsToolsShown);
         fSet(ref leStates, UWBackState.EffectsScreen, UWSetupMenu.IsEffectsScreenOpen);
         fSet(ref leStates, UWBackState.InputCapture, UWSetupMenu.IsCapturingInput);
         fSet(ref leStates, UWBackState.OpenPlayerGroup, UWSetupMenu.HasOpenPanel);

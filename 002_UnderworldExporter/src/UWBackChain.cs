@@ -17,7 +17,7 @@ public static class UWBackChain
         fRank(UWBackState.RoamingSight),
         fRank(UWBackState.InputCapture),
         fRank(UWBackState.Binding),
-        fRank(UWBackState.DebugTyping),
+        fRank(UWBackState.DebugTyping | UWBackState.DebugTools, UWBackOwner.DebugTools),
         fRank(UWBackState.EffectsScreen, UWBackOwner.SetupMenu),
         fRank(UWBackState.AnyNavigator, UWBackOwner.SetupKeyboard),
         fRank(UWBackState.OpenPlayerGroup),

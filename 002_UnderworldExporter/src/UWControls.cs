@@ -165,15 +165,15 @@ public sealed class UWControls : IDisposable
         fSpec(UWActionTable.NoclipMap, "Down", fKey(Keys + "leftCtrl"), fKey(Pad + "leftShoulder")),
         fSpec(UWActionTable.NoclipMap, "Sprint", fKey(Keys + "leftShift"), fKey(Pad + "leftStickPress")),
         //  The debug keys, each asked for with Shift where UWHotkeys says so.
-        fSpec(UWActionTable.DebugMap, "ToggleOverlay", fKey(Keys + "f1", "keys.debug.display")),
-        fSpec(UWActionTable.DebugMap, "DebugJump", fKey(Keys + "f7", "keys.debug.jump")),
-        fSpec(UWActionTable.DebugMap, "DebugSearch", fKey(Keys + "f10", "keys.debug.spells")),
+        fSpec(UWActionTable.DebugMap, "ToggleOverlay", fShifted(Keys + "f1", "keys.debug.display")),
+        fSpec(UWActionTable.DebugMap, "DebugJump", fShifted(Keys + "f7", "keys.debug.jump")),
+        fSpec(UWActionTable.DebugMap, "DebugSearch", fShifted(Keys + "f10", "keys.debug.spells")),
         fSpec(UWActionTable.DebugMap, "ToggleSpectator", fKey(Keys + "n", "keys.debug.noclip")),
         fSpec(UWActionTable.DebugMap, "NextLevel", fKey(Keys + "pageDown", "keys.debug.deeper")),
         fSpec(UWActionTable.DebugMap, "PrevLevel", fKey(Keys + "pageUp", "keys.debug.up")),
         fSpec(UWActionTable.DebugMap, "ToggleBrightness", fKey(Keys + "f11", "keys.debug.bright")),
-        fSpec(UWActionTable.DebugMap, "ForceCast", fKey(Keys + "f11", "keys.debug.cast")),
-        fSpec(UWActionTable.DebugMap, "DumpShaderGlobals", fKey(Keys + "f12", "keys.debug.renderer")),
+        fSpec(UWActionTable.DebugMap, "ForceCast", fShifted(Keys + "f11", "keys.debug.cast")),
+        fSpec(UWActionTable.DebugMap, "DumpShaderGlobals", fShifted(Keys + "f12", "keys.debug.renderer")),
     };
 
     /// <summary>The instances alive, the latest last.</summary>
@@ -482,6 +482,12 @@ public sealed class UWControls : IDisposable
     private static Bind fKey(string psPath, string psLabelId = null)
     {
         return new Bind { Path = psPath, LabelId = psLabelId };
+    }
+
+    /// <summary>A key with Shift: the key is the composite's "binding" part, the player's to change; Shift stays.</summary>
+    private static Bind[] fShifted(string psPath, string psLabelId)
+    {
+        return new[] { fComposite("OneModifier"), fPart("modifier", Keys + "shift"), fPart("binding", psPath, psLabelId) };
     }
 
     private static Bind fComposite(string psKind)

@@ -15,6 +15,9 @@ public sealed class UWDebugHost : MonoBehaviour
     private const float NoclipSprint = 4f;
     private const float NoclipTurn = 90f;
 
+    /// <summary>The panel of the host alive, for the pointer test.</summary>
+    private static UWDebugPanel msOPanel;
+
     private UWDebugPanel mOPanel;
     private UWDebugTools mOTools;
     private UWTestMarkView mOMarks;
@@ -27,6 +30,12 @@ public sealed class UWDebugHost : MonoBehaviour
     /// <summary>The debug display is up.</summary>
     public bool IsShown => mbShown && UWUserSettings.DebugKeys;
 
+    /// <summary>The display shows its Tools page, which Esc closes (UWBack ranks it).</summary>
+    public static bool IsToolsShown { get; private set; }
+
+    /// <summary>The pointer is over the debug panel, so the world leaves its clicks alone (UWMouseButtons).</summary>
+    public static bool IsPointerOver => msOPanel != null && UWPointer.HasMouse && msOPanel.ScreenRect.Contains(UWPointer.Position);
+
     /// <summary>The player flies through walls.</summary>
     public bool IsNoclip => mbNoclip;
 
@@ -36,6 +45,7 @@ public sealed class UWDebugHost : MonoBehaviour
     private void Awake()
     {
         mOPanel = new UWDebugPanel(transform);
+        msOPanel = mOPanel;
         mOTools = new UWDebugTools();
         mOMarks = new UWTestMarkView(transform);
         mOKeys = new Keys(this);
@@ -44,6 +54,10 @@ public sealed class UWDebugHost : MonoBehaviour
 
     private void Update()
     {
+        if (IsToolsShown && UWBack.Takes(UWBackOwner.DebugTools, UWBackKey.Escape))
+        {
+            mbShown = false;
+        }
         // Without the player's controls there is no table to read; tried again next frame.
         if (UWControlScheme.SharedControls != null)
         {
@@ -60,6 +74,7 @@ public sealed class UWDebugHost : MonoBehaviour
     private void LateUpdate()
     {
         bool lbShown = IsShown;
+        IsToolsShown = lbShown && mbTools;
         Report = lbShown && !mbTools ? UWDebugReport.Build(fSnapshot()) : null;
         UWDebugPanel.ActionEnum leAction = mOPanel.Draw(lbShown, Report, lbShown && mbTools ? mOTools : null);
         if (leAction == UWDebugPanel.ActionEnum.ShowReport) mbTools = false;
@@ -69,6 +84,11 @@ public sealed class UWDebugHost : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (msOPanel == mOPanel)
+        {
+            msOPanel = null;
+            IsToolsShown = false;
+        }
         mOPanel.Dispose();
         mOMarks.Dispose();
     }

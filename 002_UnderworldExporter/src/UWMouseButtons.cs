@@ -4,7 +4,7 @@ using UnityEngine.InputSystem;
 /// <summary>
 /// The mouse buttons as the world may take them: the pointer's presses (the real mouse or the
 /// pad's), unless something over the world has the mouse now (the setup bar taking input, the
-/// help reading or under the pointer).
+/// help reading or under the pointer, the debug panel under the pointer).
 /// </summary>
 public static class UWMouseButtons
 {
@@ -14,7 +14,7 @@ public static class UWMouseButtons
     /// <summary>Whether the world must leave the mouse alone this frame.</summary>
     public static bool IsBlocked
     {
-        get { return IsBlockedByHelp || UWSetupMenu.IsCapturingInput; }
+        get { return IsBlockedByHelp || UWSetupMenu.IsCapturingInput || UWDebugHost.IsPointerOver; }
     }
 
     /// <summary>The mouse the world reads; null while it is blocked.</summary>

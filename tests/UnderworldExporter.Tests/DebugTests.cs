@@ -120,10 +120,10 @@ namespace UnderworldExporter.Tests
             return lOHost;
         }
 
-        // Shift+key for one frame, then both let go.
-        private static void fShiftPress(Key peKey)
+        // The key, with Shift unless asked not to, for one frame, then let go.
+        private static void fPress(Key peKey, bool pbShift = true)
         {
-            HostInput.SetKey(Key.LeftShift, true);
+            HostInput.SetKey(Key.LeftShift, pbShift);
             HostInput.SetKey(peKey, true);
             Engine.RunFrame(FrameSeconds);
             HostInput.SetKey(peKey, false);
@@ -143,13 +143,16 @@ namespace UnderworldExporter.Tests
 
             // Debug keys off: the key does nothing.
             UWUserSettings.DebugKeys = false;
-            fShiftPress(Key.F1);
+            fPress(Key.F1);
             Assert.False(lOHost.IsShown);
             Assert.Null(lOHost.Report);
 
+            // Debug keys on: F1 alone does not show it, Shift+F1 does.
             UWUserSettings.DebugKeys = true;
             UWScene.LevelLoader.TeleportTo(0, 20, 21);
-            fShiftPress(Key.F1);
+            fPress(Key.F1, false);
+            Assert.False(lOHost.IsShown);
+            fPress(Key.F1);
             Assert.True(lOHost.IsShown);
             UWDebugSection lOPlace = lOHost.Report.Find(UWDebugReport.PlaceId);
             Assert.NotNull(lOPlace);
@@ -158,7 +161,7 @@ namespace UnderworldExporter.Tests
             Assert.Equal("open", fRow(lOPlace, "Tile type").Value);
             Assert.Equal("Shift+F1 hides", lOHost.Report.Footer);
 
-            fShiftPress(Key.F1);
+            fPress(Key.F1);
             Assert.False(lOHost.IsShown);
             Assert.Null(lOHost.Report);
         }
@@ -166,43 +169,35 @@ namespace UnderworldExporter.Tests
         [Fact]
         public void ATestSheetInTheUserFolderIsPolledIntoMarksAndABadSheetIsReported()
         {
+            // The user folder is the tests' own temp folder (AssemblyInfo.cs).
             string lsPath = UWUserFolder.Combine(UWTestMarks.FileName);
-            string lsKept = File.Exists(lsPath) ? File.ReadAllText(lsPath) : null;
-            try
-            {
-                File.WriteAllText(lsPath, "{\"test\": \"T3\", \"title\": \"Doors\", \"marks\": ["
-                    + "{\"game\": \"UW1\", \"level\": 1, \"x\": 40, \"y\": 30, \"label\": \"door\", \"expect\": \"opens\"}]}");
-                UWDebugHost lOHost = fBeginNewCharacter();
-                Assert.True(fRunUntil(() => UWTestMarks.Current != null && UWTestMarks.Current.Test == "T3", 120));
-                UWUserSettings.DebugKeys = true;
-                fShiftPress(Key.F1);
+            File.WriteAllText(lsPath, "{\"test\": \"T3\", \"title\": \"Doors\", \"marks\": ["
+                + "{\"game\": \"UW1\", \"level\": 1, \"x\": 40, \"y\": 30, \"label\": \"door\", \"expect\": \"opens\"}]}");
+            UWDebugHost lOHost = fBeginNewCharacter();
+            Assert.True(fRunUntil(() => UWTestMarks.Current != null && UWTestMarks.Current.Test == "T3", 120));
+            UWUserSettings.DebugKeys = true;
+            fPress(Key.F1);
 
-                // The test section heads the report, the mark on this level with its way from here.
-                UWDebugSection lOTest = lOHost.Report.Sections[0];
-                Assert.Equal(UWDebugReport.TestId, lOTest.Id);
-                Assert.Equal("Test T3: Doors", lOTest.Title);
-                UWDebugRow lOMark = fRow(lOTest, "[1]");
-                Assert.StartsWith("door - ", lOMark.Value);
-                Assert.Contains(lOTest.Rows, pORow => pORow.Value == "expect: opens");
+            // The test section heads the report, the mark on this level with its way from here.
+            UWDebugSection lOTest = lOHost.Report.Sections[0];
+            Assert.Equal(UWDebugReport.TestId, lOTest.Id);
+            Assert.Equal("Test T3: Doors", lOTest.Title);
+            UWDebugRow lOMark = fRow(lOTest, "[1]");
+            Assert.StartsWith("door - ", lOMark.Value);
+            Assert.Contains(lOTest.Rows, pORow => pORow.Value == "expect: opens");
 
-                // A sheet without its marks is reported, and the marks read before stay.
-                File.WriteAllText(lsPath, "{\"test\": \"T4\"}");
-                File.SetLastWriteTimeUtc(lsPath, DateTime.UtcNow.AddMinutes(1));
-                Assert.True(fRunUntil(() => UWTestMarkView.Problem != null, 120));
-                Engine.RunFrame(FrameSeconds);
-                lOTest = lOHost.Report.Find(UWDebugReport.TestId);
-                Assert.Equal("no \"marks\" list", fRow(lOTest, "test-focus.json").Value);
-                Assert.Equal("T3", UWTestMarks.Current.Test);
+            // A sheet without its marks is reported, and the marks read before stay.
+            File.WriteAllText(lsPath, "{\"test\": \"T4\"}");
+            File.SetLastWriteTimeUtc(lsPath, DateTime.UtcNow.AddMinutes(1));
+            Assert.True(fRunUntil(() => UWTestMarkView.Problem != null, 120));
+            Engine.RunFrame(FrameSeconds);
+            lOTest = lOHost.Report.Find(UWDebugReport.TestId);
+            Assert.Equal("no \"marks\" list", fRow(lOTest, "test-focus.json").Value);
+            Assert.Equal("T3", UWTestMarks.Current.Test);
 
-                // The sheet gone, the marks and the problem go too.
-                File.Delete(lsPath);
-                Assert.True(fRunUntil(() => UWTestMarks.Current == null && UWTestMarkView.Problem == null, 120));
-            }
-            finally
-            {
-                if (lsKept != null) File.WriteAllText(lsPath, lsKept);
-                else if (File.Exists(lsPath)) File.Delete(lsPath);
-            }
+            // The sheet gone, the marks and the problem go too.
+            File.Delete(lsPath);
+            Assert.True(fRunUntil(() => UWTestMarks.Current == null && UWTestMarkView.Problem == null, 120));
         }
     }
 }

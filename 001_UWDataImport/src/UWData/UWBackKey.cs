@@ -66,5 +66,7 @@ namespace UWDataImport.UWData
     DirtyLayout = 1 << 26,
     PagingScroll = 1 << 27,
     PictureScreen = 1 << 28,
+    /// <summary>The debug display's Tools page, whose hint says Esc closes it.</summary>
+    DebugTools = 1 << 29,
   }
 }

@@ -106,6 +106,7 @@ namespace UWDataImport.UWData
         // The screens and prompts that ask UWBack for a back press (UWBackChain ranks them).
         SetupMenu,
         SetupKeyboard,
+        DebugTools,
         KitTextField,
         CharacterName,
         MapNote,
