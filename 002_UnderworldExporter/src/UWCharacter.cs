@@ -47,12 +47,7 @@ public sealed class UWCharacter : MonoBehaviour, IUWVitalsHost
         get
         {
             UWPlayerVitals lOVitals = UWPlayerAvatar.CurrentVitals;
-            if (lOVitals == null) return false;
-            foreach (UWActiveSpellEffect lOSpell in lOVitals.ActiveSpells)
-            {
-                if (lOSpell.MajorClass == UWPlayerVitals.MotionSpellClass && lOSpell.MinorClass == UWPlayerVitals.FreezeTimeEffect) return true;
-            }
-            return false;
+            return lOVitals != null && lOVitals.HasFrozenTime;
         }
     }
 

@@ -19,12 +19,7 @@ public sealed class UWCritterDriver : MonoBehaviour
         get
         {
             UWPlayerVitals lOVitals = UWPlayerAvatar.CurrentVitals;
-            if (lOVitals == null) return false;
-            foreach (UWActiveSpellEffect lOSpell in lOVitals.ActiveSpells)
-            {
-                if (lOSpell.MajorClass == UWPlayerVitals.MotionSpellClass && lOSpell.MinorClass == UWPlayerVitals.SpeedEffect) return true;
-            }
-            return false;
+            return lOVitals != null && lOVitals.HasSpeed;
         }
     }
 

@@ -36,9 +36,6 @@ public sealed class UWDebugHost : MonoBehaviour
     /// <summary>The pointer is over the debug panel, so the world leaves its clicks alone (UWMouseButtons).</summary>
     public static bool IsPointerOver => msOPanel != null && UWPointer.HasMouse && msOPanel.ScreenRect.Contains(UWPointer.Position);
 
-    /// <summary>The player flies through walls.</summary>
-    public bool IsNoclip => mbNoclip;
-
     /// <summary>The report drawn in the last frame; null while the display or its report page is not shown.</summary>
     public UWDebugReport Report { get; private set; }
 

@@ -15,10 +15,7 @@ public sealed class UWHudPanel
     private readonly UWCharacterSheet mOSheet = new UWCharacterSheet(UWCharacterSheet.SpellingEnum.Original, UWStatsPageGeometry.SkillRows);
     private RawImage mOPage;
     private RawImage mOChain;
-    private RawImage mOName, mOClass;
-    private readonly RawImage[] mOValues = new RawImage[UWCharacterSheet.ValueCount];
-    private readonly RawImage[] mOSkillNames = new RawImage[UWStatsPageGeometry.SkillRows];
-    private readonly RawImage[] mOSkillValues = new RawImage[UWStatsPageGeometry.SkillRows];
+    private readonly UWStatsSheetLabels mOLabels = new UWStatsSheetLabels();
     private readonly Texture2D[] mOPages = new Texture2D[3];
     private Texture2D[] mOChains;
     private float mfNextStep;
@@ -99,29 +96,14 @@ public sealed class UWHudPanel
     /// <summary>Prints the sheet afresh when anything on it changed.</summary>
     internal void fRefreshStatsIfChanged()
     {
-        if (!mbStatsShown || mOName == null || mOUi.mOUWData == null || mOUi.mCharacter == null) return;
+        if (!mbStatsShown || mOLabels.Name == null || mOUi.mOUWData == null || mOUi.mCharacter == null) return;
         mOSheet.Bind(mOUi.mOUWData.Strings, mOUi.mOUWData.InitialPlayer, mOUi.mCharacter.Vitals, UWGame.Uw1);
         int liSignature = mOSheet.Signature;
         if (liSignature == miSheetShown) return;
         miSheetShown = liSignature;
         UWStatsPageGeometry lOPage = UWStatsPageGeometry.Uw1;
         UWFont lOFont = mOUi.mOUWData.Fonts.Get(UWFonts.FontType.Small);
-        Color32 lOValue = UWUiKit.Colour(lOPage.ValueColour(mOUi.mOUWData.Palettes));
-        Color32 lOSkill = UWUiKit.Colour(lOPage.SkillColour(mOUi.mOUWData.Palettes));
-        int liLeft = UWClassicLayout.Panel.Left;
-        int liTop = UWClassicLayout.Panel.Top;
-        fCentred(mOName, lOFont, mOSheet.Name, lOValue, liLeft + (int)lOPage.NameCentreX, liTop + lOPage.NameTop);
-        fCentred(mOClass, lOFont, mOSheet.ClassWithLevel, lOValue, liLeft + (int)lOPage.NameCentreX, liTop + lOPage.ClassTop);
-        for (int i = 0; i < mOValues.Length; i++)
-        {
-            fRight(mOValues[i], lOFont, mOSheet.Value(i), lOValue, liLeft + lOPage.ValueRight, liTop + lOPage.ValueTop(i));
-        }
-        for (int i = 0; i < mOSkillNames.Length; i++)
-        {
-            mOSheet.TryGetSkill(mOSheet.EntryAtRow(i), out string lsName, out string lsValue);
-            fText(mOSkillNames[i], lOFont, lsName, lOSkill, liLeft + lOPage.LabelLeft, liTop + lOPage.SkillTop(i));
-            fRight(mOSkillValues[i], lOFont, lsValue, lOSkill, liLeft + lOPage.ValueRight, liTop + lOPage.SkillTop(i));
-        }
+        mOLabels.Draw(mOSheet, lOPage, lOFont, mOUi.mOUWData.Palettes, UWClassicLayout.Panel.Left, UWClassicLayout.Panel.Top, fPlaceOnTop);
     }
 
     // A left press on the page's foot pages the skills.
@@ -162,49 +144,29 @@ public sealed class UWHudPanel
         mOPage.rectTransform.pivot = new Vector2(0.5f, 1f);
         mOPage.rectTransform.anchoredPosition = new Vector2(UWClassicLayout.Panel.Left + UWClassicLayout.Panel.Width / 2f, -UWClassicLayout.Panel.Top);
         mOChain = UWUiKit.CreateRawImageAt(lOFrame, "Chain", UWClassicLayout.Panel.ChainLeft, UWClassicLayout.Panel.ChainTop);
-        mOName = UWUiKit.CreateRawImageAt(lOFrame, "StatsName", 0, 0);
-        mOClass = UWUiKit.CreateRawImageAt(lOFrame, "StatsClass", 0, 0);
-        for (int i = 0; i < mOValues.Length; i++) mOValues[i] = UWUiKit.CreateRawImageAt(lOFrame, "StatsValue", 0, 0);
-        for (int i = 0; i < mOSkillNames.Length; i++)
+        mOLabels.Name = UWUiKit.CreateRawImageAt(lOFrame, "StatsName", 0, 0);
+        mOLabels.Class = UWUiKit.CreateRawImageAt(lOFrame, "StatsClass", 0, 0);
+        for (int i = 0; i < mOLabels.Values.Length; i++) mOLabels.Values[i] = UWUiKit.CreateRawImageAt(lOFrame, "StatsValue", 0, 0);
+        for (int i = 0; i < mOLabels.SkillNames.Length; i++)
         {
-            mOSkillNames[i] = UWUiKit.CreateRawImageAt(lOFrame, "SkillName", 0, 0);
-            mOSkillValues[i] = UWUiKit.CreateRawImageAt(lOFrame, "SkillValue", 0, 0);
+            mOLabels.SkillNames[i] = UWUiKit.CreateRawImageAt(lOFrame, "SkillName", 0, 0);
+            mOLabels.SkillValues[i] = UWUiKit.CreateRawImageAt(lOFrame, "SkillValue", 0, 0);
         }
         fHideStats();
     }
 
     private void fHideStats()
     {
-        if (mOName == null) return;
-        UWTextLabel.Hide(mOName);
-        UWTextLabel.Hide(mOClass);
-        foreach (RawImage lOImage in mOValues) UWTextLabel.Hide(lOImage);
-        foreach (RawImage lOImage in mOSkillNames) UWTextLabel.Hide(lOImage);
-        foreach (RawImage lOImage in mOSkillValues) UWTextLabel.Hide(lOImage);
+        if (mOLabels.Name == null) return;
+        mOLabels.Hide();
         miSheetShown = int.MinValue;
     }
 
-    private static void fText(RawImage pOImage, UWFont pOFont, string psText, Color32 pOColour, int piLeft, int piTop)
+    // The sheet's labels lie over the page just drawn.
+    private static void fPlaceOnTop(RawImage pOImage, int piLeft, int piTop)
     {
-        if (string.IsNullOrEmpty(psText) || pOFont == null)
-        {
-            UWTextLabel.Hide(pOImage);
-            return;
-        }
         UWScreenUi.Place(pOImage, piLeft, piTop);
-        UWScreenUi.SetText(pOImage, pOFont, psText, pOColour, pOFont.MeasureText(psText) + 1, false);
         pOImage.transform.SetAsLastSibling();
     }
 
-    private static void fRight(RawImage pOImage, UWFont pOFont, string psText, Color32 pOColour, int piRight, int piTop)
-    {
-        int liWidth = pOFont != null && !string.IsNullOrEmpty(psText) ? pOFont.MeasureText(psText) : 0;
-        fText(pOImage, pOFont, psText, pOColour, piRight - liWidth, piTop);
-    }
-
-    private static void fCentred(RawImage pOImage, UWFont pOFont, string psText, Color32 pOColour, int piCentre, int piTop)
-    {
-        int liWidth = pOFont != null && !string.IsNullOrEmpty(psText) ? pOFont.MeasureText(psText) : 0;
-        fText(pOImage, pOFont, psText, pOColour, piCentre - liWidth / 2, piTop);
-    }
 }

@@ -11,32 +11,17 @@ public static class UWIconPalette
 {
     private const string ShaderName = "UW/IconPalette";
     private const string SmoothShaderName = "UW/IconPaletteSmooth";
+    private const string MissingShader = "icons show their raw indices.";
     private static Material msOMaterial;
     private static Material msOSmooth;
 
     public static void Apply(Graphic pOGraphic)
     {
-        fApply(pOGraphic, ref msOMaterial, ShaderName, "UW Icon Palette (UI)");
+        UWPixelArtUI.ApplyShader(pOGraphic, ref msOMaterial, ShaderName, "UW Icon Palette (UI)", MissingShader);
     }
 
     public static void ApplySmooth(Graphic pOGraphic)
     {
-        fApply(pOGraphic, ref msOSmooth, SmoothShaderName, "UW Icon Palette Smooth (UI)");
-    }
-
-    private static void fApply(Graphic pOGraphic, ref Material pOMaterial, string psShader, string psName)
-    {
-        if (pOGraphic == null) return;
-        if (pOMaterial == null)
-        {
-            Shader lOShader = Shader.Find(psShader);
-            if (lOShader == null)
-            {
-                Debug.LogWarning("UI: shader " + psShader + " not found - icons show their raw indices.");
-                return;
-            }
-            pOMaterial = new Material(lOShader) { name = psName };
-        }
-        if (pOGraphic.material != pOMaterial) pOGraphic.material = pOMaterial;
+        UWPixelArtUI.ApplyShader(pOGraphic, ref msOSmooth, SmoothShaderName, "UW Icon Palette Smooth (UI)", MissingShader);
     }
 }

@@ -30,8 +30,7 @@ public static class UWKeyIconBuilder
     /// <summary>The palette colour nearest a wanted one; index 0, which draws nothing, is never taken.</summary>
     public static UWColor32 Nearest(UWPalette pOPalette, UWColor32 pOWanted)
     {
-        UWColor32[] laColours = new UWColor32[UWPalette.Size];
-        for (int liIndex = 0; liIndex < laColours.Length; liIndex++) laColours[liIndex] = pOPalette.GetUWColor(liIndex);
+        UWColor32[] laColours = pOPalette.ToArray();
         UWColor32 lOFound = laColours[UWTransparencyTables.Nearest(laColours, pOWanted.R, pOWanted.G, pOWanted.B, 1)];
         lOFound.A = 255;
         return lOFound;

@@ -148,15 +148,8 @@ public partial class UWLevelLoader
     /// <summary>The floor's height at a corner of the tile: its step, raised on a slope's high side.</summary>
     private static float fCornerHeight(UWTile pOTile, int piCornerX, int piCornerY)
     {
-        float lfFloor = UWUnits.ZPosToWorld(pOTile.FloorHeight >> 1);
-        switch (pOTile.TileType)
-        {
-            case UWTile.TileTypeEnum.slope_n: return lfFloor + pOTile.Slope * piCornerY;
-            case UWTile.TileTypeEnum.slope_s: return lfFloor + pOTile.Slope * (1 - piCornerY);
-            case UWTile.TileTypeEnum.slope_e: return lfFloor + pOTile.Slope * piCornerX;
-            case UWTile.TileTypeEnum.slope_w: return lfFloor + pOTile.Slope * (1 - piCornerX);
-            default: return lfFloor;
-        }
+        // The corner as a point of a tile laid at the origin.
+        return UWTileQueries.FloorHeightAt(pOTile, piCornerX * UWUnits.TileWorldSize, piCornerY * UWUnits.TileWorldSize, 0, 0);
     }
 
     /// <summary>The corners (south-west 0 round to north-west 3) of a tile's open floor.</summary>

@@ -98,7 +98,7 @@ public sealed class UWMainMenu : MonoBehaviour
         fEnsureCanvas();
         mbOpen = true;
         mePage = PageEnum.Main;
-        miSelected = fAnySave() ? UWClassicLayoutUw2.MainMenu.LitWithSaves : UWClassicLayoutUw2.MainMenu.LitWithoutSaves;
+        miSelected = AnyUw2Save ? UWClassicLayoutUw2.MainMenu.LitWithSaves : UWClassicLayoutUw2.MainMenu.LitWithoutSaves;
         mOCanvas.gameObject.SetActive(true);
         fShowPage();
         UWScreenUi.HideLoadingCover();
@@ -242,16 +242,6 @@ public sealed class UWMainMenu : MonoBehaviour
             UWScreenUi.SetText(maSlots[piSlot - 1], mOData.Fonts.Get(UWFonts.FontType.Normal), UWText.General(mOData, 162, ""),
                 fColour(UWClassicLayout.MainMenu.UnselectedColourIndex), UWClassicLayoutUw2.MainMenu.ListWidth, true);
         }
-    }
-
-    private bool fAnySave()
-    {
-        string lsRoot = UnderworldRevisited.UWSettings.Instance != null ? UnderworldRevisited.UWSettings.Instance.SavegameRoot : null;
-        for (int liSlot = 1; lsRoot != null && liSlot <= SlotCount; liSlot++)
-        {
-            if (UWSavegameSlots.Exists(lsRoot, liSlot)) return true;
-        }
-        return false;
     }
 
     private void fSelect(int piButton)

@@ -92,23 +92,23 @@ public sealed class UWModernInventoryPage
     {
         mOCanvas = UWUiKit.CreateOverlayCanvas(pORoot, "Modern inventory page", UWUiSorting.ModernInventoryPage);
         RectTransform lORoot = mOPage.Build(mOCanvas.transform, "Inventory page");
-        mOBackImage = fImage(lORoot, "Page");
+        mOBackImage = UWModernClassicPage.CreateImage(lORoot, "Page");
         mOFigure = new RawImage[UWPaperdollGeometry.ArmourPieces + 1];
-        for (int i = 0; i < mOFigure.Length; i++) mOFigure[i] = fImage(lORoot, "Figure " + i);
+        for (int i = 0; i < mOFigure.Length; i++) mOFigure[i] = UWModernClassicPage.CreateImage(lORoot, "Figure " + i);
         mOHands = new RawImage[UWPaperdollLayout.IconSlots.Length];
-        for (int i = 0; i < mOHands.Length; i++) mOHands[i] = fImage(lORoot, "Hand " + i);
-        mOBagBack = fImage(lORoot, "Bag back");
-        mOBagIcon = fImage(lORoot, "Bag icon");
-        mOUp = fImage(lORoot, "Scroll up");
-        mODown = fImage(lORoot, "Scroll down");
+        for (int i = 0; i < mOHands.Length; i++) mOHands[i] = UWModernClassicPage.CreateImage(lORoot, "Hand " + i);
+        mOBagBack = UWModernClassicPage.CreateImage(lORoot, "Bag back");
+        mOBagIcon = UWModernClassicPage.CreateImage(lORoot, "Bag icon");
+        mOUp = UWModernClassicPage.CreateImage(lORoot, "Scroll up");
+        mODown = UWModernClassicPage.CreateImage(lORoot, "Scroll down");
         mOCells = new RawImage[UWInventoryView.SlotCount];
         mOCounts = new RawImage[UWInventoryView.SlotCount];
         for (int i = 0; i < mOCells.Length; i++)
         {
-            mOCells[i] = fImage(lORoot, "Cell " + i);
-            mOCounts[i] = fImage(lORoot, "Count " + i);
+            mOCells[i] = UWModernClassicPage.CreateImage(lORoot, "Cell " + i);
+            mOCounts[i] = UWModernClassicPage.CreateImage(lORoot, "Count " + i);
         }
-        mOWeight = fImage(lORoot, "Weight");
+        mOWeight = UWModernClassicPage.CreateImage(lORoot, "Weight");
         Hide();
     }
 
@@ -299,14 +299,6 @@ public sealed class UWModernInventoryPage
         }
         return lOTexture;
     }
-
-    private static RawImage fImage(RectTransform pORoot, string psName)
-    {
-        RawImage lOImage = UWUiKit.CreateRawImageAt(pORoot, psName, 0, 0);
-        UWPixelArtUI.Apply(lOImage);
-        lOImage.enabled = false;
-        return lOImage;
-    }
 }
 
 /// <summary>
@@ -330,6 +322,15 @@ internal sealed class UWModernClassicPage
         mORoot = UWUiKit.CreateGroup(pOParent, psName, Vector2.zero);
         mORoot.pivot = UWUiKit.TopLeft;
         return mORoot;
+    }
+
+    /// <summary>A hidden picture on the page, drawn with sharp pixels.</summary>
+    public static RawImage CreateImage(RectTransform pORoot, string psName)
+    {
+        RawImage lOImage = UWUiKit.CreateRawImageAt(pORoot, psName, 0, 0);
+        UWPixelArtUI.Apply(lOImage);
+        lOImage.enabled = false;
+        return lOImage;
     }
 
     /// <summary>Stands the page in pORect; piOriginX/Y is its corner on the old screen.</summary>

@@ -112,12 +112,6 @@ public static class UWModernLayout
         return msOPlaced.ContainsKey(peElement);
     }
 
-    public static bool TryGetPlacement(ElementEnum peElement, out Placement pOPlacement)
-    {
-        fParse();
-        return msOPlaced.TryGetValue(peElement, out pOPlacement);
-    }
-
     /// <summary>The part's size factor: its placed scale, else 1.</summary>
     public static float Scale(ElementEnum peElement)
     {

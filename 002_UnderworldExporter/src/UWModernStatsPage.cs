@@ -17,10 +17,7 @@ public sealed class UWModernStatsPage
     private readonly UWCharacterSheet mOSheet = new UWCharacterSheet(UWCharacterSheet.SpellingEnum.Original, UWStatsPageGeometry.SkillRows);
     private Canvas mOCanvas;
     private RawImage mOBackImage;
-    private RawImage mOName, mOClass;
-    private readonly RawImage[] mOValues = new RawImage[UWCharacterSheet.ValueCount];
-    private readonly RawImage[] mOSkillNames = new RawImage[UWStatsPageGeometry.SkillRows];
-    private readonly RawImage[] mOSkillValues = new RawImage[UWStatsPageGeometry.SkillRows];
+    private readonly UWStatsSheetLabels mOLabels = new UWStatsSheetLabels();
     private UWStatsPageGeometry mOGeometry;
     private int miShown = int.MinValue;
 
@@ -30,14 +27,14 @@ public sealed class UWModernStatsPage
     {
         mOCanvas = UWUiKit.CreateOverlayCanvas(pORoot, "Modern stats page", UWUiSorting.ModernParts);
         RectTransform lORoot = mOPage.Build(mOCanvas.transform, "Stats page");
-        mOBackImage = fImage(lORoot, "Page");
-        mOName = fImage(lORoot, "Name");
-        mOClass = fImage(lORoot, "Class");
-        for (int i = 0; i < mOValues.Length; i++) mOValues[i] = fImage(lORoot, "Value " + i);
-        for (int i = 0; i < mOSkillNames.Length; i++)
+        mOBackImage = UWModernClassicPage.CreateImage(lORoot, "Page");
+        mOLabels.Name = UWModernClassicPage.CreateImage(lORoot, "Name");
+        mOLabels.Class = UWModernClassicPage.CreateImage(lORoot, "Class");
+        for (int i = 0; i < mOLabels.Values.Length; i++) mOLabels.Values[i] = UWModernClassicPage.CreateImage(lORoot, "Value " + i);
+        for (int i = 0; i < mOLabels.SkillNames.Length; i++)
         {
-            mOSkillNames[i] = fImage(lORoot, "Skill " + i);
-            mOSkillValues[i] = fImage(lORoot, "Skill value " + i);
+            mOLabels.SkillNames[i] = UWModernClassicPage.CreateImage(lORoot, "Skill " + i);
+            mOLabels.SkillValues[i] = UWModernClassicPage.CreateImage(lORoot, "Skill value " + i);
         }
         Hide();
     }
@@ -129,50 +126,6 @@ public sealed class UWModernStatsPage
         }
         miShown = liSignature;
         UWFont lOFont = UWModernUi.Data.Fonts != null ? UWModernUi.Data.Fonts.Get(UWFonts.FontType.Small) : null;
-        Color32 lOValue = UWUiKit.Colour(mOGeometry.ValueColour(UWModernUi.Data.Palettes));
-        Color32 lOSkill = UWUiKit.Colour(mOGeometry.SkillColour(UWModernUi.Data.Palettes));
-        fCentred(mOName, lOFont, mOSheet.Name, lOValue, (int)mOGeometry.NameCentreX, mOGeometry.NameTop);
-        fCentred(mOClass, lOFont, mOSheet.ClassWithLevel, lOValue, (int)mOGeometry.NameCentreX, mOGeometry.ClassTop);
-        for (int i = 0; i < mOValues.Length; i++)
-        {
-            fRight(mOValues[i], lOFont, mOSheet.Value(i), lOValue, mOGeometry.ValueRight, mOGeometry.ValueTop(i));
-        }
-        for (int i = 0; i < mOSkillNames.Length; i++)
-        {
-            mOSheet.TryGetSkill(mOSheet.EntryAtRow(i), out string lsName, out string lsValue);
-            fText(mOSkillNames[i], lOFont, lsName, lOSkill, mOGeometry.LabelLeft, mOGeometry.SkillTop(i));
-            fRight(mOSkillValues[i], lOFont, lsValue, lOSkill, mOGeometry.ValueRight, mOGeometry.SkillTop(i));
-        }
-    }
-
-    private void fText(RawImage pOImage, UWFont pOFont, string psText, Color32 pOColour, int piLeft, int piTop)
-    {
-        if (string.IsNullOrEmpty(psText) || pOFont == null)
-        {
-            UWTextLabel.Hide(pOImage);
-            return;
-        }
-        mOPage.Place(pOImage, piLeft, piTop);
-        UWScreenUi.SetText(pOImage, pOFont, psText, pOColour, pOFont.MeasureText(psText) + 1, false);
-    }
-
-    private void fRight(RawImage pOImage, UWFont pOFont, string psText, Color32 pOColour, int piRight, int piTop)
-    {
-        int liWidth = pOFont != null && !string.IsNullOrEmpty(psText) ? pOFont.MeasureText(psText) : 0;
-        fText(pOImage, pOFont, psText, pOColour, piRight - liWidth, piTop);
-    }
-
-    private void fCentred(RawImage pOImage, UWFont pOFont, string psText, Color32 pOColour, int piCentre, int piTop)
-    {
-        int liWidth = pOFont != null && !string.IsNullOrEmpty(psText) ? pOFont.MeasureText(psText) : 0;
-        fText(pOImage, pOFont, psText, pOColour, piCentre - liWidth / 2, piTop);
-    }
-
-    private static RawImage fImage(RectTransform pORoot, string psName)
-    {
-        RawImage lOImage = UWUiKit.CreateRawImageAt(pORoot, psName, 0, 0);
-        UWPixelArtUI.Apply(lOImage);
-        lOImage.enabled = false;
-        return lOImage;
+        mOLabels.Draw(mOSheet, mOGeometry, lOFont, UWModernUi.Data.Palettes, 0, 0, mOPage.Place);
     }
 }

@@ -10,21 +10,23 @@ public static class UWPixelArtUI
 {
     private const string ShaderName = "UW/PixelArtUI";
     private const string OriginalShaderName = "UW/PixelArtUIOriginal";
+    private const string MissingShader = "the picture keeps the default material.";
     private static Material msOMaterial;
     private static Material msOOriginal;
 
     public static void Apply(Graphic pOGraphic)
     {
-        fApply(pOGraphic, ref msOMaterial, ShaderName, "UW Pixel Art (UI)");
+        ApplyShader(pOGraphic, ref msOMaterial, ShaderName, "UW Pixel Art (UI)", MissingShader);
     }
 
     public static void ApplyOriginal(Graphic pOGraphic)
     {
-        fApply(pOGraphic, ref msOOriginal, OriginalShaderName, "UW Pixel Art Original (UI)");
+        ApplyShader(pOGraphic, ref msOOriginal, OriginalShaderName, "UW Pixel Art Original (UI)", MissingShader);
     }
 
-    // One material per look, shared by every graphic; a missing shader leaves the graphic as it is.
-    private static void fApply(Graphic pOGraphic, ref Material pOMaterial, string psShader, string psName)
+    // One material per look, shared by every graphic; a missing shader leaves the graphic as it is
+    // and warns with psMissing. UWIconPalette's looks go through here too.
+    internal static void ApplyShader(Graphic pOGraphic, ref Material pOMaterial, string psShader, string psName, string psMissing)
     {
         if (pOGraphic == null) return;
         if (pOMaterial == null)
@@ -32,7 +34,7 @@ public static class UWPixelArtUI
             Shader lOShader = Shader.Find(psShader);
             if (lOShader == null)
             {
-                Debug.LogWarning("UI: shader " + psShader + " not found - the picture keeps the default material.");
+                Debug.LogWarning("UI: shader " + psShader + " not found - " + psMissing);
                 return;
             }
             pOMaterial = new Material(lOShader) { name = psName };

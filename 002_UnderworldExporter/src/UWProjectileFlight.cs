@@ -11,12 +11,6 @@ public sealed class UWProjectileFlight : MonoBehaviour
     /// <summary>The record that flies; its tile, fine position and height place the body.</summary>
     public UWMobileRecord Record;
 
-    /// <summary>The thing's place among the level's flying things, as a blow on it names it.</summary>
-    public int FlightIndex
-    {
-        get { return Record != null ? Record.Index : -1; }
-    }
-
     private void LateUpdate()
     {
         if (Record == null)

@@ -30,11 +30,7 @@ public static class UWGrimeTint
     /// <summary>256 indices; with no tone the colour is only dimmed.</summary>
     public static byte[] Build(UWPalette pOPalette, UWDataImport.UWData.UWGame peGame, ToneEnum peTone)
     {
-        UWColor32[] laPalette = new UWColor32[UWPalette.Size];
-        for (int liIndex = 0; liIndex < laPalette.Length; liIndex++)
-        {
-            laPalette[liIndex] = pOPalette.GetUWColor(liIndex);
-        }
+        UWColor32[] laPalette = pOPalette.ToArray();
         UWColor32 lOTone = ToneColour(peTone);
         float lfShare = peTone == ToneEnum.None ? 0f : ToneShare;
         byte[] lyRow = new byte[UWPalette.Size];
@@ -44,28 +40,9 @@ public static class UWGrimeTint
             int liRed = (int)((lOColour.R + (lOTone.R - lOColour.R) * lfShare) * Dimming);
             int liGreen = (int)((lOColour.G + (lOTone.G - lOColour.G) * lfShare) * Dimming);
             int liBlue = (int)((lOColour.B + (lOTone.B - lOColour.B) * lfShare) * Dimming);
-            lyRow[liIndex] = fNearest(laPalette, peGame, liRed, liGreen, liBlue);
+            lyRow[liIndex] = UWTransparencyTables.Nearest(laPalette, liRed, liGreen, liBlue, 1,
+                liSkip => UWPaletteRotation.IsWaterIndex(peGame, liSkip) || UWPaletteRotation.IsLavaIndex(peGame, liSkip));
         }
         return lyRow;
-    }
-
-    private static byte fNearest(UWColor32[] paPalette, UWDataImport.UWData.UWGame peGame, int piRed, int piGreen, int piBlue)
-    {
-        int liBest = int.MaxValue;
-        byte lyBest = 1;
-        for (int liIndex = 1; liIndex < paPalette.Length; liIndex++)
-        {
-            if (UWPaletteRotation.IsWaterIndex(peGame, liIndex) || UWPaletteRotation.IsLavaIndex(peGame, liIndex)) continue;
-            int liRed = paPalette[liIndex].R - piRed;
-            int liGreen = paPalette[liIndex].G - piGreen;
-            int liBlue = paPalette[liIndex].B - piBlue;
-            int liDistance = liRed * liRed + liGreen * liGreen + liBlue * liBlue;
-            if (liDistance < liBest)
-            {
-                liBest = liDistance;
-                lyBest = (byte)liIndex;
-            }
-        }
-        return lyBest;
     }
 }

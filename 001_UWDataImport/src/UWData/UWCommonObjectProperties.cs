@@ -36,7 +36,7 @@ namespace UWDataImport.UWData
 
             private int fByte(int piIndex) => myRecord == null ? 0 : myRecord[piIndex];
 
-            private int fWord(int piIndex) => fByte(piIndex) | (fByte(piIndex + 1) << 8);
+            private int fWord(int piIndex) => UWBinary.Read16OrZero(myRecord, piIndex);
 
             public int Height => fByte(0);
             public int Radius => fWord(1) & 7;

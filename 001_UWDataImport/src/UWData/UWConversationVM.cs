@@ -60,8 +60,6 @@ namespace UWDataImport.UWData
 
         public int BasePointer => miBp;
 
-        public int InstructionPointer => miIp;
-
         /// <summary>An argument by number, 0 for one the call did not pass.</summary>
         public static int Argument(IReadOnlyList<int> pOArguments, int piIndex)
         {

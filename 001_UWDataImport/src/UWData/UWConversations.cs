@@ -45,13 +45,6 @@ namespace UWDataImport.UWData
             {
                 get { return ImportType == FunctionImport; }
             }
-
-            public const int StringType = 0x012B;
-
-            public bool IsString
-            {
-                get { return ReturnType == StringType; }
-            }
         }
 
         /// <summary>One slot's conversation as the archive holds it.</summary>

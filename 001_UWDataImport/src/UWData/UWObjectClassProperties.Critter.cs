@@ -65,7 +65,7 @@ namespace UWDataImport.UWData
             public bool BleedsOnHit => fFlag(BleedsFlag);
             // A body without a head or limbs of its own shows every blow at the chest.
             public bool IsOnePiece => fFlag(OnePieceFlag);
-            public int Vitality => RowByte(4) | (RowByte(5) << 8);
+            public int Vitality => UWBinary.Read16OrZero(myRow, 4);
             public int DefensePower => RowByte(6);
             public int ArmourKind => RowByte(7) & 3;
             public int BloodAndRemains => RowByte(8);
@@ -84,7 +84,7 @@ namespace UWDataImport.UWData
             public int Restlessness => RowByte(22);
             public int Dexterity => RowByte(23);
             public int Power => RowByte(24);
-            public int Experience => RowByte(38) | (RowByte(39) << 8);
+            public int Experience => UWBinary.Read16OrZero(myRow, 38);
             public int SpellSkill => RowByte(SpellSkillByte);
             public int Resistances => RowByte(41);
 

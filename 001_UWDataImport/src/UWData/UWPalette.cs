@@ -45,6 +45,12 @@ namespace UWDataImport.UWData
             return maColours[piIndex & 0xFF];
         }
 
+        /// <summary>A copy of the 256 colours, in index order.</summary>
+        public UWColor32[] ToArray()
+        {
+            return (UWColor32[])maColours.Clone();
+        }
+
         /// <summary>Red, green and blue of an index.</summary>
         public byte[] GetRGB(int piIndex)
         {

@@ -46,8 +46,6 @@ namespace UWDataImport.UWData
 
         public int Count => mOMain.Count;
 
-        public int AuxiliaryCount => mOAuxiliary.Count;
-
         /// <summary>A main palette; an index the file does not have throws.</summary>
         public UWPalette GetPalette(int piPalette)
         {

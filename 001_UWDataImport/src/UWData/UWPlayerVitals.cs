@@ -139,6 +139,8 @@ public sealed class UWPlayerVitals
     public int Defence => miSkills[1];
 
     public bool HasTelekinesis => fHasEffect(TelekinesisEffect);
+    public bool HasSpeed => fHasEffect(SpeedEffect);
+    public bool HasFrozenTime => fHasEffect(FreezeTimeEffect);
 
     public int TickInCycle => Counter3C % Math.Max(1, fVariant.LongCycleTicks);
 

@@ -48,8 +48,8 @@ namespace UWDataImport.UWData
             // A short file leaves the textures past its end normal.
             for (int liTexture = 0; liTexture < TexturesPerKind; liTexture++)
             {
-                miWalls[liTexture] = fWord(lyFile, liTexture);
-                miFloors[liTexture] = fWord(lyFile, TexturesPerKind + liTexture);
+                miWalls[liTexture] = UWBinary.Read16OrZero(lyFile, 2 * liTexture);
+                miFloors[liTexture] = UWBinary.Read16OrZero(lyFile, 2 * (TexturesPerKind + liTexture));
             }
         }
 
@@ -85,11 +85,6 @@ namespace UWDataImport.UWData
         private static int fAt(int[] piWords, int piTexture)
         {
             return piTexture >= 0 && piTexture < TexturesPerKind ? piWords[piTexture] : 0;
-        }
-
-        private static int fWord(byte[] pyFile, int piIndex)
-        {
-            return 2 * piIndex + 1 < pyFile.Length ? UWBinary.ReadU16(pyFile, 2 * piIndex) : 0;
         }
     }
 }

@@ -31,7 +31,7 @@ namespace UWDataImport.UWData
             // every name they go by.
             foreach (UWTexture.TextureTypes leType in Enum.GetValues(typeof(UWTexture.TextureTypes)))
             {
-                if (!fIsScreen(Canonical(leType))) continue;
+                if (!UWPicturePack.IsScreen(Canonical(leType))) continue;
                 List<UWTexture> lOScreen = fFile(Canonical(leType));
                 if (lOScreen.Count > 0) BitmapFiles[leType] = lOScreen[0];
             }
@@ -141,7 +141,7 @@ namespace UWDataImport.UWData
             UWTexture.TextureTypes leType = Canonical(peType);
             if (leType == UWTexture.TextureTypes.WALL) return Game == UWGame.Uw2 ? "T64.TR" : "W64.TR";
             if (leType == UWTexture.TextureTypes.FLOOR) return Game == UWGame.Uw2 ? "T64.TR" : "F32.TR";
-            if (fIsScreen(leType)) return Game == UWGame.Uw2 ? UWScreensUw2.ArchiveName : leType + ".BYT";
+            if (UWPicturePack.IsScreen(leType)) return Game == UWGame.Uw2 ? UWScreensUw2.ArchiveName : leType + ".BYT";
             return UWPicturePack.Stem(leType) + ".GR";
         }
 
@@ -180,11 +180,6 @@ namespace UWDataImport.UWData
             }
         }
 
-        private static bool fIsScreen(UWTexture.TextureTypes peType)
-        {
-            return UWPicturePack.IsScreen(peType);
-        }
-
         private UWTexture fOriginal(UWTexture.TextureTypes peType, int piIndex)
         {
             List<UWTexture> lOFile = fFile(Canonical(peType));
@@ -208,7 +203,7 @@ namespace UWDataImport.UWData
                     byte[] lyData = File.ReadAllBytes(lsPath);
                     if (peType == UWTexture.TextureTypes.WALL || peType == UWTexture.TextureTypes.FLOOR)
                         ReadTextures(lyData, peType, mOPalettes, lOFile);
-                    else if (!fIsScreen(peType))
+                    else if (!UWPicturePack.IsScreen(peType))
                         ReadPictures(lyData, peType, mOPalettes, lOFile);
                     else
                     {

@@ -26,7 +26,6 @@ namespace UWDataImport.UWData
         }
 
         private const uint TypeMask = 0x0F;
-        private const int HeightShift = 4;
         private const uint HeightMask = 0xF0;
         private const int FloorShift = 10;
         private const uint FloorMask = 0x0F;

@@ -68,13 +68,14 @@ namespace UWDataImport.UWData
             return lyCube;
         }
 
-        /// <summary>The palette index from piFirst on nearest a colour; ties go to the lower index.</summary>
-        public static byte Nearest(UWColor32[] paPalette, int piRed, int piGreen, int piBlue, int piFirst)
+        /// <summary>The palette index from piFirst on nearest a colour, passing over those pFSkip names; ties go to the lower index.</summary>
+        public static byte Nearest(UWColor32[] paPalette, int piRed, int piGreen, int piBlue, int piFirst, System.Func<int, bool> pFSkip = null)
         {
             int liBest = int.MaxValue;
             byte lyBest = (byte)piFirst;
             for (int liIndex = piFirst; liIndex < paPalette.Length; liIndex++)
             {
+                if (pFSkip != null && pFSkip(liIndex)) continue;
                 int liRed = paPalette[liIndex].R - piRed;
                 int liGreen = paPalette[liIndex].G - piGreen;
                 int liBlue = paPalette[liIndex].B - piBlue;

@@ -29,10 +29,11 @@ namespace UWDataImport.UWData
             miFirst = piFirst;
         }
 
-        public UWTexture GetPowerupFrame(AttackTypes peAttack, int piFrame) => fPicture(fSwing(peAttack) + fClamp(piFrame, PowerupFrames));
-        public WeaponCoordinate GetPowerupCoord(AttackTypes peAttack, int piFrame) => fPlace(fSwing(peAttack) + fClamp(piFrame, PowerupFrames));
-        public UWTexture GetReleaseFrame(AttackTypes peAttack, int piFrame) => fPicture(fSwing(peAttack) + PowerupFrames + fClamp(piFrame, ReleaseFrames));
-        public WeaponCoordinate GetReleaseCoord(AttackTypes peAttack, int piFrame) => fPlace(fSwing(peAttack) + PowerupFrames + fClamp(piFrame, ReleaseFrames));
+        // A frame past the last holds the last.
+        public UWTexture GetPowerupFrame(AttackTypes peAttack, int piFrame) => fPicture(fSwing(peAttack) + UWMath.Clamp(piFrame, 0, PowerupFrames - 1));
+        public WeaponCoordinate GetPowerupCoord(AttackTypes peAttack, int piFrame) => fPlace(fSwing(peAttack) + UWMath.Clamp(piFrame, 0, PowerupFrames - 1));
+        public UWTexture GetReleaseFrame(AttackTypes peAttack, int piFrame) => fPicture(fSwing(peAttack) + PowerupFrames + UWMath.Clamp(piFrame, 0, ReleaseFrames - 1));
+        public WeaponCoordinate GetReleaseCoord(AttackTypes peAttack, int piFrame) => fPlace(fSwing(peAttack) + PowerupFrames + UWMath.Clamp(piFrame, 0, ReleaseFrames - 1));
         public UWTexture GetReadyFrame() => fPicture(Swings * SwingFrames);
         public WeaponCoordinate GetReadyCoord() => fPlace(Swings * SwingFrames);
 
@@ -44,9 +45,6 @@ namespace UWDataImport.UWData
             int liSwing = (int)peAttack;
             return (liSwing >= 0 && liSwing < Swings ? liSwing : 0) * SwingFrames;
         }
-
-        // A frame past the last holds the last.
-        private static int fClamp(int piFrame, int piFrames) => System.Math.Max(0, System.Math.Min(piFrames - 1, piFrame));
 
         private UWTexture fPicture(int piOffset)
         {

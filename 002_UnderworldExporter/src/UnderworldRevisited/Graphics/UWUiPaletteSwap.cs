@@ -12,8 +12,6 @@ namespace UnderworldRevisited.Graphics
 
         private static bool? msbFollowing;
 
-        public static bool IsFollowing => msbFollowing == true;
-
         public static void Follow(bool pbFollow)
         {
             if (msbFollowing == pbFollow) return;
