@@ -38,6 +38,7 @@ public partial class UWLevelLoader : MonoBehaviour
     private readonly List<string> mOPendingLines = new List<string>();
     private int miSweptTile = -1;
     private int miSweptQuadrant = -1;
+    private UWGameUI mOUiToInit;
 
     /// <summary>The game's data and the session's levels; null before they are loaded (or without an installation).</summary>
     public DataImport UWDataImporter => mOData;
@@ -120,6 +121,12 @@ public partial class UWLevelLoader : MonoBehaviour
         if (!HasWorld)
         {
             return;
+        }
+        // The interface's Start clears what its Init set, so it takes the data once every Start has run.
+        if (mOUiToInit != null)
+        {
+            mOUiToInit.Init(mOData);
+            mOUiToInit = null;
         }
         fSayPending();
         fSweep();
@@ -263,12 +270,13 @@ public partial class UWLevelLoader : MonoBehaviour
         int liZPos = lOTile != null ? lOTile.FloorHeight >> 1 : 0;
         if (pOSession.Game.Game == UWGame.Uw1 && mOData.GameData.TryGetStartHeight(liTileX, liTileY, out int liStart))
         {
-            liZPos = liStart;
+            // The start height counts eight to a ZPos step already (64 a floor step).
+            liZPos = liStart >> 3;
         }
         piZ = liZPos << 3;
     }
 
-    /// <summary>The first game's screens on the camera take the data: the interface, the character, the pack, the sound.</summary>
+    /// <summary>The first game's screens on the camera take the data: the character, the pack, the sound; the interface on the first Update.</summary>
     private void fInitFirstGame()
     {
         UWAudioService.Init(mOData);
@@ -282,11 +290,7 @@ public partial class UWLevelLoader : MonoBehaviour
         {
             lOCharacter.Init(mOData);
         }
-        UWGameUI lOUi = UWScene.GameUi;
-        if (lOUi != null)
-        {
-            lOUi.Init(mOData);
-        }
+        mOUiToInit = UWScene.GameUi;
     }
 
     /// <summary>Lines owed to the player (a save's mods), said once the message scroll is there.</summary>

@@ -50,6 +50,8 @@ namespace UnderworldExporter.Tests
         public void ArchiveReadsImportsAndCodeOfBothGamesLayouts()
         {
             byte[] lyBlock = Block(0x0e01, 3, new[] { ("babl_menu", 0, true), ("play_name", 2, false) }, new ushort[] { 0x22, 0x26 });
+            // GetConversation patches as the current session's rules say: a new session's, not an earlier test's.
+            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw1, 1));
             string lsFolder = TempFolder();
             try
             {

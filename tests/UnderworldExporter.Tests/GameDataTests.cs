@@ -16,6 +16,8 @@ namespace UnderworldExporter.Tests
             string lsRoot = Path.Combine(Path.GetTempPath(), "gamedata-" + Guid.NewGuid().ToString("N"));
             try
             {
+                // The writer saves its levels under a new session's rules, not an earlier test's.
+                UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw1, 1));
                 StandInData.Folders lOFolders = StandInData.Write(lsRoot);
                 foreach ((IUWGameProfile lOGame, string lsFolder, string lsSave) in new[]
                          {

@@ -16,6 +16,13 @@ namespace UnderworldExporter.Tests
         private const int SwordId = 4;
         private const int CreatureId = 70;
 
+        // The saves tidy leaked objects as a new session's rules say, whatever session an earlier test left current.
+        public WorldDataTests()
+        {
+            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw1, 1));
+            UWLevelWriter.Warnings.Clear();
+        }
+
         // One level as the first game's LEV.ARK holds it: the 122-byte texture table, then the map
         // block. Every tile is open at height 2; tile (10,10) holds a sack with five coins and a
         // sword, tile (11,10) a creature; statics from 259 and mobiles from 3 are free.
