@@ -1,9 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Holds the game clock under one name while a prompt is open, and lets go of it once the prompt
-/// has closed and the frame it closed on is over, so the press that answered it cannot reach the
-/// game in that frame.
+/// Holds the game clock and the world's input (UW2's prompts hold both) under one name while a
+/// prompt is open, and lets go of them once the prompt has closed and the frame it closed on is
+/// over, so the press that answered it cannot reach the game in that frame.
 /// </summary>
 public sealed class UWPromptHold
 {
@@ -21,12 +21,13 @@ public sealed class UWPromptHold
         get { return mbHeld; }
     }
 
-    /// <summary>Holds the clock; a second Begin while held holds nothing more.</summary>
+    /// <summary>Holds the clock and the input; a second Begin while held holds nothing more.</summary>
     public void Begin()
     {
         if (mbHeld) return;
         mbHeld = true;
         UWGameClock.Hold(msName);
+        UWControlScheme.Shared?.HoldInput(msName);
     }
 
     /// <summary>Called every frame: lets go once the prompt is shut and its last frame is past.</summary>
@@ -35,5 +36,6 @@ public sealed class UWPromptHold
         if (!mbHeld || pbOpen || Time.frameCount <= piEndedFrame) return;
         mbHeld = false;
         UWGameClock.Release(msName);
+        UWControlScheme.Shared?.ReleaseInput(msName);
     }
 }

@@ -317,7 +317,8 @@ namespace GameData
             foreach (UWFonts.FontType leFont in new[] { UWFonts.FontType.Normal, UWFonts.FontType.Small, UWFonts.FontType.Italic,
                          UWFonts.FontType.Big, UWFonts.FontType.Buttons, UWFonts.FontType.CharacterGeneration })
             {
-                int liScale = leFont == UWFonts.FontType.Big || leFont == UWFonts.FontType.CharacterGeneration ? 2 : 1;
+                // The creation font stays plain: its questions and the typed name share a 140-pixel box.
+                int liScale = leFont == UWFonts.FontType.Big ? 2 : 1;
                 int liHeight = leFont == UWFonts.FontType.Small ? 5 : 6;
                 File.WriteAllBytes(Path.Combine(psData, UWFonts.FileOf(leFont)), FontBytes(liScale, liHeight * liScale));
             }
