@@ -46,6 +46,9 @@ public sealed class UWMainMenu : MonoBehaviour
     private readonly Texture2D[] maIdle = new Texture2D[ButtonCount];
     private readonly Texture2D[] maLit = new Texture2D[ButtonCount];
     private readonly RawImage[] maSlots = new RawImage[SlotCount];
+    /// <summary>The version at the foot of the main page, with a newer release beside it.</summary>
+    private RawImage mOVersion;
+    private string msVersionShown;
     private int miSelected;
     private bool mbOpen;
     private PageEnum mePage;
@@ -140,6 +143,14 @@ public sealed class UWMainMenu : MonoBehaviour
 
     private void fUpdateMain()
     {
+        // Asked here, so a check switched on in the setup bar is made once the panel closes.
+        UWUpdateChecker.CheckIfDue();
+        fShowVersion();
+        if (UWPointer.LeftPressed && UWUpdateChecker.Newer != null && UWScreenUi.ScreenRectOf(mOVersion).Contains(UWPointer.Position))
+        {
+            UWUpdateChecker.OpenReleasePage();
+            return;
+        }
         Keyboard lOKeys = Keyboard.current;
         if (lOKeys != null && lOKeys.upArrowKey.wasPressedThisFrame) fSelect((miSelected + ButtonCount - 1) % ButtonCount);
         if (lOKeys != null && lOKeys.downArrowKey.wasPressedThisFrame) fSelect((miSelected + 1) % ButtonCount);
@@ -265,6 +276,7 @@ public sealed class UWMainMenu : MonoBehaviour
         {
             maSlots[liSlot].gameObject.SetActive(!lbMain);
         }
+        mOVersion.gameObject.SetActive(lbMain);
         if (lbMain)
         {
             fSelect(miSelected);
@@ -279,6 +291,17 @@ public sealed class UWMainMenu : MonoBehaviour
                 UWClassicLayoutUw2.MainMenu.ListWidth, true);
             UWScreenUi.Place(maSlots[liSlot], 0, UWClassicLayout.MainMenu.SaveListTop + liSlot * UWClassicLayout.MainMenu.SaveListPitch);
         }
+    }
+
+    /// <summary>The version line, drawn again only when its text changes (the check's answer, the setting).</summary>
+    private void fShowVersion()
+    {
+        UWUpdateCheck.State lONewer = UWUpdateChecker.Newer;
+        string lsText = Application.version + (lONewer != null ? "  " + UWText.F("menu.update_available", lONewer.Tag) : string.Empty);
+        if (lsText == msVersionShown) return;
+        msVersionShown = lsText;
+        UWScreenUi.SetText(mOVersion, mOData.Fonts.Get(UWFonts.FontType.Normal), lsText, fColour(UWClassicLayout.MainMenu.UnselectedColourIndex), 316, false);
+        UWScreenUi.Place(mOVersion, 2, 190);
     }
 
     private Color32 fColour(int piIndex)
@@ -335,6 +358,7 @@ public sealed class UWMainMenu : MonoBehaviour
         {
             maSlots[liSlot] = UWUiKit.CreateRawImageAt(mOFrame, "Save " + (liSlot + 1), 0, 0);
         }
+        mOVersion = UWUiKit.CreateRawImageAt(mOFrame, "Version", 0, 0);
     }
 
     private static Texture2D fFromPicture(UWPicture pOPicture)

@@ -134,6 +134,8 @@ public partial class UWSetupMenu
     /// <summary>The scene is loaded again, so the game starts from the new folder.</summary>
     private static void fRestartWithNewFolder()
     {
+        // The folder set by the caller is kept for the next start.
+        UWUserSettings.Save();
         // The start and the clocks are released before the scene is loaded again by its build
         // index.
         UWGameStart.ForgetStart();

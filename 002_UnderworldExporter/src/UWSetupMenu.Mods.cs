@@ -667,7 +667,7 @@ public partial class UWSetupMenu
     {
         // Without a program folder the line is skipped and takes no height.
         if (UWUserFolder.ProgramFolder == null) return pfTop;
-        if (UWUserFolder.IsPortable)
+        if (UWUserFolder.IsPortable && msPortableAnswer == null)
             return fDrawFolderLine(pfLeft, pfTop, pfInner, UWText.T("setup.game.portable"), UWUserFolder.Path, 0f, UWText.T("setup.game.open_userdata"));
         IUWRows lORows = mOPassRows;
         string lsAction = UWText.T("setup.game.make_portable");

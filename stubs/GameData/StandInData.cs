@@ -47,10 +47,8 @@ namespace GameData
 
             byte[] lyProgram = fProgram(leGame);
             File.WriteAllBytes(Path.Combine(psGame, pOGame.Executable), lyProgram);
-            if (leGame == UWGame.Uw2)
-            {
-                File.WriteAllBytes(Path.Combine(psGame, "game.gog"), StandInSound.DiscBytes(pOGame.ImageFolder, pOGame.Executable, lyProgram));
-            }
+            // The image marks the folder as an installation: the folder window takes it, and the second game is offered.
+            File.WriteAllBytes(Path.Combine(psGame, "game.gog"), StandInSound.DiscBytes(pOGame.ImageFolder, pOGame.Executable, lyProgram));
 
             StandInArt.WritePalettes(lsData);
             StandInArt.WritePictureFiles(lsData, leGame);
