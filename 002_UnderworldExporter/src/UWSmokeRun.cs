@@ -629,6 +629,11 @@ public sealed class UWSmokeRun : MonoBehaviour
             && UWPlayerThrow.TryDropOrThrowAtView(86, 0, Camera.main.transform, lOPack,
                                                    UWScene.LevelLoader, lOInteraction))
         {
+            // The throw empties the pointer but leaves the drag the take began to its holder.
+            if (UWScene.ItemDrag != null)
+            {
+                UWScene.ItemDrag.SmokeEndEmptyDrag();
+            }
             fOk("take", lsName + " taken and put down again in front of the player");
         }
         else
