@@ -139,7 +139,9 @@ public partial class UWLevelLoader : MonoBehaviour
     {
         IUWGameProfile lOGame = UnderworldRevisited.UWSettings.Game;
         UWMods.PinGameFiles(lOGame);
-        string lsPath = UWMods.BuildGameFiles(psDataPath, lOGame);
+        // The packages name their files from the game's folder (DATA/..., SOUND/...), the DATA folder's parent.
+        string lsData = psDataPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+        string lsPath = Path.Combine(UWMods.BuildGameFiles(Path.GetDirectoryName(lsData), lOGame), Path.GetFileName(lsData));
         string lsPack = UWLanguageFiles.GameTextOf(Path.Combine(UWLanguage.GameFolder, UWLanguageFiles.FolderName), lOGame.Game, UWLanguage.Current);
         UWGameData lOData = new UWGameData(lsPath, lsPack, lOGame);
         UWMods.ApplyPictures(lOData.Textures);
