@@ -1,4 +1,4 @@
-// A stand-in for the game's data: sounds, music, one cutscene and the second game's disc image.
+// A stand-in for the game's data: sounds, music, the opening's cutscenes and the second game's disc image.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,9 +16,11 @@ namespace GameData
     /// </summary>
     public static class StandInSound
     {
-        // The title (played at each start) and the introduction (before a new game), alike.
+        // The title (played at each start) and the introduction's two parts (before a new game), alike.
         public const int CutsceneNumber = 9;
         public const int IntroductionNumber = 0;
+        public const int IntroductionSecondNumber = 1;
+        public static readonly int[] Cutscenes = { CutsceneNumber, IntroductionNumber, IntroductionSecondNumber };
         public const int EffectCount = 8;
 
         public static void WriteSound(string psGame, UWGame peGame)
@@ -99,17 +101,18 @@ namespace GameData
             return lOFile.ToArray();
         }
 
-        /// <summary>CUTS/: the title's and the introduction's control file (open the animation, a line of text, end) and the animation.</summary>
+        /// <summary>CUTS/: the title's and the introduction's control files (open the animation, fade it in, a line of text, end) and the animation.</summary>
         public static void WriteCutscene(string psGame)
         {
             string lsCuts = Path.Combine(psGame, "CUTS");
             Directory.CreateDirectory(lsCuts);
             byte[] lyAnimation = AnimationBytes(4);
-            foreach (int liCutscene in new[] { CutsceneNumber, IntroductionNumber })
+            foreach (int liCutscene in Cutscenes)
             {
                 ushort[] lnControl =
                 {
                     0, (ushort)UWDataImport.Presentation.UWCutsceneScript.Command.OpenFile, (ushort)liCutscene, 1,
+                    0, (ushort)UWDataImport.Presentation.UWCutsceneScript.Command.FadeIn, 1,
                     0, (ushort)UWDataImport.Presentation.UWCutsceneScript.Command.ShowText, StandInArt.White, 0,
                     3, (ushort)UWDataImport.Presentation.UWCutsceneScript.Command.EndCutscene,
                 };

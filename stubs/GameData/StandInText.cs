@@ -64,7 +64,7 @@ namespace GameData
             lOConversation.AddRange(ConversationLines);
             lOBlocks[ConversationBlock] = lOConversation;
             // The cutscenes' lines, block 3072 plus the cutscene's number.
-            foreach (int liCutscene in new[] { StandInSound.CutsceneNumber, StandInSound.IntroductionNumber })
+            foreach (int liCutscene in StandInSound.Cutscenes)
             {
                 lOBlocks[3072 + liCutscene] = fNumbered(8, i => "A stand-in picture, line " + i + ".");
             }

@@ -1,25 +1,222 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using GameData;
+using UnityEngine;
+using UnityEngine.Host;
+using UnityEngine.InputSystem;
+using UnityEngine.Rendering.Universal;
 using UWDataImport.UWData;
 using Xunit;
 
 namespace UnderworldExporter.Tests
 {
-    // The setup bar's jobs that other files leave untested: rules.json (10), the frame limit (13),
-    // the portable paths (18) and the update check (19).
+    // The start-up and setup bar's jobs that other files leave untested: the opening (4), the bar
+    // (9), rules.json (10), motion (11), graphics and colour help (12), the frame limit (13), the
+    // interface scheme (15), the portable paths (18) and the update check (19).
     public class SetupJobsTests : IDisposable
     {
+        private const float FrameSeconds = 1f / 60f;
+
         private readonly string msRoot = Path.Combine(Path.GetTempPath(), "uw-setup-" + Guid.NewGuid().ToString("N"));
+        private readonly string msGame = UWUserSettings.Game;
+        private readonly string msInstall = UWUserSettings.GogInstallPath;
+        private readonly string msInstallUw2 = UWUserSettings.GogInstallPathUw2;
+        private readonly bool mbOpening = UWUserSettings.ShowOpeningSequence;
 
         public SetupJobsTests()
         {
+            // Nothing here may write the player's own settings.
+            UWUserSettings.SaveSuspended = true;
             Directory.CreateDirectory(msRoot);
         }
 
         public void Dispose()
         {
+            Engine.UnloadScene();
+            UWGameStart.ForgetStart();
+            UWUserSettings.Game = msGame;
+            UWUserSettings.GogInstallPath = msInstall;
+            UWUserSettings.GogInstallPathUw2 = msInstallUw2;
+            UWUserSettings.ShowOpeningSequence = mbOpening;
             Directory.Delete(msRoot, true);
+        }
+
+        // Both stand-in games under the test's folder, written under a session of their own.
+        private StandInData.Folders fStandIn()
+        {
+            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw1, 1));
+            StandInData.Folders lOFolders = StandInData.Write(msRoot);
+            UWGameSession.MakeCurrent(null);
+            UWGameStart.ForgetStart();
+            return lOFolders;
+        }
+
+        // The scene as the player's table makes it, woken together.
+        private static void fBuildScene()
+        {
+            Engine.BeginSceneBuild();
+            GameObject lOLoader = new GameObject("Level Loader");
+            lOLoader.AddComponent<UnderworldRevisited.UWSettings>();
+            lOLoader.AddComponent<UWLevelLoader>();
+            lOLoader.AddComponent<UWLighting>();
+            lOLoader.AddComponent<UWCritterDriver>();
+            lOLoader.AddComponent<UWMainMenu>();
+            GameObject lOPlayer = new GameObject("Player");
+            lOPlayer.AddComponent<CharacterController>();
+            lOPlayer.AddComponent<UWPlayerMovement>();
+            lOPlayer.AddComponent<UWControlScheme>();
+            lOPlayer.AddComponent<UWPlayerLook>();
+            lOPlayer.AddComponent<UWPlayerTerrain>();
+            GameObject lOCamera = new GameObject("Main Camera");
+            lOCamera.transform.SetParent(lOPlayer.transform, false);
+            lOCamera.tag = "MainCamera";
+            lOCamera.AddComponent<Camera>();
+            lOCamera.AddComponent<UniversalAdditionalCameraData>();
+            lOCamera.AddComponent<UWGameUI>();
+            lOCamera.AddComponent<Interaction>();
+            lOCamera.AddComponent<UWCharacter>();
+            lOCamera.AddComponent<UWInventory>();
+            lOCamera.AddComponent<UWItemDrag>();
+            Engine.EndSceneBuild();
+        }
+
+        private static bool fRunUntil(Func<bool> pFDone, int piFrames)
+        {
+            for (int liFrame = 0; liFrame < piFrames; liFrame++)
+            {
+                Engine.RunFrame(FrameSeconds);
+                if (pFDone()) return true;
+            }
+            return false;
+        }
+
+        private static void fPress(Key peKey)
+        {
+            HostInput.SetKey(peKey, true);
+            Engine.RunFrame(FrameSeconds);
+            HostInput.SetKey(peKey, false);
+            Engine.RunFrame(FrameSeconds);
+        }
+
+        [Fact]
+        public void TheSecondGamesOpeningWithoutASavePlaysBothPartsOfTheIntroductionBeforeTheMenu()
+        {
+            StandInData.Folders lOFolders = fStandIn();
+            foreach (string lsSlot in Directory.GetDirectories(Path.GetDirectoryName(lOFolders.Uw2Save))) Directory.Delete(lsSlot, true);
+            UWUserSettings.Game = "Uw2";
+            UWUserSettings.GogInstallPathUw2 = lOFolders.Uw2;
+            UWUserSettings.ShowOpeningSequence = true;
+            List<string> lOWarnings = new List<string>();
+            Application.LogCallback lFLog = (psText, psStack, peType) => { if (peType != LogType.Log) lOWarnings.Add(psText); };
+            Application.logMessageReceived += lFLog;
+            try
+            {
+                fBuildScene();
+                Assert.True(fRunUntil(() => UWScene.IntroPlayer != null && UWScene.IntroPlayer.IsPlaying, 600));
+                Assert.True(fRunUntil(() => UWMainMenu.IsOpen, 3000));
+            }
+            finally
+            {
+                Application.logMessageReceived -= lFLog;
+            }
+            Assert.Empty(lOWarnings);
+            // The files are gone now; the ones that played are still in hand, the second part's too.
+            Directory.Delete(Path.Combine(lOFolders.Uw2, "CUTS"), true);
+            Assert.NotNull(UWScene.LevelLoader.UWDataImporter.GameData.GetCutscene(UWCutscene.FileName(1, 1)));
+        }
+
+        [Fact]
+        public void F10OverTheMainMenuHandsTheBarTheKeysAndASecondPressTakesThemBack()
+        {
+            UWUserSettings.GogInstallPath = fStandIn().Uw1;
+            UWUserSettings.ShowOpeningSequence = false;
+            fBuildScene();
+            Assert.True(fRunUntil(() => UWMainMenu.IsOpen, 600));
+            Assert.False(UWSetupMenu.KeyNavActive);
+
+            fPress(Key.F10);
+            Assert.True(UWSetupMenu.KeyNavActive);
+            Assert.True(UWSetupMenu.IsCapturingInput);
+            fPress(Key.F10);
+            Assert.False(UWSetupMenu.KeyNavActive);
+            Assert.False(UWSetupMenu.IsCapturingInput);
+        }
+
+        [Fact]
+        public void MotionStrengthsShowForSmoothOnlyAndTheWeaponJitterWidensWithTheWalk()
+        {
+            UWUserData lOData = new UWUserData();
+            UWUserSettingsTable.HeadBobMode.Write(lOData, (int)UWHeadBobRules.ModeEnum.Original);
+            UWUserSettingsTable.WeaponJitterMode.Write(lOData, (int)UWHeadBobRules.ModeEnum.Smooth);
+            Assert.False(UWUserSettingsTable.HeadBobStrength.IsVisible(lOData));
+            Assert.True(UWUserSettingsTable.WeaponJitterStrength.IsVisible(lOData));
+            // The original's frame ticks count only without smoothing.
+            UWUserSettingsTable.MotionSmoothing.Write(lOData, UWUserSettingsTable.MotionOriginal);
+            Assert.True(UWUserSettingsTable.OriginalFrameTicks.IsEnabled(lOData));
+            UWUserSettingsTable.MotionSmoothing.Write(lOData, UWUserSettingsTable.MotionModern);
+            Assert.False(UWUserSettingsTable.OriginalFrameTicks.IsEnabled(lOData));
+
+            // Standing, a slow walk, half and full speed, as the weapon sway reads them: -1 is the whole table.
+            Assert.Equal(new[] { 0, 5, 10, -1 }, new[] { 0f, 0.1f, 0.5f, 1f }.Select(pf => UWHeadBobRules.GetWeaponJitterRange(UWHeadBobRules.GetWeaponJitterLevel(pf))));
+        }
+
+        [Fact]
+        public void GraphicsLevelsReachTheRenderPathAndColourHelpTintsWhatIsDrawn()
+        {
+            GameObject lOLoader = new GameObject("Level Loader");
+            UnderworldRevisited.UWSettings lOSettings = lOLoader.AddComponent<UnderworldRevisited.UWSettings>();
+            try
+            {
+                UWGraphicsDetail.SetLevel(UWGraphicsDetail.LevelEnum.Medium);
+                Assert.Equal((UWGraphicsDetail.ModeEnum.PaletteColours, UWGraphicsDetail.EffectsEnum.Subtle), (UWGraphicsDetail.Mode, UWGraphicsDetail.Effects));
+                Assert.Equal((UnderworldRevisited.UWSettings.RenderModeEnum.Remastered, true), (lOSettings.RenderMode, lOSettings.RemasterDemaster));
+                Assert.Equal(UWGraphicsDetail.ShippedValues.BloomIntensity, lOSettings.RemasterBloomIntensity);
+                UWGraphicsDetail.SetMode(UWGraphicsDetail.ModeEnum.Palette);
+                Assert.Equal(UnderworldRevisited.UWSettings.RenderModeEnum.Palette, lOSettings.RenderMode);
+                Assert.Equal(UWGraphicsDetail.LevelEnum.VeryHigh, UWGraphicsDetail.CurrentLevel);
+
+                Color32 lOColour = new Color32(100, 150, 200, 255);
+                int liVersion = UWColourVision.Version;
+                UWColourVision.Set(UWColourFilter.ModeEnum.Red, 1f, 1f, 1f);
+                Assert.NotEqual(liVersion, UWColourVision.Version);
+                Color32 lOTinted = UWColourVision.Apply(lOColour);
+                Assert.NotEqual((lOColour.r, lOColour.g, lOColour.b), (lOTinted.r, lOTinted.g, lOTinted.b));
+                UWColourVision.Set(UWColourFilter.ModeEnum.Off, 1f, 1f, 1f);
+                lOTinted = UWColourVision.Apply(lOColour);
+                Assert.Equal((lOColour.r, lOColour.g, lOColour.b), (lOTinted.r, lOTinted.g, lOTinted.b));
+            }
+            finally
+            {
+                UWGraphicsDetail.SetLevel(UWGraphicsDetail.LevelEnum.High);
+                UnityEngine.Object.DestroyImmediate(lOLoader);
+            }
+        }
+
+        [Fact]
+        public void TheChosenSchemeSetsTheInterfaceRulesAndTheNextPlayerWakesWithIt()
+        {
+            int liSaved = UWUserSettings.ControlScheme;
+            GameObject lOPlayer = new GameObject("Player");
+            try
+            {
+                lOPlayer.AddComponent<UWControlScheme>().Choose(UWControlScheme.SchemeEnum.Modern);
+                Assert.Same(UWUiSchemePolicy.Modern, UWControlScheme.Ui.Policy);
+                UnityEngine.Object.DestroyImmediate(lOPlayer);
+                // Without a player the saved choice holds; the next player takes it up.
+                Assert.True(UWControlScheme.IsModern);
+                lOPlayer = new GameObject("Player");
+                UWControlScheme lOScheme = lOPlayer.AddComponent<UWControlScheme>();
+                Assert.Equal(UWControlScheme.SchemeEnum.Modern, lOScheme.Current);
+                lOScheme.Choose(UWControlScheme.SchemeEnum.Original);
+                Assert.Same(UWUiSchemePolicy.Classic, UWControlScheme.Ui.Policy);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(lOPlayer);
+                UWUserSettings.ControlScheme = liSaved;
+            }
         }
 
         [Fact]
