@@ -63,7 +63,7 @@ public sealed class UWPlayerLook : MonoBehaviour
         mfSwing = Mathf.MoveTowards(mfSwing, 0f, SwingReturnPerSecond * Time.deltaTime);
         if (mOCamera != null)
         {
-            mOCamera.transform.localRotation = Quaternion.Euler(-mfPitch, mfSwing, 0f);
+            mOCamera.transform.localRotation = Quaternion.Euler(-mfPitch, mfSwing, mOMovement != null ? mOMovement.ViewBank : 0f);
         }
     }
 

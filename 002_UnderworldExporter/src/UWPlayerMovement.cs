@@ -27,6 +27,9 @@ public class UWPlayerMovement : MonoBehaviour
     private int miAbilities;
     private Vector3 mOLastPosition;
     private int miBodyHeight = DefaultBodyHeight;
+    private float mfBobPhase;
+    private float mfSwimRollTimer;
+    private UWSwimViewRules.Offsets mOSwimView;
 
     /// <summary>The player's motion; null until the level loader has placed the player.</summary>
     public UWPlayerMotion Motion { get; private set; }
@@ -68,6 +71,9 @@ public class UWPlayerMovement : MonoBehaviour
 
     /// <summary>The speed over the ground in world units a second, smoothed over a few frames.</summary>
     public float SmoothedHorizontalSpeed { get; private set; }
+
+    /// <summary>The swim view's bank in degrees; UWPlayerLook rolls the camera by it.</summary>
+    public float ViewBank { get; private set; }
 
     /// <summary>The eye's height over the feet, in world units.</summary>
     public float EyeHeight => UWUnits.ZPosToWorld(miBodyHeight) * 0.9f;
@@ -141,6 +147,45 @@ public class UWPlayerMovement : MonoBehaviour
         float lfSpeed = Time.deltaTime > 0f ? lOMoved.magnitude / Time.deltaTime : 0f;
         SmoothedHorizontalSpeed = Mathf.Lerp(SmoothedHorizontalSpeed, lfSpeed, Mathf.Clamp01(SpeedSmoothing * Time.deltaTime));
         mOLastPosition = transform.position;
+        fFollowView();
+    }
+
+    /// <summary>
+    /// The eye's head bob while walking and the swim view's height and bank while swimming, as the
+    /// Motion options ask; their offsets are in eighths of a height step, like the motion's z.
+    /// </summary>
+    private void fFollowView()
+    {
+        // The rules take the speed as a share of full speed; below StandingFraction counts as standing.
+        float lfShare = NormalForwardSpeed > 0f ? SmoothedHorizontalSpeed / NormalForwardSpeed : 0f;
+        bool lbStanding = lfShare < UWHeadBobRules.StandingFraction;
+        if (!lbStanding) mfBobPhase = UWHeadBobRules.AdvancePhase(mfBobPhase, Time.deltaTime);
+        UWHeadBobRules.ModeEnum leBob = (UWHeadBobRules.ModeEnum)UWUserSettingsTable.HeadBobMode.Read(UWUserSettings.Data);
+        UWHeadBobRules.ModeEnum leSwim = (UWHeadBobRules.ModeEnum)UWUserSettingsTable.SwimViewMode.Read(UWUserSettings.Data);
+        float lfEighths = 0f;
+        ViewBank = 0f;
+        if (IsWalkingOnGround && leBob != UWHeadBobRules.ModeEnum.Off)
+        {
+            // The strength row belongs to Smooth (it shows only then), as for the weapon jitter.
+            lfEighths = leBob == UWHeadBobRules.ModeEnum.Smooth
+                ? UWHeadBobRules.GetSmoothOffset(mfBobPhase, lfShare, 1f) * UWUserSettingsTable.HeadBobStrength.Read(UWUserSettings.Data)
+                : UWHeadBobRules.GetOffset(mfBobPhase, lfShare, 1f);
+        }
+        else if (IsInWater && leSwim != UWHeadBobRules.ModeEnum.Off && UWScene.PlayerTerrain != null)
+        {
+            // The sway is rolled on its own clock; the rules give only the original form, so Smooth rolls it too.
+            mfSwimRollTimer -= Time.deltaTime;
+            if (mfSwimRollTimer <= 0f)
+            {
+                mfSwimRollTimer = Mathf.Max(0f, mfSwimRollTimer + 1f / UWSwimViewRules.OriginalRollsPerSecond);
+                mOSwimView = UWSwimViewRules.GetOriginal(UWScene.PlayerTerrain.SwimCounter, mfBobPhase, lfShare, 1f, lbStanding,
+                    UWPresentationRandom.Next);
+            }
+            float lfStrength = leSwim == UWHeadBobRules.ModeEnum.Smooth ? UWUserSettingsTable.SwimViewStrength.Read(UWUserSettings.Data) : 1f;
+            lfEighths = mOSwimView.HeightEighths * lfStrength;
+            ViewBank = UWSwimViewRules.AngleToDegrees(mOSwimView.Bank) * lfStrength;
+        }
+        if (mOCamera != null) mOCamera.transform.localPosition = new Vector3(0f, EyeHeight + lfEighths * UWUnits.ZPosWorldSize / UWUnits.OriginalPerZPos, 0f);
     }
 
     /// <summary>The player's object where the motion stands, turned to its heading.</summary>
