@@ -161,6 +161,7 @@ public sealed class UWClassicHud
         Panel.Update();
         Panel.fRefreshStatsIfChanged();
         Compass.Update();
+        Map.Update();
         fUpdateDragons();
     }
 

@@ -150,7 +150,8 @@ public sealed class UWHudInventory
         fShowArrow(mOScrollUp, mOUpPicture, lbContainer && mOView.ShowsScrollUp, true);
         fShowArrow(mOScrollDown, mODownPicture, lbContainer && mOView.ShowsScrollDown, false);
         fShowWeight(lbShown);
-        if (lbShown) fRaise();
+        // The open map book stays over them.
+        if (lbShown && !mOUi.Map.IsMapVisible) fRaise();
     }
 
     // The inventory's images lie over the frame and the figure: the bag, then the things in the

@@ -350,7 +350,7 @@ public sealed class UWHudRunes
         int liDx = lONearest.BodyTile.X - lOFeet.Tile.X;
         int liDy = lONearest.BodyTile.Y - lOFeet.Tile.Y;
         string lsWhere = fDirection(liDx, liDy);
-        lOInteraction.AddMessage(UWText.RawObjectName(mOUi.mOUWData, lONearest.Object.ID, string.Empty) + (lsWhere.Length > 0 ? " " + lsWhere : string.Empty));
+        lOInteraction.AddMessage(UWText.ObjectName(mOUi.mOUWData, lONearest.Object.ID, false, true) + (lsWhere.Length > 0 ? " " + lsWhere : string.Empty));
     }
 
     // The compass word of the eight around (north is +y), or none under the player.

@@ -27,7 +27,7 @@ namespace UnityPlayer
     /// <summary>
     /// Calls the game's start methods, builds the scene, and runs frames of 1/60 s at the clock's pace
     /// until Application.Quit, an exit line or the end of standard input. Each input line is one of:
-    /// press KEY (down one frame, up the next), hold KEY SECONDS, move X Y, click X Y, rclick X Y
+    /// press KEY (down one frame, up the next; KEY+KEY together), hold KEY SECONDS, move X Y, click X Y, rclick X Y
     /// (X Y in screen pixels from the top left, as in a shot), type TEXT (to Keyboard.onTextInput),
     /// wait SECONDS, shot FILE.png, exit. press, hold, click, wait and shot keep the lines after them
     /// until they are done; move and type take effect on the next frame. "-screen-width N" and
@@ -278,9 +278,15 @@ namespace UnityPlayer
                     return false;
                 case "press":
                     {
-                        if (!fKey(lsRest, out Key leKey)) break;
-                        HostInput.SetKey(leKey, true);
-                        msOScheduled.Add((piNext + 1, () => HostInput.SetKey(leKey, false)));
+                        // KEY+KEY presses them together, as Shift+F1.
+                        string[] lsaKeys = lsRest.Split('+');
+                        Key[] laKeys = new Key[lsaKeys.Length];
+                        if (!lsaKeys.Select((ps, i) => fKey(ps, out laKeys[i])).All(pb => pb)) break;
+                        foreach (Key leKey in laKeys)
+                        {
+                            HostInput.SetKey(leKey, true);
+                            msOScheduled.Add((piNext + 1, () => HostInput.SetKey(leKey, false)));
+                        }
                         miBlockedUntil = piNext + 2;
                         return true;
                     }
