@@ -5,9 +5,9 @@ using GameData;
 using UnityEngine;
 using UnityEngine.Host;
 using UnityEngine.InputSystem;
-using UnityEngine.Rendering.Universal;
 using UWDataImport.UWData;
 using Xunit;
+using static UnderworldExporter.Tests.SceneRun;
 
 namespace UnderworldExporter.Tests
 {
@@ -18,8 +18,6 @@ namespace UnderworldExporter.Tests
     [Collection("Test collection for UnderworldExporter.Tests.SceneTests")]
     public class InterfaceJobsTests : IDisposable
     {
-        private const float FrameSeconds = 1f / 60f;
-
         private readonly string msRoot = Path.Combine(Path.GetTempPath(), "uw-interface-" + Guid.NewGuid().ToString("N"));
         private readonly StandInData.Folders mOFolders;
 
@@ -43,74 +41,6 @@ namespace UnderworldExporter.Tests
             Directory.Delete(msRoot, true);
         }
 
-        private static void fBuildScene()
-        {
-            Engine.BeginSceneBuild();
-            GameObject lOLoader = new GameObject("Level Loader");
-            lOLoader.AddComponent<UnderworldRevisited.UWSettings>();
-            lOLoader.AddComponent<UWLevelLoader>();
-            lOLoader.AddComponent<UWLighting>();
-            lOLoader.AddComponent<UWCritterDriver>();
-            lOLoader.AddComponent<UWMainMenu>();
-            GameObject lOPlayer = new GameObject("Player");
-            lOPlayer.AddComponent<CharacterController>();
-            lOPlayer.AddComponent<UWPlayerMovement>();
-            lOPlayer.AddComponent<UWControlScheme>();
-            lOPlayer.AddComponent<UWPlayerLook>();
-            lOPlayer.AddComponent<UWPlayerTerrain>();
-            GameObject lOCamera = new GameObject("Main Camera");
-            lOCamera.transform.SetParent(lOPlayer.transform, false);
-            lOCamera.tag = "MainCamera";
-            lOCamera.AddComponent<Camera>();
-            lOCamera.AddComponent<UniversalAdditionalCameraData>();
-            lOCamera.AddComponent<UWGameUI>();
-            lOCamera.AddComponent<Interaction>();
-            lOCamera.AddComponent<UWCharacter>();
-            lOCamera.AddComponent<UWInventory>();
-            lOCamera.AddComponent<UWItemDrag>();
-            Engine.EndSceneBuild();
-        }
-
-        private static bool fRunUntil(Func<bool> pFDone, int piFrames = 600)
-        {
-            for (int liFrame = 0; liFrame < piFrames; liFrame++)
-            {
-                Engine.RunFrame(FrameSeconds);
-                if (Engine.SceneLoadRequested)
-                {
-                    Engine.UnloadScene();
-                    fBuildScene();
-                }
-                if (pFDone()) return true;
-            }
-            return false;
-        }
-
-        private static void fFrames(int piFrames)
-        {
-            for (int i = 0; i < piFrames; i++) Engine.RunFrame(FrameSeconds);
-        }
-
-        // The stand-in save restored from the main menu, the world up and settled.
-        private Interaction fLoadSave()
-        {
-            Engine.SetScreenSize(1280, 800);
-            fBuildScene();
-            Assert.True(fRunUntil(() => UWMainMenu.IsOpen));
-            Assert.True(UWGameStart.LoadSave(mOFolders.Uw1Save));
-            Assert.True(fRunUntil(() => UWScene.LevelLoader != null && UWScene.LevelLoader.HasWorld && UWScene.Interaction != null));
-            fFrames(60);
-            return UWScene.Interaction;
-        }
-
-        private static void fPress(Key peKey)
-        {
-            HostInput.SetKey(peKey, true);
-            Engine.RunFrame(FrameSeconds);
-            HostInput.SetKey(peKey, false);
-            fFrames(2);
-        }
-
         // A left click at a point of the 320 by 200 frame, which fills the 1280 by 800 screen.
         private static void fClick(float pfX, float pfY)
         {
@@ -119,13 +49,13 @@ namespace UnderworldExporter.Tests
             HostInput.SetMouseButton(0, true);
             Engine.RunFrame(FrameSeconds);
             HostInput.SetMouseButton(0, false);
-            fFrames(2);
+            Frames(2);
         }
 
         [Fact]
         public void AClickOnTheCompassReportsTheStatusIntoTheScroll()
         {
-            Interaction lOInteraction = fLoadSave();
+            Interaction lOInteraction = LoadSave(mOFolders.Uw1Save);
             long liSaid = lOInteraction.ActiveStringsSaid;
             fClick(150, 143);
             Assert.True(lOInteraction.ActiveStringsSaid > liSaid);
@@ -134,9 +64,9 @@ namespace UnderworldExporter.Tests
         [Fact]
         public void TheTrackKeyNamesTheRatNearbyWithItsArticle()
         {
-            Interaction lOInteraction = fLoadSave();
+            Interaction lOInteraction = LoadSave(mOFolders.Uw1Save);
             // The track skill is checked each time; the key is pressed until it succeeds.
-            for (int i = 0; i < 40 && lOInteraction.ActiveStringsSaid == 0; i++) fPress(Key.F9);
+            for (int i = 0; i < 40 && lOInteraction.ActiveStringsSaid == 0; i++) Press(Key.F9, 2);
             string lsLine = lOInteraction.ActiveStrings.LastOrDefault(ps => ps.Contains("rat"));
             Assert.NotNull(lsLine);
             Assert.StartsWith("a giant rat", lsLine);
@@ -145,7 +75,7 @@ namespace UnderworldExporter.Tests
         [Fact]
         public void AClickOnTheOpenMapBeginsANoteThatTypingKeepsAndTheMapKeyClosesIt()
         {
-            fLoadSave();
+            LoadSave(mOFolders.Uw1Save);
             var lONotes = UWScene.Interaction.GameData.GetMapNotes(UWScene.LevelLoader.CurrentLevelIndex);
             int liNotes = lONotes.Count;
             Assert.True(UWScene.GameUi.OpenBigMap());
@@ -153,33 +83,33 @@ namespace UnderworldExporter.Tests
 
             fClick(100, 150);
             HostInput.TypeText("Hi");
-            fFrames(2);
-            fPress(Key.Enter);
+            Frames(2);
+            Press(Key.Enter, 2);
             Assert.Equal(liNotes + 1, lONotes.Count);
             Assert.Equal("HI", lONotes.Last().Text.ToUpperInvariant());
 
-            fPress(Key.M);
+            Press(Key.M, 2);
             Assert.False(UWScene.ControlScheme.IsUIModalOpen);
         }
 
         [Fact]
         public void F1OpensTheOptionsThatHoldTheClockUntilEscapeClosesThem()
         {
-            fLoadSave();
+            LoadSave(mOFolders.Uw1Save);
             Assert.False(UWGameClock.IsHeldBy("options"));
-            fPress(Key.F1);
+            Press(Key.F1, 2);
             Assert.True(UWGameClock.IsHeldBy("options"));
-            fPress(Key.Escape);
+            Press(Key.Escape, 2);
             Assert.False(UWGameClock.IsHeldBy("options"));
         }
 
         [Fact]
         public void AtNoHitPointsWithNeitherTalismanNorTreeTheGameEndsAtTheMainMenu()
         {
-            fLoadSave();
+            LoadSave(mOFolders.Uw1Save);
             UWPlayerVitals lOVitals = UWScene.Character.Vitals;
             lOVitals.ApplyConversationValues(lOVitals.Hunger, 0, lOVitals.CurrentMana, 0);
-            Assert.True(fRunUntil(() => UWMainMenu.IsOpen, 1200));
+            Assert.True(RunUntil(() => UWMainMenu.IsOpen, 1200));
             Assert.False(UWScene.LevelLoader.HasWorld);
         }
     }

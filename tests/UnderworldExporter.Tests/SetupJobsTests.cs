@@ -6,9 +6,9 @@ using GameData;
 using UnityEngine;
 using UnityEngine.Host;
 using UnityEngine.InputSystem;
-using UnityEngine.Rendering.Universal;
 using UWDataImport.UWData;
 using Xunit;
+using static UnderworldExporter.Tests.SceneRun;
 
 namespace UnderworldExporter.Tests
 {
@@ -17,8 +17,6 @@ namespace UnderworldExporter.Tests
     // interface scheme (15), the portable paths (18) and the update check (19).
     public class SetupJobsTests : IDisposable
     {
-        private const float FrameSeconds = 1f / 60f;
-
         private readonly string msRoot = Path.Combine(Path.GetTempPath(), "uw-setup-" + Guid.NewGuid().ToString("N"));
         private readonly string msGame = UWUserSettings.Game;
         private readonly string msInstall = UWUserSettings.GogInstallPath;
@@ -53,35 +51,7 @@ namespace UnderworldExporter.Tests
             return lOFolders;
         }
 
-        // The scene as the player's table makes it, woken together.
-        private static void fBuildScene()
-        {
-            Engine.BeginSceneBuild();
-            GameObject lOLoader = new GameObject("Level Loader");
-            lOLoader.AddComponent<UnderworldRevisited.UWSettings>();
-            lOLoader.AddComponent<UWLevelLoader>();
-            lOLoader.AddComponent<UWLighting>();
-            lOLoader.AddComponent<UWCritterDriver>();
-            lOLoader.AddComponent<UWMainMenu>();
-            GameObject lOPlayer = new GameObject("Player");
-            lOPlayer.AddComponent<CharacterController>();
-            lOPlayer.AddComponent<UWPlayerMovement>();
-            lOPlayer.AddComponent<UWControlScheme>();
-            lOPlayer.AddComponent<UWPlayerLook>();
-            lOPlayer.AddComponent<UWPlayerTerrain>();
-            GameObject lOCamera = new GameObject("Main Camera");
-            lOCamera.transform.SetParent(lOPlayer.transform, false);
-            lOCamera.tag = "MainCamera";
-            lOCamera.AddComponent<Camera>();
-            lOCamera.AddComponent<UniversalAdditionalCameraData>();
-            lOCamera.AddComponent<UWGameUI>();
-            lOCamera.AddComponent<Interaction>();
-            lOCamera.AddComponent<UWCharacter>();
-            lOCamera.AddComponent<UWInventory>();
-            lOCamera.AddComponent<UWItemDrag>();
-            Engine.EndSceneBuild();
-        }
-
+        // Runs frames until the condition holds, never reloading the scene.
         private static bool fRunUntil(Func<bool> pFDone, int piFrames)
         {
             for (int liFrame = 0; liFrame < piFrames; liFrame++)
@@ -90,14 +60,6 @@ namespace UnderworldExporter.Tests
                 if (pFDone()) return true;
             }
             return false;
-        }
-
-        private static void fPress(Key peKey)
-        {
-            HostInput.SetKey(peKey, true);
-            Engine.RunFrame(FrameSeconds);
-            HostInput.SetKey(peKey, false);
-            Engine.RunFrame(FrameSeconds);
         }
 
         [Fact]
@@ -113,7 +75,7 @@ namespace UnderworldExporter.Tests
             Application.logMessageReceived += lFLog;
             try
             {
-                fBuildScene();
+                BuildScene();
                 Assert.True(fRunUntil(() => UWScene.IntroPlayer != null && UWScene.IntroPlayer.IsPlaying, 600));
                 Assert.True(fRunUntil(() => UWMainMenu.IsOpen, 3000));
             }
@@ -132,14 +94,14 @@ namespace UnderworldExporter.Tests
         {
             UWUserSettings.GogInstallPath = fStandIn().Uw1;
             UWUserSettings.ShowOpeningSequence = false;
-            fBuildScene();
+            BuildScene();
             Assert.True(fRunUntil(() => UWMainMenu.IsOpen, 600));
             Assert.False(UWSetupMenu.KeyNavActive);
 
-            fPress(Key.F10);
+            Press(Key.F10);
             Assert.True(UWSetupMenu.KeyNavActive);
             Assert.True(UWSetupMenu.IsCapturingInput);
-            fPress(Key.F10);
+            Press(Key.F10);
             Assert.False(UWSetupMenu.KeyNavActive);
             Assert.False(UWSetupMenu.IsCapturingInput);
         }
