@@ -3,13 +3,11 @@ namespace UWDataImport.UWData
     /// <summary>What a projectile's direction is aimed from.</summary>
     public enum UWAimSource
     {
-        // The pointer over the classic view.
+        // The pointer over the classic view; callers also name it InterfacePointer and Screen.
         PointerInView,
         // The ray through the screen's centre.
         AimRay,
-        // The pointer anywhere on the interface.
-        InterfacePointer,
-        // The pointer on the whole screen.
-        Screen,
+        InterfacePointer = PointerInView,
+        Screen = PointerInView,
     }
 }
