@@ -12,7 +12,7 @@ using static UnderworldExporter.Tests.SceneRun;
 namespace UnderworldExporter.Tests
 {
     // The first game's classic interface over the stand-in save, driven by keys and the mouse as
-    // the player does: the compass's report (job 31), the map's notes (job 33), the options panel
+    // the player does: a look under the pointer (job 23), the compass's report (job 31), the map's notes (job 33), the options panel
     // (job 34), the track key (job 35) and the final death (job 37). One engine scene per process,
     // so these run in the scene tests' collection.
     [Collection("Test collection for UnderworldExporter.Tests.SceneTests")]
@@ -41,15 +41,28 @@ namespace UnderworldExporter.Tests
             Directory.Delete(msRoot, true);
         }
 
-        // A left click at a point of the 320 by 200 frame, which fills the 1280 by 800 screen.
-        private static void fClick(float pfX, float pfY)
+        // A click (left unless told) at a point of the 320 by 200 frame, which fills the 1280 by 800 screen.
+        private static void fClick(float pfX, float pfY, int piButton = 0)
         {
             HostInput.SetMousePosition(new Vector2(pfX * 4f + 2f, 800f - pfY * 4f - 2f));
             Engine.RunFrame(FrameSeconds);
-            HostInput.SetMouseButton(0, true);
+            HostInput.SetMouseButton(piButton, true);
             Engine.RunFrame(FrameSeconds);
-            HostInput.SetMouseButton(0, false);
+            HostInput.SetMouseButton(piButton, false);
             Frames(2);
+        }
+
+        // The door of the save's first view lies low and left of the view's centre (about 139, 75,
+        // where the wall is): about x 94 to 109 and y 95 to 116. A look that ignored the pointer
+        // would name the wall.
+        [Fact]
+        public void ARightClickOnTheDoorAwayFromTheViewsCentreSaysYouSeeAWornDoor()
+        {
+            Interaction lOInteraction = LoadSave(mOFolders.Uw1Save);
+            long liSaid = lOInteraction.ActiveStringsSaid;
+            fClick(101, 105, 1);
+            Assert.True(lOInteraction.ActiveStringsSaid > liSaid);
+            Assert.Contains("You see a worn door.", lOInteraction.ActiveStrings);
         }
 
         [Fact]
