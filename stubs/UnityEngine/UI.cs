@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine.EventSystems;
 using UnityEngine.Host;
 using UnityEngine.UI;
@@ -221,7 +223,10 @@ namespace UnityEngine
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
     }
 
-    /// <summary>Writes a PNG of the 2D interface at the end of the frame: each visible raw image and image at its screen rect.</summary>
+    /// <summary>
+    /// Writes a PNG of the 2D interface at the end of the frame: each visible raw image and image at its screen rect.
+    /// Beside it, FILE.png.txt: a line for each visible text, its screen box from the top left (x y width height) and its text.
+    /// </summary>
     public static class ScreenCapture
     {
         public static void CaptureScreenshot(string filename) { Engine.fQueueShot(filename); }
@@ -245,7 +250,12 @@ namespace UnityEngine
             foreach (GameObject lORoot in Engine.fRoots().ToArray())
                 fCollect(lORoot.transform, 0, 1f, false, lOScreen, lOItems, ref liSequence);
             lOItems.Sort((a, b) => a.Order != b.Order ? a.Order.CompareTo(b.Order) : a.Sequence.CompareTo(b.Sequence));
-            foreach (Item lO in lOItems) fDraw(lO, laPixels, liWidth, liHeight);
+            StringBuilder lOTexts = new StringBuilder();
+            foreach (Item lO in lOItems)
+            {
+                if (lO.Graphic is Text lOText) fListText(lOText, lO, liHeight, lOTexts);
+                else fDraw(lO, laPixels, liWidth, liHeight);
+            }
             byte[] laRgba = new byte[liWidth * liHeight * 4];
             for (int y = 0; y < liHeight; y++)
                 for (int x = 0; x < liWidth; x++)
@@ -261,11 +271,22 @@ namespace UnityEngine
                 string lsFolder = Path.GetDirectoryName(Path.GetFullPath(psPath));
                 if (!string.IsNullOrEmpty(lsFolder)) Directory.CreateDirectory(lsFolder);
                 File.WriteAllBytes(psPath, Png.Encode(liWidth, liHeight, laRgba));
+                File.WriteAllText(psPath + ".txt", lOTexts.ToString());
             }
             catch (Exception lOException)
             {
                 Debug.LogError("ScreenCapture: " + psPath + " not written (" + lOException.Message + ")");
             }
+        }
+
+        /// <summary>A visible text's line: its box from the top left and its text without rich-text tags, on one line.</summary>
+        static void fListText(Text pO, Item pOItem, int piHeight, StringBuilder pOLines)
+        {
+            string lsText = pO.supportRichText ? Regex.Replace(pO.text ?? string.Empty, "</?(b|i|color|size)(=[^>]*)?>", string.Empty) : pO.text;
+            Rect lOBox = fIntersect(fScreenBox(pO.rectTransform), pOItem.Clip);
+            if (string.IsNullOrWhiteSpace(lsText) || pO.color.a * pOItem.Alpha <= 0f || lOBox.width <= 0f || lOBox.height <= 0f) return;
+            pOLines.Append(FormattableString.Invariant($"{lOBox.xMin:0} {piHeight - lOBox.yMax:0} {lOBox.width:0} {lOBox.height:0} "))
+                .AppendLine(lsText.Replace("\r", string.Empty).Replace("\n", " / "));
         }
 
         /// <summary>The screen box around a rect transform.</summary>
@@ -304,7 +325,7 @@ namespace UnityEngine
             {
                 foreach (Graphic lOGraphic in lOObject.GetComponents<Graphic>())
                 {
-                    if ((lOGraphic is RawImage || lOGraphic is Image) && lOGraphic.enabled)
+                    if ((lOGraphic is RawImage || lOGraphic is Image || lOGraphic is Text) && lOGraphic.enabled)
                         pOItems.Add(new Item { Graphic = lOGraphic, Order = piOrder, Sequence = piSequence++, Alpha = pfAlpha, Clip = pOClip });
                 }
                 RectMask2D lOMask = lOObject.GetComponent<RectMask2D>();

@@ -28,14 +28,18 @@ namespace UnityPlayer
     /// Calls the game's start methods, builds the scene, and runs frames of 1/60 s at the clock's pace
     /// until Application.Quit, an exit line or the end of standard input. Each input line is one of:
     /// press KEY (down one frame, up the next; KEY+KEY together), hold KEY SECONDS, move X Y, click X Y, rclick X Y
-    /// (X Y in screen pixels from the top left, as in a shot), type TEXT (to Keyboard.onTextInput),
-    /// wait SECONDS, shot FILE.png, exit. press, hold, click, wait and shot keep the lines after them
+    /// (X Y in screen pixels from the top left, as in a shot), drag X1 Y1 X2 Y2 (the left button held from the
+    /// first point to the second), wheel N (notches, up when positive), type TEXT (to Keyboard.onTextInput),
+    /// wait SECONDS, shot FILE.png (and FILE.png.txt, the visible texts), exit. press, hold, click, drag, wheel,
+    /// wait and shot keep the lines after them
     /// until they are done; move and type take effect on the next frame. "-screen-width N" and
     /// "-screen-height N" set the screen (1280 x 800 otherwise); the whole command line stays the game's.
     /// </summary>
     static class Program
     {
         const float FrameSeconds = 1f / 60f;
+        /// <summary>The frames a drag takes from its first point to its second.</summary>
+        const int DragFrames = 6;
 
         /// <summary>
         /// What the scene holds. The level loader's object carries the settings (the game in use and
@@ -316,6 +320,29 @@ namespace UnityPlayer
                         miBlockedUntil = piNext + 2;
                         return true;
                     }
+                case "drag":
+                    {
+                        // Down at the first point, a move a frame to the second, up there.
+                        if (laArgs.Length != 4 || !fPoint(laArgs[..2], out Vector2 lOFrom) || !fPoint(laArgs[2..], out Vector2 lOTo)) break;
+                        HostInput.SetMousePosition(lOFrom);
+                        HostInput.SetMouseButton(0, true);
+                        for (int i = 1; i <= DragFrames; i++)
+                        {
+                            Vector2 lOAt = lOFrom + (lOTo - lOFrom) * ((float)i / DragFrames);
+                            msOScheduled.Add((piNext + i, () => HostInput.SetMousePosition(lOAt)));
+                        }
+                        msOScheduled.Add((piNext + DragFrames + 1, () => HostInput.SetMouseButton(0, false)));
+                        miBlockedUntil = piNext + DragFrames + 2;
+                        return true;
+                    }
+                case "wheel":
+                    {
+                        // N notches, up when positive, of 120 each as the system mouse reports them.
+                        if (!int.TryParse(lsRest, NumberStyles.Integer, CultureInfo.InvariantCulture, out int liNotches)) break;
+                        HostInput.Scroll(new Vector2(0f, liNotches * 120f));
+                        miBlockedUntil = piNext + 1;
+                        return true;
+                    }
                 case "type":
                     HostInput.TypeText(lsRest);
                     return true;
@@ -333,7 +360,7 @@ namespace UnityPlayer
                     return true;
             }
             Console.WriteLine("[Player] not understood: " + psLine
-                + " (press KEY, hold KEY SECONDS, move X Y, click X Y, rclick X Y, type TEXT, wait SECONDS, shot FILE.png, exit)");
+                + " (press KEY, hold KEY SECONDS, move X Y, click X Y, rclick X Y, drag X1 Y1 X2 Y2, wheel N, type TEXT, wait SECONDS, shot FILE.png, exit)");
             return true;
         }
 
