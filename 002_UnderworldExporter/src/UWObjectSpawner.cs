@@ -98,14 +98,14 @@ public sealed class UWObjectSpawner
         float lfHeight = UWUnits.ZPosToWorld(Mathf.Max(1, lbEntry ? lOEntry.Height : 4));
         if (lOInfo.IsDoor)
         {
-            fBuildDoor(lOBody, pOObject, lOPicture);
+            fBuildDoor(lOBody, pOObject, lOPicture, lfHeight);
         }
         else
         {
             if (lOPicture != null && !lOInfo.IsModel)
             {
-                fBuildBillboard(lOBody, lOPicture);
                 float lfScale = WorldPerPixel / (1 << UWLevelLoader.SpriteScalePasses);
+                fBuildBillboard(lOBody, lOPicture, lOPicture.width * lfScale, lOPicture.height * lfScale);
                 lfHeight = Mathf.Max(lfHeight, lOPicture.height * lfScale);
                 lfRadius = Mathf.Max(lfRadius, lOPicture.width * lfScale * 0.5f);
             }
@@ -175,12 +175,11 @@ public sealed class UWObjectSpawner
         }
     }
 
-    /// <summary>A picture on a quad that stands on the object's place; the renderer turns it to the view.</summary>
-    private void fBuildBillboard(GameObject pOBody, Texture2D pOPicture)
+    /// <summary>A picture on a quad of the size given that stands on the object's place; the renderer turns it to the view.</summary>
+    private void fBuildBillboard(GameObject pOBody, Texture2D pOPicture, float pfWidth, float pfHeight)
     {
-        float lfScale = WorldPerPixel / (1 << UWLevelLoader.SpriteScalePasses);
-        float lfHalf = pOPicture.width * lfScale * 0.5f;
-        float lfTop = pOPicture.height * lfScale;
+        float lfHalf = pfWidth * 0.5f;
+        float lfTop = pfHeight;
         Mesh lOQuad = new Mesh { name = "Billboard" };
         lOQuad.vertices = new[] { new Vector3(-lfHalf, 0f, 0f), new Vector3(lfHalf, 0f, 0f), new Vector3(lfHalf, lfTop, 0f), new Vector3(-lfHalf, lfTop, 0f) };
         lOQuad.uv = new[] { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(1f, 1f), new Vector2(0f, 1f) };
@@ -207,23 +206,32 @@ public sealed class UWObjectSpawner
         lOCritter.Initialise(pONpc, lOStats, lbStats, mOLoader);
     }
 
-    /// <summary>A door: a leaf across its tile that swings open (a portcullis rises) and takes blows.</summary>
-    private void fBuildDoor(GameObject pOBody, UWObject pOObject, Texture2D pOPicture)
+    /// <summary>
+    /// A door: a leaf across its tile that swings open (a portcullis rises) and takes blows. The
+    /// leaf is as tall as the door's object or its picture, as every body is, and never less than
+    /// three quarters of a tile; its picture covers it.
+    /// </summary>
+    private void fBuildDoor(GameObject pOBody, UWObject pOObject, Texture2D pOPicture, float pfHeight)
     {
         // A door stands across the middle of its tile; its heading says which way it faces.
         pOBody.transform.position = new Vector3(UWUnits.TileCentreToWorldAxis(pOObject.TileX), UWUnits.ZPosToWorld(pOObject.ZPos),
             UWUnits.TileCentreToWorldAxis(pOObject.TileY));
         pOBody.transform.rotation = Quaternion.Euler(0f, (pOObject.Heading & 7) * UWHeadings.DegreesPerEighth, 0f);
         float lfWidth = UWUnits.TileWorldSize * 0.5f;
-        float lfHeight = UWUnits.TileWorldSize * 0.75f;
+        float lfHeight = Mathf.Max(UWUnits.TileWorldSize * 0.75f, pfHeight);
+        if (pOPicture != null)
+        {
+            lfHeight = Mathf.Max(lfHeight, pOPicture.height * WorldPerPixel / (1 << UWLevelLoader.SpriteScalePasses));
+        }
         BoxCollider lOBox = pOBody.AddComponent<BoxCollider>();
         lOBox.size = new Vector3(lfWidth, lfHeight, DoorThickness);
         lOBox.center = new Vector3(0f, lfHeight * 0.5f, 0f);
         if (pOPicture != null)
         {
-            fBuildBillboard(pOBody, pOPicture);
+            fBuildBillboard(pOBody, pOPicture, lfWidth, lfHeight);
         }
         DoorLeaf lOMover = pOBody.AddComponent<DoorLeaf>();
+        lOMover.Height = lfHeight;
         lOMover.Rises = UWObjectIds.IsPortcullis(pOObject.ID) || UWObjectIds.IsPortcullis(pOObject.ID - UWObjectIds.OpenDoorOffset);
         lOMover.StartsOpen = UWObjectIds.IsOpenDoor(pOObject.ID);
         pOBody.AddComponent<UWDamageable>();
@@ -278,6 +286,8 @@ public sealed class UWObjectSpawner
 
         public bool Rises;
         public bool StartsOpen;
+        /// <summary>How tall the leaf is; a portcullis rises by as much.</summary>
+        public float Height = UWUnits.TileWorldSize * 0.75f;
 
         private readonly List<Collider> mOCoupled = new List<Collider>();
         private BoxCollider mOBlocker;
@@ -351,7 +361,7 @@ public sealed class UWObjectSpawner
         {
             if (Rises)
             {
-                transform.localPosition = mOClosedPosition + Vector3.up * (UWUnits.TileWorldSize * 0.75f * mfOpen);
+                transform.localPosition = mOClosedPosition + Vector3.up * (Height * mfOpen);
             }
             else
             {

@@ -1,8 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GameData;
+using UnityEngine;
+using UnityEngine.Host;
 using UWDataImport;
 using UWDataImport.UWData;
 using Xunit;
+using static UnderworldExporter.Tests.SceneRun;
 
 namespace UnderworldExporter.Tests
 {
@@ -323,6 +329,50 @@ namespace UnderworldExporter.Tests
             public void OnDeathStarted(bool pbByPlayer) { DeathsStarted++; KilledByPlayer = pbByPlayer; }
             public bool VetoDeath() => Veto;
             public void OnDeathFinished() { DeathsFinished++; }
+        }
+    }
+
+    // The world picker over the stand-in save's first room, as the game spawned it: the eye's level
+    // ray meets the shut door it is aimed along (the closet's, west), and a ray at the storekeeper's
+    // picture names him. One engine scene per process, so this runs in the scene tests' collection.
+    [Collection("Test collection for UnderworldExporter.Tests.SceneTests")]
+    public class CreaturePickTests : IDisposable
+    {
+        private readonly string msRoot = Path.Combine(Path.GetTempPath(), "uw-pick-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            Engine.UnloadScene();
+            UWGameStart.ForgetStart();
+            UWGameClock.ReleaseAll();
+            Directory.Delete(msRoot, true);
+        }
+
+        [Fact]
+        public void TheEyesLevelRayNamesTheShutDoorAheadAndARayAtTheStorekeeperNamesHim()
+        {
+            UWUserSettings.SaveSuspended = true;
+            UWUserSettings.ShowOpeningSequence = false;
+            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw1, 1));
+            StandInData.Folders lOFolders = StandInData.Write(msRoot);
+            UWGameSession.MakeCurrent(null);
+            UWUserSettings.Game = string.Empty;
+            UWUserSettings.GogInstallPath = lOFolders.Uw1;
+            UWGameStart.ForgetStart();
+            LoadSave(lOFolders.Uw1Save);
+
+            Vector3 lOEye = Camera.main.transform.position;
+            UWEntityInfo[] laBodies = UnityEngine.Object.FindObjectsByType<UWEntityInfo>();
+            UWEntityInfo lODoor = laBodies.Single(pO => pO.IsDoor && pO.ObjectData.TileX == StandInLevels.ClosetDoorX);
+            Vector3 lOAlong = lODoor.transform.position - lOEye;
+            lOAlong.y = 0f;
+            UWWorldPicker.Measurement lODoorRay = UWWorldPicker.Measure(new Ray(lOEye, lOAlong));
+            Assert.Same(lODoor, lODoorRay.Frontmost);
+            Assert.True(lODoor.GetComponent<UWDoor>().IsClosed);
+
+            UWEntityInfo lOKeeper = laBodies.Single(pO => pO.ObjectData.ID == StandInObjects.Storekeeper);
+            Vector3 lOPicture = lOKeeper.transform.position + Vector3.up * 8f;
+            Assert.Same(lOKeeper, UWWorldPicker.Measure(new Ray(lOEye, lOPicture - lOEye)).Frontmost);
         }
     }
 }
