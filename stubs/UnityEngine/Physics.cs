@@ -191,14 +191,21 @@ namespace UnityEngine
             }
         }
 
-        static List<RaycastHit> fCast(Vector3 pOOrigin, Vector3 pODirection, float pfMax, float pfGrow, int piMask, QueryTriggerInteraction peTriggers)
+        /// <summary>
+        /// A ray, or a single cast, does not meet a box it starts in, as the engine's do not; a cast
+        /// for all reports such a box at distance 0. A mesh is met only on its triangles.
+        /// </summary>
+        static List<RaycastHit> fCast(Vector3 pOOrigin, Vector3 pODirection, float pfMax, float pfGrow, int piMask, QueryTriggerInteraction peTriggers,
+            bool pbStartInside = false)
         {
             List<RaycastHit> lOHits = new List<RaycastHit>();
             Vector3 lODirection = pODirection.normalized;
             if (lODirection == Vector3.zero) return lOHits;
             foreach (Collider lO in fCandidates(piMask, peTriggers))
             {
-                if (lO.fRaycast(pOOrigin, lODirection, pfMax, pfGrow, out RaycastHit lOHit)) lOHits.Add(lOHit);
+                if (!lO.fRaycast(pOOrigin, lODirection, pfMax, pfGrow, out RaycastHit lOHit)) continue;
+                if (lOHit.distance <= 0f && !pbStartInside && lOHit.triangleIndex < 0) continue;
+                lOHits.Add(lOHit);
             }
             return lOHits;
         }
@@ -235,7 +242,7 @@ namespace UnityEngine
         {
             Vector3 lOMiddle = (point1 + point2) * 0.5f;
             float lfGrow = radius + (point2 - point1).magnitude * 0.5f;
-            return fCast(lOMiddle, direction, maxDistance, lfGrow, layerMask, queryTriggerInteraction).ToArray();
+            return fCast(lOMiddle, direction, maxDistance, lfGrow, layerMask, queryTriggerInteraction, true).ToArray();
         }
 
         /// <summary>The colliders whose bounding boxes meet the capsule's bounding box.</summary>
