@@ -147,7 +147,8 @@ namespace GameData
             int liX = (liStartX + 1 << 8) + 128;
             int liY = (liStartY << 8) + 128;
             int liZ = StandInLevels.FloorHeight * 8 << 3;
-            const int liHeading = 64;
+            // The heading is on the game's circle of 65536 from north: a quarter turn is east.
+            const int liHeading = UWEasyMovement.Circle / 4;
             string lsError;
             if (pOGame.Game == UWGame.Uw2)
             {

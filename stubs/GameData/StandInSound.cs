@@ -1,4 +1,4 @@
-// A stand-in for the game's data: sounds, music, the opening's cutscenes and the second game's disc image.
+// A stand-in for the game's data: sounds, music, the opening's and the final death's cutscenes and the second game's disc image.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,17 +10,19 @@ namespace GameData
 {
     /// <summary>
     /// SOUND/ (the effect table, one timbre for the music device, a four-note tune for every
-    /// theme, and for the second game a short sampled sound), CUTS/ (the opening: a control file
-    /// and a four-frame animation) and the second game's disc image holding its executable, by
-    /// which the game knows the second game is installed.
+    /// theme, and for the second game a short sampled sound), CUTS/ (the opening and the final
+    /// death: each a control file and a four-frame animation) and the second game's disc image
+    /// holding its executable, by which the game knows the second game is installed.
     /// </summary>
     public static class StandInSound
     {
-        // The title (played at each start) and the introduction's two parts (before a new game), alike.
+        // The title (played at each start), the introduction's two parts (before a new game) and
+        // the final death, alike.
         public const int CutsceneNumber = 9;
         public const int IntroductionNumber = 0;
         public const int IntroductionSecondNumber = 1;
-        public static readonly int[] Cutscenes = { CutsceneNumber, IntroductionNumber, IntroductionSecondNumber };
+        public const int FinalDeathNumber = UWCharacter.FinalDeathCutscene;
+        public static readonly int[] Cutscenes = { CutsceneNumber, IntroductionNumber, IntroductionSecondNumber, FinalDeathNumber };
         public const int EffectCount = 8;
 
         public static void WriteSound(string psGame, UWGame peGame)
@@ -101,7 +103,7 @@ namespace GameData
             return lOFile.ToArray();
         }
 
-        /// <summary>CUTS/: the title's and the introduction's control files (open the animation, fade it in, a line of text, end) and the animation.</summary>
+        /// <summary>CUTS/: the title's, the introduction's and the final death's control files (open the animation, fade it in, a line of text, end) and the animation.</summary>
         public static void WriteCutscene(string psGame)
         {
             string lsCuts = Path.Combine(psGame, "CUTS");

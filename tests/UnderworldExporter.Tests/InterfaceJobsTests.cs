@@ -52,13 +52,18 @@ namespace UnderworldExporter.Tests
             Frames(2);
         }
 
-        // The door of the save's first view lies low and left of the view's centre (about 139, 75,
-        // where the wall is): about x 94 to 109 and y 95 to 116. A look that ignored the pointer
-        // would name the wall.
+        // The save faces east; two easy turns left face north, where the locked door lies low and
+        // left of the view's centre (about 139, 75, where the wall is): about x 94 to 109 and y 95
+        // to 116. A look that ignored the pointer would name the wall.
         [Fact]
         public void ARightClickOnTheDoorAwayFromTheViewsCentreSaysYouSeeAWornDoor()
         {
             Interaction lOInteraction = LoadSave(mOFolders.Uw1Save);
+            HostInput.SetKey(Key.LeftShift, true);
+            Press(Key.LeftArrow, 2);
+            Press(Key.LeftArrow, 2);
+            HostInput.SetKey(Key.LeftShift, false);
+            Frames(2);
             long liSaid = lOInteraction.ActiveStringsSaid;
             fClick(101, 105, 1);
             Assert.True(lOInteraction.ActiveStringsSaid > liSaid);
