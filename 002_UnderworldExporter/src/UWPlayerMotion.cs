@@ -147,6 +147,14 @@ public sealed class UWPlayerMotion
         fPublish(0);
     }
 
+    /// <summary>Moves the feet at once by a step (256ths of a tile) through the level, touching what they come onto.</summary>
+    public void Move(int piDx, int piDy)
+    {
+        mOMotor.Move(piDx / 256.0, piDy / 256.0);
+        mdSpeed = 0;
+        fPublish(0);
+    }
+
     /// <summary>Starts a jump when the feet are on the ground (or the water); false otherwise.</summary>
     public bool Jump(Command peJump)
     {

@@ -221,13 +221,13 @@ public class UWPlayerMovement : MonoBehaviour
         float lfAngle = UWEasyMovement.GetStepYaw(lOPlace.Heading, piCommand) * Mathf.PI * 2f / UWEasyMovement.Circle;
         int liX = lOPlace.X + Mathf.RoundToInt(Mathf.Sin(lfAngle) * liDistance);
         int liY = lOPlace.Y + Mathf.RoundToInt(Mathf.Cos(lfAngle) * liDistance);
-        if (!fHolds(liX, liY, lOPlace.Z >> 3, piCommand, out int liFloor))
+        if (!fHolds(liX, liY, lOPlace.Z >> 3, piCommand, out _))
         {
             return false;
         }
-        bool lbFloats = (miAbilities & UWEasyMovement.FloatingAbilities) != 0;
-        int liZ = lbFloats ? Mathf.Max(lOPlace.Z, liFloor << 3) : liFloor << 3;
-        Place(liX, liY, liZ, lOPlace.Heading);
+        // The feet go the step through the level, so what they come onto (stairs, a trap) is touched.
+        Motion.Move(liX - lOPlace.X, liY - lOPlace.Y);
+        Place(Motion.Params.X, Motion.Params.Y, Motion.Params.Z, Motion.Params.Heading);
         UWThingSpellWait.AddEasyStep();
         return true;
     }

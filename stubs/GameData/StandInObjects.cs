@@ -122,8 +122,11 @@ namespace GameData
                         liMass = 1; liValue = 2;
                         break;
                     case UWObject.ObjectCategoryEnum.Trap:
-                    case UWObject.ObjectCategoryEnum.Trigger:
                         liHeight = 0; liRadius = 0; liMass = 0; liValue = 0;
+                        break;
+                    case UWObject.ObjectCategoryEnum.Trigger:
+                        // A trigger stands a unit above the floor: the motor passes over flat still objects.
+                        liHeight = 1; liRadius = 0; liMass = 0; liValue = 0;
                         break;
                     case UWObject.ObjectCategoryEnum.Switch:
                     case UWObject.ObjectCategoryEnum.Button:

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using GameData;
 using UnityEngine;
 using UnityEngine.Host;
 using UnityEngine.InputSystem;
@@ -58,6 +59,31 @@ namespace UnderworldExporter.Tests
 
             UWUserSettingsTable.HeadBobMode.Write(UWUserSettings.Data, (int)UWHeadBobRules.ModeEnum.Off);
             Assert.Equal(0f, fWalkAndMeasure(lOMovement));
+        }
+
+        // Easy movement's steps (shift with the arrows and X) from the stand-in save, a tile east
+        // of the start and facing east: a tile west, then south onto the stairs, whose move trigger
+        // takes the player down to the second level.
+        [Fact]
+        public void EasyStepsOntoTheStairsTakeThePlayerDown()
+        {
+            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw1, 1));
+            StandInData.Folders lOFolders = StandInData.Write(Path.Combine(msRoot, "stand-in"));
+            UWGameSession.MakeCurrent(null);
+            UWUserSettings.GogInstallPath = lOFolders.Uw1;
+            UWGameStart.ForgetStart();
+            LoadSave(lOFolders.Uw1Save);
+            HostInput.SetKey(Key.LeftShift, true);
+            foreach (Key leKey in new[] { Key.LeftArrow, Key.LeftArrow, Key.LeftArrow, Key.LeftArrow, Key.X, Key.X, Key.LeftArrow, Key.LeftArrow })
+            {
+                Press(leKey, 2);
+            }
+            for (int liStep = 0; liStep < 8 && UWScene.LevelLoader.CurrentLevelIndex == 0; liStep++)
+            {
+                Press(Key.X, 2);
+            }
+            HostInput.SetKey(Key.LeftShift, false);
+            Assert.Equal(1, UWScene.LevelLoader.CurrentLevelIndex);
         }
     }
 }
