@@ -30,6 +30,9 @@ namespace GameData
         public const int FloorHeight = 2;
         public const int KeyNumber = 1;
 
+        // A trigger's flags: the player sets it off (the second game reads bit 4), again and again.
+        private const int TriggerFlags = 4 | UWTrapRulesUw2.RepeatableFlag;
+
         // Where each level's stairs stand and where they lead.
         public const int StairsDownX = 32, StairsDownY = 28, ArriveDownX = 32, ArriveDownY = 31;
         public const int StairsUpX = 32, StairsUpY = 29, ArriveUpX = 32, ArriveUpY = 30;
@@ -165,6 +168,7 @@ namespace GameData
             lOTrigger.Quality = (ushort)(28 + miDx);
             lOTrigger.Owner = (ushort)(31 + miDy);
             lOTrigger.Quantity = (ushort)fSlot(pOLevel, lOText);
+            lOTrigger.Flags = TriggerFlags;
             UWObject lOLever = fThing(StandInObjects.Lever, 2, 48);
             lOLever.XPos = 0;
             lOLever.Quantity = (ushort)fSlot(pOLevel, lOTrigger);
@@ -206,6 +210,8 @@ namespace GameData
         private static void fStairs(UWLevel pOLevel, int piX, int piY, int piLevel, int piToX, int piToY)
         {
             UWObject lOTeleport = fThing(UWTrapRules.TeleportTrapId, 0, 0);
+            // The second game reads the teleport's flags from its X: none, so the map stays on.
+            lOTeleport.XPos = 0;
             lOTeleport.Quality = (ushort)piToX;
             lOTeleport.Owner = (ushort)piToY;
             lOTeleport.ZPos = piLevel;
@@ -213,6 +219,7 @@ namespace GameData
             lOTrigger.Quality = (ushort)(piX + miDx);
             lOTrigger.Owner = (ushort)(piY + miDy);
             lOTrigger.Quantity = (ushort)fSlot(pOLevel, lOTeleport);
+            lOTrigger.Flags = TriggerFlags;
             fPut(pOLevel, piX, piY, lOTrigger);
         }
 
