@@ -161,9 +161,9 @@ namespace GameData
             // The lever on the west wall: its use trigger sets off a text trap and a small damage trap.
             UWObject lODamage = fThing(UWTrapRules.DamageTrapId, 0, 0);
             lODamage.Quality = 1;
+            // The text trap's quality and owner (both 0) name the level's first string; its link is the damage trap.
             UWObject lOText = fThing(UWTrapRules.TextTrapId, 0, 0);
-            lOText.Quality = 1;
-            lOText.Link = (ushort)fSlot(pOLevel, lODamage);
+            lOText.Quantity = (ushort)fSlot(pOLevel, lODamage);
             UWObject lOTrigger = fThing(UWTrapRules.UseTriggerId, 0, 0);
             lOTrigger.Quality = (ushort)(28 + miDx);
             lOTrigger.Owner = (ushort)(31 + miDy);
