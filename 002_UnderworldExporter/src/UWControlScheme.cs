@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnderworldExporter;
+using UWDataImport.UWData;
 
 /// <summary>
 /// The player's controls and the interface they drive: the input actions, which scheme is in
@@ -39,6 +40,7 @@ public class UWControlScheme : MonoBehaviour
     private readonly HashSet<string> mOModalHolds = new HashSet<string>();
     private readonly HashSet<string> mOInputHolds = new HashSet<string>();
     private SchemeEnum meCurrent;
+    private Keys mOKeys;
 
     public UWControls Controls { get; private set; }
 
@@ -149,6 +151,7 @@ public class UWControlScheme : MonoBehaviour
     {
         UWPointer.Tick();
         UWGamepadPointer.Tick(Controls);
+        UWHotkeys.Route(UWHotkeySite.Scheme, mOKeys ?? (mOKeys = new Keys(this)));
     }
 
     private void OnDisable()
@@ -169,6 +172,45 @@ public class UWControlScheme : MonoBehaviour
         if (Shared == this)
         {
             Shared = null;
+        }
+    }
+
+    /// <summary>The scheme's own keys: the interface switch and the text font.</summary>
+    private sealed class Keys : UWHotkeyHost
+    {
+        private readonly UWControlScheme mOScheme;
+
+        public Keys(UWControlScheme pOScheme)
+        {
+            mOScheme = pOScheme;
+        }
+
+        protected override UWControls Controls => mOScheme.Controls;
+
+        public override bool Gate(UWHotkeyGate peGate, UWHotkeyRow pORow)
+        {
+            switch (peGate)
+            {
+                case UWHotkeyGate.TextEntryActive: return UWControls.IsTextEntryActive;
+                case UWHotkeyGate.ScreenMenuOpen: return UWScreenUi.IsScreenMenuOpen;
+                case UWHotkeyGate.IntroHoldsKeys: return UWScene.IntroPlayer != null && UWScene.IntroPlayer.HoldsKeys;
+                default: return false;
+            }
+        }
+
+        public override bool Run(UWHotkeyHandler peHandler)
+        {
+            switch (peHandler)
+            {
+                case UWHotkeyHandler.SwitchScheme:
+                    mOScheme.Choose(mOScheme.Current == SchemeEnum.Modern ? SchemeEnum.Original : SchemeEnum.Modern);
+                    return true;
+                case UWHotkeyHandler.ToggleFont:
+                    UWTextLabel.UseModernFont = !UWTextLabel.UseModernFont;
+                    return true;
+                default:
+                    return false;
+            }
         }
     }
 }

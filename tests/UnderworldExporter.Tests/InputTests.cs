@@ -44,6 +44,40 @@ namespace UnderworldExporter.Tests
             pOAsk.Update();
         }
 
+        // The keys down together for one frame, then up.
+        private static void fPressTogether(params Key[] paKeys)
+        {
+            foreach (Key leKey in paKeys) HostInput.SetKey(leKey, true);
+            Engine.RunFrame(FrameSeconds);
+            foreach (Key leKey in paKeys) HostInput.SetKey(leKey, false);
+            Engine.RunFrame(FrameSeconds);
+        }
+
+        [Fact]
+        public void ShiftF2SwitchesTheInterfaceBothWaysAndFSwitchesTheTextFont()
+        {
+            UWControlScheme lOScheme = UWControlScheme.Shared;
+            bool lbFont = UWTextLabel.UseModernFont;
+            try
+            {
+                lOScheme.Choose(UWControlScheme.SchemeEnum.Original);
+                fPressTogether(Key.LeftShift, Key.F2);
+                Assert.Equal(UWControlScheme.SchemeEnum.Modern, lOScheme.Current);
+                fPressTogether(Key.F2);
+                Assert.Equal(UWControlScheme.SchemeEnum.Modern, lOScheme.Current);
+                fPressTogether(Key.LeftShift, Key.F2);
+                Assert.Equal(UWControlScheme.SchemeEnum.Original, lOScheme.Current);
+
+                fPressTogether(Key.F);
+                Assert.Equal(!lbFont, UWTextLabel.UseModernFont);
+            }
+            finally
+            {
+                lOScheme.Choose(UWControlScheme.SchemeEnum.Original);
+                UWTextLabel.UseModernFont = lbFont;
+            }
+        }
+
         [Fact]
         public void TheCountPromptHoldsClockAndInputUntilItsTypedAnswerIsTaken()
         {
