@@ -549,6 +549,8 @@ public class UWModernGameMenu
                 mePage = PageEnum.Save;
         if (fKitButton(UWText.T("menu.restore_game")))
             mePage = PageEnum.Load;
+        if (fKitButton(UWText.T("menu.detail.title")))
+            mePage = PageEnum.Detail;
 
         // Layout heading.
         UWKitRows.HelpLook lOHeadingLook = KitLook(16, UWGuiTheme.Accent, TextAnchor.MiddleLeft);
