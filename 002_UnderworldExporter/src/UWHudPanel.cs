@@ -91,6 +91,8 @@ public sealed class UWHudPanel
         if (!lbWasShown) miSheetShown = int.MinValue;
         fPageByClick();
         fRefreshStatsIfChanged();
+        // The page was raised over everything again this frame, so the sheet goes back over it.
+        mOLabels.Raise();
     }
 
     /// <summary>Prints the sheet afresh when anything on it changed.</summary>

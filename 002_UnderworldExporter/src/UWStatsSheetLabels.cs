@@ -45,6 +45,21 @@ internal sealed class UWStatsSheetLabels
         foreach (RawImage lOImage in SkillValues) UWTextLabel.Hide(lOImage);
     }
 
+    /// <summary>Lays the shown labels over whatever was raised before them.</summary>
+    public void Raise()
+    {
+        fRaise(Name);
+        fRaise(Class);
+        foreach (RawImage lOImage in Values) fRaise(lOImage);
+        foreach (RawImage lOImage in SkillNames) fRaise(lOImage);
+        foreach (RawImage lOImage in SkillValues) fRaise(lOImage);
+    }
+
+    private static void fRaise(RawImage pOImage)
+    {
+        if (pOImage.enabled) pOImage.transform.SetAsLastSibling();
+    }
+
     private static void fText(RawImage pOImage, UWFont pOFont, string psText, Color32 pOColour, int piLeft, int piTop, Action<RawImage, int, int> pFPlace)
     {
         if (string.IsNullOrEmpty(psText) || pOFont == null)
