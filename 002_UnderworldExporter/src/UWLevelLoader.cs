@@ -224,7 +224,8 @@ public partial class UWLevelLoader : MonoBehaviour
     private void fCompareMods(string psSave, IUWGameProfile pOGame)
     {
         string lsRecord = Path.Combine(psSave, UWSavegameWriter.ModsFile);
-        string[] lsSaved = File.Exists(lsRecord) ? File.ReadAllLines(lsRecord) : new string[0];
+        // A save without the record is an old one, made before mods were recorded: nothing to compare.
+        string[] lsSaved = File.Exists(lsRecord) ? File.ReadAllLines(lsRecord) : null;
         List<string> lOLines = UWMods.SaveDifference(lsSaved, pOGame);
         if (lOLines != null)
         {

@@ -33,6 +33,10 @@ public sealed class UWMainMenu : MonoBehaviour
     /// <summary>The save slots offered (SAVE1..SAVE4).</summary>
     public const int SlotCount = 4;
 
+    /// <summary>The general message that says a slot holds no save: the first game's, and the second game's (its save screen's outcome, 174 + outcome + 1).</summary>
+    public const int NoSaveMessage = 162;
+    public const int NoSaveMessageUw2 = 174 + UWGameScreenUw2.OutcomeNoSave + 1;
+
     /// <summary>The canvas's place among the others: over the world, under the setup bar.</summary>
     public const int SortingOrder = 90;
 
@@ -247,10 +251,12 @@ public sealed class UWMainMenu : MonoBehaviour
     private void fRestore(int piSlot)
     {
         string lsRoot = UnderworldRevisited.UWSettings.Instance != null ? UnderworldRevisited.UWSettings.Instance.SavegameRoot : null;
-        if (lsRoot == null || !UWGameStart.LoadSlot(lsRoot, piSlot))
+        // The slot is checked here, since LoadSlot leaves the second game's unchecked.
+        if (lsRoot == null || !UWSavegameSlots.Exists(lsRoot, piSlot) || !UWGameStart.LoadSlot(lsRoot, piSlot))
         {
-            // "No save game" on the slot's line.
-            UWScreenUi.SetText(maSlots[piSlot - 1], mOData.Fonts.Get(UWFonts.FontType.Normal), UWText.General(mOData, 162, ""),
+            // The game's "no save game" on the slot's line.
+            int liMessage = mOData.GameData.Profile.Game == UWGame.Uw2 ? NoSaveMessageUw2 : NoSaveMessage;
+            UWScreenUi.SetText(maSlots[piSlot - 1], mOData.Fonts.Get(UWFonts.FontType.Normal), UWText.General(mOData, liMessage, ""),
                 fColour(UWClassicLayout.MainMenu.UnselectedColourIndex), UWClassicLayoutUw2.MainMenu.ListWidth, true);
         }
     }

@@ -1,14 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using GameData;
+using UnityEngine;
+using UnityEngine.Host;
 using UWDataImport.UWData;
 using Xunit;
 
 namespace UnderworldExporter.Tests
 {
-    /// <summary>Managing mods (their list and order) and running with an editor package.</summary>
+    /// <summary>Managing mods (their list and order), running with an editor package, and a save loaded under one.</summary>
     public sealed class SaveModsJobsTests : IDisposable
     {
         private readonly string msRoot = Path.Combine(Path.GetTempPath(), "save-mods-tests-" + Guid.NewGuid().ToString("N"));
@@ -84,6 +88,53 @@ namespace UnderworldExporter.Tests
             lOFiles = UWModGameFiles.Build(lsGame, lsGame + "-other", lOCatalog.SetFor("uw1").Mods.Where(e => e.Id == "q").ToList(), "uw1");
             Assert.Equal(lsGame, lOFiles.Root);
             Assert.Single(lOFiles.Refused);
+        }
+
+        [Fact]
+        public void AnOriginalSaveLoadedWithAModInForceSaysNothingOfOtherMods()
+        {
+            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw1, 1));
+            StandInData.Folders lOFolders = StandInData.Write(msRoot);
+            UWGameSession.MakeCurrent(null);
+            string lsGame = UWUserSettings.Game;
+            string lsInstall = UWUserSettings.GogInstallPath;
+            bool lbOpening = UWUserSettings.ShowOpeningSequence;
+            // Nothing here may write the player's own settings.
+            UWUserSettings.SaveSuspended = true;
+            UWUserSettings.ShowOpeningSequence = false;
+            UWUserSettings.Game = string.Empty;
+            UWUserSettings.GogInstallPath = lOFolders.Uw1;
+            // A mod in the user's mods folder that adds a sound file: UWD2, lengths 0 and 1, ADD 1 byte, end.
+            byte[] lyDelta = { (byte)'U', (byte)'W', (byte)'D', (byte)'2', 0, 1, 2, 1, 9, 0 };
+            string lsMod = Path.Combine(UWMods.Folder, "extra");
+            Directory.CreateDirectory(Path.Combine(lsMod, "deltas"));
+            File.WriteAllBytes(Path.Combine(lsMod, "deltas", "extra.d"), lyDelta);
+            File.WriteAllText(Path.Combine(lsMod, "mod.json"), "{\"format\":2,\"id\":\"extra\",\"name\":\"Extra\",\"version\":\"1\",\"game\":[\"uw1\"],"
+                + "\"files\":[{\"path\":\"SOUND/EXTRA.VOC\",\"target\":{\"sha256\":\"" + fSha(new byte[] { 9 }) + "\",\"size\":1},"
+                + "\"delta\":{\"path\":\"deltas/extra.d\",\"sha256\":\"" + fSha(lyDelta) + "\"}}]}");
+            UWMods.Rescan();
+            List<string> lOLog = new List<string>();
+            Application.LogCallback lFLog = (psText, psStack, peType) => lOLog.Add(psText);
+            Application.logMessageReceived += lFLog;
+            try
+            {
+                // The stand-in save is an original one: it holds no record of mods.
+                SceneRun.LoadSave(lOFolders.Uw1Save);
+                Assert.Single(UWMods.SaveRecord(UWGameProfiles.Uw1));
+                Assert.DoesNotContain(lOLog, psLine => psLine.Contains(UWText.T("msg.mods.save_differs")));
+            }
+            finally
+            {
+                Application.logMessageReceived -= lFLog;
+                Engine.UnloadScene();
+                UWGameStart.ForgetStart();
+                UWGameClock.ReleaseAll();
+                Directory.Delete(lsMod, true);
+                UWMods.Rescan();
+                UWUserSettings.Game = lsGame;
+                UWUserSettings.GogInstallPath = lsInstall;
+                UWUserSettings.ShowOpeningSequence = lbOpening;
+            }
         }
     }
 }

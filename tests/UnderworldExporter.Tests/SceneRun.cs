@@ -16,16 +16,17 @@ namespace UnderworldExporter.Tests
     {
         public const float FrameSeconds = 1f / 60f;
 
-        // The installation under the root: the levels and a strings file of one tree node and no
-        // blocks; with object pictures also the palettes, the screen's frame, the body, the flasks
-        // (the empty one is picture 75) and that many objects' pictures. Nothing here may write the
-        // player's own settings.
+        // The installation under the root: the program (empty), the levels and a strings file of one
+        // tree node and no blocks; with object pictures also the palettes, the screen's frame, the
+        // body, the flasks (the empty one is picture 75) and that many objects' pictures. Nothing
+        // here may write the player's own settings.
         public static void Install(string psRoot, byte[] pyLevels, int piObjectPictures = 0)
         {
             UWUserSettings.SaveSuspended = true;
             UWUserSettings.ShowOpeningSequence = false;
             string lsData = Path.Combine(psRoot, "DATA");
             Directory.CreateDirectory(lsData);
+            File.WriteAllBytes(Path.Combine(psRoot, UWGameProfileUw1.ExecutableName), new byte[0]);
             File.WriteAllBytes(Path.Combine(lsData, "LEV.ARK"), pyLevels);
             File.WriteAllBytes(Path.Combine(lsData, "STRINGS.PAK"), new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 });
             if (piObjectPictures > 0)

@@ -6,15 +6,17 @@ using GameData;
 using UnityEngine;
 using UnityEngine.Host;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using UWDataImport.UWData;
 using Xunit;
 using static UnderworldExporter.Tests.SceneRun;
 
 namespace UnderworldExporter.Tests
 {
-    // The start-up and setup bar's jobs that other files leave untested: the opening (4), the bar
-    // (9), rules.json (10), motion (11), graphics and colour help (12), the frame limit (13), the
-    // interface scheme (15), the portable paths (18) and the update check (19).
+    // The start-up and setup bar's jobs that other files leave untested: the first run's folder, the
+    // opening (4), the main menu's saves, the bar (9), rules.json (10), motion (11), graphics and
+    // colour help (12), the frame limit (13), the interface scheme (15), the portable paths (18)
+    // and the update check (19).
     public class SetupJobsTests : IDisposable
     {
         private readonly string msRoot = Path.Combine(Path.GetTempPath(), "uw-setup-" + Guid.NewGuid().ToString("N"));
@@ -87,6 +89,71 @@ namespace UnderworldExporter.Tests
             // The files are gone now; the ones that played are still in hand, the second part's too.
             Directory.Delete(Path.Combine(lOFolders.Uw2, "CUTS"), true);
             Assert.NotNull(UWScene.LevelLoader.UWDataImporter.GameData.GetCutscene(UWCutscene.FileName(1, 1)));
+        }
+
+        // The visible text that holds the given one, or null.
+        private static Text fShownText(string psText)
+        {
+            return UnityEngine.Object.FindObjectsByType<Text>().FirstOrDefault(pO => pO.enabled && pO.text != null && pO.text.Contains(psText));
+        }
+
+        // A left click at the middle of the text's box on the 1280 by 800 screen.
+        private static void fClickOn(Text pOText)
+        {
+            Vector3[] laCorners = new Vector3[4];
+            pOText.rectTransform.GetWorldCorners(laCorners);
+            HostInput.SetMousePosition(new Vector2((laCorners[0].x + laCorners[2].x) / 2f, (laCorners[0].y + laCorners[2].y) / 2f));
+            Engine.RunFrame(FrameSeconds);
+            HostInput.SetMouseButton(0, true);
+            Engine.RunFrame(FrameSeconds);
+            HostInput.SetMouseButton(0, false);
+            Frames(3);
+        }
+
+        [Fact]
+        public void TheFirstRunWindowRefusesTheSecondGamesFolderForTheFirstGameAndSaysWhy()
+        {
+            StandInData.Folders lOFolders = fStandIn();
+            UWUserSettings.Game = string.Empty;
+            // The window opens on the saved folder: the second game's, with its files as they are and its image.
+            UWUserSettings.GogInstallPath = lOFolders.Uw2;
+            UWUserSettings.ShowOpeningSequence = false;
+            Engine.SetScreenSize(1280, 800);
+            BuildScene();
+            Frames(3);
+            fClickOn(fShownText(UWText.T("setup.folder.use")));
+
+            Assert.False(Engine.SceneLoadRequested);
+            Assert.Null(UnderworldRevisited.UWSettings.Instance.DataPath);
+            Assert.NotNull(fShownText(Path.Combine(lOFolders.Uw2, "game.gog") + ": " + UWGameProfiles.Uw1.Title + " is not in this image"));
+        }
+
+        [Fact]
+        public void AnEmptySlotOfTheSecondGamesMainMenuSaysSoAndStartsNoWorld()
+        {
+            StandInData.Folders lOFolders = fStandIn();
+            UWUserSettings.Game = "Uw2";
+            UWUserSettings.GogInstallPathUw2 = lOFolders.Uw2;
+            UWUserSettings.ShowOpeningSequence = false;
+            // The modern font puts the slot's line in a text as well as in its picture.
+            bool lbModernFont = UWTextLabel.UseModernFont;
+            UWTextLabel.UseModernFont = true;
+            try
+            {
+                BuildScene();
+                Assert.True(fRunUntil(() => UWMainMenu.IsOpen, 600));
+                // Journeying onward is lit while a save is there; its page lists SAVE1 and SAVE4.
+                Press(Key.Enter);
+                Press(Key.Digit3, 3);
+
+                Assert.False(Engine.SceneLoadRequested);
+                Assert.Equal(UWGameStart.KindEnum.None, UWGameStart.StartedFrom);
+                Assert.NotNull(fShownText(UWText.General(UWScene.LevelLoader.UWDataImporter, UWMainMenu.NoSaveMessageUw2)));
+            }
+            finally
+            {
+                UWTextLabel.UseModernFont = lbModernFont;
+            }
         }
 
         [Fact]

@@ -134,10 +134,23 @@ namespace UnderworldRevisited
             }
         }
 
-        /// <summary>The image of the game's installation (the first game's by default); null when there is none.</summary>
+        /// <summary>
+        /// The image of the game's installation (the first game's by default); null when there is
+        /// none. The second game without a folder of its own is also looked for in its usual
+        /// folders, as the start looks for the game in use.
+        /// </summary>
         public string FindGogImage(IUWGameProfile pOGame = null)
         {
-            return UWGogInstall.FindImage(fFolderOf(pOGame ?? UWGameProfiles.Uw1));
+            IUWGameProfile lOGame = pOGame ?? UWGameProfiles.Uw1;
+            string lsImage = UWGogInstall.FindImage(fFolderOf(lOGame));
+            if (lOGame.Game != UWDataImport.UWData.UWGame.Uw2 || !string.IsNullOrEmpty(UWUserSettings.GogInstallPathUw2)
+                || UWGogInstall.HasGame(lsImage, lOGame)) return lsImage;
+            foreach (string lsFolder in GetCandidateGogPaths(lOGame))
+            {
+                string lsFound = UWGogInstall.FindImage(lsFolder);
+                if (UWGogInstall.HasGame(lsFound, lOGame)) return lsFound;
+            }
+            return lsImage;
         }
 
         /// <summary>
@@ -170,10 +183,10 @@ namespace UnderworldRevisited
             return null;
         }
 
-        /// <summary>The usual places of an installation of the game in use that exist: the registry's, then the stores' usual folders.</summary>
-        public static List<string> GetCandidateGogPaths()
+        /// <summary>The usual places of an installation of the game (the one in use by default) that exist: the registry's, then the stores' usual folders.</summary>
+        public static List<string> GetCandidateGogPaths(IUWGameProfile pOGame = null)
         {
-            IUWGameProfile lOGame = Game;
+            IUWGameProfile lOGame = pOGame ?? Game;
             List<string> lOCandidates = new List<string>(UWInstallRegistry.FoldersOf(lOGame));
             string lsHome = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             List<string> lORoots = new List<string>();
@@ -225,10 +238,11 @@ namespace UnderworldRevisited
         /// <summary>The game's data folder in an installation folder; null, with LastGogError, when it holds none.</summary>
         private static string fDataIn(string psFolder, IUWGameProfile pOGame)
         {
-            // A folder holding the game's files as they are, as a DOS installation does.
+            // A folder holding the game's files as they are, as a DOS installation does: the game's
+            // own when its executable lies beside them; another game's is left to the image check.
             foreach (string lsData in new[] { Path.Combine(psFolder, UWGogInstall.DataFolder), Path.Combine(psFolder, pOGame.ImageFolder, UWGogInstall.DataFolder) })
             {
-                if (File.Exists(Path.Combine(lsData, "LEV.ARK"))) return lsData;
+                if (File.Exists(Path.Combine(lsData, "LEV.ARK")) && File.Exists(Path.Combine(Path.GetDirectoryName(lsData), pOGame.Executable))) return lsData;
             }
             string lsImage = UWGogInstall.FindImage(psFolder);
             if (lsImage == null)
