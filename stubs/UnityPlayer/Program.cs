@@ -27,7 +27,8 @@ namespace UnityPlayer
     /// <summary>
     /// Calls the game's start methods, builds the scene, and runs frames of 1/60 s at the clock's pace
     /// until Application.Quit, an exit line or the end of standard input. Each input line is one of:
-    /// press KEY (down one frame, up the next; KEY+KEY together), hold KEY SECONDS, move X Y, click X Y, rclick X Y
+    /// press KEY (down one frame, up the next; KEY+KEY together), hold KEY SECONDS (KEY may be LeftButton or RightButton,
+    /// held where the pointer is), move X Y, click X Y, rclick X Y
     /// (X Y in screen pixels from the top left, as in a shot), drag X1 Y1 X2 Y2 (the left button held from the
     /// first point to the second), wheel N (notches, up when positive), type TEXT (to Keyboard.onTextInput),
     /// wait SECONDS, shot FILE.png (and FILE.png.txt, the visible texts), exit. press, hold, click, drag, wheel,
@@ -296,10 +297,16 @@ namespace UnityPlayer
                     }
                 case "hold":
                     {
-                        if (laArgs.Length != 2 || !fKey(laArgs[0], out Key leKey) || !fSeconds(laArgs[1], out float lfSeconds)) break;
+                        // KEY may be a mouse button, LeftButton or RightButton, held where the pointer is.
+                        if (laArgs.Length != 2 || !fSeconds(laArgs[1], out float lfSeconds)) break;
+                        int liButton = Array.FindIndex(msaButtons, ps => ps.Equals(laArgs[0], StringComparison.OrdinalIgnoreCase));
+                        Action<bool> lFSet;
+                        if (liButton >= 0) lFSet = pb => HostInput.SetMouseButton(liButton, pb);
+                        else if (fKey(laArgs[0], out Key leKey)) lFSet = pb => HostInput.SetKey(leKey, pb);
+                        else break;
                         int liFrames = fFrames(lfSeconds);
-                        HostInput.SetKey(leKey, true);
-                        msOScheduled.Add((piNext + liFrames, () => HostInput.SetKey(leKey, false)));
+                        lFSet(true);
+                        msOScheduled.Add((piNext + liFrames, () => lFSet(false)));
                         miBlockedUntil = piNext + liFrames + 1;
                         return true;
                     }
@@ -360,7 +367,7 @@ namespace UnityPlayer
                     return true;
             }
             Console.WriteLine("[Player] not understood: " + psLine
-                + " (press KEY, hold KEY SECONDS, move X Y, click X Y, rclick X Y, drag X1 Y1 X2 Y2, wheel N, type TEXT, wait SECONDS, shot FILE.png, exit)");
+                + " (press KEY, hold KEY|LeftButton|RightButton SECONDS, move X Y, click X Y, rclick X Y, drag X1 Y1 X2 Y2, wheel N, type TEXT, wait SECONDS, shot FILE.png, exit)");
             return true;
         }
 
@@ -377,6 +384,8 @@ namespace UnityPlayer
             pOAt = new Vector2(lfX + 0.5f, Screen.height - lfY - 0.5f);
             return true;
         }
+
+        static readonly string[] msaButtons = { "LeftButton", "RightButton" };
 
         static readonly Dictionary<string, Key> msOKeyNames = new Dictionary<string, Key>(StringComparer.OrdinalIgnoreCase)
         {
