@@ -82,6 +82,8 @@ internal sealed class UWGameUiKeys : UWHotkeyHost
             case UWHotkeyHandler.CommandPickUp: lOTarget.SetCommandMode(UWCommandMode.Grab); return true;
             case UWHotkeyHandler.CommandExamine: lOTarget.SetCommandMode(UWCommandMode.Look); return true;
             case UWHotkeyHandler.CommandManipulate: lOTarget.SetCommandMode(UWCommandMode.Select); return true;
+            // The fight key toggles combat, as the fight icon does.
+            case UWHotkeyHandler.ModeFight: lOTarget.SetCommandMode(UWCommandMode.Attack); return true;
             case UWHotkeyHandler.CommandUse: lOTarget.SetCommandMode(UWCommandMode.Use); return true;
             case UWHotkeyHandler.CommandTalk: lOTarget.SetCommandMode(UWCommandMode.Talk); return true;
             case UWHotkeyHandler.ToggleNearbyContainer: mOUi.Actions.CastShelf(); return true;

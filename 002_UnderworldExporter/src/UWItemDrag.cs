@@ -652,13 +652,15 @@ public class UWItemDrag : MonoBehaviour
 
     private void fEndHeldDrag(Vector2 pOMousePos)
     {
-        if (mODrop.TryPlaceAt(pOMousePos))
+        // A release where the press began was a click, not a drag: nothing is put down there.
+        if (UWDragDistance.Crossed(mOPendingStartPos, pOMousePos) && mODrop.TryPlaceAt(pOMousePos))
         {
             fEndDragAfterPlacement();
         }
         else
         {
-            // A held drag whose drop fails carries on as a sticky drag instead of snapping back.
+            // A click, or a held drag whose drop fails, carries on as a sticky drag, so the item
+            // stays on the pointer until a later click puts it down.
             fLetGoOfButton();
         }
     }

@@ -9,11 +9,13 @@ using static UnderworldExporter.Tests.SceneRun;
 
 namespace UnderworldExporter.Tests
 {
-    // Taking a stack from the world, the count asked, and putting the part down again (job 24), in
-    // the scene as the player builds it over a small first-game installation.
+    // Taking a stack from the world, the count asked, and putting the part down again (job 24), one
+    // item taken by a click and put in the pack, and the fight key, in the scene as the player
+    // builds it over a small first-game installation.
     public class TakeCarryTests : IDisposable
     {
         private const int CoinId = 160;
+        private const int AxeId = 0;
 
         private readonly string msRoot = Path.Combine(Path.GetTempPath(), "uw-take-" + Guid.NewGuid().ToString("N"));
 
@@ -27,12 +29,14 @@ namespace UnderworldExporter.Tests
             Uninstall(msRoot);
         }
 
-        // Tile (10,10) of the first level holds five coins.
+        // Tile (10,10) of the first level holds five coins, tile (11,10) one axe.
         private static (int, int) fFirstLevel(byte[] pyBlock)
         {
             TileFirst(pyBlock, 10, 10, 256);
             WriteObject(pyBlock, 256, new UWObject(CoinId) { HasQuantity = true, Quality = 40 }, 0, 5);
-            return (257, 2);
+            TileFirst(pyBlock, 11, 10, 257);
+            WriteObject(pyBlock, 257, new UWObject(AxeId) { Quality = 40 }, 0, 0);
+            return (258, 2);
         }
 
         private static int fCoinsOnLevel(UWLevelLoader pOLoader)
@@ -48,13 +52,23 @@ namespace UnderworldExporter.Tests
             return liCoins;
         }
 
-        [Fact]
-        public void AStackTakenFromTheWorldAsksHowManyAndThePartOnThePointerIsPutDownAhead()
+        // A new character at (12,10) of the first level, and the body of the object of that id on
+        // tile (piX,10).
+        private static UWEntityInfo fNewCharacterBeside(int piX, int piId)
         {
             UWLevelLoader lOLoader = BeginNewCharacter();
             UWWorld.Of(lOLoader).TeleportTo(0, 12, 10);
-            UWObject lOCoins = lOLoader.CurrentLevel.GetTile(10, 10).ObjectsInTile.Find(pO => pO.ID == CoinId);
-            Assert.True(lOLoader.TryGetEntity(lOCoins, out UWEntityInfo lOBody));
+            UWObject lOObject = lOLoader.CurrentLevel.GetTile(piX, 10).ObjectsInTile.Find(pO => pO.ID == piId);
+            Assert.True(lOLoader.TryGetEntity(lOObject, out UWEntityInfo lOBody));
+            return lOBody;
+        }
+
+        [Fact]
+        public void AStackTakenFromTheWorldAsksHowManyAndThePartOnThePointerIsPutDownAhead()
+        {
+            UWEntityInfo lOBody = fNewCharacterBeside(10, CoinId);
+            UWLevelLoader lOLoader = UWScene.LevelLoader;
+            UWObject lOCoins = lOBody.ObjectData;
             UWItemDrag lODrag = UWScene.ItemDrag;
             UWInventory lOPack = UWScene.Inventory;
 
@@ -79,6 +93,56 @@ namespace UnderworldExporter.Tests
             lODrag.SmokeEndEmptyDrag();
             Assert.Equal(UWItemDrag.DragState.Idle, lODrag.State);
             Assert.Null(lODrag.WorldDragRefusal());
+        }
+
+        // A right click at a screen point from the top left of the 1280 by 800 screen.
+        private static void fRightClick(float pfX, float pfY)
+        {
+            HostInput.SetMousePosition(new Vector2(pfX, 800f - pfY));
+            HostInput.SetMouseButton(1, true);
+            Frames(1);
+            HostInput.SetMouseButton(1, false);
+            Frames(2);
+        }
+
+        [Fact]
+        public void OneItemTakenByAClickStaysOnThePointerAndTheNextClickPutsItInThePack()
+        {
+            Engine.SetScreenSize(1280, 800);
+            UWEntityInfo lOBody = fNewCharacterBeside(11, AxeId);
+            UWObject lOAxe = lOBody.ObjectData;
+            UWItemDrag lODrag = UWScene.ItemDrag;
+            UWInventory lOPack = UWScene.Inventory;
+
+            // The right button goes down on the axe in the view, which takes it as the world's
+            // gesture does, and comes up where it went down: the axe stays on the pointer.
+            HostInput.SetMousePosition(new Vector2(552, 800 - 405));
+            Frames(1);
+            HostInput.SetMouseButton(1, true);
+            Assert.True(lODrag.TryBeginWorldDrag(lOBody));
+            Frames(1);
+            HostInput.SetMouseButton(1, false);
+            Frames(2);
+            Assert.Same(lOAxe, lOPack.CursorItem);
+            Assert.Equal(UWItemDrag.DragState.StickyDrag, lODrag.State);
+
+            // The next right click, on the pack's third slot, puts it there.
+            fRightClick(1145, 363);
+            Assert.Null(lOPack.CursorItem);
+            Assert.Contains(lOAxe, lOPack.Model.Backpack);
+            Assert.Equal(UWItemDrag.DragState.Idle, lODrag.State);
+        }
+
+        [Fact]
+        public void TheFightKeyEntersCombatAndLeavesIt()
+        {
+            BeginNewCharacter();
+            Interaction lOInteraction = UWScene.Interaction;
+            Assert.False(lOInteraction.IsCombatModeActive);
+            Press(Key.F5, 2);
+            Assert.True(lOInteraction.IsCombatModeActive);
+            Press(Key.F5, 2);
+            Assert.False(lOInteraction.IsCombatModeActive);
         }
     }
 }

@@ -168,6 +168,8 @@ namespace UWDataImport.UWData
         ToggleOverlay,
         ToggleDebugJump,
         ToggleDebugSearch,
+        // The manipulate command, an act of its own: no row of the table runs it.
+        CommandManipulate,
 
         // The names the game's hosts run the same acts by.
         NoOp = None,
@@ -188,7 +190,6 @@ namespace UWDataImport.UWData
         OpenModernOptions = OpenOptions,
         CommandPickUp = ModeGet,
         CommandExamine = ModeLook,
-        CommandManipulate = ModeFight,
         CommandUse = ModeUse,
         CommandTalk = ModeTalk,
         ToggleNearbyContainer = CastShelf,
