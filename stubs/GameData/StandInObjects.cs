@@ -151,7 +151,9 @@ namespace GameData
             for (int liWeapon = 0; liWeapon < 16; liWeapon++)
             {
                 int liAt = UWObjectClassProperties.MeleeTableOffset + liWeapon * UWObjectClassProperties.MeleeWeapon.RecordSize;
-                byte[] lyRow = { 4, 3, 5, 2, 30, 8, 3, 30 };
+                // Slash, bash, stab; the charge from half to full (over 128); speed; the sword's
+                // skill, the fist (15) its own; durability.
+                byte[] lyRow = { 4, 3, 5, 64, 128, 8, (byte)(liWeapon == 15 ? 6 : 3), 30 };
                 lyRow.CopyTo(lyFile, liAt);
             }
             for (int liArmour = 0; liArmour < 32; liArmour++)
@@ -166,7 +168,8 @@ namespace GameData
                 int liAt = UWObjectClassProperties.CritterTableOffset + liCritter * UWObjectClassProperties.Critter.RecordSize;
                 bool lbRat = UWObjectIds.FirstCreature + liCritter == Rat;
                 lyFile[liAt] = 1;
-                lyFile[liAt + 1] = 1;
+                // The rat is of its own kind: its cry calls no storekeeper to the fight.
+                lyFile[liAt + 1] = (byte)(lbRat ? 2 : 1);
                 lyFile[liAt + 2] = (byte)(lbRat ? 2 : 1);
                 lyFile[liAt + 3] = (byte)(lbRat ? 0x10 : 0x14);
                 UWBinary.Write16(lyFile, liAt + 4, lbRat ? 12 : 40);
@@ -275,7 +278,13 @@ namespace GameData
                 int liAt = liRecord * UWWeaponAnimations.Uw2RecordSize;
                 lyFile[liAt] = 6;
                 for (int liSwing = 0; liSwing < 3; liSwing++) lyFile[liAt + 1 + liSwing] = 6;
-                for (int liStep = 0; liStep < UWWeaponAnimations.Uw2Steps; liStep++) lyFile[liAt + 4 + liStep] = (byte)(liStep % 6);
+                // Each swing's third frame holds while the button is down (flag 64), its fifth
+                // strikes (flag 128); the ready steps carry no flags.
+                for (int liStep = 0; liStep < UWWeaponAnimations.Uw2Steps; liStep++)
+                {
+                    int liFlag = liStep >= 27 ? 0 : liStep % 9 == 2 ? 64 : liStep % 9 == 4 ? 128 : 0;
+                    lyFile[liAt + 4 + liStep] = (byte)(liStep % 6 | liFlag);
+                }
                 for (int liPicture = 0; liPicture < UWWeaponAnimations.Uw2Pictures; liPicture++)
                 {
                     lyFile[liAt + 4 + UWWeaponAnimations.Uw2Steps + liPicture] = 160;
