@@ -89,9 +89,9 @@ public sealed class UWMotionHost : MonoBehaviour, IUWMotionWorld
     }
 
     /// <summary>
-    /// What a blow at a place (eighths) strikes: the body nearest the striker among those within
-    /// the radius whose height meets the blow's band. Its index, or NoObject when the cells held
-    /// none, or NoneInHeight when none was in the band.
+    /// What a blow at a place (eighths) strikes: the body nearest the striker among those whose
+    /// square (its radius) meets the blow's and whose height meets the blow's band. Its index, or
+    /// NoObject when the cells held none, or NoneInHeight when none was in the band.
     /// </summary>
     public int FindBlowTarget(int piX8, int piY8, int piZBottom, int piRadius, int piHeight, int piFromX8, int piFromY8,
         out UWObject pOStruck, out UWCritter pOCritter)
@@ -108,9 +108,10 @@ public sealed class UWMotionHost : MonoBehaviour, IUWMotionWorld
         bool lbAny = false;
         int liBest = NoneInHeight;
         long llBestDistance = long.MaxValue;
-        for (int liTileY = (piY8 - piRadius) >> 3; liTileY <= (piY8 + piRadius) >> 3; liTileY++)
+        // A body in the next tile may reach into the blow's square.
+        for (int liTileY = ((piY8 - piRadius) >> 3) - 1; liTileY <= ((piY8 + piRadius) >> 3) + 1; liTileY++)
         {
-            for (int liTileX = (piX8 - piRadius) >> 3; liTileX <= (piX8 + piRadius) >> 3; liTileX++)
+            for (int liTileX = ((piX8 - piRadius) >> 3) - 1; liTileX <= ((piX8 + piRadius) >> 3) + 1; liTileX++)
             {
                 lOBodies.Clear();
                 GetBodiesInTile(liTileX, liTileY, lOBodies);
@@ -118,14 +119,15 @@ public sealed class UWMotionHost : MonoBehaviour, IUWMotionWorld
                 {
                     int liX8 = (liTileX << 3) + lOBody.XPos;
                     int liY8 = (liTileY << 3) + lOBody.YPos;
-                    if (System.Math.Abs(liX8 - piX8) > piRadius || System.Math.Abs(liY8 - piY8) > piRadius)
+                    UWCommonObjectProperties.Entry lOEntry = default;
+                    bool lbEntry = lOProperties != null && lOProperties.TryGet(lOBody.ItemId, out lOEntry);
+                    int liReach = piRadius + (lbEntry ? lOEntry.Radius : 0);
+                    if (System.Math.Abs(liX8 - piX8) > liReach || System.Math.Abs(liY8 - piY8) > liReach)
                     {
                         continue;
                     }
                     lbAny = true;
-                    UWCommonObjectProperties.Entry lOEntry;
-                    int liTop = lOBody.ZPos + (lOProperties != null && lOProperties.TryGet(lOBody.ItemId, out lOEntry)
-                        ? System.Math.Max(1, (int)lOEntry.Height) : 1);
+                    int liTop = lOBody.ZPos + (lbEntry ? System.Math.Max(1, (int)lOEntry.Height) : 1);
                     if (liTop <= piZBottom || lOBody.ZPos >= piZBottom + piHeight)
                     {
                         continue;
