@@ -135,6 +135,22 @@ namespace UnderworldExporter.Tests
         }
 
         [Fact]
+        public void TheBlowsCellLiesItsReachAheadAndTheKillCountsItsExperience()
+        {
+            fSession(7);
+            // The fist's strike cell (radius 1) lies radius + 3 eighths ahead: east, and north-east.
+            Assert.Equal(new UWTilePos(272, 260), UWAreaSpellRules.MoveAlong(new UWTilePos(268, 260), 64, 4));
+            Assert.Equal(new UWTilePos(271, 263), UWAreaSpellRules.MoveAlong(new UWTilePos(268, 260), 32, 4));
+
+            // Four times the creature's value and two dice of it, though no one listens for the award.
+            UWPlayerVitals lOVitals = new UWPlayerVitals(null);
+            byte[] lyRow = fRow(0, 0);
+            lyRow[38] = 15;
+            lOVitals.AwardKillExperience(new UWObjectClassProperties.Critter(lyRow, 0), false, 1);
+            Assert.InRange(lOVitals.Experience, 62, 90);
+        }
+
+        [Fact]
         public void DamageAndArmourRulesHoldAtTheirEdges()
         {
             UWGameSession lOSession = fSession(1);

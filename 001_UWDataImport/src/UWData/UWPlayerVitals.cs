@@ -338,7 +338,9 @@ public sealed class UWPlayerVitals
             UWRulesCritter.StrongRules lORules = UWRules.Current.Critter.Strong;
             liAward = liAward * (lORules.ExperienceBase + UWRandom.Next(lORules.ExperienceRoll)) / lORules.ExperienceDivisor;
         }
-        KillRewarded?.Invoke(fChangeExperience(liAward, piDungeonLevel));
+        // The award counts whether or not anyone listens for it.
+        bool lbCounted = fChangeExperience(liAward, piDungeonLevel);
+        KillRewarded?.Invoke(lbCounted);
     }
 
     // --- hit points and mana ------------------------------------------------
