@@ -1012,7 +1012,7 @@ public sealed class UWAttackUw2 : MonoBehaviour, IUWLookHost, IUWMissileHost, IU
     /// <summary>
     /// A fresh attack press that may start a swing: modern, the mapped
     /// action from a gamepad or over the world; legacy, the right button
-    /// in the view with no command selected.
+    /// in the view under the fight command (with no command it looks).
     /// </summary>
     private static bool fPressed(UWGameScreenUw2 pOScreen)
     {
@@ -1025,7 +1025,7 @@ public sealed class UWAttackUw2 : MonoBehaviour, IUWLookHost, IUWMissileHost, IU
                 || UWModernUi.Session == null || UWModernUi.Session.World.IsMouseInWorld);
         }
         Mouse lORight = UWMouseButtons.GameMouse;
-        return UWGameScreenUw2.Command == UWGameScreenUw2.CommandEnum.None
+        return UWGameScreenUw2.Command == UWGameScreenUw2.CommandEnum.Fight
             && lORight != null && UWPointer.Pressed(lORight.rightButton)
             && pOScreen.IsInView(UWPointer.Position);
     }

@@ -146,9 +146,9 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
             return;
         }
 
-        //  Any command in hand lifts the weapon away; so does a conversation in the
-        //  modern scheme.
-        bool lbHandFree = Command == CommandEnum.None && !(IsModernScheme && UWConversationScreenUw2.IsOpen);
+        //  Any command in hand but the fight lifts the weapon away; so does a conversation in
+        //  the modern scheme.
+        bool lbHandFree = (Command == CommandEnum.None || Command == CommandEnum.Fight) && !(IsModernScheme && UWConversationScreenUw2.IsOpen);
         if ( meWeapon == WeaponStateEnum.Hidden )
         {
             if ( lbHandFree )
