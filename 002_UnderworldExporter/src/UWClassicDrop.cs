@@ -173,11 +173,17 @@ public sealed class UWClassicDrop
 
         UWCharacter oEatingCharacter = UWScene.Character;
         // With no character in the scene, TryEat receives null vitals.
-        return UWItemUse.TryEat(
+        bool bEaten = UWItemUse.TryEat(
             oCursorItem,
             mOServices.Data,
             oEatingCharacter != null ? oEatingCharacter.Vitals : null,
             new UWItemUseHost(mOServices, oCursorItem, UWItemUseHost.ConsumptionEnum.FromCursor, UWDragSource.None));
+        // TryEat leaves the eaten one to its caller: it leaves the pointer.
+        if (bEaten)
+        {
+            UWItemUse.Consume(oCursorItem, mOInventory.Model);
+        }
+        return bEaten;
     }
 
     // Shows the message for the last container rejection, if there is one.

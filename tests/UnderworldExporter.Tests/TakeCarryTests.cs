@@ -10,18 +10,23 @@ using static UnderworldExporter.Tests.SceneRun;
 namespace UnderworldExporter.Tests
 {
     // Taking a stack from the world, the count asked, and putting the part down again (job 24), one
-    // item taken by a click and put in the pack, and the fight key, in the scene as the player
-    // builds it over a small first-game installation.
+    // item taken by a click and put in the pack, food eaten, and the fight key, in the scene as the
+    // player builds it over a small first-game installation on a 1280 by 800 screen.
     public class TakeCarryTests : IDisposable
     {
         private const int CoinId = 160;
-        private const int AxeId = 0;
+        private const int AppleId = UWObjectIds.FirstFood;
 
         private readonly string msRoot = Path.Combine(Path.GetTempPath(), "uw-take-" + Guid.NewGuid().ToString("N"));
 
         public TakeCarryTests()
         {
-            Install(msRoot, Levels(fFirstLevel), CoinId + 1);
+            Install(msRoot, Levels(fFirstLevel), AppleId + 1);
+            // The class table's food rows: an apple feeds 24.
+            byte[] lyClasses = new byte[UWObjectClassProperties.FoodTableOffset + 16];
+            lyClasses[UWObjectClassProperties.FoodTableOffset] = 24;
+            File.WriteAllBytes(Path.Combine(msRoot, "DATA", UWObjectClassProperties.FileName), lyClasses);
+            Engine.SetScreenSize(1280, 800);
         }
 
         public void Dispose()
@@ -29,14 +34,15 @@ namespace UnderworldExporter.Tests
             Uninstall(msRoot);
         }
 
-        // Tile (10,10) of the first level holds five coins, tile (11,10) one axe.
+        // Tile (10,10) of the first level holds five coins, tile (11,10) two apples.
         private static (int, int) fFirstLevel(byte[] pyBlock)
         {
             TileFirst(pyBlock, 10, 10, 256);
             WriteObject(pyBlock, 256, new UWObject(CoinId) { HasQuantity = true, Quality = 40 }, 0, 5);
             TileFirst(pyBlock, 11, 10, 257);
-            WriteObject(pyBlock, 257, new UWObject(AxeId) { Quality = 40 }, 0, 0);
-            return (258, 2);
+            WriteObject(pyBlock, 257, new UWObject(AppleId) { Quality = 40 }, 258, 0);
+            WriteObject(pyBlock, 258, new UWObject(AppleId) { Quality = 40 }, 0, 0);
+            return (259, 2);
         }
 
         private static int fCoinsOnLevel(UWLevelLoader pOLoader)
@@ -56,8 +62,14 @@ namespace UnderworldExporter.Tests
         // tile (piX,10).
         private static UWEntityInfo fNewCharacterBeside(int piX, int piId)
         {
-            UWLevelLoader lOLoader = BeginNewCharacter();
-            UWWorld.Of(lOLoader).TeleportTo(0, 12, 10);
+            UWWorld.Of(BeginNewCharacter()).TeleportTo(0, 12, 10);
+            return fBody(piX, piId);
+        }
+
+        // The body of the first object of that id on tile (piX,10).
+        private static UWEntityInfo fBody(int piX, int piId)
+        {
+            UWLevelLoader lOLoader = UWScene.LevelLoader;
             UWObject lOObject = lOLoader.CurrentLevel.GetTile(piX, 10).ObjectsInTile.Find(pO => pO.ID == piId);
             Assert.True(lOLoader.TryGetEntity(lOObject, out UWEntityInfo lOBody));
             return lOBody;
@@ -95,7 +107,20 @@ namespace UnderworldExporter.Tests
             Assert.Null(lODrag.WorldDragRefusal());
         }
 
-        // A right click at a screen point from the top left of the 1280 by 800 screen.
+        // The right button goes down on the thing in the view, which takes it as the world's
+        // gesture does, and comes up where it went down.
+        private static void fTakeByClick(UWEntityInfo pOBody)
+        {
+            HostInput.SetMousePosition(new Vector2(552, 800 - 405));
+            Frames(1);
+            HostInput.SetMouseButton(1, true);
+            Assert.True(UWScene.ItemDrag.TryBeginWorldDrag(pOBody));
+            Frames(1);
+            HostInput.SetMouseButton(1, false);
+            Frames(2);
+        }
+
+        // A right click at a screen point from the top left.
         private static void fRightClick(float pfX, float pfY)
         {
             HostInput.SetMousePosition(new Vector2(pfX, 800f - pfY));
@@ -108,29 +133,42 @@ namespace UnderworldExporter.Tests
         [Fact]
         public void OneItemTakenByAClickStaysOnThePointerAndTheNextClickPutsItInThePack()
         {
-            Engine.SetScreenSize(1280, 800);
-            UWEntityInfo lOBody = fNewCharacterBeside(11, AxeId);
-            UWObject lOAxe = lOBody.ObjectData;
+            UWEntityInfo lOBody = fNewCharacterBeside(11, AppleId);
             UWItemDrag lODrag = UWScene.ItemDrag;
             UWInventory lOPack = UWScene.Inventory;
 
-            // The right button goes down on the axe in the view, which takes it as the world's
-            // gesture does, and comes up where it went down: the axe stays on the pointer.
-            HostInput.SetMousePosition(new Vector2(552, 800 - 405));
-            Frames(1);
-            HostInput.SetMouseButton(1, true);
-            Assert.True(lODrag.TryBeginWorldDrag(lOBody));
-            Frames(1);
-            HostInput.SetMouseButton(1, false);
-            Frames(2);
-            Assert.Same(lOAxe, lOPack.CursorItem);
+            fTakeByClick(lOBody);
+            Assert.Same(lOBody.ObjectData, lOPack.CursorItem);
             Assert.Equal(UWItemDrag.DragState.StickyDrag, lODrag.State);
 
             // The next right click, on the pack's third slot, puts it there.
             fRightClick(1145, 363);
             Assert.Null(lOPack.CursorItem);
-            Assert.Contains(lOAxe, lOPack.Model.Backpack);
+            Assert.Same(lOBody.ObjectData, lOPack.Model.Backpack[2]);
             Assert.Equal(UWItemDrag.DragState.Idle, lODrag.State);
+        }
+
+        [Fact]
+        public void AnAppleIsEatenOnTheHeadAndFromThePackAndLeavesNeither()
+        {
+            UWEntityInfo lOBody = fNewCharacterBeside(11, AppleId);
+            UWInventory lOPack = UWScene.Inventory;
+            UWPlayerVitals lOVitals = UWScene.Character.Vitals;
+            // One apple into the pack's first slot, the other held on the pointer.
+            fTakeByClick(lOBody);
+            fRightClick(996, 360);
+            fTakeByClick(fBody(11, AppleId));
+
+            // Put on the head, the held apple is eaten and leaves the pointer.
+            int liHunger = lOVitals.Hunger;
+            fRightClick(1110, 64);
+            Assert.Null(lOPack.CursorItem);
+            Assert.Equal(liHunger + 24, lOVitals.Hunger);
+
+            // A right click on the pack's apple uses it: it is eaten and leaves the pack.
+            fRightClick(996, 360);
+            Assert.Null(lOPack.Model.Backpack[0]);
+            Assert.Equal(liHunger + 48, lOVitals.Hunger);
         }
 
         [Fact]

@@ -8,6 +8,7 @@ namespace UWDataImport.UWData
     public interface IUWItemUseHost
     {
         void AddGeneralMessage(int piIndex);
+        void AddMessage(string psMessage);
         void CursePlayer(int piDice);
         void FlashWindow(int piPaletteColour, float pfSeconds);
         /// <summary>Casts spell piSpellIndex of the spell list, as a thing casts it; false when refused.</summary>

@@ -159,11 +159,7 @@ namespace UWDataImport.UWData
                 }
 
                 // Plain food tells its taste, by a roll and the food's quality.
-                int iToken = Math.Min(LastTasteStep, (UWRandom.Next(32768) * TasteRoll / 32768 + pOFood.Quality) >> 4);
-                // The token is the roll scaled by TasteRoll/32768, plus the quality, shifted right
-                // by 4 and capped at LastTasteStep. A scaled roll of 10 with quality 30 gives 40
-                // >> 4 = 2.
-                pfSay(UWItemMessages.Taste(pOData, iId, iToken, FirstTasteMessage));
+                pfSay(UWItemMessages.Taste(pOData, iId, TasteStep(pOFood), FirstTasteMessage));
                 return OutcomeEnum.Eaten;
             }
 
@@ -180,6 +176,16 @@ namespace UWDataImport.UWData
 
             // Zero-nutrition food and every drink end as Eaten, whatever fDrink did.
             return OutcomeEnum.Eaten;
+        }
+
+        /// <summary>
+        /// The step of plain food's taste: the roll scaled by TasteRoll/32768, plus the quality,
+        /// shifted right by 4 and capped at LastTasteStep. A scaled roll of 10 with quality 30
+        /// gives 40 >> 4 = 2.
+        /// </summary>
+        public static int TasteStep(UWObject pOFood)
+        {
+            return Math.Min(LastTasteStep, (UWRandom.Next(32768) * TasteRoll / 32768 + pOFood.Quality) >> 4);
         }
 
         /// <summary>

@@ -62,11 +62,11 @@ namespace UWDataImport.UWData
             }
 
             int liId = pOItem.ID;
-            if (UWFoodTable.TryGet(liId, out UWFoodTable.Row _))
+            if (UWFoodTable.TryGet(liId, out UWFoodTable.Row _) || fPlainNutrition(liId, pOData) != UWObjectClassProperties.NoNutrition)
             {
                 if (TryEat(pOItem, pOData, pOVitals, pIHost) && pOInventory != null)
                 {
-                    fConsume(pOItem, pOInventory);
+                    Consume(pOItem, pOInventory);
                 }
 
                 return true;
@@ -115,9 +115,14 @@ namespace UWDataImport.UWData
         public static bool TryEat(UWObject pOItem, DataImport pOData, UWPlayerVitals pOVitals, IUWItemUseHost pIHost)
         {
             UWFoodTable.Row lORow;
-            if (pOItem == null || pOVitals == null || pIHost == null || !UWFoodTable.TryGet(pOItem.ID, out lORow))
+            if (pOItem == null || pOVitals == null || pIHost == null)
             {
                 return false;
+            }
+
+            if (!UWFoodTable.TryGet(pOItem.ID, out lORow))
+            {
+                return fEatPlainFood(pOItem, pOData, pOVitals, pIHost);
             }
 
             if (lORow.HasOwnNutrition && !pOVitals.ChangeHunger(lORow.Nutrition))
@@ -155,6 +160,36 @@ namespace UWDataImport.UWData
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Food of the food classes with no row of its own (an apple, bread): it feeds by its
+        /// class table's nutrition and tells its taste. False when it is no food or the player is
+        /// too full.
+        /// </summary>
+        private static bool fEatPlainFood(UWObject pOItem, DataImport pOData, UWPlayerVitals pOVitals, IUWItemUseHost pIHost)
+        {
+            int liNutrition = fPlainNutrition(pOItem.ID, pOData);
+            if (liNutrition == UWObjectClassProperties.NoNutrition)
+            {
+                return false;
+            }
+
+            if (liNutrition > 0 && !pOVitals.ChangeHunger(liNutrition))
+            {
+                pIHost.AddGeneralMessage(TooFullMessage);
+                return false;
+            }
+
+            pIHost.AddMessage(UWItemMessages.Taste(pOData, pOItem.ID, UWFoodUw2.TasteStep(pOItem)));
+            return true;
+        }
+
+        private static int fPlainNutrition(int piId, DataImport pOData)
+        {
+            return pOData != null && pOData.ObjectClassProperties != null
+                ? pOData.ObjectClassProperties.GetFoodNutrition(piId)
+                : UWObjectClassProperties.NoNutrition;
         }
 
         /// <summary>The mushroom's visions: the world's colours run.</summary>
@@ -243,7 +278,7 @@ namespace UWDataImport.UWData
             UWCarriedSpellRulesUw2.UseCharges(pOItem, null, 1);
             if (lbCast && pOItem.GetCategory() == UWObject.ObjectCategoryEnum.Food && pOInventory != null)
             {
-                fConsume(pOItem, pOInventory);
+                Consume(pOItem, pOInventory);
             }
             else if (pOInventory != null)
             {
@@ -268,7 +303,8 @@ namespace UWDataImport.UWData
             }
         }
 
-        private static void fConsume(UWObject pOItem, UWInventoryModel pOInventory)
+        /// <summary>Takes the eaten or spent one away: one of a stack, or the whole from wherever it is carried.</summary>
+        public static void Consume(UWObject pOItem, UWInventoryModel pOInventory)
         {
             if (!UWStackRules.TryTakeOne(pOItem))
             {
