@@ -75,7 +75,7 @@ namespace GameData
         public static void WriteTables(string psData, UWGame peGame)
         {
             File.WriteAllBytes(Path.Combine(psData, UWCommonObjectProperties.FileName), fCommonTable());
-            File.WriteAllBytes(Path.Combine(psData, UWObjectClassProperties.FileName), fClassTable());
+            File.WriteAllBytes(Path.Combine(psData, UWObjectClassProperties.FileName), fClassTable(peGame));
             // Every texture is plain ground: no water, lava or ice.
             File.WriteAllBytes(Path.Combine(psData, UWTerrain.FileName), new byte[peGame == UWGame.Uw2 ? 512 : 1024]);
             // No combinations: only the end mark.
@@ -145,7 +145,7 @@ namespace GameData
         }
 
         // OBJECTS.DAT: the weapon, armour, creature, container, light and food rows.
-        private static byte[] fClassTable()
+        private static byte[] fClassTable(UWGame peGame)
         {
             byte[] lyFile = new byte[UWObjectClassProperties.FoodTableOffset + 16];
             for (int liWeapon = 0; liWeapon < 16; liWeapon++)
@@ -196,7 +196,11 @@ namespace GameData
                 int liAt = UWObjectClassProperties.ContainerTableOffset + liContainer * UWObjectClassProperties.ContainerRecordSize;
                 bool lbRuneBag = UWObjectIds.FirstContainer + liContainer == RuneBag;
                 lyFile[liAt] = (byte)(lbRuneBag ? 10 : 100);
-                UWBinary.Write16(lyFile, liAt + 1, lbRuneBag ? UWContainerCapacity.RunesClass : 0xFF);
+                // The mask: runes only, or anything, as each game reads it.
+                int liMask = peGame == UWGame.Uw2
+                    ? (lbRuneBag ? UWInventoryVariantUw2.RunesMask : 0xFFFF)
+                    : (lbRuneBag ? UWContainerCapacity.RunesClass : UWContainerCapacity.AnyClass);
+                UWBinary.Write16(lyFile, liAt + 1, liMask);
             }
             for (int liLight = 0; liLight < 16; liLight++)
             {
