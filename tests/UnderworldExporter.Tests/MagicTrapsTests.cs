@@ -330,6 +330,29 @@ namespace UnderworldExporter.Tests
             Assert.True(UWTrapRules.MaySetOff(lOTrigger, UWTrapRules.Setter.Player));
         }
 
+        [Fact]
+        public void TimeInJailSendsTheSecondGamesCreaturesHomeButNotThoseWithAStoryDeath()
+        {
+            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw2, 7));
+            UWLevel lOLevel = fLevel();
+            foreach (UWTile lOTile in lOLevel.TileData)
+            {
+                lOTile.TileType = UWTile.TileTypeEnum.open;
+            }
+            UWWorldEdit lOEdit = new UWWorldEdit(new UWTileQueries(() => lOLevel, () => null));
+            UWNpc lOGuard = new UWNpc(70) { HitPoints = 20, NPCXHome = 30, NPCYHome = 30 };
+            UWNpc lOMokpo = new UWNpc(70) { HitPoints = 20, NPCXHome = 30, NPCYHome = 31, NPCwhoami = UWSpecialDeathsUw2.MokpoWhoAmI };
+            lOEdit.AddAtHead(lOGuard, 10, 10);
+            lOEdit.AddAtHead(lOMokpo, 10, 11);
+            IUWCreatureTimeHost lIHost = Fake<IUWCreatureTimeHost>.Make(out Fake<IUWCreatureTimeHost> lOHost);
+            lOHost.Answers["PlayerSpot"] = a => new UWSpot(new UWTilePos(50, 50), 3, 3, 16);
+
+            Assert.Equal(1, UWLevelExit.PassTime(lOEdit, lIHost, out int liRemoved, UWGameProfiles.Uw2));
+            Assert.Equal(0, liRemoved);
+            Assert.Equal((30, 30), (lOGuard.TileX, lOGuard.TileY));
+            Assert.Equal((10, 11), (lOMokpo.TileX, lOMokpo.TileY));
+        }
+
         // A strings file (the Huffman tree and blocks the reader takes), each string after the block's empty first.
         private static UWStrings fStrings(params (int Block, string[] Strings)[] paBlocks)
         {

@@ -16,6 +16,10 @@ namespace UWDataImport.UWData
 
         bool HasSpecialDeath(int piWhoAmI);
 
+        // Whether the story gives the creature a death of its own, so time passing away from the
+        // player leaves it where it is.
+        bool HasStoryDeath(int piWhoAmI);
+
         // Runs a stage of a creature's special death; false refuses the death. A talk started by
         // it hands back what to run once the talk is over.
         bool ApplySpecialDeath(UWCreatureRef pOCreature, UWSpecialDeaths.Stage peStage, IUWWorld pIWorld, out Action pfAfterTalk);

@@ -10,6 +10,8 @@ namespace UWDataImport.UWData
         /// <summary>False where lines are dropped, so a caller can spare itself making them.</summary>
         bool ShowsMessages { get; }
         void PlaySoundAtPlayer(int piEffect, int piVolume = 0);
+        /// <summary>The trap and switch rules give the volume as a float; it plays as the whole number.</summary>
+        void PlaySoundAtPlayer(int piEffect, float pfVolume) { PlaySoundAtPlayer(piEffect, (int)pfVolume); }
         /// <summary>Shows effect object piEffectObjectId at a spot for pfSeconds, from frame piStartFrame.</summary>
         void ShowEffect(int piEffectObjectId, UWSpot pOAt, float pfSeconds, int piStartFrame = 0);
         void ShakeScreen(int piDuration);

@@ -20,6 +20,11 @@ namespace UWDataImport.UWData
             return UWSpecialDeaths.HasSpecialDeath(piWhoAmI);
         }
 
+        public bool HasStoryDeath(int piWhoAmI)
+        {
+            return UWSpecialDeaths.HasSpecialDeath(piWhoAmI);
+        }
+
         public bool ApplySpecialDeath(UWCreatureRef pOCreature, UWSpecialDeaths.Stage peStage, IUWWorld pIWorld, out Action pfAfterTalk)
         {
             // The first game's deaths start no talk of their own.

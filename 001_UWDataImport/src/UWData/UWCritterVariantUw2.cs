@@ -11,6 +11,18 @@ namespace UWDataImport.UWData
         // UWSpecialDeathsUw2.Check's modes: 0 while dying (the death can be undone), 1 once dead.
         private const int DyingMode = 0;
         private const int DeadMode = 1;
+        // The creatures that UWSpecialDeathsUw2.Check gives a case of their own; the plain one
+        // (whoami 3) only ends its check there.
+        private static readonly int[] StoryWhoAmIs =
+        {
+            UWSpecialDeathsUw2.AltaraWhoAmI, UWSpecialDeathsUw2.MokpoWhoAmI, UWSpecialDeathsUw2.MystellWhoAmI,
+            UWSpecialDeathsUw2.BliySkupWhoAmI, UWSpecialDeathsUw2.HordlingGuardWhoAmI, UWSpecialDeathsUw2.FreemisWhoAmI,
+            UWSpecialDeathsUw2.ZariaWhoAmI, UWSpecialDeathsUw2.DorstagWhoAmI, UWSpecialDeathsUw2.BlogWhoAmI,
+            UWSpecialDeathsUw2.BishopWhoAmI, UWSpecialDeathsUw2.RelkWhoAmI, UWSpecialDeathsUw2.UmbriaWhoAmI,
+            UWSpecialDeathsUw2.LothWhoAmI, UWSpecialDeathsUw2.GothaWhoAmI, UWSpecialDeathsUw2.ListenerWhoAmI,
+            UWSpecialDeathsUw2.KrilnerWhoAmI, UWSpecialDeathsUw2.FissifWhoAmI, UWSpecialDeathsUw2.PattersonWhoAmI,
+            UWSpecialDeathsUw2.NelsonWhoAmI, UWSpecialDeathsUw2.ToryWhoAmI, UWSpecialDeathsUw2.CountedWhoAmI
+        };
 
         public int CombatTheme { get { return FightTheme; } }
 
@@ -23,6 +35,11 @@ namespace UWDataImport.UWData
         public bool HasSpecialDeath(int piWhoAmI)
         {
             return true;
+        }
+
+        public bool HasStoryDeath(int piWhoAmI)
+        {
+            return Array.IndexOf(StoryWhoAmIs, piWhoAmI) >= 0;
         }
 
         public bool ApplySpecialDeath(UWCreatureRef pOCreature, UWSpecialDeaths.Stage peStage, IUWWorld pIWorld, out Action pfAfterTalk)

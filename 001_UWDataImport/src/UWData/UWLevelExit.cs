@@ -29,7 +29,7 @@ namespace UWDataImport.UWData
             foreach (UWNpc lONpc in fCreatures(lOLevel))
             {
                 if (lONpc.HitPoints == 0 || lONpc.NPCIsAlly || fNearPlayer(lOPlayer, lONpc.TileX, lONpc.TileY)
-                    || (pOGame != null && pOGame.Critter.HasSpecialDeath(lONpc.NPCwhoami)))
+                    || (pOGame != null && pOGame.Critter.HasStoryDeath(lONpc.NPCwhoami)))
                 {
                     continue;
                 }

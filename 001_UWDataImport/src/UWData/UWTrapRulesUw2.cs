@@ -1561,7 +1561,7 @@ namespace UWDataImport.UWData
                     return true;
                 case 2:
                     // The sound slot wraps at 256: parameter 200 gives 300 & 255 = 44.
-                    lOPresentation.PlaySoundAtPlayer((liParameter + SoundBase) & 0xff, 0);
+                    lOPresentation.PlaySoundAtPlayer((liParameter + SoundBase) & 0xff, 0f);
                     UWTrapLog.Detail = string.Format("-> sound 0x{0:X}", (liParameter + SoundBase) & 0xff);
                     return true;
                 case 4:
@@ -3000,7 +3000,7 @@ namespace UWDataImport.UWData
                 pOSwitch.ID = (ushort)(pOSwitch.ID ^ SwitchOnBit);
             }
 
-            pIHost.World.Presentation.PlaySoundAtPlayer(SwitchClickSound, 0);
+            pIHost.World.Presentation.PlaySoundAtPlayer(SwitchClickSound, 0f);
             return true;
         }
 
