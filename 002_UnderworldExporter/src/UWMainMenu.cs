@@ -23,7 +23,6 @@ public sealed class UWMainMenu : MonoBehaviour
     public const int Introduction = 0;
     public const int CreateCharacter = 1;
     public const int Acknowledgements = 2;
-    public const int JourneyOnward = 3;
     public const int ButtonCount = 4;
 
     /// <summary>The cutscenes the stones play.</summary>

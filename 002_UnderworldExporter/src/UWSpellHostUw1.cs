@@ -194,15 +194,6 @@ public sealed class UWSpellHostUw1 : IUWSpellHost
         }
     }
 
-    /// <summary>The first game's bullfrog puzzle is worked by its traps, not by a spell.</summary>
-    public void FireBullfrog(int piMode)
-    {
-        if (mOInteraction != null)
-        {
-            mOInteraction.AddGeneralMessage(UWMiscSpell.NothingHappensMessage);
-        }
-    }
-
     public bool FireLookTrigger(UWObject pOObject, int piSearchSkill)
     {
         return UWTriggerSystem.TryFireLookTrigger(pOObject, mOLoader, mOInteraction, piSearchSkill);

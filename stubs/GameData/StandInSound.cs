@@ -22,6 +22,7 @@ namespace GameData
         public const int IntroductionSecondNumber = 1;
         public static readonly int[] Cutscenes = { CutsceneNumber, IntroductionNumber, IntroductionSecondNumber };
         public const int EffectCount = 8;
+        private const int DiscSector = 2048;
 
         public static void WriteSound(string psGame, UWGame peGame)
         {
@@ -207,35 +208,65 @@ namespace GameData
         /// </summary>
         public static byte[] DiscBytes(string psFolder, string psFile, byte[] pyFile)
         {
-            const int liSector = 2048;
-            const int liRoot = 18, liFolder = 19, liData = 20;
-            int liSectors = liData + (pyFile.Length + liSector - 1) / liSector;
-            byte[] lyImage = new byte[liSectors * liSector];
-            int liAt = 16 * liSector;
-            lyImage[liAt] = 1;
-            Encoding.ASCII.GetBytes("CD001").CopyTo(lyImage, liAt + 1);
-            lyImage[liAt + 6] = 1;
-            Encoding.ASCII.GetBytes("STANDIN".PadRight(32)).CopyTo(lyImage, liAt + 40);
-            fBoth32(lyImage, liAt + 80, liSectors);
-            fBoth16(lyImage, liAt + 120, 1);
-            fBoth16(lyImage, liAt + 124, 1);
-            fBoth16(lyImage, liAt + 128, liSector);
-            fRecord(lyImage, liAt + 156, liRoot, liSector, true, new byte[] { 0 });
-            liAt = 17 * liSector;
-            lyImage[liAt] = 255;
-            Encoding.ASCII.GetBytes("CD001").CopyTo(lyImage, liAt + 1);
-            lyImage[liAt + 6] = 1;
+            return DiscBytes(new Dictionary<string, byte[]> { { psFolder + "/" + psFile, pyFile } });
+        }
 
-            liAt = liRoot * liSector;
-            liAt += fRecord(lyImage, liAt, liRoot, liSector, true, new byte[] { 0 });
-            liAt += fRecord(lyImage, liAt, liRoot, liSector, true, new byte[] { 1 });
-            fRecord(lyImage, liAt, liFolder, liSector, true, Encoding.ASCII.GetBytes(psFolder));
-            liAt = liFolder * liSector;
-            liAt += fRecord(lyImage, liAt, liFolder, liSector, true, new byte[] { 0 });
-            liAt += fRecord(lyImage, liAt, liRoot, liSector, true, new byte[] { 1 });
-            fRecord(lyImage, liAt, liData, pyFile.Length, false, Encoding.ASCII.GetBytes(psFile + ";1"));
-            pyFile.CopyTo(lyImage, liData * liSector);
+        /// <summary>An ISO 9660 image (2048-byte sectors) holding the files, each named by its '/'-joined path.</summary>
+        public static byte[] DiscBytes(Dictionary<string, byte[]> pOFiles)
+        {
+            List<byte[]> lOSectors = new List<byte[]>();
+            for (int i = 0; i < 18; i++) lOSectors.Add(new byte[DiscSector]);
+            int liRoot = fFolder(lOSectors, string.Empty, -1, pOFiles);
+            byte[] lyPrimary = lOSectors[16];
+            lyPrimary[0] = 1;
+            Encoding.ASCII.GetBytes("CD001").CopyTo(lyPrimary, 1);
+            lyPrimary[6] = 1;
+            Encoding.ASCII.GetBytes("STANDIN".PadRight(32)).CopyTo(lyPrimary, 40);
+            fBoth32(lyPrimary, 80, lOSectors.Count);
+            fBoth16(lyPrimary, 120, 1);
+            fBoth16(lyPrimary, 124, 1);
+            fBoth16(lyPrimary, 128, DiscSector);
+            fRecord(lyPrimary, 156, liRoot, DiscSector, true, new byte[] { 0 });
+            lOSectors[17][0] = 255;
+            Encoding.ASCII.GetBytes("CD001").CopyTo(lOSectors[17], 1);
+            lOSectors[17][6] = 1;
+            byte[] lyImage = new byte[lOSectors.Count * DiscSector];
+            for (int i = 0; i < lOSectors.Count; i++) lOSectors[i].CopyTo(lyImage, i * DiscSector);
             return lyImage;
+        }
+
+        // A folder's records in a sector of their own, then its files and subfolders after it; gives its sector.
+        private static int fFolder(List<byte[]> pOSectors, string psPrefix, int piParent, Dictionary<string, byte[]> pOFiles)
+        {
+            int liAt = pOSectors.Count;
+            byte[] lyRecords = new byte[DiscSector];
+            pOSectors.Add(lyRecords);
+            int liOffset = fRecord(lyRecords, 0, liAt, DiscSector, true, new byte[] { 0 });
+            liOffset += fRecord(lyRecords, liOffset, piParent < 0 ? liAt : piParent, DiscSector, true, new byte[] { 1 });
+            HashSet<string> lOSeen = new HashSet<string>();
+            foreach (KeyValuePair<string, byte[]> lOFile in pOFiles)
+            {
+                if (!lOFile.Key.StartsWith(psPrefix)) continue;
+                string lsRest = lOFile.Key.Substring(psPrefix.Length);
+                int liSlash = lsRest.IndexOf('/');
+                string lsName = liSlash < 0 ? lsRest : lsRest.Substring(0, liSlash);
+                if (!lOSeen.Add(lsName)) continue;
+                if (liSlash >= 0)
+                {
+                    int liSub = fFolder(pOSectors, psPrefix + lsName + "/", liAt, pOFiles);
+                    liOffset += fRecord(lyRecords, liOffset, liSub, DiscSector, true, Encoding.ASCII.GetBytes(lsName));
+                    continue;
+                }
+                int liData = pOSectors.Count;
+                for (int i = 0; i < Math.Max(1, (lOFile.Value.Length + DiscSector - 1) / DiscSector); i++)
+                {
+                    byte[] lySector = new byte[DiscSector];
+                    Array.Copy(lOFile.Value, i * DiscSector, lySector, 0, Math.Min(DiscSector, lOFile.Value.Length - i * DiscSector));
+                    pOSectors.Add(lySector);
+                }
+                liOffset += fRecord(lyRecords, liOffset, liData, lOFile.Value.Length, false, Encoding.ASCII.GetBytes(lsName + ";1"));
+            }
+            return liAt;
         }
 
         // A directory record: its length, extent and size (both byte orders), flags, name; padded to even.

@@ -12,7 +12,7 @@ namespace UnderworldExporter.Tests
     // The conversation archive, the machine that runs a conversation and what conversations remember (job 29).
     public class ConversationTests
     {
-        // One archive block: the header, the imports (name, id or address, 1, type, return type), the code.
+        // One archive block: the header, the imports (name, id or address, 1, type (0x010F a variable), return type), the code.
         private static byte[] Block(int piStrings, int piGlobals, (string Name, int Id, bool Function)[] paImports, ushort[] pyCode)
         {
             List<byte> loBlock = new List<byte>();
@@ -22,7 +22,7 @@ namespace UnderworldExporter.Tests
             {
                 Word(loImport.Name.Length);
                 loBlock.AddRange(Encoding.ASCII.GetBytes(loImport.Name));
-                Word(loImport.Id); Word(1); Word(loImport.Function ? UWConversations.FunctionImport : UWConversations.VariableImport); Word(0x129);
+                Word(loImport.Id); Word(1); Word(loImport.Function ? UWConversations.FunctionImport : 0x010F); Word(0x129);
             }
             foreach (ushort lnWord in pyCode) Word(lnWord);
             return loBlock.ToArray();

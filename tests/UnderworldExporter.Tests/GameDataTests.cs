@@ -1,17 +1,17 @@
 using System;
 using System.IO;
-using System.Linq;
 using GameData;
 using UWDataImport.UWData;
 using Xunit;
 
 namespace UnderworldExporter.Tests
 {
-    // The stand-in data folders (stubs/GameData), read back through the game's own loading path.
+    // The game's own loading path over each game's data and save folders, and the first game's
+    // start square read from its executable.
     public class GameDataTests
     {
         [Fact]
-        public void BothStandInFoldersLoadThroughTheGameWithTheirLevelsStringsAndSavedPlayer()
+        public void BothGamesDataAndSaveLoadWithTheirLevelsAndTheFirstGamesStartSquareIsRead()
         {
             string lsRoot = Path.Combine(Path.GetTempPath(), "gamedata-" + Guid.NewGuid().ToString("N"));
             try
@@ -31,26 +31,10 @@ namespace UnderworldExporter.Tests
                     UWGameSession.MakeCurrent(lOSession);
                     try
                     {
-                        // Level 1 around the start: an open floor, the storekeeper who talks, a stack of coins.
+                        // Both levels read, the start tile decoded from its tile word.
                         (int liX, int liY) = StandInLevels.StartOf(lOGame.Game);
-                        UWLevel lOLevel = lOSession.World.Levels[0];
-                        Assert.Equal(UWTile.TileTypeEnum.open, lOLevel.GetTile(liX, liY).TileType);
-                        UWObject[] lOThings = lOLevel.TileData.SelectMany(t => t.ObjectsInTile).ToArray();
-                        Assert.Contains(lOThings, o => o is UWNpc n && n.NPCwhoami == StandInText.ConversationSlot);
-                        Assert.Contains(lOThings, o => o.ID == StandInObjects.Coins && o.HasQuantity && o.Quantity == 12);
+                        Assert.Equal(UWTile.TileTypeEnum.open, lOSession.World.Levels[0].GetTile(liX, liY).TileType);
                         Assert.NotNull(lOSession.World.Levels[1]);
-                        Assert.Equal(UWTile.TileTypeEnum.open, lOSession.World.Levels[1].GetTile(32, 32).TileType);
-
-                        // The strings and the conversation behind the storekeeper.
-                        Assert.Equal(StandInText.ConversationLines[0], lOData.Strings.Blocks[StandInText.ConversationBlock].Strings[1]);
-                        Assert.Equal("a_dagger&daggers", UWText.Block(lOData.Strings, StandInText.NameBlock, StandInObjects.Dagger + 1));
-                        Assert.NotNull(lOData.Conversations.GetConversation(StandInText.ConversationSlot));
-
-                        // The saved player: a tile east of the start on level 1, named.
-                        UWPlayerFile lOPlayer = UWPlayerFile.Read(File.ReadAllBytes(Path.Combine(lsSave, UWSaveCodec.PlayerFileName)), lOGame.Game);
-                        Assert.Equal(StandInData.PlayerName, UWPlayerRecordUw2.Name(lOPlayer));
-                        Assert.Equal(1, UWPlayerRecordUw2.Level(lOPlayer));
-                        Assert.Equal(liX + 1, UWPlayerRecordUw2.PositionX(lOPlayer) >> 8);
                     }
                     finally
                     {

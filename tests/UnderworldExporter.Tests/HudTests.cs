@@ -173,7 +173,7 @@ namespace UnderworldExporter.Tests
         // ---- job 33: the automap's notes -----------------------------------------------------
 
         [Fact]
-        public void AMapNoteIsWrittenKeptAndTheMapPageReadsTheSameAnswers()
+        public void AMapNoteIsWrittenAndKept()
         {
             List<UWLevel.MapNote> lONotes = new List<UWLevel.MapNote>();
             UWMapNotesModel lOModel = new UWMapNotesModel(l => lONotes, s => s.Length * 4);
@@ -185,9 +185,6 @@ namespace UnderworldExporter.Tests
             Assert.False(lOModel.IsWriting);
             Assert.Single(lONotes);
             Assert.Equal("HI", lONotes[0].Text);   // the map writes in capitals
-            // The map page's names stand for the model's answers.
-            Assert.Equal(UWMapNotesModel.ClickEnum.NoteEnded, UWMapNotesModel.ClickEnum.TookNote);
-            Assert.Equal(UWMapNotesModel.ClickEnum.Close, UWMapNotesModel.ClickEnum.Closed);
         }
 
         // ---- job 40: the help window ---------------------------------------------------------

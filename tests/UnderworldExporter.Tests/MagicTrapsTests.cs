@@ -81,7 +81,6 @@ namespace UnderworldExporter.Tests
             public void BeginTargetSpell(int piMajorClass, int piMinorClass, int piManaCost = 0) { }
             public void FirePendingSpell() { }
             public void Armageddon() { }
-            public void FireBullfrog(int piMode) { }
             public bool FireLookTrigger(UWObject pOObject, int piSearchSkill) { return false; }
         }
 

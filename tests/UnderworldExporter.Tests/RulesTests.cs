@@ -37,10 +37,7 @@ namespace UnderworldExporter.Tests
         {
             string lsRich = UWMarkdownLite.ToRichText("# Keys\nPress <b> **now**\n```\n*a*\n```", "FFCC00");
 
-            Assert.Contains("FFCC00", lsRich);
-            Assert.Contains("Keys", lsRich);
-            Assert.DoesNotContain("<b> ", lsRich);
-            Assert.Contains("*a*", lsRich);
+            Assert.Equal("<b><color=#FFCC00>Keys</color></b>\nPress < b> <b>now</b>\n    *a*", lsRich);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using GameData;
 using UWDataImport.Install;
 using UWDataImport.UWData;
 using Xunit;
@@ -39,72 +40,17 @@ namespace UnderworldExporter.Tests
             File.WriteAllBytes(psFile, pyBytes);
         }
 
-        // A disc image of 2048-byte sectors holding the files, with their folders; with pbRaw each
-        // sector is wrapped as a raw 2352-byte mode 1 sector.
-        private static byte[] DiscImage(Dictionary<string, byte[]> pOFiles, bool pbRaw)
+        // The stand-in's disc image with each 2048-byte sector wrapped as a raw 2352-byte mode 1 sector.
+        private static byte[] RawSectors(byte[] pyImage)
         {
-            List<byte[]> lOSectors = new List<byte[]>();
-            for (int i = 0; i < 18; i++) lOSectors.Add(new byte[2048]);
-            int liRoot = fFolder(lOSectors, "", pOFiles);
-            byte[] lyDescriptor = lOSectors[16];
-            lyDescriptor[0] = 1;
-            Encoding.ASCII.GetBytes("CD001").CopyTo(lyDescriptor, 1);
-            fRecord(lyDescriptor, 156, new byte[] { 0 }, liRoot, 2048, true);
-            lOSectors[17][0] = 255;
-            Encoding.ASCII.GetBytes("CD001").CopyTo(lOSectors[17], 1);
             MemoryStream lOImage = new MemoryStream();
-            foreach (byte[] lySector in lOSectors)
+            for (int liAt = 0; liAt < pyImage.Length; liAt += 2048)
             {
-                if (pbRaw) lOImage.Write(new byte[16], 0, 16);
-                lOImage.Write(lySector, 0, 2048);
-                if (pbRaw) lOImage.Write(new byte[288], 0, 288);
+                lOImage.Write(new byte[16], 0, 16);
+                lOImage.Write(pyImage, liAt, 2048);
+                lOImage.Write(new byte[288], 0, 288);
             }
             return lOImage.ToArray();
-        }
-
-        private static int fFolder(List<byte[]> pOSectors, string psPrefix, Dictionary<string, byte[]> pOFiles)
-        {
-            int liAt = pOSectors.Count;
-            byte[] lyRecords = new byte[2048];
-            pOSectors.Add(lyRecords);
-            int liOffset = fRecord(lyRecords, 0, new byte[] { 0 }, liAt, 2048, true);
-            liOffset = fRecord(lyRecords, liOffset, new byte[] { 1 }, liAt, 2048, true);
-            HashSet<string> lOSeen = new HashSet<string>();
-            foreach (KeyValuePair<string, byte[]> lOFile in pOFiles)
-            {
-                if (!lOFile.Key.StartsWith(psPrefix)) continue;
-                string lsRest = lOFile.Key.Substring(psPrefix.Length);
-                int liSlash = lsRest.IndexOf('/');
-                string lsName = liSlash < 0 ? lsRest : lsRest.Substring(0, liSlash);
-                if (!lOSeen.Add(lsName)) continue;
-                if (liSlash >= 0)
-                {
-                    int liSub = fFolder(pOSectors, psPrefix + lsName + "/", pOFiles);
-                    liOffset = fRecord(lyRecords, liOffset, Encoding.ASCII.GetBytes(lsName), liSub, 2048, true);
-                    continue;
-                }
-                int liData = pOSectors.Count;
-                for (int i = 0; i < Math.Max(1, (lOFile.Value.Length + 2047) / 2048); i++)
-                {
-                    byte[] lySector = new byte[2048];
-                    Array.Copy(lOFile.Value, i * 2048, lySector, 0, Math.Min(2048, lOFile.Value.Length - i * 2048));
-                    pOSectors.Add(lySector);
-                }
-                liOffset = fRecord(lyRecords, liOffset, Encoding.ASCII.GetBytes(lsName + ";1"), liData, lOFile.Value.Length, false);
-            }
-            return liAt;
-        }
-
-        private static int fRecord(byte[] pyAt, int piOffset, byte[] pyName, int piSector, int piLength, bool pbFolder)
-        {
-            int liLength = 33 + pyName.Length + (pyName.Length % 2 == 0 ? 1 : 0);
-            pyAt[piOffset] = (byte)liLength;
-            BitConverter.GetBytes(piSector).CopyTo(pyAt, piOffset + 2);
-            BitConverter.GetBytes(piLength).CopyTo(pyAt, piOffset + 10);
-            pyAt[piOffset + 25] = (byte)(pbFolder ? 2 : 0);
-            pyAt[piOffset + 32] = (byte)pyName.Length;
-            pyName.CopyTo(pyAt, piOffset + 33);
-            return piOffset + liLength;
         }
 
         private static Dictionary<string, byte[]> FirstGameFiles()
@@ -122,7 +68,7 @@ namespace UnderworldExporter.Tests
         {
             string lsInstall = Folder("GOG", "Underworld");
             Folder("GOG", "Underworld", UWGameProfileUw1.SaveFolderName);
-            Put(Path.Combine(lsInstall, "game.gog"), DiscImage(FirstGameFiles(), false));
+            Put(Path.Combine(lsInstall, "game.gog"), StandInSound.DiscBytes(FirstGameFiles()));
             Folder("Empty");
 
             string lsImage = UWGogInstall.FindImage(lsInstall);
@@ -151,13 +97,13 @@ namespace UnderworldExporter.Tests
         public void RawSectorImagesAreReadAndAnImageWithoutTheGameIsRefused()
         {
             string lsSteam = Folder("Steam");
-            Put(Path.Combine(lsSteam, "game.bin"), DiscImage(FirstGameFiles(), true));
+            Put(Path.Combine(lsSteam, "game.bin"), RawSectors(StandInSound.DiscBytes(FirstGameFiles())));
             string lsImage = UWGogInstall.FindImage(lsSteam);
             Assert.Equal(UWInstallations.StoreEnum.Steam, UWInstallations.StoreOf(lsImage));
             Assert.True(UWGogInstall.HasGame(lsImage, UWGameProfiles.Uw1));
 
             string lsOther = Folder("Other");
-            Put(Path.Combine(lsOther, "game.gog"), DiscImage(new Dictionary<string, byte[]> { { "README.TXT", new byte[4] } }, false));
+            Put(Path.Combine(lsOther, "game.gog"), StandInSound.DiscBytes(new Dictionary<string, byte[]> { { "README.TXT", new byte[4] } }));
             Assert.Null(UWGogInstall.Extract(Path.Combine(lsOther, "game.gog"), UWGameProfiles.Uw1, Path.Combine(msRoot, "Out"), out string lsError));
             Assert.Contains("does not hold", lsError);
             Put(Path.Combine(lsOther, "game.gog"), Encoding.ASCII.GetBytes("no disc at all"));

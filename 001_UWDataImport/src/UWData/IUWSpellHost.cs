@@ -40,7 +40,6 @@ namespace UWDataImport.UWData
         void BeginTargetSpell(int piMajorClass, int piMinorClass, int piManaCost = 0);
         void FirePendingSpell();
         void Armageddon();
-        void FireBullfrog(int piMode);
         bool FireLookTrigger(UWObject pOObject, int piSearchSkill);
     }
 

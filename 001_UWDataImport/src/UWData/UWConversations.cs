@@ -28,7 +28,6 @@ namespace UWDataImport.UWData
         private const int ImportCountAt = 14;
         private const int ImportsAt = 16;
 
-        public const int VariableImport = 0x010F;
         public const int FunctionImport = 0x0111;
 
         /// <summary>One imported function or variable of a conversation.</summary>

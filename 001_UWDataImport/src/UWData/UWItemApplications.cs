@@ -10,7 +10,6 @@ namespace UWDataImport.UWData
     public static class UWItemApplications
     {
         public const int OrbId = 279;
-        public const int OrbRockId = 274;
         /// <summary>A blow this hard breaks a door's spike; a lighter one the spike takes.</summary>
         public const int SpikeBreakDamage = 8;
         /// <summary>The owner bit that marks a door spiked (UWDoorRules.ClearSpike).</summary>

@@ -12,7 +12,6 @@ namespace UWDataImport.UWData
     {
         public const int IncenseId = 277;
         public const int LeechesId = 0x125;
-        public const int CandleId = UWObjectIds.Candle;
 
         // The strength a drink makes its drinker drunk with.
         public const int AleStrength = 2;

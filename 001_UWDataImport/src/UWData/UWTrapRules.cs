@@ -44,12 +44,9 @@ namespace UWDataImport.UWData
         public const int TextTrapId = 0x190;
 
         public const int MoveTriggerId = 0x1A0;
-        public const int PickUpTriggerId = 0x1A1;
         public const int UseTriggerId = 0x1A2;
         public const int LookTriggerId = 0x1A3;
-        public const int StepOnTriggerId = 0x1A4;
         public const int OpenTriggerId = 0x1A5;
-        public const int UnlockTriggerId = 0x1A6;
 
         /// <summary>The do-action that starts the talking door's conversation.</summary>
         public const int TalkingDoorAction = 42;
