@@ -225,4 +225,21 @@ public sealed class UWClassicWorldGesture
         fUi().Actions.ReportStatus();
         return true;
     }
+
+    // The hollow under the view that holds the shelf's runes (173, 136, 49 by 19), in rows counted
+    // from the bottom.
+    private static readonly UWDataImport.UWData.UWClickRules.Area msRuneShelf =
+        new UWDataImport.UWData.UWClickRules.Area(173, 199 - 154, 221, 199 - 136);
+
+    /// <summary>A left click on the rune shelf casts its runes; false leaves the click to others.</summary>
+    public bool TryCastShelf(Vector2 pOScreenPos)
+    {
+        if (fUi() == null || !UWMouseButtons.LeftPressed
+            || !fUi().ClassicScreen.IsPointerInOriginalArea(pOScreenPos, msRuneShelf, out int liX, out int liY))
+        {
+            return false;
+        }
+        fUi().Actions.CastShelf();
+        return true;
+    }
 }

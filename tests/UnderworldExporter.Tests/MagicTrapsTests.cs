@@ -330,6 +330,31 @@ namespace UnderworldExporter.Tests
         }
 
         [Fact]
+        public void AnInventoryClickCastsAWaitingTargetSpellOnTheItemAndTakesTheClickOrLosesTheSpellAndLeavesIt()
+        {
+            UWPendingSpellState lOState = new UWPendingSpellState();
+            lOState.BeginTarget(UWRunicMagic.MagicClassWord, UWMiscSpellRules.StrengthenDoorSpell);
+            // On an item the spell is cast (UWPendingSpell) and the click is spent: the bag press ends,
+            // and the classic inventory does not take the same click as well.
+            UWPendingSpellState.InventoryClickOutcome leOnItem = lOState.ResolveInventoryClick(
+                UWPendingSpellState.InventoryPolicy.PickItemOrCancel, true, out int liMinor, out int liMajor);
+            Assert.Equal(UWPendingSpellState.InventoryClickOutcome.AppliedToTarget, leOnItem);
+            Assert.Equal(UWPendingSpellState.InventoryClickOutcome.Consumed, leOnItem);
+            Assert.NotEqual(UWPendingSpellState.InventoryClickOutcome.DoneKeepInventoryOpen, leOnItem);
+            Assert.Equal((UWMiscSpellRules.StrengthenDoorSpell, UWRunicMagic.MagicClassWord), (liMinor, liMajor));
+
+            // Empty-handed, the classic way loses the spell and leaves the click to the inventory;
+            // the modern way keeps it waiting.
+            lOState.BeginTarget(UWRunicMagic.MagicClassWord, UWMiscSpellRules.StrengthenDoorSpell);
+            Assert.Equal(UWPendingSpellState.InventoryClickOutcome.FailedBackToWorld,
+                lOState.ResolveInventoryClick(UWPendingSpellState.InventoryPolicy.Resolve, false, out _, out _));
+            Assert.True(lOState.IsTargetSpellPending);
+            Assert.Equal(UWPendingSpellState.InventoryClickOutcome.DoneKeepInventoryOpen,
+                lOState.ResolveInventoryClick(UWPendingSpellState.InventoryPolicy.PickItemOrCancel, false, out _, out _));
+            Assert.False(lOState.IsTargeting);
+        }
+
+        [Fact]
         public void TimeInJailSendsTheSecondGamesCreaturesHomeButNotThoseWithAStoryDeath()
         {
             UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw2, 7));

@@ -138,11 +138,12 @@ namespace UWDataImport.UWData {
       /// <summary>The spell keeps waiting - an empty-handed click under the modern policy</summary>
       KeepsWaiting,
 
-      // The names the engine's click handlers read the outcomes by.
+      // The names the engine's click handlers read the outcomes by. A cast takes the click; a
+      // lost spell leaves it to the inventory, which stays open for it.
       Unhandled = NotWaiting,
       AppliedToTarget = CastOnItem,
       Consumed = CastOnItem,
-      DoneKeepInventoryOpen = CastOnItem,
+      DoneKeepInventoryOpen = Lost,
       FailedBackToWorld = KeepsWaiting
     }
 
