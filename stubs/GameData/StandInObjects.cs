@@ -22,7 +22,8 @@ namespace GameData
         public const int Apple = UWObjectIds.FirstFood;
         public const int Bread = UWObjectIds.FirstFood + 1;
         public const int FirstRune = UWContainerCapacity.FirstRune;
-        public const int Key = 0x101;
+        // The first key: the game's rules read 0x101 as the lockpick in both games.
+        public const int Key = 0x100;
         public const int Lock = UWLockRules.LockObjectId;
         public const int Book = 0x130;
         public const int Scroll = 0x138;
@@ -109,7 +110,9 @@ namespace GameData
                         liHeight = 40; liRadius = 2; liMass = 400; liValue = 0;
                         break;
                     case UWObject.ObjectCategoryEnum.Door:
-                        liHeight = 64; liRadius = 0; liMass = 0; liFlags = 1;
+                        // A shut door fills its tile (radius 4 is the motor's whole tile); an open one lets through.
+                        bool lbOpen = UWObjectIds.IsOpenDoor(liId);
+                        liHeight = 64; liRadius = lbOpen ? 0 : 4; liMass = 0; liFlags = lbOpen ? 0 : 1;
                         break;
                     case UWObject.ObjectCategoryEnum.Weapon:
                         liMass = 10; liValue = 30;
