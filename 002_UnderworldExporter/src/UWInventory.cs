@@ -154,28 +154,28 @@ public sealed class UWInventory : MonoBehaviour
     }
 
     /// <summary>
-    /// A thing straight into the pack: with pbPreferBags into the first carried bag that takes it,
+    /// A thing straight into a pack: with pbPreferBags into the first carried bag that takes it,
     /// else into a free backpack slot, else a bag. False when nothing takes it.
     /// </summary>
-    public bool GiveToPlayer(UWObject pOItem, bool pbPreferBags)
+    public static bool GiveToPlayer(UWInventoryModel pOModel, UWObject pOItem, bool pbPreferBags)
     {
-        if (Model == null || pOItem == null)
+        if (pOModel == null || pOItem == null)
         {
             return false;
         }
-        if (pbPreferBags && Model.CursorItem == null)
+        if (pbPreferBags && pOModel.CursorItem == null)
         {
-            Model.BeginDragFromExternal(pOItem);
-            foreach (UWObject lOBag in new List<UWObject>(Model.EnumerateAll()))
+            pOModel.BeginDragFromExternal(pOItem);
+            foreach (UWObject lOBag in new List<UWObject>(pOModel.EnumerateAll()))
             {
-                if (lOBag.GetCategory() == UWObject.ObjectCategoryEnum.Container && Model.DropCursorItemIntoContainerItem(lOBag, false))
+                if (lOBag.GetCategory() == UWObject.ObjectCategoryEnum.Container && pOModel.DropCursorItemIntoContainerItem(lOBag, false))
                 {
                     return true;
                 }
             }
             // No bag took it: it comes off the cursor again and goes wherever it fits.
-            Model.TakeCursorItem();
+            pOModel.TakeCursorItem();
         }
-        return Model.TryStoreAnywhere(pOItem);
+        return pOModel.TryStoreAnywhere(pOItem);
     }
 }

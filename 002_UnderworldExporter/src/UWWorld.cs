@@ -217,13 +217,9 @@ public sealed class UWWorld : MonoBehaviour, IUWWorld
    }
    public bool GiveToHand(UWObject pOItem, bool pbPreferBags) // GiveToHand: put an item straight into the player's inventory, bags first when pbPreferBags is asked.
    {
-      UWInventory lOInventory = UWScene.Inventory;
-      // A missing inventory or model returns false before the item is offered.
-      if (lOInventory == null || lOInventory.Model == null)
-      {
-         return false;
-      }
-      return lOInventory.GiveToPlayer(pOItem, pbPreferBags);
+      // The avatar's pack: the second game's screen holds its own, not the first game's on the camera.
+      UWInventoryModel lOModel = Avatar.Inventory;
+      return lOModel != null && UWInventory.GiveToPlayer(lOModel, pOItem, pbPreferBags);
    }
    public bool Spawn(UWObject pOObject, UWTilePos pOTile) // Spawn: put an object into the world at a tile, its object-list x/y and z untouched.
    {

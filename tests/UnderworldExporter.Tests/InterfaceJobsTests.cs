@@ -130,5 +130,39 @@ namespace UnderworldExporter.Tests
             Assert.True(RunUntil(() => UWMainMenu.IsOpen, 1200));
             Assert.False(UWScene.LevelLoader.HasWorld);
         }
+
+        // The second game's barter with the storekeeper (job 29): talk, "Let us trade.", a good of
+        // the pack taken up and put on the player's first slot by a click, "Farewell.": the good
+        // comes back to the second game's own pack, not the first game's on the camera.
+        [Fact]
+        public void TheGoodsOfferedComeBackToTheSecondGamesPackWhenTheBarterEnds()
+        {
+            UWUserSettings.Game = "Uw2";
+            UWUserSettings.GogInstallPathUw2 = mOFolders.Uw2;
+            try
+            {
+                LoadSave(mOFolders.Uw2Save);
+                UWEntityInfo lOKeeper = UnityEngine.Object.FindObjectsByType<UWEntityInfo>()
+                    .First(e => e.ObjectData is UWNpc n && n.NPCwhoami == StandInText.ConversationSlot);
+                UWGameScreenUw2.Current.TalkTo(lOKeeper);
+                UWConversationView lOView = UWConversationScreenUw2.Current.View;
+                Assert.True(RunUntil(() => { Press(Key.Digit1, 10); return lOView.Trade != null; }, 20));
+                Assert.True(RunUntil(() => !UWConversationScreenUw2.IsTextWaiting));
+
+                UWInventoryModel lOPack = UWGameScreenUw2.Current.Inventory;
+                UWObject lOTorch = lOPack.Backpack[0];
+                lOPack.BeginDragFromBackpack(0);
+                fClick(130, 20);
+                Assert.Same(lOTorch, lOView.TradeSlotOf(false, 0).Item);
+                Assert.DoesNotContain(lOTorch, lOPack.Backpack);
+
+                Assert.True(RunUntil(() => { Press(Key.Digit2, 10); return lOView.Trade == null; }, 20));
+                Assert.Contains(lOTorch, lOPack.Backpack);
+            }
+            finally
+            {
+                UWUserSettings.Game = string.Empty;
+            }
+        }
     }
 }
