@@ -8,6 +8,7 @@ using UWDataImport.UWData;
 /// force (the original interface or the modern one), and what holds the world's input back - the
 /// windows that take the pointer (UI-modal holds) and an open conversation. Sits on the player.
 /// </summary>
+[DefaultExecutionOrder(UWUpdateOrder.Pointer)]
 public class UWControlScheme : MonoBehaviour
 {
     public enum SchemeEnum

@@ -123,10 +123,17 @@ namespace UnderworldExporter.Tests
         // A right click at a screen point from the top left.
         private static void fRightClick(float pfX, float pfY)
         {
+            fClick(1, pfX, pfY);
+        }
+
+        // A click of that button (0 left, 1 right) at a screen point from the top left, the mouse
+        // moved there in the frame the button goes down.
+        private static void fClick(int piButton, float pfX, float pfY)
+        {
             HostInput.SetMousePosition(new Vector2(pfX, 800f - pfY));
-            HostInput.SetMouseButton(1, true);
+            HostInput.SetMouseButton(piButton, true);
             Frames(1);
-            HostInput.SetMouseButton(1, false);
+            HostInput.SetMouseButton(piButton, false);
             Frames(2);
         }
 
@@ -146,6 +153,21 @@ namespace UnderworldExporter.Tests
             Assert.Null(lOPack.CursorItem);
             Assert.Same(lOBody.ObjectData, lOPack.Model.Backpack[2]);
             Assert.Equal(UWItemDrag.DragState.Idle, lODrag.State);
+        }
+
+        [Fact]
+        public void ALeftClickOnAPackSlotPutsTheItemThereAndThePointerStaysWhereTheClickWas()
+        {
+            UWEntityInfo lOBody = fNewCharacterBeside(11, AppleId);
+            UWInventory lOPack = UWScene.Inventory;
+            fTakeByClick(lOBody);
+
+            // The press reads where the pointer is this frame, not the view where the take was: no
+            // walk begins, and the captured pointer is not held at the view's edge.
+            fClick(0, 1145, 363);
+            Assert.Null(lOPack.CursorItem);
+            Assert.Same(lOBody.ObjectData, lOPack.Model.Backpack[2]);
+            Assert.Equal(new Vector2(1145, 800 - 363), UWPointer.Position);
         }
 
         [Fact]
