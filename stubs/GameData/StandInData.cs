@@ -10,7 +10,8 @@ namespace GameData
     /// executable (the first game's holds the start square where the game looks for it), DATA
     /// with every file the game reads, SOUND, CUTS, CRIT, the second game's disc image, and the
     /// save slot SAVE1 in the installation's save folder (and SAVE4, the same under another name). The save is the world after a few steps
-    /// of play: the player a tile on from the start, carrying a torch and a map.
+    /// of play: the player a tile on from the start, carrying a torch and a map, at the level of
+    /// the second circle, with the runes of a spell on the caster and of one that waits for its target.
     /// </summary>
     public static class StandInData
     {
@@ -25,6 +26,19 @@ namespace GameData
         public const string SaveDescription = "Stand-in save";
         public const string SecondDescription = "Stand-in spare";
         public const string PlayerName = "Tester";
+
+        /// <summary>The level the saved character has reached: the second circle, where the target spells begin.</summary>
+        public const int CharacterLevel = 3;
+
+        /// <summary>
+        /// The runes in the saved rune bag: In Mani Ylem (create food) and In Lor (light) cast at
+        /// once, Quas Corp (cause fear) waits for a creature's click.
+        /// </summary>
+        public static readonly UWPlayerData.Rune[] Runes =
+        {
+            UWPlayerData.Rune.In, UWPlayerData.Rune.Mani, UWPlayerData.Rune.Ylem, UWPlayerData.Rune.Lor,
+            UWPlayerData.Rune.Quas, UWPlayerData.Rune.Corp,
+        };
 
         public static Folders Write(string psFolder)
         {
@@ -114,7 +128,7 @@ namespace GameData
                 Attack = 10,
                 Defense = 8,
                 MaxVitality = 40,
-                MaxMana = 10,
+                MaxMana = 24,
                 Body = 1,
                 CharacterClass = 0,
             };
@@ -175,6 +189,19 @@ namespace GameData
             }
             UWGameSession.MakeCurrent(null);
             if (lsError != null) throw new InvalidOperationException(pOGame.Title + ": the save was not written: " + lsError);
+            fSchool(Path.Combine(psSave, UWSaveCodec.PlayerFileName), pOGame.Game);
+        }
+
+        // The saved player's level and runes: both games read the runes in the bag from the
+        // record's rune bits, and the circles the player casts from the level.
+        private static void fSchool(string psPlayer, UWGame peGame)
+        {
+            UWPlayerFile lOFile = UWPlayerFile.Read(File.ReadAllBytes(psPlayer), peGame);
+            int liExperience = UWRules.Current.Experience.LevelUpAt[CharacterLevel - 1] * UWRules.Current.Experience.PointsPerLevelUnit;
+            UWPlayerRecordUw2.WriteExperience(lOFile, liExperience, CharacterLevel, UWPlayerRecordUw2.SkillPoints(lOFile),
+                UWExperience.SkillPointsEarned(liExperience));
+            foreach (UWPlayerData.Rune leRune in Runes) UWPlayerRecordUw2.SetRune(lOFile, (int)leRune);
+            File.WriteAllBytes(psPlayer, lOFile.ToBytes());
         }
     }
 }

@@ -10,7 +10,7 @@ namespace GameData
     /// LEV.ARK: each level begins as a blank block (solid rock, every object slot free), is read
     /// into a UWLevel, given its rooms and things, and written back with UWLevelWriter. Level 1:
     /// the start room (the start square, a stack of coins, a dagger, an apple, a sack with food in
-    /// it, a book, the rune bag with runes, a loose rune, the key, a lever with its trap, the
+    /// it, a book, the rune bag, a loose rune, the key, a lever with its trap, the
     /// storekeeper who talks and trades), a plain door east to a room with a hostile rat, another
     /// west to a closet, a locked door south, stairs north down to level 2, two map notes. Level 2: a room to arrive
     /// in with stairs back up.
@@ -145,14 +145,8 @@ namespace GameData
             lOBook.HasQuantity = true;
             lOBook.Quantity = UWObjectRecordCodec.SpecialLinkBit + 1;
             fPut(pOLevel, 30, 32, lOBook);
-            UWObject lORuneBag = fThing(StandInObjects.RuneBag, 0, 40);
-            lORuneBag.SetContents(new List<UWObject>
-            {
-                fThing(StandInObjects.FirstRune + (int)UWPlayerData.Rune.In, 0, 40),
-                fThing(StandInObjects.FirstRune + (int)UWPlayerData.Rune.Mani, 0, 40),
-                fThing(StandInObjects.FirstRune + (int)UWPlayerData.Rune.Ylem, 0, 40),
-            });
-            fPut(pOLevel, 30, 31, lORuneBag);
+            // The rune bag holds no stones: both games keep the runes in the player's record (StandInData.Runes).
+            fPut(pOLevel, 30, 31, fThing(StandInObjects.RuneBag, 0, 40));
             fPut(pOLevel, 34, 31, fThing(StandInObjects.FirstRune + (int)UWPlayerData.Rune.Ort, 0, 40));
             UWObject lOKey = fThing(StandInObjects.Key, 0, 40);
             lOKey.Owner = KeyNumber;
