@@ -39,6 +39,8 @@ public partial class UWLevelLoader : MonoBehaviour
     private int miSweptTile = -1;
     private int miSweptQuadrant = -1;
     private UWGameUI mOUiToInit;
+    // The clock pit: the frame's real time in the game's ticks, the world's schedule brought forward by them.
+    private readonly UWTickClock mOPit = new UWTickClock(1f / UWMotionStepper.TicksPerSecond);
 
     /// <summary>The game's data and the session's levels; null before they are loaded (or without an installation).</summary>
     public DataImport UWDataImporter => mOData;
@@ -130,6 +132,7 @@ public partial class UWLevelLoader : MonoBehaviour
         }
         fSayPending();
         fSweep();
+        UWGameSession.Current.Schedule.Advance(mOPit.Advance(Time.deltaTime), !UWGameClock.IsHeld);
     }
 
     // ---- the data and the session ----

@@ -351,14 +351,7 @@ namespace UnderworldExporter.Tests
         [Fact]
         public void TheEyesLevelRayNamesTheShutDoorAheadAndARayAtTheStorekeeperNamesHim()
         {
-            UWUserSettings.SaveSuspended = true;
-            UWUserSettings.ShowOpeningSequence = false;
-            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw1, 1));
-            StandInData.Folders lOFolders = StandInData.Write(msRoot);
-            UWGameSession.MakeCurrent(null);
-            UWUserSettings.Game = string.Empty;
-            UWUserSettings.GogInstallPath = lOFolders.Uw1;
-            UWGameStart.ForgetStart();
+            StandInData.Folders lOFolders = WriteStandIn(msRoot);
             LoadSave(lOFolders.Uw1Save);
 
             Vector3 lOEye = Camera.main.transform.position;

@@ -1,13 +1,17 @@
 using System;
 using System.IO;
 using GameData;
+using UnityEngine.Host;
+using UnityEngine.InputSystem;
 using UWDataImport.UWData;
 using Xunit;
+using static UnderworldExporter.Tests.SceneRun;
 
 namespace UnderworldExporter.Tests
 {
     // The game's own loading path over each game's data and save folders, and the first game's
-    // start square read from its executable.
+    // start square read from its executable; the stand-in save played as the scene runs it.
+    [Collection("Test collection for UnderworldExporter.Tests.SceneTests")]
     public class GameDataTests
     {
         [Fact]
@@ -47,6 +51,36 @@ namespace UnderworldExporter.Tests
             }
             finally
             {
+                if (Directory.Exists(lsRoot)) Directory.Delete(lsRoot, true);
+            }
+        }
+
+        // The pause after a cast is measured on the world's clock: the runes on the saved shelf
+        // cast a spell, and again once the pause has passed.
+        [Fact]
+        public void TheShelfCastsAgainOnceThePauseAfterACastHasPassed()
+        {
+            string lsRoot = Path.Combine(Path.GetTempPath(), "gamedata-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                StandInData.Folders lOFolders = WriteStandIn(lsRoot);
+                // In Mani Ylem, a spell of the first circle, on the save's shelf.
+                string lsPlayer = Path.Combine(lOFolders.Uw1Save, UWSaveCodec.PlayerFileName);
+                UWPlayerFile lOFile = UWPlayerFile.Read(File.ReadAllBytes(lsPlayer), UWGame.Uw1);
+                UWPlayerRecordUw2.WriteShelf(lOFile, new[] { (int)UWPlayerData.Rune.In, (int)UWPlayerData.Rune.Mani, (int)UWPlayerData.Rune.Ylem }, 3);
+                File.WriteAllBytes(lsPlayer, lOFile.ToBytes());
+
+                LoadSave(lOFolders.Uw1Save);
+                int liMana = UWPlayerAvatar.CurrentVitals.CurrentMana;
+                Press(Key.F8, 30);
+                Press(Key.F8, 2);
+                Assert.Equal(liMana - 2 * 3, UWPlayerAvatar.CurrentVitals.CurrentMana);
+            }
+            finally
+            {
+                Engine.UnloadScene();
+                UWGameStart.ForgetStart();
+                UWGameClock.ReleaseAll();
                 if (Directory.Exists(lsRoot)) Directory.Delete(lsRoot, true);
             }
         }

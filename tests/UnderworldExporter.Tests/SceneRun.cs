@@ -176,6 +176,21 @@ namespace UnderworldExporter.Tests
             return UWScene.LevelLoader;
         }
 
+        // The stand-in data under the root, written under a new session's rules, and the first game
+        // pointed at it; nothing here writes the player's own settings.
+        public static GameData.StandInData.Folders WriteStandIn(string psRoot)
+        {
+            UWUserSettings.SaveSuspended = true;
+            UWUserSettings.ShowOpeningSequence = false;
+            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw1, 1));
+            GameData.StandInData.Folders lOFolders = GameData.StandInData.Write(psRoot);
+            UWGameSession.MakeCurrent(null);
+            UWUserSettings.Game = string.Empty;
+            UWUserSettings.GogInstallPath = lOFolders.Uw1;
+            UWGameStart.ForgetStart();
+            return lOFolders;
+        }
+
         // The save restored from the main menu on a 1280 by 800 screen, the world up and settled.
         public static Interaction LoadSave(string psSave)
         {
