@@ -22,7 +22,8 @@ namespace GameData
         public const int Apple = UWObjectIds.FirstFood;
         public const int Bread = UWObjectIds.FirstFood + 1;
         public const int FirstRune = UWContainerCapacity.FirstRune;
-        public const int Key = 0x101;
+        // The first key: the game's rules read 0x101 as the lockpick in both games.
+        public const int Key = 0x100;
         public const int Lock = UWLockRules.LockObjectId;
         public const int Book = 0x130;
         public const int Scroll = 0x138;
@@ -75,7 +76,7 @@ namespace GameData
         public static void WriteTables(string psData, UWGame peGame)
         {
             File.WriteAllBytes(Path.Combine(psData, UWCommonObjectProperties.FileName), fCommonTable());
-            File.WriteAllBytes(Path.Combine(psData, UWObjectClassProperties.FileName), fClassTable());
+            File.WriteAllBytes(Path.Combine(psData, UWObjectClassProperties.FileName), fClassTable(peGame));
             // Every texture is plain ground: no water, lava or ice.
             File.WriteAllBytes(Path.Combine(psData, UWTerrain.FileName), new byte[peGame == UWGame.Uw2 ? 512 : 1024]);
             // No combinations: only the end mark.
@@ -109,7 +110,9 @@ namespace GameData
                         liHeight = 40; liRadius = 2; liMass = 400; liValue = 0;
                         break;
                     case UWObject.ObjectCategoryEnum.Door:
-                        liHeight = 64; liRadius = 0; liMass = 0; liFlags = 1;
+                        // A shut door fills its tile (radius 4 is the motor's whole tile); an open one lets through.
+                        bool lbOpen = UWObjectIds.IsOpenDoor(liId);
+                        liHeight = 64; liRadius = lbOpen ? 0 : 4; liMass = 0; liFlags = lbOpen ? 0 : 1;
                         break;
                     case UWObject.ObjectCategoryEnum.Weapon:
                         liMass = 10; liValue = 30;
@@ -145,7 +148,7 @@ namespace GameData
         }
 
         // OBJECTS.DAT: the weapon, armour, creature, container, light and food rows.
-        private static byte[] fClassTable()
+        private static byte[] fClassTable(UWGame peGame)
         {
             byte[] lyFile = new byte[UWObjectClassProperties.FoodTableOffset + 16];
             for (int liWeapon = 0; liWeapon < 16; liWeapon++)
@@ -199,7 +202,11 @@ namespace GameData
                 int liAt = UWObjectClassProperties.ContainerTableOffset + liContainer * UWObjectClassProperties.ContainerRecordSize;
                 bool lbRuneBag = UWObjectIds.FirstContainer + liContainer == RuneBag;
                 lyFile[liAt] = (byte)(lbRuneBag ? 10 : 100);
-                UWBinary.Write16(lyFile, liAt + 1, lbRuneBag ? UWContainerCapacity.RunesClass : 0xFF);
+                // The mask: runes only, or anything, as each game reads it.
+                int liMask = peGame == UWGame.Uw2
+                    ? (lbRuneBag ? UWInventoryVariantUw2.RunesMask : 0xFFFF)
+                    : (lbRuneBag ? UWContainerCapacity.RunesClass : UWContainerCapacity.AnyClass);
+                UWBinary.Write16(lyFile, liAt + 1, liMask);
             }
             for (int liLight = 0; liLight < 16; liLight++)
             {

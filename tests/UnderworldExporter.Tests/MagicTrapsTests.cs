@@ -81,7 +81,6 @@ namespace UnderworldExporter.Tests
             public void BeginTargetSpell(int piMajorClass, int piMinorClass, int piManaCost = 0) { }
             public void FirePendingSpell() { }
             public void Armageddon() { }
-            public void FireBullfrog(int piMode) { }
             public bool FireLookTrigger(UWObject pOObject, int piSearchSkill) { return false; }
         }
 
@@ -328,6 +327,54 @@ namespace UnderworldExporter.Tests
             Assert.False(UWTrapRules.FireTraps(lOTrigger, null, lOHost));
             Assert.False(UWTrapRules.MaySetOff(lOTrigger, UWTrapRules.Setter.Creature));
             Assert.True(UWTrapRules.MaySetOff(lOTrigger, UWTrapRules.Setter.Player));
+        }
+
+        [Fact]
+        public void AnInventoryClickCastsAWaitingTargetSpellOnTheItemAndTakesTheClickOrLosesTheSpellAndLeavesIt()
+        {
+            UWPendingSpellState lOState = new UWPendingSpellState();
+            lOState.BeginTarget(UWRunicMagic.MagicClassWord, UWMiscSpellRules.StrengthenDoorSpell);
+            // On an item the spell is cast (UWPendingSpell) and the click is spent: the bag press ends,
+            // and the classic inventory does not take the same click as well.
+            UWPendingSpellState.InventoryClickOutcome leOnItem = lOState.ResolveInventoryClick(
+                UWPendingSpellState.InventoryPolicy.PickItemOrCancel, true, out int liMinor, out int liMajor);
+            Assert.Equal(UWPendingSpellState.InventoryClickOutcome.AppliedToTarget, leOnItem);
+            Assert.Equal(UWPendingSpellState.InventoryClickOutcome.Consumed, leOnItem);
+            Assert.NotEqual(UWPendingSpellState.InventoryClickOutcome.DoneKeepInventoryOpen, leOnItem);
+            Assert.Equal((UWMiscSpellRules.StrengthenDoorSpell, UWRunicMagic.MagicClassWord), (liMinor, liMajor));
+
+            // Empty-handed, the classic way loses the spell and leaves the click to the inventory;
+            // the modern way keeps it waiting.
+            lOState.BeginTarget(UWRunicMagic.MagicClassWord, UWMiscSpellRules.StrengthenDoorSpell);
+            Assert.Equal(UWPendingSpellState.InventoryClickOutcome.FailedBackToWorld,
+                lOState.ResolveInventoryClick(UWPendingSpellState.InventoryPolicy.Resolve, false, out _, out _));
+            Assert.True(lOState.IsTargetSpellPending);
+            Assert.Equal(UWPendingSpellState.InventoryClickOutcome.DoneKeepInventoryOpen,
+                lOState.ResolveInventoryClick(UWPendingSpellState.InventoryPolicy.PickItemOrCancel, false, out _, out _));
+            Assert.False(lOState.IsTargeting);
+        }
+
+        [Fact]
+        public void TimeInJailSendsTheSecondGamesCreaturesHomeButNotThoseWithAStoryDeath()
+        {
+            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw2, 7));
+            UWLevel lOLevel = fLevel();
+            foreach (UWTile lOTile in lOLevel.TileData)
+            {
+                lOTile.TileType = UWTile.TileTypeEnum.open;
+            }
+            UWWorldEdit lOEdit = new UWWorldEdit(new UWTileQueries(() => lOLevel, () => null));
+            UWNpc lOGuard = new UWNpc(70) { HitPoints = 20, NPCXHome = 30, NPCYHome = 30 };
+            UWNpc lOMokpo = new UWNpc(70) { HitPoints = 20, NPCXHome = 30, NPCYHome = 31, NPCwhoami = UWSpecialDeathsUw2.MokpoWhoAmI };
+            lOEdit.AddAtHead(lOGuard, 10, 10);
+            lOEdit.AddAtHead(lOMokpo, 10, 11);
+            IUWCreatureTimeHost lIHost = Fake<IUWCreatureTimeHost>.Make(out Fake<IUWCreatureTimeHost> lOHost);
+            lOHost.Answers["PlayerSpot"] = a => new UWSpot(new UWTilePos(50, 50), 3, 3, 16);
+
+            Assert.Equal(1, UWLevelExit.PassTime(lOEdit, lIHost, out int liRemoved, UWGameProfiles.Uw2));
+            Assert.Equal(0, liRemoved);
+            Assert.Equal((30, 30), (lOGuard.TileX, lOGuard.TileY));
+            Assert.Equal((10, 11), (lOMokpo.TileX, lOMokpo.TileY));
         }
 
         // A strings file (the Huffman tree and blocks the reader takes), each string after the block's empty first.
