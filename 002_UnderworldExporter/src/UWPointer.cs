@@ -528,6 +528,8 @@ public static class UWPointer {
             }
         }
         fRestoreCurrentMouse();
+        // While captured the system cursor is hidden, so the game draws the picture itself.
+        UWPointerPicture.Ensure();
     }
 
     internal static void Stop() {
