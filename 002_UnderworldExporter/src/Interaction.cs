@@ -498,7 +498,11 @@ public class Interaction : MonoBehaviour, UWDataImport.UWData.IUWMessageSink, IU
 
 		if ( UWControlScheme.Ui.Policy.WorldInput == UWWorldInputKind.Classic
 			&& ( UWMouseButtons.PressedFree( mInput.Interact ) || UWMouseButtons.LeftPressed )
-			&& ( mOGesture.TryReportStatus( UWPointer.Position ) || mOGesture.TryCastShelf( UWPointer.Position ) ) )
+			&& mOGesture.TryReportStatus( UWPointer.Position ) )
+			return;
+
+		if ( UWControlScheme.Ui.Policy.WorldInput == UWWorldInputKind.Classic
+			&& mOGesture.TryCastShelf( UWPointer.Position ) )
 			return;
 
 		if ( UWControlScheme.Ui.Policy.WorldInput == UWWorldInputKind.Modern )

@@ -231,10 +231,13 @@ public sealed class UWClassicWorldGesture
     private static readonly UWDataImport.UWData.UWClickRules.Area msRuneShelf =
         new UWDataImport.UWData.UWClickRules.Area(173, 199 - 154, 221, 199 - 136);
 
-    /// <summary>A left click on the rune shelf casts its runes; false leaves the click to others.</summary>
+    /// <summary>
+    /// A left click on the rune shelf casts its runes as the button is let go, so the press is not
+    /// also taken as the click that a target spell waits for; false leaves the click to others.
+    /// </summary>
     public bool TryCastShelf(Vector2 pOScreenPos)
     {
-        if (fUi() == null || !UWMouseButtons.LeftPressed
+        if (fUi() == null || !UWMouseButtons.LeftReleased
             || !fUi().ClassicScreen.IsPointerInOriginalArea(pOScreenPos, msRuneShelf, out int liX, out int liY))
         {
             return false;
