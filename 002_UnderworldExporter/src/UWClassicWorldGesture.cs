@@ -226,10 +226,10 @@ public sealed class UWClassicWorldGesture
         return true;
     }
 
-    // The hollow under the view that holds the shelf's runes (173, 136, 49 by 19), in rows counted
-    // from the bottom.
-    private static readonly UWDataImport.UWData.UWClickRules.Area msRuneShelf =
-        new UWDataImport.UWData.UWClickRules.Area(173, 199 - 154, 221, 199 - 136);
+    // The hollow under the view that holds the shelf's runes, in rows counted from the bottom.
+    private static readonly UWDataImport.UWData.UWRectInt msRuneHollow = UWDataImport.Presentation.UWFrameCutBuilder.RuneHollowUw1;
+    private static readonly UWDataImport.UWData.UWClickRules.Area msRuneShelf = new UWDataImport.UWData.UWClickRules.Area(
+        msRuneHollow.X, 199 - (msRuneHollow.Y + msRuneHollow.Height - 1), msRuneHollow.X + msRuneHollow.Width - 1, 199 - msRuneHollow.Y);
 
     /// <summary>
     /// A left click on the rune shelf casts its runes as the button is let go, so the press is not
@@ -238,7 +238,7 @@ public sealed class UWClassicWorldGesture
     public bool TryCastShelf(Vector2 pOScreenPos)
     {
         if (fUi() == null || !UWMouseButtons.LeftReleased
-            || !fUi().ClassicScreen.IsPointerInOriginalArea(pOScreenPos, msRuneShelf, out int liX, out int liY))
+            || !fUi().ClassicScreen.IsPointerInOriginalArea(pOScreenPos, msRuneShelf, out _, out _))
         {
             return false;
         }
