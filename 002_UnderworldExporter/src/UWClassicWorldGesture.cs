@@ -227,9 +227,9 @@ public sealed class UWClassicWorldGesture
     }
 
     // The hollow under the view that holds the shelf's runes, in rows counted from the bottom.
-    private static readonly UWDataImport.UWData.UWRectInt msRuneHollow = UWDataImport.Presentation.UWFrameCutBuilder.RuneHollowUw1;
-    private static readonly UWDataImport.UWData.UWClickRules.Area msRuneShelf = new UWDataImport.UWData.UWClickRules.Area(
-        msRuneHollow.X, 199 - (msRuneHollow.Y + msRuneHollow.Height - 1), msRuneHollow.X + msRuneHollow.Width - 1, 199 - msRuneHollow.Y);
+    private static readonly UWDataImport.UWData.UWRectInt msORuneHollow = UWDataImport.Presentation.UWFrameCutBuilder.RuneHollowUw1;
+    private static readonly UWDataImport.UWData.UWClickRules.Area msORuneShelf = new UWDataImport.UWData.UWClickRules.Area(
+        msORuneHollow.X, 199 - (msORuneHollow.Y + msORuneHollow.Height - 1), msORuneHollow.X + msORuneHollow.Width - 1, 199 - msORuneHollow.Y);
 
     /// <summary>
     /// A left click on the rune shelf casts its runes as the button is let go, so the press is not
@@ -238,7 +238,7 @@ public sealed class UWClassicWorldGesture
     public bool TryCastShelf(Vector2 pOScreenPos)
     {
         if (fUi() == null || !UWMouseButtons.LeftReleased
-            || !fUi().ClassicScreen.IsPointerInOriginalArea(pOScreenPos, msRuneShelf, out _, out _))
+            || !fUi().ClassicScreen.IsPointerInOriginalArea(pOScreenPos, msORuneShelf, out _, out _))
         {
             return false;
         }
