@@ -23,14 +23,7 @@ namespace UnderworldExporter.Tests
 
         public InterfaceJobsTests()
         {
-            UWUserSettings.SaveSuspended = true;
-            UWUserSettings.ShowOpeningSequence = false;
-            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw1, 1));
-            mOFolders = StandInData.Write(msRoot);
-            UWGameSession.MakeCurrent(null);
-            UWUserSettings.Game = string.Empty;
-            UWUserSettings.GogInstallPath = mOFolders.Uw1;
-            UWGameStart.ForgetStart();
+            mOFolders = WriteStandIn(msRoot);
         }
 
         public void Dispose()

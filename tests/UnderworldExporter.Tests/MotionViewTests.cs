@@ -67,11 +67,7 @@ namespace UnderworldExporter.Tests
         [Fact]
         public void EasyStepsOntoTheStairsTakeThePlayerDown()
         {
-            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw1, 1));
-            StandInData.Folders lOFolders = StandInData.Write(Path.Combine(msRoot, "stand-in"));
-            UWGameSession.MakeCurrent(null);
-            UWUserSettings.GogInstallPath = lOFolders.Uw1;
-            UWGameStart.ForgetStart();
+            StandInData.Folders lOFolders = WriteStandIn(Path.Combine(msRoot, "stand-in"));
             LoadSave(lOFolders.Uw1Save);
             HostInput.SetKey(Key.LeftShift, true);
             foreach (Key leKey in new[] { Key.LeftArrow, Key.LeftArrow, Key.LeftArrow, Key.LeftArrow, Key.X, Key.X, Key.LeftArrow, Key.LeftArrow })

@@ -93,17 +93,10 @@ namespace UnderworldExporter.Tests
         [Fact]
         public void AnOriginalSaveLoadedWithAModInForceSaysNothingOfOtherMods()
         {
-            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw1, 1));
-            StandInData.Folders lOFolders = StandInData.Write(msRoot);
-            UWGameSession.MakeCurrent(null);
             string lsGame = UWUserSettings.Game;
             string lsInstall = UWUserSettings.GogInstallPath;
             bool lbOpening = UWUserSettings.ShowOpeningSequence;
-            // Nothing here may write the player's own settings.
-            UWUserSettings.SaveSuspended = true;
-            UWUserSettings.ShowOpeningSequence = false;
-            UWUserSettings.Game = string.Empty;
-            UWUserSettings.GogInstallPath = lOFolders.Uw1;
+            StandInData.Folders lOFolders = SceneRun.WriteStandIn(msRoot);
             // A mod in the user's mods folder that adds a sound file: UWD2, lengths 0 and 1, ADD 1 byte, end.
             byte[] lyDelta = { (byte)'U', (byte)'W', (byte)'D', (byte)'2', 0, 1, 2, 1, 9, 0 };
             string lsMod = Path.Combine(UWMods.Folder, "extra");

@@ -43,16 +43,6 @@ namespace UnderworldExporter.Tests
             Directory.Delete(msRoot, true);
         }
 
-        // Both stand-in games under the test's folder, written under a session of their own.
-        private StandInData.Folders fStandIn()
-        {
-            UWGameSession.MakeCurrent(new UWGameSession(UWGameProfiles.Uw1, 1));
-            StandInData.Folders lOFolders = StandInData.Write(msRoot);
-            UWGameSession.MakeCurrent(null);
-            UWGameStart.ForgetStart();
-            return lOFolders;
-        }
-
         // Runs frames until the condition holds, never reloading the scene.
         private static bool fRunUntil(Func<bool> pFDone, int piFrames)
         {
@@ -67,7 +57,7 @@ namespace UnderworldExporter.Tests
         [Fact]
         public void TheSecondGamesOpeningWithoutASavePlaysBothPartsOfTheIntroductionBeforeTheMenu()
         {
-            StandInData.Folders lOFolders = fStandIn();
+            StandInData.Folders lOFolders = WriteStandIn(msRoot);
             foreach (string lsSlot in Directory.GetDirectories(Path.GetDirectoryName(lOFolders.Uw2Save))) Directory.Delete(lsSlot, true);
             UWUserSettings.Game = "Uw2";
             UWUserSettings.GogInstallPathUw2 = lOFolders.Uw2;
@@ -113,11 +103,9 @@ namespace UnderworldExporter.Tests
         [Fact]
         public void TheFirstRunWindowRefusesTheSecondGamesFolderForTheFirstGameAndSaysWhy()
         {
-            StandInData.Folders lOFolders = fStandIn();
-            UWUserSettings.Game = string.Empty;
+            StandInData.Folders lOFolders = WriteStandIn(msRoot);
             // The window opens on the saved folder: the second game's, with its files as they are and its image.
             UWUserSettings.GogInstallPath = lOFolders.Uw2;
-            UWUserSettings.ShowOpeningSequence = false;
             Engine.SetScreenSize(1280, 800);
             BuildScene();
             Frames(3);
@@ -131,10 +119,9 @@ namespace UnderworldExporter.Tests
         [Fact]
         public void AnEmptySlotOfTheSecondGamesMainMenuSaysSoAndStartsNoWorld()
         {
-            StandInData.Folders lOFolders = fStandIn();
+            StandInData.Folders lOFolders = WriteStandIn(msRoot);
             UWUserSettings.Game = "Uw2";
             UWUserSettings.GogInstallPathUw2 = lOFolders.Uw2;
-            UWUserSettings.ShowOpeningSequence = false;
             // The modern font puts the slot's line in a text as well as in its picture.
             bool lbModernFont = UWTextLabel.UseModernFont;
             UWTextLabel.UseModernFont = true;
@@ -159,8 +146,7 @@ namespace UnderworldExporter.Tests
         [Fact]
         public void F10OverTheMainMenuHandsTheBarTheKeysAndASecondPressTakesThemBack()
         {
-            UWUserSettings.GogInstallPath = fStandIn().Uw1;
-            UWUserSettings.ShowOpeningSequence = false;
+            WriteStandIn(msRoot);
             BuildScene();
             Assert.True(fRunUntil(() => UWMainMenu.IsOpen, 600));
             Assert.False(UWSetupMenu.KeyNavActive);
