@@ -338,15 +338,13 @@ namespace UnderworldExporter.Tests
             // and the classic inventory does not take the same click as well.
             UWPendingSpellState.InventoryClickOutcome leOnItem = lOState.ResolveInventoryClick(
                 UWPendingSpellState.InventoryPolicy.PickItemOrCancel, true, out int liMinor, out int liMajor);
-            Assert.Equal(UWPendingSpellState.InventoryClickOutcome.AppliedToTarget, leOnItem);
             Assert.Equal(UWPendingSpellState.InventoryClickOutcome.Consumed, leOnItem);
-            Assert.NotEqual(UWPendingSpellState.InventoryClickOutcome.DoneKeepInventoryOpen, leOnItem);
             Assert.Equal((UWMiscSpellRules.StrengthenDoorSpell, UWRunicMagic.MagicClassWord), (liMinor, liMajor));
 
             // Empty-handed, the classic way loses the spell and leaves the click to the inventory;
             // the modern way keeps it waiting.
             lOState.BeginTarget(UWRunicMagic.MagicClassWord, UWMiscSpellRules.StrengthenDoorSpell);
-            Assert.Equal(UWPendingSpellState.InventoryClickOutcome.FailedBackToWorld,
+            Assert.Equal(UWPendingSpellState.InventoryClickOutcome.KeepsWaiting,
                 lOState.ResolveInventoryClick(UWPendingSpellState.InventoryPolicy.Resolve, false, out _, out _));
             Assert.True(lOState.IsTargetSpellPending);
             Assert.Equal(UWPendingSpellState.InventoryClickOutcome.DoneKeepInventoryOpen,
