@@ -11,6 +11,8 @@ public sealed class UWCountAskUw2
     // detects the modal's own end this frame so that Enter which ended it does not
     // also step the player.
     private int miEndedFrame = -1;
+    // a world take asks in its press's frame, before this Update: that press is not the answer.
+    private int miBegunFrame = -1;
 
     private readonly UWCountPrompt mOPrompt;
     private System.Action<int> mFTaken;
@@ -41,6 +43,7 @@ public sealed class UWCountAskUw2
     public void Begin(int piMaximum, System.Action<int> pFTaken)
     {
         mFTaken = pFTaken;
+        miBegunFrame = Time.frameCount;
         mOHold.Begin();
         mOPrompt.Begin(piMaximum);
     }
@@ -52,7 +55,7 @@ public sealed class UWCountAskUw2
         // This runs every frame, before the early return, so the hold still sees the frame on
         // which the prompt closed.
         mOHold.ReleaseAfter(mOPrompt.IsAsking, miEndedFrame);
-        if (!mOPrompt.IsAsking)
+        if (!mOPrompt.IsAsking || miBegunFrame == Time.frameCount)
         {
             return;
         }

@@ -34,11 +34,11 @@ namespace UnderworldExporter.Tests
             Uninstall(msRoot);
         }
 
-        // Tile (10,10) of the first level holds five coins, tile (11,10) two apples.
+        // Tile (10,10) of the first level holds five coins on its floor, tile (11,10) two apples.
         private static (int, int) fFirstLevel(byte[] pyBlock)
         {
             TileFirst(pyBlock, 10, 10, 256);
-            WriteObject(pyBlock, 256, new UWObject(CoinId) { HasQuantity = true, Quality = 40 }, 0, 5);
+            WriteObject(pyBlock, 256, new UWObject(CoinId) { HasQuantity = true, Quality = 40, XPos = 1, YPos = 4, ZPos = 16 }, 0, 5);
             TileFirst(pyBlock, 11, 10, 257);
             WriteObject(pyBlock, 257, new UWObject(AppleId) { Quality = 40 }, 258, 0);
             WriteObject(pyBlock, 258, new UWObject(AppleId) { Quality = 40 }, 0, 0);
@@ -135,6 +135,27 @@ namespace UnderworldExporter.Tests
             Frames(1);
             HostInput.SetMouseButton(piButton, false);
             Frames(2);
+        }
+
+        // From tile (11,10), turned west, the coins lie in reach in the view. With the pick-up key,
+        // the right press on their picture takes them by the game's own gesture: the question it
+        // asks is not answered by that press, and a later right click takes all five.
+        [Fact]
+        public void ThePressThatTakesAStackFromTheViewLeavesItsCountQuestionWaiting()
+        {
+            UWEntityInfo lOBody = fNewCharacterBeside(10, CoinId);
+            UWWorld.Of(UWScene.LevelLoader).TeleportTo(0, 11, 10);
+            HostInput.SetKey(Key.LeftShift, true);
+            Press(Key.LeftArrow, 2);
+            Press(Key.LeftArrow, 2);
+            HostInput.SetKey(Key.LeftShift, false);
+            Press(Key.F3);
+            Vector3 lOCoins = Camera.main.WorldToScreenPoint(lOBody.transform.position + Vector3.up * 0.5f);
+            fRightClick(lOCoins.x, 800 - lOCoins.y);
+            Assert.True(UWScene.ItemDrag.IsAskingCount);
+            Assert.Null(UWScene.Inventory.CursorItem);
+            fRightClick(lOCoins.x, 800 - lOCoins.y);
+            Assert.Equal(5, UWStackRules.Count(UWScene.Inventory.CursorItem));
         }
 
         [Fact]
