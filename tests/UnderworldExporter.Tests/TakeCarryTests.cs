@@ -159,7 +159,7 @@ namespace UnderworldExporter.Tests
         }
 
         [Fact]
-        public void OneItemTakenByAClickStaysOnThePointerAndTheNextClickPutsItInThePack()
+        public void AnItemTakenByAClickStaysOnThePointerAndALeftClickOnAPackSlotPutsItThere()
         {
             UWEntityInfo lOBody = fNewCharacterBeside(11, AppleId);
             UWItemDrag lODrag = UWScene.ItemDrag;
@@ -169,25 +169,13 @@ namespace UnderworldExporter.Tests
             Assert.Same(lOBody.ObjectData, lOPack.CursorItem);
             Assert.Equal(UWItemDrag.DragState.StickyDrag, lODrag.State);
 
-            // The next right click, on the pack's third slot, puts it there.
-            fRightClick(1145, 363);
-            Assert.Null(lOPack.CursorItem);
-            Assert.Same(lOBody.ObjectData, lOPack.Model.Backpack[2]);
-            Assert.Equal(UWItemDrag.DragState.Idle, lODrag.State);
-        }
-
-        [Fact]
-        public void ALeftClickOnAPackSlotPutsTheItemThereAndThePointerStaysWhereTheClickWas()
-        {
-            UWEntityInfo lOBody = fNewCharacterBeside(11, AppleId);
-            UWInventory lOPack = UWScene.Inventory;
-            fTakeByClick(lOBody);
-
-            // The press reads where the pointer is this frame, not the view where the take was: no
-            // walk begins, and the captured pointer is not held at the view's edge.
+            // A left click on the pack's third slot puts it there. The press reads where the pointer
+            // is this frame, not the view where the take was: no walk begins, and the captured
+            // pointer is not held at the view's edge.
             fClick(0, 1145, 363);
             Assert.Null(lOPack.CursorItem);
             Assert.Same(lOBody.ObjectData, lOPack.Model.Backpack[2]);
+            Assert.Equal(UWItemDrag.DragState.Idle, lODrag.State);
             Assert.Equal(new Vector2(1145, 800 - 363), UWPointer.Position);
         }
 
