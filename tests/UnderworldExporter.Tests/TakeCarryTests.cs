@@ -34,11 +34,11 @@ namespace UnderworldExporter.Tests
             Uninstall(msRoot);
         }
 
-        // Tile (10,10) of the first level holds five coins, tile (11,10) two apples.
+        // Tile (10,10) of the first level holds five coins on its floor, tile (11,10) two apples.
         private static (int, int) fFirstLevel(byte[] pyBlock)
         {
             TileFirst(pyBlock, 10, 10, 256);
-            WriteObject(pyBlock, 256, new UWObject(CoinId) { HasQuantity = true, Quality = 40 }, 0, 5);
+            WriteObject(pyBlock, 256, new UWObject(CoinId) { HasQuantity = true, Quality = 40, XPos = 1, YPos = 4, ZPos = 16 }, 0, 5);
             TileFirst(pyBlock, 11, 10, 257);
             WriteObject(pyBlock, 257, new UWObject(AppleId) { Quality = 40 }, 258, 0);
             WriteObject(pyBlock, 258, new UWObject(AppleId) { Quality = 40 }, 0, 0);
@@ -137,8 +137,29 @@ namespace UnderworldExporter.Tests
             Frames(2);
         }
 
+        // From tile (11,10), turned west, the coins lie in reach in the view. With the pick-up key,
+        // the right press on their picture takes them by the game's own gesture: the question it
+        // asks is not answered by that press, and a later right click takes all five.
         [Fact]
-        public void OneItemTakenByAClickStaysOnThePointerAndTheNextClickPutsItInThePack()
+        public void ThePressThatTakesAStackFromTheViewLeavesItsCountQuestionWaiting()
+        {
+            UWEntityInfo lOBody = fNewCharacterBeside(10, CoinId);
+            UWWorld.Of(UWScene.LevelLoader).TeleportTo(0, 11, 10);
+            HostInput.SetKey(Key.LeftShift, true);
+            Press(Key.LeftArrow, 2);
+            Press(Key.LeftArrow, 2);
+            HostInput.SetKey(Key.LeftShift, false);
+            Press(Key.F3);
+            Vector3 lOCoins = Camera.main.WorldToScreenPoint(lOBody.transform.position + Vector3.up * 0.5f);
+            fRightClick(lOCoins.x, 800 - lOCoins.y);
+            Assert.True(UWScene.ItemDrag.IsAskingCount);
+            Assert.Null(UWScene.Inventory.CursorItem);
+            fRightClick(lOCoins.x, 800 - lOCoins.y);
+            Assert.Equal(5, UWStackRules.Count(UWScene.Inventory.CursorItem));
+        }
+
+        [Fact]
+        public void AnItemTakenByAClickStaysOnThePointerAndALeftClickOnAPackSlotPutsItThere()
         {
             UWEntityInfo lOBody = fNewCharacterBeside(11, AppleId);
             UWItemDrag lODrag = UWScene.ItemDrag;
@@ -148,25 +169,13 @@ namespace UnderworldExporter.Tests
             Assert.Same(lOBody.ObjectData, lOPack.CursorItem);
             Assert.Equal(UWItemDrag.DragState.StickyDrag, lODrag.State);
 
-            // The next right click, on the pack's third slot, puts it there.
-            fRightClick(1145, 363);
-            Assert.Null(lOPack.CursorItem);
-            Assert.Same(lOBody.ObjectData, lOPack.Model.Backpack[2]);
-            Assert.Equal(UWItemDrag.DragState.Idle, lODrag.State);
-        }
-
-        [Fact]
-        public void ALeftClickOnAPackSlotPutsTheItemThereAndThePointerStaysWhereTheClickWas()
-        {
-            UWEntityInfo lOBody = fNewCharacterBeside(11, AppleId);
-            UWInventory lOPack = UWScene.Inventory;
-            fTakeByClick(lOBody);
-
-            // The press reads where the pointer is this frame, not the view where the take was: no
-            // walk begins, and the captured pointer is not held at the view's edge.
+            // A left click on the pack's third slot puts it there. The press reads where the pointer
+            // is this frame, not the view where the take was: no walk begins, and the captured
+            // pointer is not held at the view's edge.
             fClick(0, 1145, 363);
             Assert.Null(lOPack.CursorItem);
             Assert.Same(lOBody.ObjectData, lOPack.Model.Backpack[2]);
+            Assert.Equal(UWItemDrag.DragState.Idle, lODrag.State);
             Assert.Equal(new Vector2(1145, 800 - 363), UWPointer.Position);
         }
 
