@@ -11,8 +11,6 @@ public sealed class UWCountAskUw2
     // detects the modal's own end this frame so that Enter which ended it does not
     // also step the player.
     private int miEndedFrame = -1;
-    // a world take asks in its press's frame, before this Update: that press is not the answer.
-    private int miBegunFrame = -1;
 
     private readonly UWCountPrompt mOPrompt;
     private System.Action<int> mFTaken;
@@ -43,7 +41,6 @@ public sealed class UWCountAskUw2
     public void Begin(int piMaximum, System.Action<int> pFTaken)
     {
         mFTaken = pFTaken;
-        miBegunFrame = Time.frameCount;
         mOHold.Begin();
         mOPrompt.Begin(piMaximum);
     }
@@ -55,7 +52,7 @@ public sealed class UWCountAskUw2
         // This runs every frame, before the early return, so the hold still sees the frame on
         // which the prompt closed.
         mOHold.ReleaseAfter(mOPrompt.IsAsking, miEndedFrame);
-        if (!mOPrompt.IsAsking || miBegunFrame == Time.frameCount)
+        if (!mOPrompt.IsAsking)
         {
             return;
         }
@@ -92,6 +89,9 @@ public sealed class UWCountPrompt
     /// int.MinValue marks "no scripted answer", so scripting that exact value is ignored.
     /// </summary>
     private int miScripted = int.MinValue;
+    // a take from the world asks in its press's frame, before the prompt's Update: that press is
+    // not the answer.
+    private int miBegunFrame = -1;
 
     public UWCountPrompt(Interaction pOInteraction) : this(
         delegate(string psLine) { pOInteraction?.SetPromptMessage(psLine); },
@@ -129,6 +129,7 @@ public sealed class UWCountPrompt
     {
         mOInput.Begin(piMaximum);
         mODigits.Begin();
+        miBegunFrame = Time.frameCount;
 
         UWPointer.IsShown = false;
 
@@ -171,6 +172,10 @@ public sealed class UWCountPrompt
         if (!mOInput.IsOpen)
         {
             return UWCountPrompt.Outcome.Cancelled;
+        }
+        if (miBegunFrame == Time.frameCount)
+        {
+            return UWCountPrompt.Outcome.Running;
         }
 
         fRefresh();

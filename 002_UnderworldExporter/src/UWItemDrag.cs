@@ -580,10 +580,6 @@ public class UWItemDrag : MonoBehaviour
     /// </summary>
     private UWCountPrompt mOCountPrompt;
 
-    // The frame the question was asked in: a world take asks it in its press's frame, before this
-    // Update, and that press is not its answer.
-    private int miCountAskedFrame = -1;
-
     private UWCountPrompt fCountPrompt()
     {
         return mOCountPrompt ?? (mOCountPrompt = new UWCountPrompt(mOInteraction));
@@ -606,7 +602,6 @@ public class UWItemDrag : MonoBehaviour
     private void fBeginCountPrompt(int piMaximum)
     {
         fCountPrompt().Begin(piMaximum);
-        miCountAskedFrame = Time.frameCount;
         meState = DragState.CountPrompt;
     }
 
@@ -620,10 +615,6 @@ public class UWItemDrag : MonoBehaviour
         if (!IsAskingCount)
         {
             return false;
-        }
-        if (miCountAskedFrame == Time.frameCount)
-        {
-            return true;
         }
 
         // mOCountPrompt is set here, because CountPrompt is only entered through
