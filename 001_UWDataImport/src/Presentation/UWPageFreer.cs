@@ -95,7 +95,7 @@ namespace UWDataImport.Presentation
                                 liDepth[liY * liWidth + liX] = 0;
                                 lOOpen.Enqueue(liY * liWidth + liX);
                             }
-                            else if (!pbLargestOnly && !fBlack(liX, liY) && fDarker(liX, liY))
+                            else if (!fBlack(liX, liY) && fDarker(liX, liY))
                             {
                                 liDepth[liY * liWidth + liX] = -1;
                                 lOOpen.Enqueue(liY * liWidth + liX);
