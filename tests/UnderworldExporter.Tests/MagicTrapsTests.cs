@@ -285,6 +285,16 @@ namespace UnderworldExporter.Tests
             Assert.Equal(new[] { UWGameProfiles.Uw1.Objects.LightUsedUpString }, lOSaid);
         }
 
+        [Fact]
+        public void TheAnvilFromThePackWaitsForACarriedThingAndRepairsIt()
+        {
+            fSession(30000);
+            UWObject lOAnvil = new UWObject(215);
+            // The pack starts a use mode only for an item whose target kind is not None.
+            Assert.Equal(UWItemTargetRules.TargetKind.Carried, UWItemTargetRules.Classify(lOAnvil, null));
+            Assert.Equal(UWItemTargetRules.Action.Repair, UWItemTargetRules.OnTarget(lOAnvil, UWItemTargetRules.TargetSort.Carried));
+        }
+
         // A second-game level block with records put in static slots: (slot, id, quantity link, the rest).
         private static UWLevel fLevel(params (int Slot, int Id, int Link, Action<UWObject> Set)[] paRecords)
         {

@@ -563,7 +563,7 @@ public static class UWItemTargetRules
         int liId = pOItem.ID;
         // These IDs are settled before the spell check, so a spell on them never turns them into
         // None.
-        if (liId == 301)
+        if (TakesCarriedTarget(liId))
         {
             return TargetKind.Carried;
         }
