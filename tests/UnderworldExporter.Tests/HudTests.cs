@@ -187,6 +187,18 @@ namespace UnderworldExporter.Tests
             Assert.Equal("HI", lONotes[0].Text);   // the map writes in capitals
         }
 
+        [Fact]
+        public void AScrapsBlankTilesEarnNothingAndLeaveASeenTileAlone()
+        {
+            byte[] lyScrap = new byte[64 * 64];
+            byte[] lyLevel = new byte[64 * 64];
+            lyLevel[(10 << 6) + 10] = UWAutomapStateUw2.NoteTileLeft;   // a tile seen but never walked
+            int liExperience = UWAutomapStateUw2.CopyScrap(lyScrap, new List<UWLevel.MapNote>(), 0xFF, 1,
+                lyLevel, new List<UWLevel.MapNote>());
+            Assert.Equal(0, liExperience);
+            Assert.Equal(UWAutomapStateUw2.NoteTileLeft, lyLevel[(10 << 6) + 10]);
+        }
+
         // ---- job 40: the help window ---------------------------------------------------------
 
         [Fact]

@@ -372,7 +372,7 @@ namespace UWDataImport.UWData
           int tSeen  = pyLevelMap[tIndex] & TypeMask;
           //  The scrap's tile where the player has none, or where the player only has
           //  a note form and the scrap has a plain tile.
-          if ( tSeen == 0 || ( tBest < NoteTileLeft && tSeen >= NoteTileLeft ) )
+          if ( tBest != 0 && ( tSeen == 0 || ( tBest < NoteTileLeft && tSeen >= NoteTileLeft ) ) )
           {
             // Each copied tile earns piLevel / 8 plus one, and the sum is divided at the end.
             // Example: 100 tiles on level 20 earn 300 points, which gives 15 experience.
