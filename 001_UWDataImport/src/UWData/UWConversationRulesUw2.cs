@@ -126,7 +126,7 @@ namespace UWDataImport.UWData
       int ai_tile_x = aORecord.TileX;
       int ai_tile_y = aORecord.TileY;
       UWTile aOTile = pIWorld != null && pIWorld.Level != null ? pIWorld.Level.GetTile(ai_tile_x, ai_tile_y) : null;
-      int ai_floor = aOTile != null ? aOTile.FloorHeight >> 4 : 0;
+      int ai_floor = aOTile != null ? (aOTile.FloorHeight >> 4) << 3 : 0;
 
       if (piItem != -1)
       {
