@@ -203,6 +203,22 @@ namespace UnderworldExporter.Tests
         }
 
         [Fact]
+        public void EnchantingAScrollThatCastsOnUseIsRefusedAndTheScrollIsKept()
+        {
+            fSession(30000);
+            UWObject lOScroll = new UWObject(0x130);
+            lOScroll.SetContents(new List<UWObject> { new UWObject(UWObjectIds.SpellObject)
+            {
+                HasQuantity = true, Quantity = (ushort)(UWObjectMechanics.SpecialLink + (3 << 4) + 1),
+                Flags = UWObjectMechanics.CastOnUseFlag, Quality = 5
+            } });
+
+            Assert.Equal(UWEnchantSpellRulesUw2.OutcomeEnum.CannotEnchant,
+                UWEnchantSpellRulesUw2.Enchant(lOScroll, null, 10, 20, null, out UWObject lOGone));
+            Assert.Null(lOGone);
+        }
+
+        [Fact]
         public void AKeyTurnsItsDoorsLockBothWaysAndTheWrongKeyOrAnOpenDoorIsRefused()
         {
             fSession(30000);

@@ -125,11 +125,11 @@ namespace UWDataImport.UWData
                 {
                     return fCharge(pOThing, pORecords, iEffect, piLevel, piCasting, pOProperties, out pOSpellGone);
                 }
-                // An enchantment that cannot be charged destroys the object instead of being left
+                // An enchantment that cannot be charged is refused and the object is left
                 // alone.
                 if (bEnchant)
                 {
-                    return OutcomeEnum.Destroyed;
+                    return OutcomeEnum.CannotEnchant;
                 }
 
                 if (iMajor == TierMajor)
