@@ -202,6 +202,34 @@ namespace UnderworldExporter.Tests
             Assert.Equal(8, UWSpellCasting.CircleOf(16));
         }
 
+        // The second game's player as a caster, answered from a table.
+        public interface IUw2Caster : IUWSpellHost, IUWSpellHostUw2 { }
+
+        [Fact]
+        public void PortalRefusesATileMoreThanTwoStepsAboveThePlayer()
+        {
+            UWGameSession lOSession = fSession(30000);
+            List<int> lOSaid = new List<int>();
+            UWLevel lOLevel = fLevel();
+            IUWWorld lIWorld = fWorld(lOSession, lOLevel, lOSaid, out _);
+            IUw2Caster lICaster = Fake<IUw2Caster>.Make(out Fake<IUw2Caster> lOCaster);
+            lOCaster.Answers["World"] = a => lIWorld;
+            lOCaster.Answers["Cast"] = a => UWCastContext.ThePlayer;
+            lOCaster.Answers["HasPlayer"] = a => true;
+            lOCaster.Answers["PlayerFitsAt"] = a => true;
+            UWTilePos lOAhead = UWAreaSpellRules.GetCentreTile(lICaster, UWExtraSpellRulesUw2.PortalDistance);
+            UWTile lOTarget = lOLevel.GetTile(lOAhead.X, lOAhead.Y);
+
+            // The player's feet are at ZPos 16, step 2: a floor at step 5 is out of reach, one at 4 is not.
+            lOTarget.FloorHeight = 5 << 4;
+            Assert.True(UWExtraSpellRulesUw2.Cast(UWExtraSpellRulesUw2.PortalSpell, 0, lICaster));
+            Assert.DoesNotContain(lOCaster.Calls, c => c.StartsWith("MovePlayer"));
+            Assert.Equal(new[] { UWExtraSpellRulesUw2.NoSuitableSpaceString }, lOSaid);
+            lOTarget.FloorHeight = 4 << 4;
+            Assert.True(UWExtraSpellRulesUw2.Cast(UWExtraSpellRulesUw2.PortalSpell, 0, lICaster));
+            Assert.Contains(lOCaster.Calls, c => c.StartsWith("MovePlayer"));
+        }
+
         [Fact]
         public void EnchantingAScrollThatCastsOnUseIsRefusedAndTheScrollIsKept()
         {

@@ -144,9 +144,9 @@ namespace UWDataImport.UWData {
             }
             UWTilePos target = UWAreaSpellRules.GetCentreTile(pIHost, PortalDistance);
             UWTile lOTile = lOLevel.GetTile(target.X, target.Y);
-            // The tile's height is FloorHeight >> 4 and the player's is ZPos << 3. For example,
+            // The tile's height is FloorHeight >> 4 and the player's is ZPos >> 3. For example,
             // FloorHeight 48 gives 3 and ZPos 0 gives 0, a rise of 3, which is refused.
-            int lfPlayerHeight = pIHost.World.Player.FeetSpot.ZPos << 3;
+            int lfPlayerHeight = pIHost.World.Player.FeetSpot.ZPos >> 3;
             if (lOTile != null && PortalAllows(lOTile.FloorHeight >> 4, lfPlayerHeight) && pIPlayer.PlayerFitsAt(target)) {
                 pIPlayer.MovePlayer(0, target);
                 return true;
