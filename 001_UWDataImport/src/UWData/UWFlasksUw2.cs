@@ -87,7 +87,8 @@ namespace UWDataImport.UWData {
                     }
 
                     // The bubble frame first, then the gloss over it.
-                    if (lOBubble != null && lIRow < lOBubble.Height && lICol < lOBubble.Width) {
+                    if (lOBubble != null && lIRow < lOBubble.Height && lICol < lOBubble.Width
+                            && lOBubble.PaletteIndices[lIRow * lOBubble.Width + lICol] != 0) {
                         pyFlask[lIFlaskIndex] = lOBubble.PaletteIndices[lIRow * lOBubble.Width + lICol];
                     }
                     if (lOGloss != null && lIFlaskRow < lOGloss.Height && lICol < lOGloss.Width) {
