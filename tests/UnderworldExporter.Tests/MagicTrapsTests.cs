@@ -172,6 +172,24 @@ namespace UnderworldExporter.Tests
         }
 
         [Fact]
+        public void AHomingDartAimsDownAtACreatureBelowAndSeeksOnlyAroundItsTile()
+        {
+            // A level dart (slope 16) at height 64 in tile 10,10, flying along +Y; a creature 48 lower one tile ahead.
+            int liBodyX = 10;
+            UWMotionBody lOBody = new UWMotionBody { Index = 5, IsCreature = true, ZPos = 16 };
+            IUWMotionWorld lIWorld = Fake<IUWMotionWorld>.Make(out Fake<IUWMotionWorld> lOWorld);
+            lOWorld.Answers["GetBodiesInTile"] = a => { if ((int)a[0] == liBodyX && (int)a[1] == 11) ((List<UWMotionBody>)a[2]).Add(lOBody); return null; };
+            UWMobileRecord lODart = new UWMobileRecord { TileX = 10, TileY = 10, ZPos = 64, VzField = 16, Slot = 1, Hp = 10 };
+
+            UWHomingDartRules.Steer(lODart, lIWorld, null);
+            // The target asks for slope 16 - 48 / 24 = 14; this close the old and the target slope count equally.
+            Assert.Equal(15, lODart.VzField);
+            // Two tiles aside lies past the window of the tile and its neighbours.
+            liBodyX = 12;
+            Assert.False(UWHomingDartRules.FindTarget(lODart, lIWorld, 80, 80, out _, out _, out _, out _));
+        }
+
+        [Fact]
         public void CastingIsRefusedTooSoonAboveTheCirclesWithoutManaAndForRunesThatSpellNothing()
         {
             UWGameSession lOSession = fSession(30000);

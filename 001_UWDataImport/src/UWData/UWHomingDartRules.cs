@@ -30,7 +30,7 @@ public static class UWHomingDartRules
 			// magnitudes of 40, 48 and 56 out of 64.
 			pORecord.HeadingByte = MergeAngles(pORecord.HeadingByte & 255, (theta >> 8) & 255, (turnCap + 8) << 2);
 			int slope = pORecord.VzField & 31;
-			int targetSlope = ((targetZ - pORecord.ZPos & 65535) / 24) + 16;
+			int targetSlope = ((short)(targetZ - pORecord.ZPos & 65535) / 24) + 16;
 			// The weights turnCap + 4 and 8 - turnCap always sum to 12, so a cap of 2 counts the
 			// old and target slopes equally.
 			int newSlope = ((slope * (turnCap + 4)) + (targetSlope * (8 - turnCap))) / 12;
@@ -123,9 +123,9 @@ public static class UWHomingDartRules
 
 		List<UWMotionBody> bodies = new List<UWMotionBody>();
 
-		for (int tileX = startX; tileX <= startX + width; tileX++)
+		for (int tileX = startX; tileX < startX + width; tileX++)
 		{
-			for (int tileY = startY; tileY <= startY + height; tileY++)
+			for (int tileY = startY; tileY < startY + height; tileY++)
 			{
 				if (tileX < 0 || tileX >= MapSize || tileY < 0 || tileY >= MapSize) continue;
 
