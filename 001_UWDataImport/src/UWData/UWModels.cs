@@ -762,7 +762,7 @@ namespace UWDataImport.UWData
             pdNZ = lDNY / lDMagnitude;
             // Each normal component pairs with the point component of the same test axis, so the
             // Y/Z swap leaves this dot product unchanged.
-            pdD = (pdNX * pOTest.PX + pdNY * pOTest.PZ + pdNZ * pOTest.PY) / 256.0;
+            pdD = -(pdNX * pOTest.PX + pdNY * pOTest.PZ + pdNZ * pOTest.PY) / 256.0;
             return true;
         }
 
