@@ -114,6 +114,14 @@ namespace UnderworldExporter.Tests
         }
 
         [Fact]
+        public void TranslatedCaptionBreaksItsLineAtTheWrittenEscapeInCapitals()
+        {
+            UWPictureWords lOWords = new UWPictureWords(null, UWGame.Uw1);
+
+            Assert.Equal(new[] { "TURN", "MUSIC" }, lOWords.Lines("Turn\\nmusic", 31));
+        }
+
+        [Fact]
         public void GrammarCasesStandOnTheRowsTheirTablesRead()
         {
             IUWGrammar lOGerman = UWGrammar.German;

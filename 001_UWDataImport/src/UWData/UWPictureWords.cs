@@ -238,7 +238,7 @@ namespace UWDataImport.UWData
         {
             List<string> laLines = new List<string>();
             string lsText = psText ?? string.Empty;
-            foreach (string lsEnter in (pbUpper ? UWText.AllCaps(lsText) : lsText).Replace("\\n", "\n").Split('\n'))
+            foreach (string lsEnter in (pbUpper ? UWText.AllCaps(lsText.Replace("\\n", "\n")) : lsText.Replace("\\n", "\n")).Split('\n'))
             {
                 string lsLine = string.Empty;
                 foreach (string lsWord in lsEnter.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
