@@ -190,6 +190,16 @@ namespace UnderworldExporter.Tests
         }
 
         [Fact]
+        public void ATabletClickTakesTheRuneUnderItAndNoneOnTheEdgePastTheLastColumn()
+        {
+            // Uw1 page point x 30, row 80: column 1 of the bottom row, rune 21.
+            Assert.Equal(21, UWRuneTabletGeometry.Uw1.RuneCellAt(30f, 80f, r => true));
+            // The right edge of the hit box lies past the fourth column: no rune, not the next row's first.
+            Assert.Equal(-1, UWRuneTabletGeometry.Uw1.RuneCellAt(79f, 70f, r => true));
+            Assert.Equal(-1, UWRuneTabletGeometry.Uw2.RuneCellAt(80f, 70f, r => true));
+        }
+
+        [Fact]
         public void CastingIsRefusedTooSoonAboveTheCirclesWithoutManaAndForRunesThatSpellNothing()
         {
             UWGameSession lOSession = fSession(30000);

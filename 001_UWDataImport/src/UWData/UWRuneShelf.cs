@@ -260,7 +260,7 @@ namespace UWDataImport.UWData
             // holds 0..3. On Uw1, x=30 and row=80 give column (27-3)/18... offset 26 minus 3 is
             // 23, so column 1; row offset 30 minus 18 is 12, so row 0; rune 21.
             int liRune = 20 - liScreenRow * Columns + liColumn;
-            if (liRune < 0 || liRune >= 24)
+            if (liColumn >= Columns || liRune < 0 || liRune >= 24)
             {
                 return -1;
             }
