@@ -260,8 +260,8 @@ namespace UWDataImport.UWData
 			// row becomes 2. With no row at or before the clock, it reaches 0.
 			while (liRow > 0)
 			{
-				if (liRow < pOBlock.Rows.Count
-					&& pOBlock.Rows[liRow].Time <= pOBlock.ClockTime[piLevel]) { liRow++; break; }
+				if (liRow - 1 < pOBlock.Rows.Count
+					&& pOBlock.Rows[liRow - 1].Time <= pOBlock.ClockTime[piLevel]) break;
 				liRow--;
 			}
 			pOBlock.ClockNextRow[piLevel] = liRow;
