@@ -58,6 +58,7 @@ namespace UWDataImport.UWData
             // stays in force until another code changes it.
             UWColor32 oColour = pyColours != null && pyColours.Length > 0 ? pyColours[0] : White;
             var oLineColour = oColour;
+            int iLastLeft = 0;
             for (int iLine = 0; iLine < pOLines.Count; iLine++)
             {
                 var yColours = pyColours;
@@ -76,11 +77,13 @@ namespace UWDataImport.UWData
                 // The cursor takes the colour the last line starts with, not the colour left after
                 // that line's codes.
                 oLineColour = oColour;
+                iLastLeft = iLeft;
                 DrawLine(oPicture, pOFont, sLine, iLeft, iLine * iLineHeight, yColours, ref oColour);
             }
             if (pbCursor)
             {
-                var oCursor = CursorBox(pOFont, pOLines, piWidth, iHeight);
+                var oCursor = CursorBox(pOFont, pOLines, piWidth - iLastLeft, iHeight);
+                oCursor = new UWRectInt(oCursor.X + iLastLeft, oCursor.Y, oCursor.Width, oCursor.Height);
                 Fill(oPicture, oCursor, oLineColour);
             }
             return oPicture;
