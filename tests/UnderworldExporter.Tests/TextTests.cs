@@ -114,6 +114,14 @@ namespace UnderworldExporter.Tests
         }
 
         [Fact]
+        public void TranslatorsFileUpdatedTwiceKeepsOneEnglishLineForEachMissingText()
+        {
+            string lsOnce = UWTextTemplate.Update(UWTextTemplate.Header).Text;
+
+            Assert.Equal(lsOnce, UWTextTemplate.Update(lsOnce).Text);
+        }
+
+        [Fact]
         public void TranslatedCaptionBreaksItsLineAtTheWrittenEscapeInCapitals()
         {
             UWPictureWords lOWords = new UWPictureWords(null, UWGame.Uw1);

@@ -64,9 +64,17 @@ namespace UWDataImport.UWData
             {
                 string sLine = asFileLines[iLine].TrimEnd('\r');
                 // Blank and # lines wait in oPending and go above the next entry. A "#
-                // id<TAB>text" line written as new counts as such a comment.
+                // id<TAB>text" line written as new is dropped, as a missing id is written again.
                 if (sLine.Length == 0 || sLine[0] == '#')
                 {
+                    int iNewTab = sLine.IndexOf('\t');
+                    if (sLine.StartsWith(NewPrefix, StringComparison.Ordinal) && iNewTab > NewPrefix.Length)
+                    {
+                        string sNewId = sLine.Substring(NewPrefix.Length, iNewTab - NewPrefix.Length);
+                        if (UWText.HasText(sNewId)
+                            && sLine == NewPrefix + sNewId + "\t" + UWTextLanguageFile.Escape(UWText.English(sNewId)))
+                            continue;
+                    }
                     oPending.Add(sLine);
                     continue;
                 }
