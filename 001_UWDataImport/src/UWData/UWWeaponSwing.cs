@@ -107,6 +107,7 @@ namespace UWDataImport.UWData
             // If not in combat, apply immediately without animations
             if (!mIsCombatModeActive || pbNothingVisible)
             {
+                mbHasPendingWeapon = false;
                 WeaponType = peWeapon;
                 mCurrentWeaponAnimation = mOWeapons.GetWeaponAnimation(peWeapon);
                 // While in combat, the new weapon is drawn up from frame 0 instead of appearing
@@ -128,6 +129,11 @@ namespace UWDataImport.UWData
                 meAttackStatus != AttackStatusEnum.PoweUpComplete &&
                 meAttackStatus != AttackStatusEnum.Release)
             {
+                if (meAttackStatus == AttackStatusEnum.Seathing && mbHasPendingWeapon)
+                {
+                    mePendingWeapon = peWeapon;
+                    return;
+                }
                 WeaponType = peWeapon;
                 mCurrentWeaponAnimation = mOWeapons.GetWeaponAnimation(peWeapon);
                 fUpdateWeapon();
