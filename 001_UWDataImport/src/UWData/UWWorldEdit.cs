@@ -372,6 +372,10 @@ public sealed class UWWorldEdit
 		if (!ReserveSlot (pOObject))
 			return PlaceResult.Refused;
 
+		// An object still on a tile leaves it before joining the new one.
+		if (Unlink (Queries, pOObject))
+			Level.Animations.Remove (pOObject);
+
 		//
 		// An NPC not yet in the masterlist is given a free mobile slot.
 		//
