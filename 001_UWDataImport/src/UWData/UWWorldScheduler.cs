@@ -199,7 +199,7 @@ public sealed class UWWorldScheduler
 		// A snapshot, because actions may change the list while it is being walked.
 		foreach (Waiting oWaiting in mOAfterConversation.ToArray ())
 		{
-			if (oWaiting.Order >= mlAdvanceStamp)
+			if (oWaiting.Order >= mlAdvanceStamp || !mOAfterConversation.Contains (oWaiting))
 				continue;
 
 			// Running takes two passes: one that arms and one that runs, and the arming pass may
@@ -222,7 +222,7 @@ public sealed class UWWorldScheduler
 	{
 		foreach (Step oStep in mOPerFrame.ToArray ())
 		{
-			if (oStep.Order >= mlAdvanceStamp)
+			if (oStep.Order >= mlAdvanceStamp || !mOPerFrame.Contains (oStep))
 				continue;
 
 			//
