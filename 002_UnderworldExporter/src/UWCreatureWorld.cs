@@ -266,7 +266,10 @@ public sealed class UWCreatureWorld : UWDataImport.UWData.ICreatureWorld {
       // The along-blow distance is clamped to the 40-unit reach, so lateral offset is measured
       // from the nearest point on that segment. A door 60 units straight ahead clamps to 40 and
       // sits 20 off it.
-      float lfAlongBlow = Mathf.Clamp(Vector3.Dot(rel, lODir), 0f, lfMaxAhead);
+      float lfAhead = Vector3.Dot(rel, lODir);
+      if ( lfAhead < 0f )
+        continue;
+      float lfAlongBlow = Mathf.Clamp(lfAhead, 0f, lfMaxAhead);
       float lfLateral = (rel - lODir * lfAlongBlow).magnitude;
       if ( lfLateral > lfMaxLateral )
         continue;

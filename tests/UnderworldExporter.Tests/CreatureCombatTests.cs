@@ -365,6 +365,29 @@ namespace UnderworldExporter.Tests
         }
 
         [Fact]
+        public void ACreatureSwingingAwayFromTheDoorBehindItDoesNotBashThatDoor()
+        {
+            StandInData.Folders lOFolders = WriteStandIn(msRoot);
+            LoadSave(lOFolders.Uw1Save);
+
+            // The storekeeper stands half a tile east of the closet's shut door and swings east, into the room.
+            UWDoor lODoor = UnityEngine.Object.FindObjectsByType<UWEntityInfo>()
+                .Single(pO => pO.IsDoor && pO.ObjectData.TileX == StandInLevels.ClosetDoorX).GetComponent<UWDoor>();
+            UWCritter lOKeeper = UnityEngine.Object.FindObjectsByType<UWCritter>().Single(pO => pO.Record.Npc.ID == StandInObjects.Storekeeper);
+            int liX = UWTileQueries.WorldToEighths(lODoor.Centre.x) + 4, liY = UWTileQueries.WorldToEighths(lODoor.Centre.z);
+            lOKeeper.Record.TileX = liX >> 3; lOKeeper.Record.FineX = liX & 7;
+            lOKeeper.Record.TileY = liY >> 3; lOKeeper.Record.FineY = liY & 7;
+            lOKeeper.Record.SetFacing(2);
+            lOKeeper.SetBodyNow();
+
+            UWMeleeContact lOContact = UWScene.World.Creatures.FindMeleeDefender(lOKeeper.Actor);
+            Assert.NotEqual(UWMeleeContactKind.Object, lOContact.Kind);
+            // Turned west to face it, the swing bashes the door.
+            lOKeeper.Record.SetFacing(6);
+            Assert.Equal(UWMeleeContactKind.Object, UWScene.World.Creatures.FindMeleeDefender(lOKeeper.Actor).Kind);
+        }
+
+        [Fact]
         public void TheEyesLevelRayNamesTheShutDoorAheadAndARayAtTheStorekeeperNamesHim()
         {
             StandInData.Folders lOFolders = WriteStandIn(msRoot);
