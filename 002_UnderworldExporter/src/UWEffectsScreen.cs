@@ -552,6 +552,10 @@ public sealed class UWEffectsScreen
 		// makes every row read and write oValues instead of the custom values.
 		var oScreen = new UWEffectsScreen();
 		var oText = new StringBuilder();
+		// The user settings the rows write are kept here and put back once the report is done.
+		var fKeptGrime = UWUserSettings.PaletteGrime;
+		var fKeptAmbient = UWUserSettings.AmbientLight;
+		var fKeptIce = UWUserSettings.IceRelief;
 
 		UWGraphicsDetail.EffectValues oValues = null;
 		// Rows backed by the user settings (grime, grime colour, ambient light, ice relief,
@@ -643,6 +647,11 @@ public sealed class UWEffectsScreen
 			oScreen.fAll(bOn, oValues, pOShipped);
 			fDescribeChange(oText, bOn ? "All on" : "All off", sBefore, oValues, null);
 		}
+
+		UWUserSettings.PaletteGrime = fKeptGrime;
+		UWUserSettings.AmbientLight = fKeptAmbient;
+		UWUserSettings.IceRelief = fKeptIce;
+		fChanged();
 
 		return oText.ToString();
 	}
