@@ -254,7 +254,9 @@ public sealed class UWFallbackFont : UWDataImport.UWData.IUWGlyphSource
 
         // an atlas that isn't readable (or an empty glyph) gives the spacing
         // only
-        Texture2D loTexture = pOAsset.atlasTexture;
+        Texture2D[] loAtlases = pOAsset.atlasTextures;
+        Texture2D loTexture = loAtlases != null && pOGlyph.atlasIndex >= 0 && pOGlyph.atlasIndex < loAtlases.Length
+            ? loAtlases[pOGlyph.atlasIndex] : null;
         if ( loRect.width <= 0 || loRect.height <= 0 || loTexture == null || !loTexture.isReadable )
         {
             return loRaster;

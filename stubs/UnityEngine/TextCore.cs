@@ -29,6 +29,7 @@ namespace UnityEngine.TextCore
     {
         public GlyphRect glyphRect { get; set; }
         public GlyphMetrics metrics { get; set; }
+        public int atlasIndex { get; set; }
     }
 }
 
