@@ -722,6 +722,15 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
         // swallow is dropped too.
         msPendingPage.Clear();
         msbPageRelease = false;
+        if (Current != null && Current.mbPagingHeld)
+        {
+            Current.mbPagingHeld = false;
+            UWGameClock.Release("paging");
+            if (UWControlScheme.Shared != null)
+            {
+                UWControlScheme.Shared.ReleaseInput("paging");
+            }
+        }
     }
 
     /// <summary> True while a page waits behind "More..", in the frame the last one ended, until its press is released, or while a look pages. </summary>
