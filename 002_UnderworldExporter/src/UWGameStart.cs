@@ -71,8 +71,8 @@ public static class UWGameStart
   /// </summary>
   public static bool LoadSlot(string psRoot, int piSlot)
   {
-    // The second game skips the slot check, so a missing slot still starts a reload.
-    if(!fSecondGame && !UWSavegameSlots.Exists(psRoot, piSlot))
+    // A missing slot is refused for either game, so it never starts a reload.
+    if(!UWSavegameSlots.Exists(psRoot, piSlot))
     {
       return false;
     }

@@ -250,7 +250,7 @@ public sealed class UWMainMenu : MonoBehaviour
     private void fRestore(int piSlot)
     {
         string lsRoot = UnderworldRevisited.UWSettings.Instance != null ? UnderworldRevisited.UWSettings.Instance.SavegameRoot : null;
-        // The slot is checked here, since LoadSlot leaves the second game's unchecked.
+        // A missing slot is refused here, as LoadSlot refuses it for either game.
         if (lsRoot == null || !UWSavegameSlots.Exists(lsRoot, piSlot) || !UWGameStart.LoadSlot(lsRoot, piSlot))
         {
             // The game's "no save game" on the slot's line.
