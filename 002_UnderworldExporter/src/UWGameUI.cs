@@ -91,7 +91,7 @@ public class UWGameUI : MonoBehaviour
     }
 
     public bool IsSpellTargeting =>
-        mOInteraction != null && mOInteraction.IsSpellTargeting;
+        fFindInteraction() != null && mOInteraction.IsSpellTargeting;
     #endregion
 
     /// <summary>
@@ -343,6 +343,7 @@ public class UWGameUI : MonoBehaviour
         }
 
         UWControls.SetTextEntryActive(TextEntry.LocksKeys);
+        fFindInteraction();
         fRouteKeys();
         Runes.fRefreshSpellIconsIfChanged();
 
