@@ -208,7 +208,7 @@ public sealed class UWMessageLog : IUWMessageSink
         miPromptLine = -1;
         UWGameUI pOUi = fUi();
         // Without a UI or text nothing is pending, so no wait begins.
-        if (pOUi == null || string.IsNullOrEmpty(psText)) return;
+        if (pOUi == null || string.IsNullOrEmpty(psText)) { fUpdatePagedTimeScale(); return; }
         // The leading lines print ahead of the paged text.
         if (psLeading != null)
             foreach (string sLead in psLeading)
