@@ -228,15 +228,18 @@ public sealed class UWSmokeRun : MonoBehaviour
         // The steps are stepped here, so an exception in one ends the run with a report.
         IEnumerator lOSteps = fSteps();
         // A try block that holds a yield return cannot have a catch in C#, so the steps are moved
-        // on by hand here. Each MoveNext sits in its own try, and what it yields is handed to
-        // Unity outside it. The time limit is looked at only when fSteps itself moves on, so a
-        // long step is cut off only after it returns.
-        while (true)
+        // on by hand here, nested steps included. Each MoveNext sits in its own try, and what it
+        // yields is handed to Unity outside it. The time limit is looked at whenever any step
+        // moves on, so a long step is cut off at its next yield.
+        var lOStack = new Stack<IEnumerator>();
+        lOStack.Push(lOSteps);
+        while (lOStack.Count > 0)
         {
+            IEnumerator lOTop = lOStack.Peek();
             bool lbMoved;
             try
             {
-                lbMoved = lOSteps.MoveNext();
+                lbMoved = lOTop.MoveNext();
             }
             catch (Exception lOEx)
             {
@@ -245,14 +248,20 @@ public sealed class UWSmokeRun : MonoBehaviour
             }
             if (!lbMoved)
             {
-                break;
+                lOStack.Pop();
+                continue;
             }
             if (fTimedOut)
             {
                 fFail("the run", "over its limit of " + RunLimitSeconds + " s");
                 break;
             }
-            yield return lOSteps.Current;
+            if (lOTop.Current is IEnumerator lONested)
+            {
+                lOStack.Push(lONested);
+                continue;
+            }
+            yield return lOTop.Current;
         }
         fWriteReportAndQuit();
     }
