@@ -199,6 +199,9 @@ public sealed class UWSplashSequence
         bool lbOpeningAtStartup = mbOpeningAtStartup;
         mbOpeningAtStartup = false;
 
+        // The title has ended, so its cutoff must not act on whatever plays next.
+        mbTitleRunning = false;
+
         if (mOPlayer.PlayOnStart)
         {
             mOPlayer.Play();

@@ -81,6 +81,31 @@ namespace UnderworldExporter.Tests
             Assert.NotNull(UWScene.LevelLoader.UWDataImporter.GameData.GetCutscene(UWCutscene.FileName(1, 1)));
         }
 
+        [Fact]
+        public void TheIntroductionChosenAfterTheFirstGamesTitleEndedIsNotCutOffAtTheTitlesLimit()
+        {
+            WriteStandIn(msRoot);
+            UWUserSettings.ShowOpeningSequence = true;
+            BuildScene();
+            Assert.True(fRunUntil(() => UWMainMenu.IsOpen, 3000));
+            // The title ended by itself; the introduction, as the menu's stone plays it, runs again
+            // and again past the title's limit, and each time plays its full length.
+            UWIntroPlayer lOIntro = UWScene.IntroPlayer;
+            float lfUntil = Time.unscaledTime + lOIntro.TitleSeconds;
+            List<int> lOLengths = new List<int>();
+            while (Time.unscaledTime < lfUntil)
+            {
+                lOIntro.PlayCutscene(UWMainMenu.IntroductionCutscene);
+                Assert.True(lOIntro.IsPlaying);
+                int liFrames = 0;
+                while (lOIntro.IsPlaying && liFrames < 600) { Engine.RunFrame(FrameSeconds); liFrames++; }
+                lOLengths.Add(liFrames);
+            }
+            Assert.All(lOLengths, piFrames => Assert.Equal(lOLengths[0], piFrames));
+            // The title's music asked for is let go, so no later test plays it.
+            UWAudioService.Music.Reset();
+        }
+
         // The visible text that holds the given one, or null.
         private static Text fShownText(string psText)
         {
