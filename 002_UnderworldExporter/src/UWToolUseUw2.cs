@@ -233,9 +233,10 @@ public static class UWToolUseUw2
             return;
         }
         UWObject aCatch = UWFishing.CreateFish(aLevel);
-        // The carry check comes before the success line, so success is never said for a fish that
-        // cannot be taken.
-        if (aCatch == null || !pOInventory.CanCarry(aCatch))
+        // The carry check, and with the cursor busy the storing in the pack, come before the
+        // success line, so success is never said for a fish that cannot be taken.
+        if (aCatch == null || !pOInventory.CanCarry(aCatch)
+            || (pOInventory.CursorItem != null && !pOInventory.TryStoreAnywhere(aCatch)))
         {
             fSay(pOData, FishCannotLine);
             return;
