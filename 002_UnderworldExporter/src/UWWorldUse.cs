@@ -51,7 +51,7 @@ public sealed class UWWorldUse
         else if (!TalkTo(pOTarget))
         {
             // gates (lits, special objects) fire ON use; plain objects fire only when their verbs fail
-            if (pOTarget != null && UWWorldUseRules.UseTriggerFiresFirst(pOTarget.ObjectData.ID, pOTarget.ObjectData.GetCategory())
+            if (pOTarget != null && pOTarget.ObjectData != null && UWWorldUseRules.UseTriggerFiresFirst(pOTarget.ObjectData.ID, pOTarget.ObjectData.GetCategory())
                 && UWTriggerSystem.TryFireSwitch(pOTarget.ObjectData, fLoader(), mOInteraction))
             {
                 // the gate did its work and no longer speaks to the player
