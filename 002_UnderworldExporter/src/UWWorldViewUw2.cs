@@ -1116,11 +1116,6 @@ public class UWWorldViewUw2 : MonoBehaviour
             // A barrel or chest that has a quantity is not emptied here and falls through to the
             // later uses.
             fDumpTheBag(lOThing);
-            UWDataImport.DataImport lOImporter = mOLoader.UWDataImporter;
-            UWCommonObjectProperties.Entry lOProperties = default;
-            if (lOImporter != null && lOImporter.CommonObjectProperties != null
-                && lOImporter.CommonObjectProperties.TryGet((int)lOObject.ID, ref lOProperties) && lOProperties.CanHaveOwner)
-                UWTriggerSystem.PlayerDidBadUw2(lOObject.Owner, mOLoader, UWGameScreenUw2.Say);
             fAfterUse(lOObject);
             return;
         }
