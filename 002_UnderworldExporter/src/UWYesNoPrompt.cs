@@ -72,10 +72,10 @@ public sealed class UWYesNoPrompt
         }
 
         Keyboard lOKb = Keyboard.current;
-        if (lOKb == null)
+        if (lOKb == null && Gamepad.current == null && !UWPointer.HasMouse)
         {
-            // With no keyboard the question stays open and this frame's input still counts as
-            // taken.
+            // With no keyboard, pad or mouse the question stays open and this frame's input still
+            // counts as taken.
             return true;
         }
 
