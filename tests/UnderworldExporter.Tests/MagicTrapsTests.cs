@@ -172,6 +172,34 @@ namespace UnderworldExporter.Tests
         }
 
         [Fact]
+        public void AHomingDartAimsDownAtACreatureBelowAndSeeksOnlyAroundItsTile()
+        {
+            // A level dart (slope 16) at height 64 in tile 10,10, flying along +Y; a creature 48 lower one tile ahead.
+            int liBodyX = 10;
+            UWMotionBody lOBody = new UWMotionBody { Index = 5, IsCreature = true, ZPos = 16 };
+            IUWMotionWorld lIWorld = Fake<IUWMotionWorld>.Make(out Fake<IUWMotionWorld> lOWorld);
+            lOWorld.Answers["GetBodiesInTile"] = a => { if ((int)a[0] == liBodyX && (int)a[1] == 11) ((List<UWMotionBody>)a[2]).Add(lOBody); return null; };
+            UWMobileRecord lODart = new UWMobileRecord { TileX = 10, TileY = 10, ZPos = 64, VzField = 16, Slot = 1, Hp = 10 };
+
+            UWHomingDartRules.Steer(lODart, lIWorld, null);
+            // The target asks for slope 16 - 48 / 24 = 14; this close the old and the target slope count equally.
+            Assert.Equal(15, lODart.VzField);
+            // Two tiles aside lies past the window of the tile and its neighbours.
+            liBodyX = 12;
+            Assert.False(UWHomingDartRules.FindTarget(lODart, lIWorld, 80, 80, out _, out _, out _, out _));
+        }
+
+        [Fact]
+        public void ATabletClickTakesTheRuneUnderItAndNoneOnTheEdgePastTheLastColumn()
+        {
+            // Uw1 page point x 30, row 80: column 1 of the bottom row, rune 21.
+            Assert.Equal(21, UWRuneTabletGeometry.Uw1.RuneCellAt(30f, 80f, r => true));
+            // The right edge of the hit box lies past the fourth column: no rune, not the next row's first.
+            Assert.Equal(-1, UWRuneTabletGeometry.Uw1.RuneCellAt(79f, 70f, r => true));
+            Assert.Equal(-1, UWRuneTabletGeometry.Uw2.RuneCellAt(80f, 70f, r => true));
+        }
+
+        [Fact]
         public void CastingIsRefusedTooSoonAboveTheCirclesWithoutManaAndForRunesThatSpellNothing()
         {
             UWGameSession lOSession = fSession(30000);
@@ -200,6 +228,50 @@ namespace UnderworldExporter.Tests
             Assert.Equal(UWSpellCasting.CastCheckEnum.InsufficientRunes, UWSpellCasting.CanCast(UWRunicMagic.GetSequence(24, 24, 24), 3, 20, null));
             Assert.Equal(1, UWSpellCasting.CircleOf(1));
             Assert.Equal(8, UWSpellCasting.CircleOf(16));
+        }
+
+        // The second game's player as a caster, answered from a table.
+        public interface IUw2Caster : IUWSpellHost, IUWSpellHostUw2 { }
+
+        [Fact]
+        public void PortalRefusesATileMoreThanTwoStepsAboveThePlayer()
+        {
+            UWGameSession lOSession = fSession(30000);
+            List<int> lOSaid = new List<int>();
+            UWLevel lOLevel = fLevel();
+            IUWWorld lIWorld = fWorld(lOSession, lOLevel, lOSaid, out _);
+            IUw2Caster lICaster = Fake<IUw2Caster>.Make(out Fake<IUw2Caster> lOCaster);
+            lOCaster.Answers["World"] = a => lIWorld;
+            lOCaster.Answers["Cast"] = a => UWCastContext.ThePlayer;
+            lOCaster.Answers["HasPlayer"] = a => true;
+            lOCaster.Answers["PlayerFitsAt"] = a => true;
+            UWTilePos lOAhead = UWAreaSpellRules.GetCentreTile(lICaster, UWExtraSpellRulesUw2.PortalDistance);
+            UWTile lOTarget = lOLevel.GetTile(lOAhead.X, lOAhead.Y);
+
+            // The player's feet are at ZPos 16, step 2: a floor at step 5 is out of reach, one at 4 is not.
+            lOTarget.FloorHeight = 5 << 4;
+            Assert.True(UWExtraSpellRulesUw2.Cast(UWExtraSpellRulesUw2.PortalSpell, 0, lICaster));
+            Assert.DoesNotContain(lOCaster.Calls, c => c.StartsWith("MovePlayer"));
+            Assert.Equal(new[] { UWExtraSpellRulesUw2.NoSuitableSpaceString }, lOSaid);
+            lOTarget.FloorHeight = 4 << 4;
+            Assert.True(UWExtraSpellRulesUw2.Cast(UWExtraSpellRulesUw2.PortalSpell, 0, lICaster));
+            Assert.Contains(lOCaster.Calls, c => c.StartsWith("MovePlayer"));
+        }
+
+        [Fact]
+        public void EnchantingAScrollThatCastsOnUseIsRefusedAndTheScrollIsKept()
+        {
+            fSession(30000);
+            UWObject lOScroll = new UWObject(0x130);
+            lOScroll.SetContents(new List<UWObject> { new UWObject(UWObjectIds.SpellObject)
+            {
+                HasQuantity = true, Quantity = (ushort)(UWObjectMechanics.SpecialLink + (3 << 4) + 1),
+                Flags = UWObjectMechanics.CastOnUseFlag, Quality = 5
+            } });
+
+            Assert.Equal(UWEnchantSpellRulesUw2.OutcomeEnum.CannotEnchant,
+                UWEnchantSpellRulesUw2.Enchant(lOScroll, null, 10, 20, null, out UWObject lOGone));
+            Assert.Null(lOGone);
         }
 
         [Fact]
@@ -283,6 +355,16 @@ namespace UnderworldExporter.Tests
             UWItemUse.ToggleLight(lOLantern, null, null, lOSaid.Add, null);
             Assert.Equal(UWObjectIds.Lantern, lOLantern.ID);
             Assert.Equal(new[] { UWGameProfiles.Uw1.Objects.LightUsedUpString }, lOSaid);
+        }
+
+        [Fact]
+        public void TheAnvilFromThePackWaitsForACarriedThingAndRepairsIt()
+        {
+            fSession(30000);
+            UWObject lOAnvil = new UWObject(215);
+            // The pack starts a use mode only for an item whose target kind is not None.
+            Assert.Equal(UWItemTargetRules.TargetKind.Carried, UWItemTargetRules.Classify(lOAnvil, null));
+            Assert.Equal(UWItemTargetRules.Action.Repair, UWItemTargetRules.OnTarget(lOAnvil, UWItemTargetRules.TargetSort.Carried));
         }
 
         // A second-game level block with records put in static slots: (slot, id, quantity link, the rest).
