@@ -153,9 +153,9 @@ public sealed class UWClassicHud
         fUpdateSprite(mChestImage, lOCharacter.Paperdoll.ChestArmorTexture, ref mPrevChestTex);
         fUpdateSprite(mLegsImage, lOCharacter.Paperdoll.LegsArmorTexture, ref mPrevLegsTex);
         fUpdateSprite(mBootsImage, lOCharacter.Paperdoll.BootsTexture, ref mPrevBootsTex);
-        fUpdateSprite(mPowerGemImage, lOCharacter.Weapon.PowerGemTeture, ref mPrevPowerGemTex);
-        fUpdateSprite(mHealthFlaskImage, lOCharacter.Flasks.HealthFlaskTeture, ref mPrevHealthFlaskTex);
-        fUpdateSprite(mManaFlaskImage, lOCharacter.Flasks.ManaFlaskTeture, ref mPrevManaFlaskTex);
+        fUpdateSprite(mPowerGemImage, lOCharacter.Weapon.PowerGemTexture, ref mPrevPowerGemTex);
+        fUpdateSprite(mHealthFlaskImage, lOCharacter.Flasks.HealthFlaskTexture, ref mPrevHealthFlaskTex);
+        fUpdateSprite(mManaFlaskImage, lOCharacter.Flasks.ManaFlaskTexture, ref mPrevManaFlaskTex);
         Inventory.Update();
         MessageLog.Refresh();
         Panel.Update();

@@ -21,8 +21,8 @@ public sealed class UWFlaskView
     private UWPlayerVitals mOVitals;
     private int miShownColours = -1;
 
-    public Texture2D HealthFlaskTeture { get; private set; }
-    public Texture2D ManaFlaskTeture { get; private set; }
+    public Texture2D HealthFlaskTexture { get; private set; }
+    public Texture2D ManaFlaskTexture { get; private set; }
 
     public void Init(UWFlasks pOFlasks, FilterMode peFilterMode, UWPlayerVitals pOVitals)
     {
@@ -120,10 +120,10 @@ public sealed class UWFlaskView
         lbPoisoned = mOVitals.Poison > 0;
         miShownColours = UWColourVision.Version;
         mbShownMarkPoison = UWUserSettings.MarkPoison;
-        HealthFlaskTeture = fGetFlaskTexture( lbPoisoned ? UWFlasks.FlaskTypeEnum.POISON
+        HealthFlaskTexture = fGetFlaskTexture( lbPoisoned ? UWFlasks.FlaskTypeEnum.POISON
                 : UWFlasks.FlaskTypeEnum.HEALTH, lfHealthFlaskFillPercent,
             lbPoisoned && UWUserSettings.MarkPoison, mOGauge.HealthBubbleFrame );
-        ManaFlaskTeture = fGetFlaskTexture( UWFlasks.FlaskTypeEnum.MANA,
+        ManaFlaskTexture = fGetFlaskTexture( UWFlasks.FlaskTypeEnum.MANA,
             lfManaFlaskFillPercent, false, mOGauge.ManaBubbleFrame );
     }
 

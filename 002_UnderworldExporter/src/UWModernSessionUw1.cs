@@ -550,13 +550,13 @@ public sealed class UWModernSessionUw1 : IUWModernSession, IUWModernCharacter, I
         }
     }
 
-    public Texture2D HealthFlask { get { return mOCharacter.Flasks.HealthFlaskTeture; } }
-    public Texture2D ManaFlask { get { return mOCharacter.Flasks.ManaFlaskTeture; } }
+    public Texture2D HealthFlask { get { return mOCharacter.Flasks.HealthFlaskTexture; } }
+    public Texture2D ManaFlask { get { return mOCharacter.Flasks.ManaFlaskTexture; } }
 
     // ___________ weapons ___________
     public Texture2D PowerGem
     {
-        get { return mOCharacter.Weapon.PowerGemTeture; }
+        get { return mOCharacter.Weapon.PowerGemTexture; }
     }
 
     public bool TryGetWeapon(out UWModernWeaponFrame pOFrame)

@@ -110,7 +110,7 @@ public sealed class UWWeaponView
     public int CurrentWeaponExtendedTop { get; private set; }
     public Vector2 CurrentWeaponExtendedSize { get; private set; }
 
-    public Texture2D PowerGemTeture { get; private set; }
+    public Texture2D PowerGemTexture { get; private set; }
 
     /// <summary>
     /// Rebuilds the weapon textures only when the swing frame, upscaling passes or colour-vision
@@ -137,7 +137,7 @@ public sealed class UWWeaponView
             mOCurrentPowerGemSource = null;
         }
 
-        fUpdatePowerGemTeture(mOSwing.GemPicture);
+        fUpdatePowerGemTexture(mOSwing.GemPicture);
     }
 
     private void fGetCurrentWeaponTexture()
@@ -178,7 +178,7 @@ public sealed class UWWeaponView
         return lOTexture;
     }
 
-    private void fUpdatePowerGemTeture(UWTexture pTexture)
+    private void fUpdatePowerGemTexture(UWTexture pTexture)
     {
         // A null gem picture keeps the last gem texture shown. Passing the same source again skips
         // the lookup.
@@ -194,7 +194,7 @@ public sealed class UWWeaponView
             lOTexture = mOPowerGemTextures.Set(pTexture, lOSignature, 
                 UWTextureFactory.FromTexture(pTexture, meFilterMode, "UWWeaponView gem"));
         }
-        PowerGemTeture = lOTexture;
+        PowerGemTexture = lOTexture;
     }
 
     /// <summary>

@@ -92,7 +92,7 @@ namespace UWDataImport.UWData
             mIsCombatModeActive = false;
             mPowerGem = pOGem;
             // Init must run before Tick, which uses mPowerGem without a null check.
-            fUpdatePowerGemTeture(mPowerGem.Inactive);
+            fUpdatePowerGemTexture(mPowerGem.Inactive);
         }
 
         public void SetWeaponType(WeaponTypes peWeapon, bool pbNothingVisible = false)
@@ -164,7 +164,7 @@ namespace UWDataImport.UWData
                 CurrentReadyWeaponTime = 0;
                 mCurrentWeaponFrameIndex = 0;
                 fUpdateWeapon();
-                fUpdatePowerGemTeture(mPowerGem.Unpowered);
+                fUpdatePowerGemTexture(mPowerGem.Unpowered);
                 CombatModeEntered?.Invoke();
                 // Returning here stops the tick that enters combat from also reading attack input.
                 return;
@@ -177,7 +177,7 @@ namespace UWDataImport.UWData
                 // pending swap.
                 meAttackStatus = AttackStatusEnum.Seathing;
                 CurrentReadyWeaponTime = 1;
-                fUpdatePowerGemTeture(mPowerGem.Inactive);
+                fUpdatePowerGemTexture(mPowerGem.Inactive);
                 mCurrentWeaponFrameIndex = 0;
                 fUpdateWeapon();
                 CombatModeLeft?.Invoke();
@@ -232,7 +232,7 @@ namespace UWDataImport.UWData
                             mCurrentWeaponFrameIndex = 0;
                             mCurrentAttackAnimationDuration = 0;
                             fUpdateWeapon();
-                            fUpdatePowerGemTeture(mPowerGem.Unpowered);
+                            fUpdatePowerGemTexture(mPowerGem.Unpowered);
                         }
                     }
                 }
@@ -286,15 +286,15 @@ namespace UWDataImport.UWData
 
                     if (frame <= 1)
                     {
-                        fUpdatePowerGemTeture(mPowerGem.Unpowered);
+                        fUpdatePowerGemTexture(mPowerGem.Unpowered);
                     }
                     else if (frame - 2 < mPowerGem.Powering.Count)
                     {
-                        fUpdatePowerGemTeture(mPowerGem.Powering[frame - 2]);
+                        fUpdatePowerGemTexture(mPowerGem.Powering[frame - 2]);
                     }
                     else
                     {
-                        fUpdatePowerGemTeture(mPowerGem.FullyPowered[0]);
+                        fUpdatePowerGemTexture(mPowerGem.FullyPowered[0]);
                     }
 
                     // Reset so that reaching full charge again starts the cycle at its first
@@ -311,7 +311,7 @@ namespace UWDataImport.UWData
                         mMaxAttackPowerAnimationTime = 0;
                     }
 
-                    fUpdatePowerGemTeture(mPowerGem.FullyPowered[(int)mMaxAttackPowerAnimationTime]);
+                    fUpdatePowerGemTexture(mPowerGem.FullyPowered[(int)mMaxAttackPowerAnimationTime]);
                 }
 
                 if (mbReleaseRequested)
@@ -327,7 +327,7 @@ namespace UWDataImport.UWData
                     fUpdateWeapon();
                     if (HasRangedWeapon)
                     {
-                        fUpdatePowerGemTeture(mPowerGem.Unpowered);
+                        fUpdatePowerGemTexture(mPowerGem.Unpowered);
                     }
                 }
             }
@@ -347,7 +347,7 @@ namespace UWDataImport.UWData
                     {
                         meAttackStatus = AttackStatusEnum.Ready;
                         fUpdateWeapon();
-                        fUpdatePowerGemTeture(mPowerGem.Unpowered);
+                        fUpdatePowerGemTexture(mPowerGem.Unpowered);
                     }
                 }
             }
@@ -377,7 +377,7 @@ namespace UWDataImport.UWData
                 {
                     meAttackStatus = AttackStatusEnum.Ready;
                     fUpdateWeapon();
-                    fUpdatePowerGemTeture(mPowerGem.Unpowered);
+                    fUpdatePowerGemTexture(mPowerGem.Unpowered);
                 }
             }
         }
@@ -419,7 +419,7 @@ namespace UWDataImport.UWData
         UWPowerGem mPowerGem;
         float mMaxAttackPowerAnimationTime;
 
-        private void fUpdatePowerGemTeture( UWTexture pTexture)
+        private void fUpdatePowerGemTexture( UWTexture pTexture)
         {
             // A null texture leaves the current gem picture in place.
             if (pTexture == null) return;
