@@ -70,7 +70,7 @@ namespace UWDataImport.UWData
             Release,
             PowerDown
         }
-        WeaponCoordinate mCurrentWeaponCoodinate;
+        WeaponCoordinate mCurrentWeaponCoordinate;
 
         public UWTexture Frame => mCurrentWeaponFrame;
         public int FrameVersion { get; private set; }
@@ -79,7 +79,7 @@ namespace UWDataImport.UWData
 
         public WeaponCoordinate GetWeaponOffset()
         {
-            return mCurrentWeaponCoodinate;
+            return mCurrentWeaponCoordinate;
         }
 
         public void Init(UWWeaponAnimations pOWeapons, UWPowerGem pOGem, WeaponTypes peStartWeapon)
@@ -396,20 +396,20 @@ namespace UWDataImport.UWData
                 case AttackStatusEnum.PowerUp:
                 case AttackStatusEnum.PowerDown:
                     mCurrentWeaponFrame = mCurrentWeaponAnimation.GetPowerupFrame(AttackType, mCurrentWeaponFrameIndex);
-                    mCurrentWeaponCoodinate = mCurrentWeaponAnimation.GetPowerupCoord(AttackType,mCurrentWeaponFrameIndex);
+                    mCurrentWeaponCoordinate = mCurrentWeaponAnimation.GetPowerupCoord(AttackType,mCurrentWeaponFrameIndex);
                     break;
                 case AttackStatusEnum.PoweUpComplete:
                     // Holds frame 3, the last of the four wind-up frames.
                     mCurrentWeaponFrame = mCurrentWeaponAnimation.GetPowerupFrame(AttackType,3);
-                    mCurrentWeaponCoodinate = mCurrentWeaponAnimation.GetPowerupCoord(AttackType,3);
+                    mCurrentWeaponCoordinate = mCurrentWeaponAnimation.GetPowerupCoord(AttackType,3);
                     break;
                 case AttackStatusEnum.Release:
                     mCurrentWeaponFrame = mCurrentWeaponAnimation.GetReleaseFrame(AttackType, mCurrentWeaponFrameIndex);
-                    mCurrentWeaponCoodinate = mCurrentWeaponAnimation.GetReleaseCoord(AttackType, mCurrentWeaponFrameIndex);
+                    mCurrentWeaponCoordinate = mCurrentWeaponAnimation.GetReleaseCoord(AttackType, mCurrentWeaponFrameIndex);
                     break;
                 default:
                     mCurrentWeaponFrame = mCurrentWeaponAnimation.GetReadyFrame();
-                    mCurrentWeaponCoodinate = mCurrentWeaponAnimation.GetReadyCoord();
+                    mCurrentWeaponCoordinate = mCurrentWeaponAnimation.GetReadyCoord();
                     break;
             }
             // Raised on every rebuild so that readers can detect a new frame or offset.
