@@ -185,8 +185,8 @@ public sealed class UWModernSessionUw1 : IUWModernSession, IUWModernCharacter, I
         var aSpells = mOCharacter.Vitals.ActiveSpells;
         // A slot outside the list gives -1, the same value as no picture.
         if (piSlot < 0 || piSlot >= aSpells.Count) return -1;
-        var aspell = aSpells[piSlot];
-        var aiIcon = UWRunicMagic.GetIconIndex(aspell.MajorClass, aspell.MinorClass);
+        var aoSpell = aSpells[piSlot];
+        var aiIcon = UWRunicMagic.GetIconIndex(aoSpell.MajorClass, aoSpell.MinorClass);
         // This uses the same 128 bound as SpellPicture: an icon index of 128 or more returns -1.
         return aiIcon < 128 ? aiIcon : -1;
     }
@@ -268,20 +268,20 @@ public sealed class UWModernSessionUw1 : IUWModernSession, IUWModernCharacter, I
     // A projectile spell shows its projectile image; every other spell indexes the spell icons.
     public UWTexture SpellPicture(int piSequence)
     {
-        var adata = mOUi.mOUWData;
-        UWRunicMagic.Spell aspell;
-        if (adata == null || !UWRunicMagic.TryGetSpell(piSequence, out aspell)) return null;
+        var aoData = mOUi.mOUWData;
+        UWRunicMagic.Spell aoSpell;
+        if (aoData == null || !UWRunicMagic.TryGetSpell(piSequence, out aoSpell)) return null;
 
         // Class 5 takes its picture from the projectile images, and a negative projectile id means
         // no picture.
-        if (aspell.MajorClass == 5)
+        if (aoSpell.MajorClass == 5)
         {
-            var aiProjectile = UWRunicMagic.GetProjectileId(UWRunicMagic.GetEffectMinor(aspell.MinorClass));
-            return aiProjectile < 0 ? null : adata.Textures.GetTextureByType(UWTexture.TextureTypes.ProjectileImages, aiProjectile);
+            var aiProjectile = UWRunicMagic.GetProjectileId(UWRunicMagic.GetEffectMinor(aoSpell.MinorClass));
+            return aiProjectile < 0 ? null : aoData.Textures.GetTextureByType(UWTexture.TextureTypes.ProjectileImages, aiProjectile);
         }
 
-        var aiIndex = UWRunicMagic.GetIconIndex(aspell.MajorClass, fEffectMinor(aspell));
-        var aList = adata.Textures.GetTexturesByType(UWTexture.TextureTypes.SpellIcons);
+        var aiIndex = UWRunicMagic.GetIconIndex(aoSpell.MajorClass, fEffectMinor(aoSpell));
+        var aList = aoData.Textures.GetTexturesByType(UWTexture.TextureTypes.SpellIcons);
         // An index of 128 or more, below zero, or past the loaded list gives null rather than
         // throwing.
         return aiIndex < 128 && aList != null && aiIndex >= 0 && aiIndex < aList.Count ? aList[aiIndex] : null;
@@ -483,19 +483,19 @@ public sealed class UWModernSessionUw1 : IUWModernSession, IUWModernCharacter, I
     {
         // This reads the tables without a null check, so IsLoaded must be true before it is
         // called.
-        var adata = mOUi.mOUWData;
+        var aoData = mOUi.mOUWData;
         // Object initializer assignments run in the written order, so Shelf must stay above Layout
         // and GemStand above GemOnStand, because each later line reads the out value the call
         // above it filled.
         return new UWModernVitalsArt
         {
-            Shelf = UWModernHudArt.BuildShelf(adata.Textures, mOUi.TextureFilterMode, out var aoLayout, pbGemApart),
+            Shelf = UWModernHudArt.BuildShelf(aoData.Textures, mOUi.TextureFilterMode, out var aoLayout, pbGemApart),
             Layout = aoLayout,
-            GemStand = UWModernHudArt.BuildGemStand(adata.Textures, mOUi.TextureFilterMode, out var aoGem),
+            GemStand = UWModernHudArt.BuildGemStand(aoData.Textures, mOUi.TextureFilterMode, out var aoGem),
             GemOnStand = aoGem,
-            FlaskMask = UWModernHudArt.BuildFlaskMask(adata.Flasks),
-            FreeFlaskMask = UWModernHudArt.BuildFreeFlaskMask(adata.Flasks),
-            GemMask = UWModernHudArt.BuildGemMask(adata.PowerGem)
+            FlaskMask = UWModernHudArt.BuildFlaskMask(aoData.Flasks),
+            FreeFlaskMask = UWModernHudArt.BuildFreeFlaskMask(aoData.Flasks),
+            GemMask = UWModernHudArt.BuildGemMask(aoData.PowerGem)
         };
     }
 
