@@ -131,8 +131,8 @@ public sealed class UWClassicHud
     internal void Update()
     {
         UWCharacter lOCharacter = mOUi.mCharacter;
-        mWeaponImage.gameObject.SetActive(lOCharacter.Weapon.DrawWWeapon);
-        if (lOCharacter.Weapon.DrawWWeapon)
+        mWeaponImage.gameObject.SetActive(lOCharacter.Weapon.DrawWeapon);
+        if (lOCharacter.Weapon.DrawWeapon)
         {
             UWDataImport.UWData.WeaponCoordinate lOOffset = lOCharacter.Weapon.GetWeaponOffset();
             fUpdateSprite(mWeaponImage, lOCharacter.Weapon.CurrentWeaponTexture, ref mPrevWeaponTex);

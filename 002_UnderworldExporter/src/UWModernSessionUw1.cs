@@ -567,7 +567,7 @@ public sealed class UWModernSessionUw1 : IUWModernSession, IUWModernCharacter, I
         var aoWeapon = mOCharacter.Weapon;
         var aTexture = aoWeapon.CurrentWeaponTexture;
         // There is no frame while the weapon is not drawn or has no texture.
-        if (!aoWeapon.DrawWWeapon || aTexture == null)
+        if (!aoWeapon.DrawWeapon || aTexture == null)
             return false;
 
         // Where the graphic sits in the 172x112 view, and how far the attack has moved it.

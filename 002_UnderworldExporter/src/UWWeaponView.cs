@@ -91,7 +91,7 @@ public sealed class UWWeaponView
         set { mOSwing.AttackType = value; }
     }
 
-    public bool DrawWWeapon { get { return mOSwing.DrawWWeapon; } }
+    public bool DrawWeapon { get { return mOSwing.DrawWeapon; } }
     public bool CanAttack { get { return mOSwing.CanAttack; } }
     public bool IsWindupComplete { get { return mOSwing.IsWindupComplete; } }
     public bool IsChargingAttack { get { return mOSwing.IsChargingAttack; } }

@@ -21,7 +21,7 @@ namespace UWDataImport.UWData
         /// Melee hands stay visible while sheathing after combat ends. Ranged weapons are never
         /// drawn here.
         /// </summary>
-        public bool DrawWWeapon => !HasRangedWeapon && (mIsCombatModeActive || meAttackStatus == AttackStatusEnum.Seathing);
+        public bool DrawWeapon => !HasRangedWeapon && (mIsCombatModeActive || meAttackStatus == AttackStatusEnum.Seathing);
 
         public AttackStatusEnum State => meAttackStatus;
 
