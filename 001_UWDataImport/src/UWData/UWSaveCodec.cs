@@ -30,9 +30,9 @@ namespace UWDataImport.UWData {
       if (pOData.Profile.Game == UWGame.Uw2) {
         fLoadLevelsUw2(lOWorld, Path.Combine(lsVfs, "LEV.ARK"), pOData.Textures, pOData.Profile.LevArk);
         // The save's own PLAYER.DAT
-        string lsPalookUw2 = Path.Combine(lsVfs, PlayerFileName);
-        if (lOWorld.IsSavegame && File.Exists(lsPalookUw2)) {
-          lOSession.PlayerFileUw2 = UWPlayerFile.Read(File.ReadAllBytes(lsPalookUw2), UWGame.Uw2);
+        string lsPlayerFileUw2 = Path.Combine(lsVfs, PlayerFileName);
+        if (lOWorld.IsSavegame && File.Exists(lsPlayerFileUw2)) {
+          lOSession.PlayerFileUw2 = UWPlayerFile.Read(File.ReadAllBytes(lsPlayerFileUw2), UWGame.Uw2);
         }
         return lOSession;
       }
