@@ -4,7 +4,7 @@ namespace UWDataImport.UWData;
 
 public static class UWInputContexts
 {
-  private const int DominKeys = 73;
+  private const int FirstDebugAct = 73;
 
   /// <summary>
   /// Wider than TypedTextSources: it has Prompt instead of PromptTyped, plus the name, kit,
@@ -90,7 +90,7 @@ public static class UWInputContexts
   {
     // Every act numbered 73 or higher is muted while typing, whether or not TypingSilenced lists
     // it.
-    if ((int)peAct >= DominKeys)
+    if ((int)peAct >= FirstDebugAct)
     {
       return true;
     }
