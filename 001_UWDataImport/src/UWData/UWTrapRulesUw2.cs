@@ -1721,13 +1721,13 @@ namespace UWDataImport.UWData
                     for (int liField = 0; liField < 4; liField++)
                     {
                         // A field the template leaves at its limit is neither tested nor changed.
-                        if (liInto[liField] >= miGrokLimits[liField])
+                        if (liInto[liField] >= miFieldLimits[liField])
                         {
                             continue;
                         }
 
                         // A wanted value equal to the limit matches anything.
-                        lbMatches &= liWant[liField] == liHere[liField] || liWant[liField] == miGrokLimits[liField];
+                        lbMatches &= liWant[liField] == liHere[liField] || liWant[liField] == miFieldLimits[liField];
                         liHere[liField] = liInto[liField];
                     }
 
@@ -4093,7 +4093,7 @@ namespace UWDataImport.UWData
         /// One limit per field, in ChangeFields order; a value at its limit is both a wildcard and
         /// a leave-alone value.
         /// </summary>
-        private static readonly int[] miGrokLimits = { 63, 15, 10, 15 };
+        private static readonly int[] miFieldLimits = { 63, 15, 10, 15 };
         /// <summary>
         /// Indexed by the machine's choice, 0..7.
         /// </summary>
