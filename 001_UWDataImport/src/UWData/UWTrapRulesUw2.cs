@@ -1749,14 +1749,14 @@ namespace UWDataImport.UWData
         /// <summary>The wall slot in the raw tile word.</summary>
         public static int WallSlot(UWTile pOTile)
         {
-            // Bits 16..21 of the raw word; the uint cast keeps the shift from carrying the sign.
-            return (int)((uint)pOTile.RawTileData >> 16) & 0x3f;
+            // Bits 16..21 of the raw word; the word is a uint, so the shift does not carry the sign.
+            return (int)(pOTile.RawTileData >> 16) & 0x3f;
         }
 
         public static int FloorSlot(UWTile pOTile)
         {
             // Bits 10..13 of the raw word.
-            return (int)((uint)pOTile.RawTileData >> 10) & 0x0f;
+            return (int)(pOTile.RawTileData >> 10) & 0x0f;
         }
 
         /// <summary>The oscillator trap: raises or lowers height, floor or wall one step, within its bounds.</summary>
