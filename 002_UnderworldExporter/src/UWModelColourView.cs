@@ -58,10 +58,10 @@ public sealed class UWModelColourView : MonoBehaviour
 			if (liKey >= 0)
 			{
 				int liColour = mOColourOf(liKey);
-				int lMij;
+				int liPainted;
 				// An absent key counts as changed, so the first frame with any non-negative key
 				// repaints.
-				if (!this.mOPainted.TryGetValue(liKey, out lMij) || lMij != liColour)
+				if (!this.mOPainted.TryGetValue(liKey, out liPainted) || liPainted != liColour)
 				{
 					// Every changed key is recorded before the single repaint, so one frame never
 					// repaints twice.
@@ -84,18 +84,18 @@ public sealed class UWModelColourView : MonoBehaviour
 		for (int liIndex = 0; liIndex < maKeys.Length && liIndex < mOPaletteData.Count; liIndex++)
 		{
 			int liKey    = maKeys[liIndex];
-			int mIJ;
-			if (liKey >= 0 && this.mOPainted.TryGetValue(liKey, out mIJ) && mIJ >= 0)
+			int liColour;
+			if (liKey >= 0 && this.mOPainted.TryGetValue(liKey, out liColour) && liColour >= 0)
 			{
 				// The row's y holds light plus one. Example: y 4 gives light 3 and is rewritten as
 				// (colour, 4); y 0 or 1 gives light 0 and is rewritten with y 1.
 				int liLight = Mathf.Max(0, (int)mOPaletteData[liIndex].y - 1);
-				mOPaletteData[liIndex] = new Vector2(mIJ, liLight + 1);
+				mOPaletteData[liIndex] = new Vector2(liColour, liLight + 1);
 				if (loPalette != null && liIndex < mOColors.Count)
 				{
 					// Light 0 reads the palette straight at the colour index; any other light goes
 					// through the light-level remap first.
-					int       liShade = liLight > 0 && mOData.LightLevels != null ? mOData.LightLevels.Remap(liLight, mIJ) : mIJ;
+					int       liShade = liLight > 0 && mOData.LightLevels != null ? mOData.LightLevels.Remap(liLight, liColour) : liColour;
 					UWColor32 loPost  = loPalette.GetUWColor(liShade);
 					this.mOColors[liIndex] = new Color32(loPost.R, loPost.G, loPost.B, 255);
 				}
