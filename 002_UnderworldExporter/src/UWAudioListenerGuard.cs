@@ -11,11 +11,11 @@ public static class UWAudioListenerGuard
     /// @param pOFallback  object to receive a listener if no camera exists either and nothing is active
     public static void Ensure(GameObject pOFallback)
     {
-        foreach (var lam in Object.FindObjectsByType<AudioListener>())
+        foreach (var lOListener in Object.FindObjectsByType<AudioListener>())
         {
             // An enabled listener on an inactive object hears nothing, so both checks must pass.
             // Any one such listener ends the search, and no second listener is added.
-            if (lam.enabled && lam.gameObject.activeInHierarchy)
+            if (lOListener.enabled && lOListener.gameObject.activeInHierarchy)
             {
                 return;
             }
