@@ -330,11 +330,11 @@ public sealed class UWCutsceneView
 
 		if ( mOModernFrame == null )
 		{
-			GameObject gOm	= new GameObject( "Modern frame",
+			GameObject lOModernFrame	= new GameObject( "Modern frame",
 				typeof( RectTransform ), typeof( RawImage ) );
 
-			gOm.transform.SetParent( mOCanvas.transform, false );
-			mOModernFrame	= gOm.GetComponent< RawImage >();
+			lOModernFrame.transform.SetParent( mOCanvas.transform, false );
+			mOModernFrame	= lOModernFrame.GetComponent< RawImage >();
 			mOModernFrame.raycastTarget = false;
 			UWPixelArtUI.Apply( mOModernFrame );
 		}
