@@ -704,13 +704,13 @@ public sealed class UWCutsceneView
 
 		// The copy is limited to 320x200. With a taller texture, only its last 200 rows are
 		// copied, and anything the texture does not cover stays black from the clear above.
-		int iWidth	= Mathf.Min( pOTexture.Width, 320 );
-		int iHeight	= Mathf.Min( pOTexture.Height, 200 );
+		int iWidth	= Mathf.Min( pOTexture.Width, ScreenWidth );
+		int iHeight	= Mathf.Min( pOTexture.Height, ScreenHeight );
 
 		for ( int iLine = 0 ; iLine < iHeight ; ++iLine )
 		{
 			int iSrcRow	= ( pOTexture.Height - 1 - iLine ) * pOTexture.Width;
-			int iDstRow	= iLine * 320;
+			int iDstRow	= iLine * ScreenWidth;
 
 			for ( int iCol = 0 ; iCol < iWidth ; ++iCol )
 			{
@@ -797,11 +797,11 @@ public sealed class UWCutsceneView
 		mOFullScreenFrame	= UWUiKit.CreateClassicFrame( mOCanvas.transform, "Full screen frame" );
 
 		// Clamp keeps a cropped uvRect near the texture's edge from sampling the opposite side.
-		mOPictureTexture	= new Texture2D( 320, ScreenHeight, TextureFormat.RGBA32, false );
+		mOPictureTexture	= new Texture2D( ScreenWidth, ScreenHeight, TextureFormat.RGBA32, false );
 		mOPictureTexture.name = "UWIntroPlayer.cs:988";
 		mOPictureTexture.filterMode = FilterMode.Point;
 		mOPictureTexture.wrapMode = TextureWrapMode.Clamp;
-		mOPictureBuffer		= new Color32[ 320 * ScreenHeight ];
+		mOPictureBuffer		= new Color32[ ScreenWidth * ScreenHeight ];
 
 		// Created after the backdrop and frame so the picture image is a
 		// sibling drawn above both; PlacePicture moves it into the frame for
