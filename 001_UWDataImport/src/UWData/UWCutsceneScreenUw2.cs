@@ -21,8 +21,8 @@ namespace UWDataImport.UWData
         /// <summary>
         /// The virtual screen a wide cutscene pans across.
         /// </summary>
-        public int VirtualWidth { get; private set; } = 320;
-        public int VirtualHeight { get; private set; } = 200;
+        public int VirtualWidth { get; private set; } = ScreenWidth;
+        public int VirtualHeight { get; private set; } = ScreenHeight;
 
         /// <summary>
         /// 320 by 200 at one byte a pixel, the size a fresh screen pans over until SetVirtualScreen
