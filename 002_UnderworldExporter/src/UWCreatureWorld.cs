@@ -320,7 +320,7 @@ public sealed class UWCreatureWorld : UWDataImport.UWData.ICreatureWorld {
     bool lbHaveOverlap = false;
     foreach ( Collider lOCol in lOOverlaps ) {
       if ( !fIsDefenderCollider(pOAttacker, lOCol, out UWCritter lOCrit
-          , out bool lbP) ) {
+          , out bool lbIsPlayer) ) {
         continue;
       }
       // Overlaps are ranked by distance to the collider's bounds centre, not to its surface.
@@ -328,7 +328,7 @@ public sealed class UWCreatureWorld : UWDataImport.UWData.ICreatureWorld {
       if ( !lbHaveOverlap || lfD < lfOverlapDist ) {
         lfOverlapDist = lfD;
         pODefender = lOCrit;
-        pbPlayer = lbP;
+        pbPlayer = lbIsPlayer;
         lbHaveOverlap = true;
       }
     }
@@ -359,10 +359,10 @@ public sealed class UWCreatureWorld : UWDataImport.UWData.ICreatureWorld {
       if ( lOHitIter.collider.GetComponentInParent<UWProjectileFlight>() != null )
         continue;
       UWCritter lOCritHit;
-      bool lbPH;
+      bool lbIsPlayer;
       bool lbIsDef = fIsDefenderCollider(pOAttacker, lOHitIter.collider
           , out lOCritHit
-          , out lbPH);
+          , out lbIsPlayer);
       // A critter that is not a valid defender (the attacker itself, or one that takes no blows)
       // is ignored rather than blocking the swing.
       if ( lOCritHit != null && !lbIsDef )
@@ -386,7 +386,7 @@ public sealed class UWCreatureWorld : UWDataImport.UWData.ICreatureWorld {
       lfCastDist = lOHitIter.distance;
       pOHit = lOHitIter;
       pODefender = lOCritHit;
-      pbPlayer = lbPH;
+      pbPlayer = lbIsPlayer;
       lbHaveCast = true;
       lbCastDefender = lbIsDef;
     }
