@@ -261,19 +261,19 @@ public sealed class UWCreatureWorld : UWDataImport.UWData.ICreatureWorld {
         continue;
       }
       // Flattened to match fFlatDistance, so door and scan distances compare on the same plane.
-      Vector3 rel = lOD.Centre - pOBody;
-      rel.y = 0f;
+      Vector3 lOOffset = lOD.Centre - pOBody;
+      lOOffset.y = 0f;
       // The along-blow distance is clamped to the 40-unit reach, so lateral offset is measured
       // from the nearest point on that segment. A door 60 units straight ahead clamps to 40 and
       // sits 20 off it.
-      float lfAhead = Vector3.Dot(rel, lODir);
+      float lfAhead = Vector3.Dot(lOOffset, lODir);
       if ( lfAhead < 0f )
         continue;
       float lfAlongBlow = Mathf.Clamp(lfAhead, 0f, lfMaxAhead);
-      float lfLateral = (rel - lODir * lfAlongBlow).magnitude;
+      float lfLateral = (lOOffset - lODir * lfAlongBlow).magnitude;
       if ( lfLateral > lfMaxLateral )
         continue;
-      float lfDist = rel.magnitude;
+      float lfDist = lOOffset.magnitude;
       if ( lfDist >= lfBest )
         continue;
       lfBest = lfDist;
