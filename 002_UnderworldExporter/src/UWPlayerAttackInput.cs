@@ -308,8 +308,7 @@ public sealed class UWPlayerAttackInput
         // this update.
         bool bPreviouslyRanged = oCharacter.Weapon.HasRangedWeapon;
         // Only whether ammunition exists matters; the ID itself is discarded.
-        int iUnusedAmmuniton;
-        oCharacter.Weapon.HasRangedWeapon = mOMissiles.TryGetAmmunitionId(iWeaponId, out iUnusedAmmuniton);
+        oCharacter.Weapon.HasRangedWeapon = mOMissiles.TryGetAmmunitionId(iWeaponId, out _);
         if (oCharacter.Weapon.HasRangedWeapon)
         {
             return;
