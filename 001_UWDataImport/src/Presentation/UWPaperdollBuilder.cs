@@ -522,9 +522,7 @@ namespace UWDataImport.Presentation {
 				return false;
 			}
 
-			byte[] lyCrea = pyCreation;
-
-			if ( lyCrea != null ) {
+			if ( pyCreation != null ) {
 
 				//	inside = non-zero creation pixel; then two border layers are peeled off where the
 				//	body pixel equals the backdrop, or where the side is open and the backdrop colour is near
@@ -537,7 +535,7 @@ namespace UWDataImport.Presentation {
 						int liBodyX = liX + liOffsetX;
 						int liBodyY = liY + liOffsetY;
 
-						if ( lyCrea[liY * piCreationWidth + liX] != 0 && liBodyX < lOBody.Width && liBodyY < lOBody.Height ) lOInside[liBodyX, liBodyY] = true;
+						if ( pyCreation[liY * piCreationWidth + liX] != 0 && liBodyX < lOBody.Width && liBodyY < lOBody.Height ) lOInside[liBodyX, liBodyY] = true;
 					}
 
 				for ( int liLayer = 0; liLayer < 2; liLayer++ ) {
