@@ -297,10 +297,10 @@ namespace UWDataImport.Presentation {
 
 			foreach ( int liI in new[] { 1, 3 } ) {
 
-				float lfDx = piX - (float)UWMainFrame.PageCircles[liI, 0];
-				float lfDy = piY - (float)UWMainFrame.PageCircles[liI, 1];
+				float lfDx = piX - UWMainFrame.PageCircles[liI, 0];
+				float lfDy = piY - UWMainFrame.PageCircles[liI, 1];
 
-				if ( Math.Abs( (float)Math.Sqrt( lfDx * lfDx + lfDy * lfDy ) - (float)UWMainFrame.PageCircles[liI, 2] ) <= (float)UWMainFrame.PageCircles[liI, 3] ) return true;
+				if ( Math.Abs( (float)Math.Sqrt( lfDx * lfDx + lfDy * lfDy ) - UWMainFrame.PageCircles[liI, 2] ) <= UWMainFrame.PageCircles[liI, 3] ) return true;
 			}
 
 			return false;
@@ -399,11 +399,11 @@ namespace UWDataImport.Presentation {
 					// enough accent still lets later circles try.
 					for ( int liI = 0; !lbMark && liI < UWMainFrame.PageCircles.GetLength( 0 ); liI++ ) {
 
-						float lfDx = liX - (float)UWMainFrame.PageCircles[liI, 0];
-						float lfDy = liY - (float)UWMainFrame.PageCircles[liI, 1];
-						float lfRadius = (float)UWMainFrame.PageCircles[liI, 2];
+						float lfDx = liX - UWMainFrame.PageCircles[liI, 0];
+						float lfDy = liY - UWMainFrame.PageCircles[liI, 1];
+						float lfRadius = UWMainFrame.PageCircles[liI, 2];
 						float lfDistance = (float)Math.Sqrt( lfDx * lfDx + lfDy * lfDy );
-						float lfThickness = (float)UWMainFrame.PageCircles[liI, 3];
+						float lfThickness = UWMainFrame.PageCircles[liI, 3];
 
 						// the recesses are cut on the radius, not on the ring
 						if ( pOCarve != null && lfRadius > 3.0f && lfDistance < lfRadius - lfThickness ) {
