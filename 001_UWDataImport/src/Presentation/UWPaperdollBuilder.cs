@@ -454,7 +454,7 @@ namespace UWDataImport.Presentation {
 		/// The UW1 figure over the main backdrop: the creation-screen body picture, when present,
 		/// marks the inside of the body.
 		/// </summary>
-		public static UWPicture BuildFigureUw1( UWTextures pOTextures, int piBody, UWPicture lOBody, IList<UWPicture> pOArmour, IList<(int X, int Y)> pOAt, out int piOriginX, out int piOriginY ) {
+		public static UWPicture BuildFigureUw1( UWTextures pOTextures, int piBody, UWPicture pOBody, IList<UWPicture> pOArmour, IList<(int X, int Y)> pOAt, out int piOriginX, out int piOriginY ) {
 
 			UWTexture lOCreation = null;
 			// A creation image that cannot be fetched counts as absent. The body is then freed by
@@ -462,7 +462,7 @@ namespace UWDataImport.Presentation {
 			try { lOCreation = pOTextures.GetTextureByType( UWTexture.TextureTypes.CHRBTNS, UWPaperdollBuilder.CreationBodyImage + piBody ); } catch { lOCreation = null; }
 			byte[] lyCreation = lOCreation?.GetMainPaletteIndices();
 
-			return ComposeFigure( UWMainFrame.Picture( pOTextures ), lOBody, piBody, lyCreation, lyCreation != null ? lOCreation.Width : 0, lyCreation != null ? lOCreation.Height : 0, pOArmour, pOAt, out piOriginX, out piOriginY );
+			return ComposeFigure( UWMainFrame.Picture( pOTextures ), pOBody, piBody, lyCreation, lyCreation != null ? lOCreation.Width : 0, lyCreation != null ? lOCreation.Height : 0, pOArmour, pOAt, out piOriginX, out piOriginY );
 		}
 
 		/// <summary>The shipped freeing: see BuildFigureUw1, takes pre-built body and armour pictures (pieces may be built with other game profiles).</summary>
