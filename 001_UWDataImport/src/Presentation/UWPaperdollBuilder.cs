@@ -468,13 +468,10 @@ namespace UWDataImport.Presentation {
 		/// <summary>The shipped freeing: see BuildFigureUw1, takes pre-built body and armour pictures (pieces may be built with other game profiles).</summary>
 		public static UWPicture ComposeFigure( UWPicture pOMain, UWPicture pOBody, int piBody, byte[] pyCreation, int piCreationWidth, int piCreationHeight, IList<UWPicture> pOArmour, IList<(int X, int Y)> pOAt, out int piOriginX, out int piOriginY ) {
 
-			UWPicture lOMain = pOMain;
-			UWPicture lOBody = pOBody;
-
 			int liLeft = PaperdollBodyX;
 			int liTop = PaperdollBodyY;
-			int liRight = PaperdollBodyX + lOBody.Width;
-			int liBottom = PaperdollBodyY + lOBody.Height;
+			int liRight = PaperdollBodyX + pOBody.Width;
+			int liBottom = PaperdollBodyY + pOBody.Height;
 
 			// The result is the union of the body and every non-null piece. For example, a body at
 			// 260 with width 20 and a piece at 255 with width 30 give left 255 and right 285, so
@@ -490,16 +487,16 @@ namespace UWDataImport.Presentation {
 
 			UWPicture lOResult = new UWPicture( liRight - liLeft, liBottom - liTop );
 
-			UWMask lOInside = new UWMask( lOBody.Width, lOBody.Height );
+			UWMask lOInside = new UWMask( pOBody.Width, pOBody.Height );
 			// True when the body pixel matches any backdrop pixel in the 5x5 window around the
 			// body pixel's own place.
 			bool fPageNear( int piX, int piY ) {
 
-				UWColor32 lOBodyPixel = lOBody.Get( piX, piY );
+				UWColor32 lOBodyPixel = pOBody.Get( piX, piY );
 
 				for ( int liDy = -2; liDy <= 2; liDy++ )
 					for ( int liDx = -2; liDx <= 2; liDx++ ) {
-						UWColor32 lOPagePixel = lOMain.Get( PaperdollBodyX + piX + liDx, PaperdollBodyY + piY + liDy );
+						UWColor32 lOPagePixel = pOMain.Get( PaperdollBodyX + piX + liDx, PaperdollBodyY + piY + liDy );
 
 						if ( UWPixelRules.SameRgb( lOBodyPixel, lOPagePixel ) ) return true;
 					}
@@ -516,7 +513,7 @@ namespace UWDataImport.Presentation {
 
 					// A side is open when the neighbour lies outside the body picture, or is
 					// outside the mask and not outline black.
-					if ( !lOInside.Contains( liX, liY ) || ( !lOInside[liX, liY] && !UWPixelRules.IsOutlineBlack( lOBody.Get( liX, liY ) ) ) ) return true;
+					if ( !lOInside.Contains( liX, liY ) || ( !lOInside[liX, liY] && !UWPixelRules.IsOutlineBlack( pOBody.Get( liX, liY ) ) ) ) return true;
 				}
 
 				return false;
@@ -535,27 +532,27 @@ namespace UWDataImport.Presentation {
 						int liBodyX = liX + liOffsetX;
 						int liBodyY = liY + liOffsetY;
 
-						if ( pyCreation[liY * piCreationWidth + liX] != 0 && liBodyX < lOBody.Width && liBodyY < lOBody.Height ) lOInside[liBodyX, liBodyY] = true;
+						if ( pyCreation[liY * piCreationWidth + liX] != 0 && liBodyX < pOBody.Width && liBodyY < pOBody.Height ) lOInside[liBodyX, liBodyY] = true;
 					}
 
 				for ( int liLayer = 0; liLayer < 2; liLayer++ ) {
 
 					List<int> lOEdge = new List<int>();
 
-					for ( int liY = 0; liY < lOBody.Height; liY++ )
-						for ( int liX = 0; liX < lOBody.Width; liX++ ) {
+					for ( int liY = 0; liY < pOBody.Height; liY++ )
+						for ( int liX = 0; liX < pOBody.Width; liX++ ) {
 
-							int liIndex = liY * lOBody.Width + liX;
+							int liIndex = liY * pOBody.Width + liX;
 
 							if ( lOInside.Bits[liIndex] ) {
 
 								// The border tests come first, so neighbour indices are only read
 								// for pixels away from the picture edge. An edge pixel is one with
 								// a 4-neighbour outside the mask.
-								bool lbL = liX == 0 || liY == 0 || liX == lOBody.Width - 1 || liY == lOBody.Height - 1 || !lOInside.Bits[liIndex - 1] || !lOInside.Bits[liIndex + 1] || !lOInside.Bits[liIndex - lOBody.Width] || !lOInside.Bits[liIndex + lOBody.Width];
+								bool lbL = liX == 0 || liY == 0 || liX == pOBody.Width - 1 || liY == pOBody.Height - 1 || !lOInside.Bits[liIndex - 1] || !lOInside.Bits[liIndex + 1] || !lOInside.Bits[liIndex - pOBody.Width] || !lOInside.Bits[liIndex + pOBody.Width];
 
-								UWColor32 lOBodyPixel = lOBody.Get( liX, liY );
-								UWColor32 lOPagePixel = lOMain.Get( PaperdollBodyX + liX, PaperdollBodyY + liY );
+								UWColor32 lOBodyPixel = pOBody.Get( liX, liY );
+								UWColor32 lOPagePixel = pOMain.Get( PaperdollBodyX + liX, PaperdollBodyY + liY );
 
 								if ( lbL && ( UWPixelRules.SameRgb( lOBodyPixel, lOPagePixel ) || ( fOpenSide( liX, liY ) && fPageNear( liX, liY ) ) ) ) lOEdge.Add( liIndex );
 							}
@@ -567,15 +564,15 @@ namespace UWDataImport.Presentation {
 					foreach ( int liIndex in lOEdge ) lOInside.Bits[liIndex] = false;
 				}
 			} else {
-				UWPicture lOFree = UWPageFreer.Free( lOMain, lOBody, PaperdollBodyX, PaperdollBodyY, true );
+				UWPicture lOFree = UWPageFreer.Free( pOMain, pOBody, PaperdollBodyX, PaperdollBodyY, true );
 
 				for ( int liI = 0; liI < lOInside.Bits.Length; liI++ ) lOInside.Bits[liI] = lOFree.Pixels[liI].A > 0;
 			}
 
-			for ( int liY = 0; liY < lOBody.Height; liY++ ) {
-				for ( int liX = 0; liX < lOBody.Width; liX++ ) {
+			for ( int liY = 0; liY < pOBody.Height; liY++ ) {
+				for ( int liX = 0; liX < pOBody.Width; liX++ ) {
 
-					UWColor32 lOBodyPixel = lOBody.Get( liX, liY );
+					UWColor32 lOBodyPixel = pOBody.Get( liX, liY );
 
 					// Outline-black pixels that are off the mask are still drawn wherever
 					// lOInside.AnyAround holds for them.
@@ -604,7 +601,7 @@ namespace UWDataImport.Presentation {
 					for ( int liY = 0; liY < lOU.Height; liY++ )
 						for ( int liX = 0; liX < lOU.Width; liX++ ) lOMask.Set( liX, liY, lOU.Get( liX, liY ).A > 0 ? lOU.Get( liX, liY ) : UWPixelOps.Black );
 
-					UWPicture lOFreed = UWPageFreer.Free( lOMain, lOMask, liOutX, liOutY, false );
+					UWPicture lOFreed = UWPageFreer.Free( pOMain, lOMask, liOutX, liOutY, false );
 
 					for ( int liY = 0; liY < lOU.Height; liY++ )
 						for ( int liX = 0; liX < lOU.Width; liX++ ) {
