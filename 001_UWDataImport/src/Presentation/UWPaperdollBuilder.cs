@@ -549,12 +549,12 @@ namespace UWDataImport.Presentation {
 								// The border tests come first, so neighbour indices are only read
 								// for pixels away from the picture edge. An edge pixel is one with
 								// a 4-neighbour outside the mask.
-								bool lbL = liX == 0 || liY == 0 || liX == pOBody.Width - 1 || liY == pOBody.Height - 1 || !lOInside.Bits[liIndex - 1] || !lOInside.Bits[liIndex + 1] || !lOInside.Bits[liIndex - pOBody.Width] || !lOInside.Bits[liIndex + pOBody.Width];
+								bool lbEdge = liX == 0 || liY == 0 || liX == pOBody.Width - 1 || liY == pOBody.Height - 1 || !lOInside.Bits[liIndex - 1] || !lOInside.Bits[liIndex + 1] || !lOInside.Bits[liIndex - pOBody.Width] || !lOInside.Bits[liIndex + pOBody.Width];
 
 								UWColor32 lOBodyPixel = pOBody.Get( liX, liY );
 								UWColor32 lOPagePixel = pOMain.Get( PaperdollBodyX + liX, PaperdollBodyY + liY );
 
-								if ( lbL && ( UWPixelRules.SameRgb( lOBodyPixel, lOPagePixel ) || ( fOpenSide( liX, liY ) && fPageNear( liX, liY ) ) ) ) lOEdge.Add( liIndex );
+								if ( lbEdge && ( UWPixelRules.SameRgb( lOBodyPixel, lOPagePixel ) || ( fOpenSide( liX, liY ) && fPageNear( liX, liY ) ) ) ) lOEdge.Add( liIndex );
 							}
 						}
 
