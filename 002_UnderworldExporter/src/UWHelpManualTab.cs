@@ -80,8 +80,8 @@ public sealed class UWHelpManualTab : UWHelpTab
         }
         UWManual.Select(piIndex);
         // A document not opened before starts at its first page.
-        msPage = msPages.TryGetValue(loDocuments[piIndex].Path, out int lsiPage) 
-            ? lsiPage : 0;
+        msPage = msPages.TryGetValue(loDocuments[piIndex].Path, out int liPage) 
+            ? liPage : 0;
     }
 
     /// <summary>
@@ -102,18 +102,18 @@ public sealed class UWHelpManualTab : UWHelpTab
         float[] lfWidths = new float[loDocuments.Count];
         List<int> loRows = new List<int> { 0 };
         float lfUsed = 0f;
-        for (int lsi = 0; lsi < loDocuments.Count; lsi++)
+        for (int liDocument = 0; liDocument < loDocuments.Count; liDocument++)
         {
             // Capped at the row width so one long name still fits a row. 12 is the padding around
             // the text.
-            lfWidths[lsi] = Mathf.Min(lfWidth, loKit.HelpTextWidth(fDocumentName(loDocuments[lsi].Kind), loLook) + 12f);
-            float lfNext = lfUsed + (lfUsed > 0f ? DocumentGap : 0f) + lfWidths[lsi];
+            lfWidths[liDocument] = Mathf.Min(lfWidth, loKit.HelpTextWidth(fDocumentName(loDocuments[liDocument].Kind), loLook) + 12f);
+            float lfNext = lfUsed + (lfUsed > 0f ? DocumentGap : 0f) + lfWidths[liDocument];
             // A button only wraps when something is already on the row, so an over-wide first
             // button never leaves an empty row.
             if (lfUsed > 0f && lfNext > lfWidth)
             {
-                loRows.Add(lsi);
-                lfUsed = lfWidths[lsi];
+                loRows.Add(liDocument);
+                lfUsed = lfWidths[liDocument];
             }
             else
             {
@@ -121,43 +121,43 @@ public sealed class UWHelpManualTab : UWHelpTab
             }
         }
         Rect[] loCells = new Rect[loDocuments.Count];
-        for (int lsiRow = 0; lsiRow < loRows.Count; lsiRow++)
+        for (int liRow = 0; liRow < loRows.Count; liRow++)
         {
-            int lsiFirst = loRows[lsiRow];
-            int lsiLast = lsiRow + 1 < loRows.Count ? loRows[lsiRow + 1] : loDocuments.Count;
+            int liFirst = loRows[liRow];
+            int liLast = liRow + 1 < loRows.Count ? loRows[liRow + 1] : loDocuments.Count;
             Rect loRow = pOFlow.Take(DocumentRowHeight);
             // Between rows the same gap that separates buttons within one, so a document that falls
             // on a second row is not set against the row above it.
-            if (lsiRow > 0) loRow.y += lsiRow * DocumentGap;
+            if (liRow > 0) loRow.y += liRow * DocumentGap;
             float lfNatural = 0f;
-            for (int lsi2 = lsiFirst; lsi2 < lsiLast; lsi2++) lfNatural += lfWidths[lsi2];
+            for (int liDocument = liFirst; liDocument < liLast; liDocument++) lfNatural += lfWidths[liDocument];
             // Leftover width is shared out so the row fills edge to edge. A 300-wide row holding
             // two buttons of 100 with one 4-point gap gives each 48 more.
-            float lfEach = Mathf.Max(0f, (loRow.width - lfNatural - (lsiLast - lsiFirst - 1) * DocumentGap) / (lsiLast - lsiFirst));
+            float lfEach = Mathf.Max(0f, (loRow.width - lfNatural - (liLast - liFirst - 1) * DocumentGap) / (liLast - liFirst));
             float lfX = loRow.x;
-            for (int lsi2 = lsiFirst; lsi2 < lsiLast; lsi2++)
+            for (int liDocument = liFirst; liDocument < liLast; liDocument++)
             {
-                loCells[lsi2] = new Rect(lfX, loRow.y, lfWidths[lsi2] + lfEach, DocumentRowHeight);
-                lfX += loCells[lsi2].width + DocumentGap;
+                loCells[liDocument] = new Rect(lfX, loRow.y, lfWidths[liDocument] + lfEach, DocumentRowHeight);
+                lfX += loCells[liDocument].width + DocumentGap;
             }
         }
         if (loRows.Count > 1) pOFlow.Space((loRows.Count - 1) * DocumentGap);
-        for (int lsi = 0; lsi < loDocuments.Count; lsi++)
+        for (int liDocument = 0; liDocument < loDocuments.Count; liDocument++)
         {
             // No document is marked current while a spoiler question is open.
-            bool lbCurrent = lsi == UWManual.Selected && miAsking < 0;
-            Rect loDocumentRect = loCells[lsi];
-            if (loKit.HelpButton(loDocumentRect, fDocumentName(loDocuments[lsi].Kind), loLook,
+            bool lbCurrent = liDocument == UWManual.Selected && miAsking < 0;
+            Rect loDocumentRect = loCells[liDocument];
+            if (loKit.HelpButton(loDocumentRect, fDocumentName(loDocuments[liDocument].Kind), loLook,
                 lbCurrent ? UWGuiTheme.Hover : UWGuiTheme.Panel, UWGuiTheme.Hover, UWGuiTheme.Text))
             {
-                if (loDocuments[lsi].IsSpoiler && !UWUserSettings.CluebookConfirmed)
+                if (loDocuments[liDocument].IsSpoiler && !UWUserSettings.CluebookConfirmed)
                 {
-                    miAsking = lsi;
+                    miAsking = liDocument;
                 }
                 else
                 {
                     miAsking = -1;
-                    fShow(lsi);
+                    fShow(liDocument);
                 }
             }
         }
@@ -230,10 +230,10 @@ public sealed class UWHelpManualTab : UWHelpTab
                 UWHelpLookEnum.Dim);
             return;
         }
-        int lsiPages = UWManual.PageCount;
+        int liPages = UWManual.PageCount;
         // Re-clamped every draw, because the page count changes when another document is opened.
         // With no pages the page stays 0 rather than going to -1.
-        msPage = Mathf.Clamp(msPage, 0, Mathf.Max(0, lsiPages - 1));
+        msPage = Mathf.Clamp(msPage, 0, Mathf.Max(0, liPages - 1));
         UWKitRows loKit = pOFlow.Kit;
         UWKitRows.HelpLook loButton = UWHelpKitFlow.ButtonLook(13);
         Rect loArrows = pOFlow.Take(ArrowRowHeight);
@@ -245,7 +245,7 @@ public sealed class UWHelpManualTab : UWHelpTab
         // 88 is the two 44-wide arrows either side of the page label.
         loKit.HelpText(new Rect(loArrows.x + ArrowWidth, loArrows.y,
             Mathf.Max(0f, loArrows.width - 88f), ArrowRowHeight),
-            UWText.F("help.manual.page", msPage + 1, lsiPages),
+            UWText.F("help.manual.page", msPage + 1, liPages),
             UWHelpKitFlow.OneLine(UWHelpLookEnum.Text, TextAnchor.MiddleCenter));
         if (loKit.HelpButton(new Rect(loArrows.xMax - ArrowWidth, loArrows.y,
             ArrowWidth, ArrowRowHeight), ">", loButton))
@@ -269,20 +269,20 @@ public sealed class UWHelpManualTab : UWHelpTab
         float lfHeight = loPage.height * lfPageScale;
         // Fits the page inside the pane at its own aspect. A 640x800 page in a 600x800 pane
         // becomes 600 wide and 750 high.
-        int lsiPageWidth = Mathf.FloorToInt(Mathf.Min(lfWidth, lfHeight * loPageSize.x / loPageSize.y));
-        int lsiPageHeight = Mathf.RoundToInt(lsiPageWidth * loPageSize.y / loPageSize.x);
+        int liPageWidth = Mathf.FloorToInt(Mathf.Min(lfWidth, lfHeight * loPageSize.x / loPageSize.y));
+        int liPageHeight = Mathf.RoundToInt(liPageWidth * loPageSize.y / loPageSize.x);
         // Below 16 pixels the page is not drawn at all.
-        if (lsiPageWidth < 16 || lsiPageHeight < 16)
+        if (liPageWidth < 16 || liPageHeight < 16)
         {
             return;
         }
         Rect loPageDraw = new Rect(
-            Mathf.Round(lfTop + (lfWidth - lsiPageWidth) / 2f),
-            Mathf.Round(lfLeft), lsiPageWidth, lsiPageHeight);
+            Mathf.Round(lfTop + (lfWidth - liPageWidth) / 2f),
+            Mathf.Round(lfLeft), liPageWidth, liPageHeight);
         // The area the controls have measured is in scaled points; the rest is in output pixels.
         Rect loClick = new Rect(loPageDraw.x / lfPageScale, loPageDraw.y / lfPageScale,
-            lsiPageWidth / lfPageScale, lsiPageHeight / lfPageScale);
-        Texture2D loPicture = UWManual.GetPage(msPage, lsiPageWidth, lsiPageHeight);
+            liPageWidth / lfPageScale, liPageHeight / lfPageScale);
+        Texture2D loPicture = UWManual.GetPage(msPage, liPageWidth, liPageHeight);
         if (loPicture != null) loKit.Picture(loClick, loPicture);
         // Returns after opening the reading view so the wheel is not also read on this frame.
         if (loKit.PressedIn(loClick))
@@ -305,8 +305,8 @@ public sealed class UWHelpManualTab : UWHelpTab
     {
         // Kept so the tab uses the context the reading view was drawn with.
         mOContext = pOContext;
-        int lsiPages = UWManual.PageCount;
-        if (lsiPages <= 0)
+        int liPages = UWManual.PageCount;
+        if (liPages <= 0)
         {
             UWHelpWindow.SetReading(false);
             return;
@@ -322,18 +322,18 @@ public sealed class UWHelpManualTab : UWHelpTab
         float lfWidth = lfScreenWidth - 2f * (lfMargin + lfArrows);
         // Spreads put odd page indices on the left, as in a bound book. Page 4 shows 3 and 4, page
         // 5 shows 5 and 6, and page 0 shows alone on the right with the left side left at -1.
-        int lsiLeft = msPage % 2 == 1 ? msPage : msPage - 1;
-        int lsiRight = lsiLeft + 1 < lsiPages ? lsiLeft + 1 : -1;
-        bool lbTwoPages = fPageWidth(lsiLeft, lfHeight)
-            + fPageWidth(lsiRight, lfHeight) <= lfWidth;
+        int liLeft = msPage % 2 == 1 ? msPage : msPage - 1;
+        int liRight = liLeft + 1 < liPages ? liLeft + 1 : -1;
+        bool lbTwoPages = fPageWidth(liLeft, lfHeight)
+            + fPageWidth(liRight, lfHeight) <= lfWidth;
         // A single page when two would not fit.
         if (!lbTwoPages)
         {
             // Alone, the page shown is the current one itself, not the left page of its spread.
-            lsiLeft = msPage;
-            lsiRight = -1;
+            liLeft = msPage;
+            liRight = -1;
         }
-        float lfBookWidth = fPageWidth(lsiLeft, lfHeight) + fPageWidth(lsiRight, lfHeight);
+        float lfBookWidth = fPageWidth(liLeft, lfHeight) + fPageWidth(liRight, lfHeight);
         // Shrinks both pages together to fit the width. A 1200-wide spread in 1000 of room keeps
         // 5/6 of its height.
         if (lfBookWidth > lfWidth && lfBookWidth > 0f)
@@ -352,23 +352,23 @@ public sealed class UWHelpManualTab : UWHelpTab
         float lfPageLeft = Mathf.Round((lfScreenWidth - lfBookWidth) / 2f);
         float lfPageTop = Mathf.Round(lfMargin + (lfScreenHeight - 2f * lfMargin - lfBottom - lfHeight) / 2f);
         bool lbClicked = false;
-        foreach (int lsiPage in new[] { lsiLeft, lsiRight })
+        foreach (int liPage in new[] { liLeft, liRight })
         {
-            if (lsiPage < 0)
+            if (liPage < 0)
             {
                 continue;
             }
-            int lsiPageWidth = Mathf.RoundToInt(fPageWidth(lsiPage, lfHeight));
-            int lsiPageHeight = Mathf.RoundToInt(lfHeight);
+            int liPageWidth = Mathf.RoundToInt(fPageWidth(liPage, lfHeight));
+            int liPageHeight = Mathf.RoundToInt(lfHeight);
             Rect loPageDraw = new Rect(lfPageLeft / lfScale, lfPageTop / lfScale,
-                lsiPageWidth / lfScale, lsiPageHeight / lfScale);
-            Texture2D loPicture = UWManual.GetPage(lsiPage, lsiPageWidth, lsiPageHeight);
+                liPageWidth / lfScale, liPageHeight / lfScale);
+            Texture2D loPicture = UWManual.GetPage(liPage, liPageWidth, liPageHeight);
             if (loPicture != null) pOKit.Picture(loPageDraw, loPicture);
             if (pOKit.PressedIn(loPageDraw)) lbClicked = true;
-            lfPageLeft += lsiPageWidth;
+            lfPageLeft += liPageWidth;
         }
         // The arrows turn two pages at a time over a spread, and page by one otherwise.
-        int lsiStep = lbTwoPages ? 2 : 1;
+        int liStep = lbTwoPages ? 2 : 1;
         float lfArrow = lfArrows / lfScale;
         float lfArrowTop = 320f;
         UWKitRows.HelpLook loArrow = UWHelpKitFlow.ButtonLook(28);
@@ -376,19 +376,19 @@ public sealed class UWHelpManualTab : UWHelpTab
         if (msPage > 0 && pOKit.HelpButton(new Rect(lfMargin / lfScale, lfArrowTop, lfArrow, 80f),
             "<", loArrow))
         {
-            fTurn(-lsiStep);
+            fTurn(-liStep);
         }
         // Hidden once the last page is on screen, whether it is on the left or the right.
-        if (fLastShown(lsiLeft, lsiRight) < lsiPages - 1 && pOKit.HelpButton(
+        if (fLastShown(liLeft, liRight) < liPages - 1 && pOKit.HelpButton(
             new Rect(lfShadeWidth - lfMargin / lfScale - lfArrow, lfArrowTop, lfArrow, 80f),
             ">", loArrow))
         {
-            fTurn(lsiStep);
+            fTurn(liStep);
         }
         // A spread is labelled with both of its pages, and a single page with its own number.
-        string lsPageLabel = lsiRight >= 0 && lsiLeft >= 0
-            ? UWText.F("help.manual.pages", lsiLeft + 1, lsiRight + 1, lsiPages)
-            : UWText.F("help.manual.page", Mathf.Max(lsiLeft, lsiRight) + 1, lsiPages);
+        string lsPageLabel = liRight >= 0 && liLeft >= 0
+            ? UWText.F("help.manual.pages", liLeft + 1, liRight + 1, liPages)
+            : UWText.F("help.manual.page", Mathf.Max(liLeft, liRight) + 1, liPages);
         pOKit.HelpText(new Rect(0f, 720f - lfBottom / lfScale - lfMargin / lfScale, lfShadeWidth,
             lfBottom / lfScale), lsPageLabel + "      " + UWText.T("help.manual.reading_keys"),
             UWHelpKitFlow.OneLine(UWHelpLookEnum.Text, TextAnchor.MiddleCenter));
@@ -397,11 +397,11 @@ public sealed class UWHelpManualTab : UWHelpTab
         {
             if (pOKit.KeyWithRepeat(Key.LeftArrow) || pOKit.KeyWithRepeat(Key.PageUp))
             {
-                fTurn(-lsiStep);
+                fTurn(-liStep);
             }
             if (pOKit.KeyWithRepeat(Key.RightArrow) || pOKit.KeyWithRepeat(Key.PageDown) || pOKit.KeyWithRepeat(Key.Space))
             {
-                fTurn(lsiStep);
+                fTurn(liStep);
             }
             if (loKeyboard.homeKey.wasPressedThisFrame)
             {
@@ -410,7 +410,7 @@ public sealed class UWHelpManualTab : UWHelpTab
             if (loKeyboard.endKey.wasPressedThisFrame)
             {
                 // Pages is above 0 here, ensured by the early return.
-                msPage = lsiPages - 1;
+                msPage = liPages - 1;
             }
             // Tab held with Alt is not taken, so switching windows with Alt+Tab does not also
             // close the view.
@@ -425,7 +425,7 @@ public sealed class UWHelpManualTab : UWHelpTab
         float lfWheel = pOKit.WheelIn(new Rect(0f, 0f, lfShadeWidth, 720f));
         if (lfWheel != 0)
         {
-            fTurn(lfWheel < 0 ? lsiStep : -lsiStep);
+            fTurn(lfWheel < 0 ? liStep : -liStep);
         }
         else if (lbClicked)
         {
