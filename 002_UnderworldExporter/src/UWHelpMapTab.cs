@@ -99,7 +99,7 @@ public sealed class UWHelpMapTab : UWHelpTab
 
         UWAutomapPictures loMap = loGameUI.AutomapPictures;
         // False when there is no player position or the pane has no visible width.
-        if (!fPlaceMap(loMap, out Rect loClip, out int lsiScale, out float lfOriginX,
+        if (!fPlaceMap(loMap, out Rect loClip, out int liScale, out float lfOriginX,
             out float lfOriginY))
         {
             return;
@@ -115,25 +115,25 @@ public sealed class UWHelpMapTab : UWHelpTab
             loKit.Picture(fUnits(new Rect(
                 loClip.x + lfOriginX,
                 loClip.y + lfOriginY,
-                loParchment.width * lsiScale,
-                loParchment.height * lsiScale), lfScale), loParchment);
+                loParchment.width * liScale,
+                loParchment.height * liScale), lfScale), loParchment);
         }
         // The explored tiles, drawn before the notes.
         if (mOMapTiles != null)
         {
             Vector2 loTilesAt = UWAutomapPictures.TilesTopLeft;
-            float lfTilesSize = 192 * lsiScale;
+            float lfTilesSize = 192 * liScale;
             loKit.Picture(fUnits(new Rect(
-                loClip.x + lfOriginX + loTilesAt.x * lsiScale,
-                loClip.y + lfOriginY + loTilesAt.y * lsiScale,
+                loClip.x + lfOriginX + loTilesAt.x * liScale,
+                loClip.y + lfOriginY + loTilesAt.y * liScale,
                 lfTilesSize, lfTilesSize), lfScale), mOMapTiles);
         }
         foreach (UWAutomapPictures.Note loNote in loMap.GetNotes())
         {
             loKit.Picture(fUnits(new Rect(
-                loClip.x + lfOriginX + loNote.TopLeft.x * lsiScale,
-                loClip.y + lfOriginY + loNote.TopLeft.y * lsiScale,
-                loNote.Texture.width * lsiScale, loNote.Texture.height * lsiScale), lfScale),
+                loClip.x + lfOriginX + loNote.TopLeft.x * liScale,
+                loClip.y + lfOriginY + loNote.TopLeft.y * liScale,
+                loNote.Texture.width * liScale, loNote.Texture.height * liScale), lfScale),
                 loNote.Texture);
         }
         loKit.EndClipArea();
@@ -149,15 +149,15 @@ public sealed class UWHelpMapTab : UWHelpTab
             pOFlow.Line(UWText.T("help.map.no_level"), UWHelpLookEnum.Dim);
             return;
         }
-        int lsiLevel = loLevelLoader.CurrentLevelIndex + 1;
+        int liLevel = loLevelLoader.CurrentLevelIndex + 1;
         // Without the game's own map screen for this level there is nothing to draw.
-        if (!UWHelpMapUw2.HasMap(lsiLevel))
+        if (!UWHelpMapUw2.HasMap(liLevel))
         {
             pOFlow.Line(UWText.T("help.map.title"), UWHelpLookEnum.Heading);
             pOFlow.Line(UWText.T("help.map.no_map_uw2"), UWHelpLookEnum.Dim);
             return;
         }
-        pOFlow.Line(UWText.F("help.map.level", lsiLevel), UWHelpLookEnum.Dim);
+        pOFlow.Line(UWText.F("help.map.level", liLevel), UWHelpLookEnum.Dim);
         pOFlow.Space(6f);
 
         Rect loArea = pOFlow.Rest();
@@ -186,13 +186,13 @@ public sealed class UWHelpMapTab : UWHelpTab
 
         // Rebuilt every half second and, between those, whenever the tile the player is on
         // changes, so the marker moves every tile.
-        if (mOSecondMap.Picture == null || mOSecondMap.Level != lsiLevel
+        if (mOSecondMap.Picture == null || mOSecondMap.Level != liLevel
             || loPlayerTile.X != mOSecondBuiltAt.X || loPlayerTile.Y != mOSecondBuiltAt.Y
             || Time.unscaledTime - mfMapBuiltTime >= MapRefreshSeconds)
         {
             // On failure the old picture and time are kept, so the build is tried again on the
             // next draw.
-            if (!mOSecondMap.Build(loImporter, lsiLevel))
+            if (!mOSecondMap.Build(loImporter, liLevel))
             {
                 return;
             }
@@ -200,7 +200,7 @@ public sealed class UWHelpMapTab : UWHelpTab
             mfMapBuiltTime = Time.unscaledTime;
         }
 
-        if (!fPlace(mOSecondMap.PlayerPixel, UWHelpMapUw2.TilePixels, out Rect loClip, out int lsiStep,
+        if (!fPlace(mOSecondMap.PlayerPixel, UWHelpMapUw2.TilePixels, out Rect loClip, out int liStep,
             out float lfOriginX, out float lfOriginY))
         {
             return;
@@ -212,14 +212,14 @@ public sealed class UWHelpMapTab : UWHelpTab
         loKit.Fill(loClipUnits, UWGuiTheme.Background);
         loKit.Picture(fUnits(new Rect(
             loClip.x + lfOriginX, loClip.y + lfOriginY,
-            loPicture.width * lsiStep, loPicture.height * lsiStep), lfScale), loPicture);
+            loPicture.width * liStep, loPicture.height * liStep), lfScale), loPicture);
         // The level's own map notes, over the map.
         foreach (UWAutomapPictures.Note loNote in mOSecondMap.Notes)
         {
             loKit.Picture(fUnits(new Rect(
-                loClip.x + lfOriginX + loNote.TopLeft.x * lsiStep,
-                loClip.y + lfOriginY + loNote.TopLeft.y * lsiStep,
-                loNote.Texture.width * lsiStep, loNote.Texture.height * lsiStep), lfScale),
+                loClip.x + lfOriginX + loNote.TopLeft.x * liStep,
+                loClip.y + lfOriginY + loNote.TopLeft.y * liStep,
+                loNote.Texture.width * liStep, loNote.Texture.height * liStep), lfScale),
                 loNote.Texture);
         }
         // No marker besides the picture's own: on this screen the marker is part of the map.
