@@ -634,42 +634,42 @@ public class UWHelpWindow : MonoBehaviour
         // Seven tabs make two groups, 0–3 and 4–6; a group never borrows tabs from the next.
         for (int liGroup = 0; liGroup < mOTabs.Length; liGroup += TabsPerRow)
         {
-            int lfEnd = Mathf.Min(liGroup + TabsPerRow, mOTabs.Length);
-            int lfFirst = liGroup;
+            int liEnd = Mathf.Min(liGroup + TabsPerRow, mOTabs.Length);
+            int liFirst = liGroup;
 
-            while (lfFirst < lfEnd)
+            while (liFirst < liEnd)
             {
-                int lfCount = lfEnd - lfFirst;
+                int liCount = liEnd - liFirst;
 
                 // Drops tabs from the row until their names fit.
-                while (lfCount > 1 && fTabsWidth(lfFirst, lfCount, in lOLook) > pOInner.width)
+                while (liCount > 1 && fTabsWidth(liFirst, liCount, in lOLook) > pOInner.width)
                 {
-                    lfCount--;
+                    liCount--;
                 }
 
                 // Natural widths leave out the 20-unit padding that fTabsWidth adds, and the row
                 // sizing shares out the space.
-                float[] lfNaturalWidths = new float[lfCount];
-                float[] lfCellWidths = new float[lfCount];
+                float[] lfNaturalWidths = new float[liCount];
+                float[] lfCellWidths = new float[liCount];
 
-                for (int lfTab = 0; lfTab < lfCount; lfTab++)
+                for (int liTab = 0; liTab < liCount; liTab++)
                 {
-                    lfNaturalWidths[lfTab] = mOKit.HelpTextWidth(UWData.UWText.T(mOTabs[lfFirst + lfTab].TitleId), in lOLook);
+                    lfNaturalWidths[liTab] = mOKit.HelpTextWidth(UWData.UWText.T(mOTabs[liFirst + liTab].TitleId), in lOLook);
                 }
 
                 UWData.UWRowSizing.SegmentWidths(pOInner.width, lfNaturalWidths, lfCellWidths);
 
                 float lfX = pOInner.x;
 
-                for (int lfTab = 0; lfTab < lfCount; lfTab++)
+                for (int liTab = 0; liTab < liCount; liTab++)
                 {
-                    UWHelpTab lfHits = mOTabs[lfFirst + lfTab];
+                    UWHelpTab lfHits = mOTabs[liFirst + liTab];
                     bool            lbActive = lfHits == mOActive;
                     UWKitRows.HelpLook lOTab   = lOLook;
 
                     lOTab.Colour = lbActive ? UWGuiTheme.Accent : UWGuiTheme.Text;
 
-                    if (mOKit.HelpButton(new Rect(lfX, lfY, lfCellWidths[lfTab], TabHeight),
+                    if (mOKit.HelpButton(new Rect(lfX, lfY, lfCellWidths[liTab], TabHeight),
                                     UWData.UWText.T(lfHits.TitleId), in lOTab,
                                     lbActive ? UWGuiTheme.Hover : UWGuiTheme.Panel, UWGuiTheme.Hover,
                                     lbActive ? UWGuiTheme.Accent : UWGuiTheme.Text))
@@ -679,11 +679,11 @@ public class UWHelpWindow : MonoBehaviour
                         fShow(lfHits);
                     }
 
-                    lfX += lfCellWidths[lfTab];
+                    lfX += lfCellWidths[liTab];
                 }
 
                 lfY += TabHeight;
-                lfFirst += lfCount;
+                liFirst += liCount;
             }
         }
 
@@ -699,10 +699,10 @@ public class UWHelpWindow : MonoBehaviour
     {
         float lfWidth = 0f;
 
-        for (int lfTab = piFirst; lfTab < piFirst + piCount; lfTab++)
+        for (int liTab = piFirst; liTab < piFirst + piCount; liTab++)
         {
             // Each name gets 20 units of padding. Three names of 60 need 240.
-            lfWidth += mOKit.HelpTextWidth(UWData.UWText.T(mOTabs[lfTab].TitleId), in pOLook) + 20f;
+            lfWidth += mOKit.HelpTextWidth(UWData.UWText.T(mOTabs[liTab].TitleId), in pOLook) + 20f;
         }
 
         return lfWidth;
