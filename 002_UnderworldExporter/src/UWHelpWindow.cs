@@ -663,20 +663,20 @@ public class UWHelpWindow : MonoBehaviour
 
                 for (int liTab = 0; liTab < liCount; liTab++)
                 {
-                    UWHelpTab lfHits = mOTabs[liFirst + liTab];
-                    bool            lbActive = lfHits == mOActive;
+                    UWHelpTab lrTab = mOTabs[liFirst + liTab];
+                    bool            lbActive = lrTab == mOActive;
                     UWKitRows.HelpLook lOTab   = lOLook;
 
                     lOTab.Colour = lbActive ? UWGuiTheme.Accent : UWGuiTheme.Text;
 
                     if (mOKit.HelpButton(new Rect(lfX, lfY, lfCellWidths[liTab], TabHeight),
-                                    UWData.UWText.T(lfHits.TitleId), in lOTab,
+                                    UWData.UWText.T(lrTab.TitleId), in lOTab,
                                     lbActive ? UWGuiTheme.Hover : UWGuiTheme.Panel, UWGuiTheme.Hover,
                                     lbActive ? UWGuiTheme.Accent : UWGuiTheme.Text))
                     {
                         // The area is let go before the switch, as fShow also does.
                         mOKit.LetGoOfArea();
-                        fShow(lfHits);
+                        fShow(lrTab);
                     }
 
                     lfX += lfCellWidths[liTab];
