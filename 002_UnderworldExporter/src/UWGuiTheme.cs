@@ -32,8 +32,8 @@ public static class UWGuiTheme
     private static Palette[] fPalettes()
     {
         Palette[] laPalettes = new Palette[UWWindowThemes.All.Length];
-        for (int lii = 0; lii < laPalettes.Length; lii++)
-            laPalettes[lii] = UWWindowThemes.All[lii] == UWWindowThemes.Plain ? Plain : new Palette(UWWindowThemes.All[lii]);
+        for (int liTheme = 0; liTheme < laPalettes.Length; liTheme++)
+            laPalettes[liTheme] = UWWindowThemes.All[liTheme] == UWWindowThemes.Plain ? Plain : new Palette(UWWindowThemes.All[liTheme]);
         return laPalettes;
     }
 
@@ -101,8 +101,8 @@ public static class UWGuiTheme
             return null;
 
         // Same rule as Current: the palette's theme must be one of All, or the index is -1.
-        int lii = System.Array.IndexOf(UWWindowThemes.All, pOPalette.Theme);
-        GroundPictures loPictures = msPictures[lii];
+        int liTheme = System.Array.IndexOf(UWWindowThemes.All, pOPalette.Theme);
+        GroundPictures loPictures = msPictures[liTheme];
         // If any of the four is null, the whole set is rebuilt. This includes a texture Unity has
         // destroyed, because Unity's == treats a destroyed object as null.
         if (loPictures != null && loPictures.Gradient != null && loPictures.Clouds != null && loPictures.Light != null && loPictures.Grain != null)
@@ -122,7 +122,7 @@ public static class UWGuiTheme
         };
         // The cache is replaced only after all four textures exist, so a set is never stored half
         // built.
-        msPictures[lii] = loPictures;
+        msPictures[liTheme] = loPictures;
         return loPictures;
     }
 
