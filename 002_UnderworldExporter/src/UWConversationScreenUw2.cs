@@ -427,15 +427,15 @@ public sealed class UWConversationScreenUw2 : MonoBehaviour
         mOLines.Clear();
         if (!mOView.MorePending && mOView.PendingPicture == 0 && !mOView.HoldPending)
         {
-            for (int lii = 0; lii < mOSession.Choices.Count; lii++)
+            for (int liChoice = 0; liChoice < mOSession.Choices.Count; liChoice++)
             {
                 List<string> lORows = UWTextLayout.WrapText(lOFont,
-                    UWConversationLayout.FormatChoice(lii, mOSession.Choices[lii]),
+                    UWConversationLayout.FormatChoice(liChoice, mOSession.Choices[liChoice]),
                     302);
                 mOLines.AddRange(lORows);
                 foreach (string _ in lORows)
                 {
-                    mOAnswerOfRow.Add(lii + 1);
+                    mOAnswerOfRow.Add(liChoice + 1);
                 }
             }
         }
@@ -462,9 +462,9 @@ public sealed class UWConversationScreenUw2 : MonoBehaviour
         // Each line takes its role's ink, and with no roles every line uses role 0's ink. pORoles
         // must have at least as many entries as pOLines.
         Color32[] lOColours = new Color32[pOLines.Count];
-        for (int lii = 0; lii < lOColours.Length; lii++)
+        for (int liLine = 0; liLine < lOColours.Length; liLine++)
         {
-            lOColours[lii] = fPalette(fInk(pORoles != null ? pORoles[lii] : 0));
+            lOColours[liLine] = fPalette(fInk(pORoles != null ? pORoles[liLine] : 0));
         }
         UWTextLabel.Get(pOImage).SetText(fFont, pOLines, piWidth, lOColours,
             UWTextRaster.ColoursEnum.PerLine, false, FilterMode.Point, false, FontStyle.Normal, -0.5f, 0f);
@@ -495,10 +495,10 @@ public sealed class UWConversationScreenUw2 : MonoBehaviour
     {
         // All three pieces on a side get the same picture, picked by the view's current edge
         // frame.
-        for (int lii = 0; lii < 3; lii++)
+        for (int liPiece = 0; liPiece < 3; liPiece++)
         {
-            UWScreenUi.SetTexture(mOLeftEdges[lii], fEdge(UWScrollEdgeRules.GetConversationLeftImage(mOView.EdgeFrame)));
-            UWScreenUi.SetTexture(mORightEdges[lii], fEdge(UWScrollEdgeRules.GetConversationRightImage(mOView.EdgeFrame)));
+            UWScreenUi.SetTexture(mOLeftEdges[liPiece], fEdge(UWScrollEdgeRules.GetConversationLeftImage(mOView.EdgeFrame)));
+            UWScreenUi.SetTexture(mORightEdges[liPiece], fEdge(UWScrollEdgeRules.GetConversationRightImage(mOView.EdgeFrame)));
         }
     }
 
@@ -742,7 +742,7 @@ public sealed class UWConversationScreenUw2 : MonoBehaviour
         int liCapacity = fLookCapacity();
         // Up to LinesAboveMore(capacity) lines move from pending onto the page; with fewer left,
         // all of them move.
-        for (int lii = UWMessageLogModel.LinesAboveMore(liCapacity); lii > 0 && mOLookPending.Count > 0; lii--)
+        for (int liLine = UWMessageLogModel.LinesAboveMore(liCapacity); liLine > 0 && mOLookPending.Count > 0; liLine--)
         {
             mOLookLines.Add(mOLookPending[0]);
             mOLookPending.RemoveAt(0);
@@ -776,9 +776,9 @@ public sealed class UWConversationScreenUw2 : MonoBehaviour
         // The view gets the whole joined text and the current time on every draw.
         mOView.ShowLookText(msLookText, Time.unscaledTime);
         mOLines.Clear();
-        for (int lii = liSkip; lii < mOLookLines.Count; lii++)
+        for (int liLine = liSkip; liLine < mOLookLines.Count; liLine++)
         {
-            mOLines.Add(mOLookLines[lii]);
+            mOLines.Add(mOLookLines[liLine]);
             lORoles.Add(default);
         }
         if (lbOnMore)
@@ -832,14 +832,14 @@ public sealed class UWConversationScreenUw2 : MonoBehaviour
 
     private static int fSlotAt(bool pbPlayer, int piX, int piY)
     {
-        for (int lii = 0; lii < 6; lii++)
+        for (int liSlot = 0; liSlot < 6; liSlot++)
         {
-            int liLeft = fSlotLeft(pbPlayer, lii);
-            int liTop = fSlotTopY(lii);
+            int liLeft = fSlotLeft(pbPlayer, liSlot);
+            int liTop = fSlotTopY(liSlot);
             // Each slot is hit over 17 by 17 pixels, both edges included.
             if (piX >= liLeft && piX <= liLeft + 16 && piY <= liTop && piY >= liTop - 16)
             {
-                return lii;
+                return liSlot;
             }
         }
         return -1;
@@ -1082,10 +1082,10 @@ public sealed class UWConversationScreenUw2 : MonoBehaviour
     private void fDrawTrade()
     {
         miTradeVersion = mOSession.Trade.Version;
-        for (int lii = 0; lii < 6; lii++)
+        for (int liSlot = 0; liSlot < 6; liSlot++)
         {
-            fDrawSlot(false, lii);
-            fDrawSlot(true, lii);
+            fDrawSlot(false, liSlot);
+            fDrawSlot(true, liSlot);
         }
     }
 
