@@ -598,10 +598,10 @@ internal sealed class UWModernBagPages
       lOWindow.BadgeText.color = UWModernPalette.LightText;
       // The window's gold frame.
       lOWindow.Frame = new Image[4];
-      for (int lIi = 0; lIi < lOWindow.Frame.Length; lIi++)
+      for (int liSide = 0; liSide < lOWindow.Frame.Length; liSide++)
         {
-        lOWindow.Frame[lIi] = UWUiKit.CreateImage(lOWindow.Root, "Frame", UWModernPalette.Gold);
-        lOWindow.Frame[lIi].enabled = false;
+        lOWindow.Frame[liSide] = UWUiKit.CreateImage(lOWindow.Root, "Frame", UWModernPalette.Gold);
+        lOWindow.Frame[liSide].enabled = false;
         }
       lOWindow.Group = lOWindow.Root.gameObject.AddComponent<CanvasGroup>();
       lOWindow.Group.interactable = false;   // the windows take input through the pages, not themselves
