@@ -245,9 +245,9 @@ namespace UWDataImport.UWData {
                 }
             }
             // The cleared backdrop becomes index 0, which ToRgba makes see-through.
-            for (int lII = 0; lII < lbCleared.Length; lII++) {
-                if (lbCleared[lII]) {
-                    pyIndices[lII] = 0;
+            for (int lIOffset = 0; lIOffset < lbCleared.Length; lIOffset++) {
+                if (lbCleared[lIOffset]) {
+                    pyIndices[lIOffset] = 0;
                 }
             }
             return lbCleared;
