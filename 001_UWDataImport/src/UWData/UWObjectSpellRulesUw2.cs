@@ -172,13 +172,13 @@ namespace UWDataImport.UWData {
 
             piLevel = piPlayerLevel;
 
-            for (int vlI = 0; vlI < 2; vlI++) {
-                if (vaLevels[vlI] == piPlayerLevel) {
+            for (int vlIndex = 0; vlIndex < 2; vlIndex++) {
+                if (vaLevels[vlIndex] == piPlayerLevel) {
                     continue;
                 }
 
-                if (vaLevels[vlI] != 0) {
-                    piLevel = vaLevels[vlI];
+                if (vaLevels[vlIndex] != 0) {
+                    piLevel = vaLevels[vlIndex];
                     return GateEnum.OtherLevel;
                 }
 
@@ -371,18 +371,18 @@ namespace UWDataImport.UWData {
 
             System.Text.StringBuilder oSpells = new System.Text.StringBuilder();
 
-            for (int vlI = 0; vlI < vaSpells.Length; vlI++) {
-                if (vaSpells[vlI] == 0x0ff) {
+            for (int vlIndex = 0; vlIndex < vaSpells.Length; vlIndex++) {
+                if (vaSpells[vlIndex] == 0x0ff) {
                     continue;
                 }
 
                 // The top two bits are the level and the low six the name, so 0x45 is level 1,
                 // name 5.
-                int viLevel = (vaSpells[vlI] & 0xc0) >> 6;
-                int viName = vaSpells[vlI] & ~0xc0;
+                int viLevel = (vaSpells[vlIndex] & 0xc0) >> 6;
+                int viName = vaSpells[vlIndex] & ~0xc0;
 
                 // A level-zero heal on a creature of race fifteen reads as level one, name six.
-                if (viLevel == 0 && pOCritter.Race == 15 && Array.IndexOf(HealSpellIndices, vaSpells[vlI]) >= 0) {
+                if (viLevel == 0 && pOCritter.Race == 15 && Array.IndexOf(HealSpellIndices, vaSpells[vlIndex]) >= 0) {
                     viLevel = 1;
                     viName = 6;
                 }
@@ -392,11 +392,11 @@ namespace UWDataImport.UWData {
                 viName = viLevel > 0 ? viName + ((viLevel + 12) << 4) : viName + 256;
                 oSpells.Append(UWText.Block(pOData, 6, viName + 1, ""));
 
-                if (viPresent - vlI > 2) {
+                if (viPresent - vlIndex > 2) {
                     oSpells.Append(", ");
                 }
 
-                if (viPresent - vlI == 2) {
+                if (viPresent - vlIndex == 2) {
                     oSpells.Append(UWText.General(pOData, AndString, ""));
                 }
             }
