@@ -42,11 +42,11 @@ public static class UWShaderGlobals
 
 	public static void SetFloat(int piId, float pfValue)
 	{
-		float StaticA;
+		float lfCached;
 
 		// The first write to an id always goes through, because TryGetValue fails. After that,
 		// only a value with different bits goes through.
-		if (msFloats.TryGetValue(piId, out StaticA) && fSame(StaticA, pfValue))
+		if (msFloats.TryGetValue(piId, out lfCached) && fSame(lfCached, pfValue))
 		{
 			return;
 		}
@@ -55,10 +55,10 @@ public static class UWShaderGlobals
 	}
 	public static void SetVector(int piId, Vector4 pOValue)
 	{
-		Vector4 StaticA = default;
+		Vector4 lOCached = default;
 
 		// Compares the four components bit by bit, with the same rule as the float overload.
-		if (msVectors.TryGetValue(piId, out StaticA) && fSame(StaticA, pOValue))
+		if (msVectors.TryGetValue(piId, out lOCached) && fSame(lOCached, pOValue))
 		{
 			return;
 		}
@@ -67,11 +67,11 @@ public static class UWShaderGlobals
 	}
 	public static void SetTexture(int piId, Texture pOValue)
 	{
-		Texture StaticA = null;
+		Texture lOCached = null;
 
 		// Compares references, not Unity's == for objects. That operator treats a destroyed
 		// texture as null, which would let clearing a destroyed binding be skipped.
-		if (msTextures.TryGetValue(piId, out StaticA) && ReferenceEquals(StaticA, pOValue))
+		if (msTextures.TryGetValue(piId, out lOCached) && ReferenceEquals(lOCached, pOValue))
 		{
 			return;
 		}
@@ -84,30 +84,30 @@ public static class UWShaderGlobals
 	/// </summary>
 	public static void SetVectorArray(int piId, Vector4[] pOValues)
 	{
-		Vector4[] StaticA;
+		Vector4[] lOCached;
 
 		if (pOValues == null)
 		{
 			return;
 		}
-		StaticA = null;
-		msVectorArrays.TryGetValue(piId, out StaticA);
+		lOCached = null;
+		msVectorArrays.TryGetValue(piId, out lOCached);
 		// The lengths must match before fSame is called. fSame indexes the second array by the
 		// first one's length.
-		if (StaticA != null && StaticA.Length == pOValues.Length && fSame(StaticA, pOValues))
+		if (lOCached != null && lOCached.Length == pOValues.Length && fSame(lOCached, pOValues))
 		{
 			return;
 		}
 		// The cached array is reallocated only when the length changes. Otherwise the new values
 		// are copied into the existing array, so repeated writes of one length allocate nothing.
-		if (StaticA == null || StaticA.Length != pOValues.Length)
+		if (lOCached == null || lOCached.Length != pOValues.Length)
 		{
-			StaticA = new Vector4[pOValues.Length];
-			msVectorArrays[piId] = StaticA;
+			lOCached = new Vector4[pOValues.Length];
+			msVectorArrays[piId] = lOCached;
 		}
 		// The cache keeps its own copy, so a caller changing its array later cannot make the cache
 		// agree with values that were never written.
-		Array.Copy(pOValues, StaticA, pOValues.Length);
+		Array.Copy(pOValues, lOCached, pOValues.Length);
 		Shader.SetGlobalVectorArray(piId, pOValues);
 	}
 	/// <summary>Binds no texture to piId.</summary>
@@ -121,27 +121,27 @@ public static class UWShaderGlobals
 	/// </summary>
 	public static void ClearVectorArray(int piId)
 	{
-		Vector4[] StaticA;
-		bool AllZero;
+		Vector4[] lOCached;
+		bool lbAllZero;
 
-		if (!msVectorArrays.TryGetValue(piId, out StaticA))
+		if (!msVectorArrays.TryGetValue(piId, out lOCached))
 		{
 			return;
 		}
-		AllZero = true;
+		lbAllZero = true;
 		// Stops at the first non-zero entry. An empty array counts as all zero.
-		for (int I = 0; AllZero && I < StaticA.Length; I++)
+		for (int liAt = 0; lbAllZero && liAt < lOCached.Length; liAt++)
 		{
-			AllZero = fSame(StaticA[I], Vector4.zero);
+			lbAllZero = fSame(lOCached[liAt], Vector4.zero);
 		}
-		if (AllZero)
+		if (lbAllZero)
 		{
 			return;
 		}
-		Array.Clear(StaticA, 0, StaticA.Length);
+		Array.Clear(lOCached, 0, lOCached.Length);
 		// Writes the cached array, now zeroed, so the global keeps the length it was first set
 		// with.
-		Shader.SetGlobalVectorArray(piId, StaticA);
+		Shader.SetGlobalVectorArray(piId, lOCached);
 	}
 	/// <summary>
 	/// Drops every write recorded for piId, so the next setter call writes through 
@@ -192,14 +192,14 @@ public static class UWShaderGlobals
 	/// </summary>
 	public static int AppendStale(StringBuilder pOText)
 	{
-		int count;
+		int liStale;
 		float ActualFloat;
 		Vector4 ActualVector;
 		Texture ActualTexture;
 		Vector4[] ActualArray;
 		bool ArraySame;
 
-		count = 0;
+		liStale = 0;
 		foreach (KeyValuePair<int, float> Item in msFloats)
 		{
 			ActualFloat = Shader.GetGlobalFloat(Item.Key);
@@ -207,7 +207,7 @@ public static class UWShaderGlobals
 			{
 				// "R" formatting round-trips, so two floats that differ only in their last bit
 				// print as different strings.
-				count += fAppendStale(pOText, Item.Key, Item.Value.ToString("R"), ActualFloat.ToString("R"));
+				liStale += fAppendStale(pOText, Item.Key, Item.Value.ToString("R"), ActualFloat.ToString("R"));
 			}
 		}
 		foreach (KeyValuePair<int, Vector4> Item in msVectors)
@@ -215,7 +215,7 @@ public static class UWShaderGlobals
 			ActualVector = Shader.GetGlobalVector(Item.Key);
 			if (!fSame(ActualVector, Item.Value))
 			{
-				count += fAppendStale(pOText, Item.Key, Item.Value.ToString("R"), ActualVector.ToString("R"));
+				liStale += fAppendStale(pOText, Item.Key, Item.Value.ToString("R"), ActualVector.ToString("R"));
 			}
 		}
 		foreach (KeyValuePair<int, Texture> Item in msTextures)
@@ -223,7 +223,7 @@ public static class UWShaderGlobals
 			ActualTexture = Shader.GetGlobalTexture(Item.Key);
 			if (ActualTexture != Item.Value)
 			{
-				count += fAppendStale(pOText, Item.Key, fTextureName(Item.Value), fTextureName(ActualTexture));
+				liStale += fAppendStale(pOText, Item.Key, fTextureName(Item.Value), fTextureName(ActualTexture));
 			}
 		}
 		foreach (KeyValuePair<int, Vector4[]> Item in msVectorArrays)
@@ -232,16 +232,16 @@ public static class UWShaderGlobals
 			// The global that is read back may be longer than what was recorded. Only the recorded
 			// prefix is compared.
 			ArraySame = ActualArray != null && ActualArray.Length >= Item.Value.Length;
-			for (int I = 0; ArraySame && I < Item.Value.Length; I++)
+			for (int liAt = 0; ArraySame && liAt < Item.Value.Length; liAt++)
 			{
-				ArraySame = fSame(ActualArray[I], Item.Value[I]);
+				ArraySame = fSame(ActualArray[liAt], Item.Value[liAt]);
 			}
 			if (!ArraySame)
 			{
-				count += fAppendStale(pOText, Item.Key, "vectors[" + Item.Value.Length + "]", ActualArray != null ? "vectors[" + ActualArray.Length + "], other values" : "none");
+				liStale += fAppendStale(pOText, Item.Key, "vectors[" + Item.Value.Length + "]", ActualArray != null ? "vectors[" + ActualArray.Length + "], other values" : "none");
 			}
 		}
-		return count;
+		return liStale;
 	}
 
 	// -------------------------------------------- functions, private
@@ -277,9 +277,9 @@ public static class UWShaderGlobals
 	/// <summary>Compares arrays of equal length.</summary>
 	private static bool fSame(Vector4[] pOA, Vector4[] pOB)
 	{
-		for (int I = 0; I < pOA.Length; I++)
+		for (int liAt = 0; liAt < pOA.Length; liAt++)
 		{
-			if (!fSame(pOA[I], pOB[I]))
+			if (!fSame(pOA[liAt], pOB[liAt]))
 			{
 				return false;
 			}
@@ -308,44 +308,44 @@ public static class UWShaderGlobalsDump
 	/// </summary>
 	public static string Dump()
 	{
-		StringBuilder StaticA;
+		StringBuilder lOReport;
 		List<string> Names;
-		int count;
+		int liStale;
 
-		StaticA = new StringBuilder();
-		StaticA.Append("Underworld Revisited shader globals, ").Append(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")).Append('\n');
-		fAppendWhere(StaticA);
-		StaticA.Append('\n');
+		lOReport = new StringBuilder();
+		lOReport.Append("Underworld Revisited shader globals, ").Append(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")).Append('\n');
+		fAppendWhere(lOReport);
+		lOReport.Append('\n');
 		Names = new List<string>(UWShaderIds.GlobalNames);
 		// Ordinal sorting keeps the line order the same on every machine, whatever the culture.
 		Names.Sort(StringComparer.Ordinal);
-		foreach (string Name in Names)
+		foreach (string lsName in Names)
 		{
-			StaticA.Append(Name).Append(" = ").Append(fDescribe(Name)).Append('\n');
+			lOReport.Append(lsName).Append(" = ").Append(fDescribe(lsName)).Append('\n');
 		}
-		StaticA.Append('\n');
-		fAppendResources(StaticA);
+		lOReport.Append('\n');
+		fAppendResources(lOReport);
 		// The stale report comes last, and its count is kept for the warning after the file is
 		// written.
-		count = UWShaderGlobals.AppendStale(StaticA);
+		liStale = UWShaderGlobals.AppendStale(lOReport);
 		// Only writing the file is guarded. A failure logs a warning and returns null, and the
 		// text built so far is discarded.
 		try
 		{
-			string StaticB;
+			string lsPath;
 
-			StaticB = Path.Combine(UWUserFolder.Path, "shader-globals-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".txt");
-			File.WriteAllText(StaticB, StaticA.ToString());
-			Debug.Log("Shader globals written to " + StaticB);
-			if (count > 0)
+			lsPath = Path.Combine(UWUserFolder.Path, "shader-globals-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".txt");
+			File.WriteAllText(lsPath, lOReport.ToString());
+			Debug.Log("Shader globals written to " + lsPath);
+			if (liStale > 0)
 			{
-				Debug.LogWarning(count + " shader globals differ from the cache of UWShaderGlobals, see " + StaticB);
+				Debug.LogWarning(liStale + " shader globals differ from the cache of UWShaderGlobals, see " + lsPath);
 			}
 			if (UWScene.Interaction != null)
 			{
-				UWScene.Interaction.AddMessage("Shader globals written to " + Path.GetFileName(StaticB));
+				UWScene.Interaction.AddMessage("Shader globals written to " + Path.GetFileName(lsPath));
 			}
-			return StaticB;
+			return lsPath;
 		}
 		catch (Exception StaticE)
 		{
@@ -397,28 +397,28 @@ public static class UWShaderGlobalsDump
 		Vector4[] Vectors = Shader.GetGlobalVectorArray(psName);
 		if (Vectors != null && Vectors.Length > 0)
 		{
-			int count = 0;
+			int liNonZero = 0;
 			System.Text.StringBuilder Sample = new System.Text.StringBuilder("vectors[" + Vectors.Length + "]");
 
 			foreach (Vector4 Item in Vectors)
 			{
 				if (Item != Vector4.zero)
 				{
-					count++;
+					liNonZero++;
 					// Every non-zero vector is counted, but only the first 8 are printed. For
 					// example, 20 non-zero entries show 8 vectors and "(20 non-zero)".
-					if (count <= 8)
+					if (liNonZero <= 8)
 					{
 						Sample.Append(' ').Append(fVector(Item));
 					}
 				}
 			}
-			return Sample.Append(" (").Append(count).Append(" non-zero)").ToString();
+			return Sample.Append(" (").Append(liNonZero).Append(" non-zero)").ToString();
 		}
-		float[] StaticA = Shader.GetGlobalFloatArray(psName);
-		if (StaticA != null && StaticA.Length > 0)
+		float[] lfValues = Shader.GetGlobalFloatArray(psName);
+		if (lfValues != null && lfValues.Length > 0)
 		{
-			return "floats[" + StaticA.Length + "] " + string.Join(" ", Array.ConvertAll(StaticA, delegate(float pfAt) { return pfAt.ToString("R"); }));
+			return "floats[" + lfValues.Length + "] " + string.Join(" ", Array.ConvertAll(lfValues, delegate(float pfAt) { return pfAt.ToString("R"); }));
 		}
 		Vector4 Scalar = Shader.GetGlobalVector(psName);
 		// x is ignored here, so a vector with only x set prints as a float of that x.
@@ -500,30 +500,30 @@ public static class UWShaderGlobalsDump
 	/// <summary>Reflected CRC-32 (zlib polynomial 0xEDB88320), table built on first use.</summary>
 	private static uint fCrc32(byte[] pyBytes)
 	{
-		uint StaticA;
+		uint luCrc;
 
 		if (msCrcTable == null)
 		{
 			msCrcTable = new uint[256];
-			for (uint I = 0; I < 256; I++)
+			for (uint luEntry = 0; luEntry < 256; luEntry++)
 			{
-				uint Crc = I;
+				uint Crc = luEntry;
 
 				for (int J = 0; J < 8; J++)
 				{
 					Crc = (Crc & 1) != 0 ? 0xEDB88320 ^ (Crc >> 1) : Crc >> 1;
 				}
-				msCrcTable[I] = Crc;
+				msCrcTable[luEntry] = Crc;
 			}
 		}
 		// The register starts at all ones and is inverted at the end. For example, an empty input
 		// returns 0, and the ASCII bytes "123456789" return CBF43926.
-		StaticA = 0xFFFFFFFF;
-		foreach (byte Value in pyBytes)
+		luCrc = 0xFFFFFFFF;
+		foreach (byte lyByte in pyBytes)
 		{
-			StaticA = msCrcTable[(StaticA ^ Value) & 0xFF] ^ (StaticA >> 8);
+			luCrc = msCrcTable[(luCrc ^ lyByte) & 0xFF] ^ (luCrc >> 8);
 		}
-		return StaticA ^ 0xFFFFFFFF;
+		return luCrc ^ 0xFFFFFFFF;
 	}
 
 }
