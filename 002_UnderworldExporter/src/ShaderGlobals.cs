@@ -55,7 +55,7 @@ public static class UWShaderGlobals
 	}
 	public static void SetVector(int piId, Vector4 pOValue)
 	{
-		Vector4 lOCached = default;
+		Vector4 lOCached;
 
 		// Compares the four components bit by bit, with the same rule as the float overload.
 		if (msVectors.TryGetValue(piId, out lOCached) && fSame(lOCached, pOValue))
@@ -67,7 +67,7 @@ public static class UWShaderGlobals
 	}
 	public static void SetTexture(int piId, Texture pOValue)
 	{
-		Texture lOCached = null;
+		Texture lOCached;
 
 		// Compares references, not Unity's == for objects. That operator treats a destroyed
 		// texture as null, which would let clearing a destroyed binding be skipped.
@@ -90,7 +90,6 @@ public static class UWShaderGlobals
 		{
 			return;
 		}
-		lOCached = null;
 		msVectorArrays.TryGetValue(piId, out lOCached);
 		// The lengths must match before fSame is called. fSame indexes the second array by the
 		// first one's length.
