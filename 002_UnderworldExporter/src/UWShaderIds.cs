@@ -35,11 +35,11 @@ public static class UWShaderIds
 	/// <summary>The name a global id was interned from, or null for an unknown or non-global id. For the dump.</summary>
 	public static string GlobalName(int piId)
 	{
-		string StaticA;
+		string lsName;
 
 		// Ids from the sections below fGlobal were never registered, so they return null here even
 		// though Shader knows them.
-		return msNames.TryGetValue(piId, out StaticA) ? StaticA : null;
+		return msNames.TryGetValue(piId, out lsName) ? lsName : null;
 	}
 
     // -------------------------------------------- statics, private
@@ -55,16 +55,16 @@ public static class UWShaderIds
     /// <summary>Interns a global by name and registers it for <see cref="GlobalNames"/> and <see cref="GlobalName"/>.</summary>
     private static int fGlobal(string psName)
 	{
-		int StaticA;
+		int liId;
 
 		// PropertyToID gives the same id for the same name. Registering one name twice adds two
 		// list entries but only one dictionary entry.
-		StaticA = Shader.PropertyToID(psName);
+		liId = Shader.PropertyToID(psName);
 		// The name list gives the dump its set of globals to describe.
 		msGlobalNames.Add(psName);
 		// The reverse map lets AppendStale print a global's name instead of its number.
-		msNames[StaticA] = psName;
-		return StaticA;
+		msNames[liId] = psName;
+		return liId;
 	}
 
     // -------------------------------------------- ids, catalogue shared globals
