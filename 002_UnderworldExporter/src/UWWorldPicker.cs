@@ -42,12 +42,12 @@ public static class UWWorldPicker
 		measurement.Ray = pORay;
 		// RaycastAll returns hits in no set order, so they are sorted nearest first before the
 		// filters run.
-		RaycastHit[] array = Physics.RaycastAll(pORay, pfRange);
-		Array.Sort(array, delegate(RaycastHit lOA, RaycastHit lOB)
+		RaycastHit[] lORayHits = Physics.RaycastAll(pORay, pfRange);
+		Array.Sort(lORayHits, delegate(RaycastHit lOA, RaycastHit lOB)
 		{
 			return lOA.distance.CompareTo(lOB.distance);
 		});
-		RaycastHit[] array2 = array;
+		RaycastHit[] array2 = lORayHits;
 		for (int i = 0; i < array2.Length; i++)
 		{
 			RaycastHit raycastHit = array2[i];
@@ -142,22 +142,22 @@ public static class UWWorldPicker
 	/// </summary>
 	private static void fReadFrontmost(Measurement pOResult)
 	{
-		bool flag = false;
-		RaycastHit faHit = default(RaycastHit);
-		UWEntityInfo faEntity = null;
+		bool lbEffectSeen = false;
+		RaycastHit lOEffectHit = default(RaycastHit);
+		UWEntityInfo lOEffectEntity = null;
 		foreach (Hit hit in pOResult.Hits)
 		{
 			if (hit.Kind == HitKind.PassThroughEffect)
 			{
-				if (!flag)
+				if (!lbEffectSeen)
 				{
-					flag = true;
-					faHit = hit.Raw;
-					faEntity = hit.Entity;
+					lbEffectSeen = true;
+					lOEffectHit = hit.Raw;
+					lOEffectEntity = hit.Entity;
 				}
 				continue;
 			}
-			if (flag && hit.Entity == null)
+			if (lbEffectSeen && hit.Entity == null)
 			{
 				break;
 			}
@@ -166,11 +166,11 @@ public static class UWWorldPicker
 			pOResult.Frontmost = hit.Entity;
 			return;
 		}
-		if (flag)
+		if (lbEffectSeen)
 		{
 			pOResult.HasFrontmost = true;
-			pOResult.FrontmostHit = faHit;
-			pOResult.Frontmost = faEntity;
+			pOResult.FrontmostHit = lOEffectHit;
+			pOResult.Frontmost = lOEffectEntity;
 		}
 	}
 
@@ -230,48 +230,48 @@ public static class UWWorldPicker
 		{
 			return ShapeEnum.NotAModel;
 		}
-		UWEntityInfo component = pOHit.collider.GetComponent<UWEntityInfo>();
-		MeshFilter component2 = pOHit.collider.GetComponent<MeshFilter>();
-		if (component == null || !component.IsModel || component2 == null || component2.sharedMesh == null)
+		UWEntityInfo lOEntity = pOHit.collider.GetComponent<UWEntityInfo>();
+		MeshFilter lOMeshFilter = pOHit.collider.GetComponent<MeshFilter>();
+		if (lOEntity == null || !lOEntity.IsModel || lOMeshFilter == null || lOMeshFilter.sharedMesh == null)
 		{
 			return ShapeEnum.NotAModel;
 		}
-		if (pOHit.collider.isTrigger && component.CanBePickedUp)
+		if (pOHit.collider.isTrigger && lOEntity.CanBePickedUp)
 		{
 			return ShapeEnum.NotAModel;
 		}
-		Mesh sharedMesh = component2.sharedMesh;
+		Mesh sharedMesh = lOMeshFilter.sharedMesh;
 		if (!sharedMesh.isReadable)
 		{
 			return ShapeEnum.NotAModel;
 		}
-		Transform transform = component2.transform;
-		Vector3 vector = transform.InverseTransformPoint(pORay.origin);
-		Vector3 vector2 = transform.InverseTransformDirection(pORay.direction);
+		Transform transform = lOMeshFilter.transform;
+		Vector3 lOLocalOrigin = transform.InverseTransformPoint(pORay.origin);
+		Vector3 lOLocalDirection = transform.InverseTransformDirection(pORay.direction);
 		Vector3[] vertices = sharedMesh.vertices;
-		float num = float.MaxValue;
+		float lfNearest = float.MaxValue;
 		for (int i = 0; i < sharedMesh.subMeshCount; i++)
 		{
 			int[] triangles = sharedMesh.GetTriangles(i);
 			for (int j = 0; j + 2 < triangles.Length; j += 3)
 			{
-				float num2 = fRayCrossesTriangleAt(vector, vector2, vertices[triangles[j]], vertices[triangles[j + 1]], vertices[triangles[j + 2]]);
+				float lfCrossing = fRayCrossesTriangleAt(lOLocalOrigin, lOLocalDirection, vertices[triangles[j]], vertices[triangles[j + 1]], vertices[triangles[j + 2]]);
 				// A zero from the triangle test means no crossing, so only positive distances
 				// count.
-				if (num2 > 0f && num2 < num)
+				if (lfCrossing > 0f && lfCrossing < lfNearest)
 				{
-					num = num2;
+					lfNearest = lfCrossing;
 				}
 			}
 		}
-		if (num == float.MaxValue)
+		if (lfNearest == float.MaxValue)
 		{
 			return ShapeEnum.Missed;
 		}
-		Vector3 vector3 = transform.TransformPoint(vector + vector2 * num);
+		Vector3 lOWorldPoint = transform.TransformPoint(lOLocalOrigin + lOLocalDirection * lfNearest);
 		// Measured in world space from the point converted back, so the stored distance is in the
 		// same units as the other hits.
-		pfDistance = Vector3.Distance(pORay.origin, vector3);
+		pfDistance = Vector3.Distance(pORay.origin, lOWorldPoint);
 		return ShapeEnum.Crossed;
 	}
 
@@ -285,28 +285,28 @@ public static class UWWorldPicker
 			return false;
 		}
 		Vector3 position = pOHit.collider.transform.position;
-		if (!UWOwnTile.TryGetDeck(position, out var pfCeilingUnits))
+		if (!UWOwnTile.TryGetDeck(position, out var lfDeckY))
 		{
 			return false;
 		}
-		float y = pORay.origin.y;
+		float lfEyeY = pORay.origin.y;
 		// If entity and eye are on the same side of the deck height, nothing covers it. Deck 10,
 		// entity 8, eye 12 gives -2 * 2 = -4, so the check goes on.
-		if ((position.y - pfCeilingUnits) * (y - pfCeilingUnits) >= 0f)
+		if ((position.y - lfDeckY) * (lfEyeY - lfDeckY) >= 0f)
 		{
 			return false;
 		}
-		Vector2Int vector2Int = UWOwnTile.TileOf(position);
+		Vector2Int lOTile = UWOwnTile.TileOf(position);
 		Camera main = Camera.main;
-		Vector3 vector = ((main != null) ? main.transform.forward : pORay.direction);
-		float pfDot = Vector3.Dot(pORay.direction, vector);
-		if (pfDot > 1E-05f)
+		Vector3 lOViewAxis = ((main != null) ? main.transform.forward : pORay.direction);
+		float lfDot = Vector3.Dot(pORay.direction, lOViewAxis);
+		if (lfDot > 1E-05f)
 		{
 			// The point where the ray meets the plane facing the camera through the entity. If it
 			// is still on the eye's side of the deck and in the entity's tile, the deck lies in
 			// between.
-			Vector3 vector2 = pORay.origin + pORay.direction * (Vector3.Dot(position - pORay.origin, vector) / pfDot);
-			if ((vector2.y - pfCeilingUnits) * (y - pfCeilingUnits) > 0f && UWOwnTile.TileOf(vector2) == vector2Int)
+			Vector3 lOPlanePoint = pORay.origin + pORay.direction * (Vector3.Dot(position - pORay.origin, lOViewAxis) / lfDot);
+			if ((lOPlanePoint.y - lfDeckY) * (lfEyeY - lfDeckY) > 0f && UWOwnTile.TileOf(lOPlanePoint) == lOTile)
 			{
 				return true;
 			}
@@ -317,10 +317,10 @@ public static class UWWorldPicker
 		}
 		// Otherwise the ray's crossing of the deck height decides it, but only ahead of the eye
 		// and only inside the entity's tile.
-		float num = (pfCeilingUnits - y) / pORay.direction.y;
-		if (num > 0f)
+		float lfDeckDistance = (lfDeckY - lfEyeY) / pORay.direction.y;
+		if (lfDeckDistance > 0f)
 		{
-			return UWOwnTile.TileOf(pORay.origin + pORay.direction * num) == vector2Int;
+			return UWOwnTile.TileOf(pORay.origin + pORay.direction * lfDeckDistance) == lOTile;
 		}
 		return false;
 	}
@@ -336,55 +336,55 @@ public static class UWWorldPicker
 		{
 			return false;
 		}
-		UWEntityInfo component = collider.GetComponent<UWEntityInfo>();
-		MeshFilter component2 = collider.GetComponent<MeshFilter>();
-		MeshRenderer component3 = collider.GetComponent<MeshRenderer>();
-		if (component == null || component.IsModel || component2 == null || component2.sharedMesh == null || component3 == null || component3.sharedMaterial == null)
+		UWEntityInfo lOEntity = collider.GetComponent<UWEntityInfo>();
+		MeshFilter lOMeshFilter = collider.GetComponent<MeshFilter>();
+		MeshRenderer lORenderer = collider.GetComponent<MeshRenderer>();
+		if (lOEntity == null || lOEntity.IsModel || lOMeshFilter == null || lOMeshFilter.sharedMesh == null || lORenderer == null || lORenderer.sharedMaterial == null)
 		{
 			return false;
 		}
-		Material sharedMaterial = component3.sharedMaterial;
-		string text = ((sharedMaterial.shader != null) ? sharedMaterial.shader.name : string.Empty);
-		if (text != "UW/Billboard" && text != "UW/BillboardPalette")
+		Material sharedMaterial = lORenderer.sharedMaterial;
+		string lsShader = ((sharedMaterial.shader != null) ? sharedMaterial.shader.name : string.Empty);
+		if (lsShader != "UW/Billboard" && lsShader != "UW/BillboardPalette")
 		{
 			return false;
 		}
-		Texture2D texture2D = (sharedMaterial.HasProperty(UWShaderIds.MainTex) ? (sharedMaterial.mainTexture as Texture2D) : null);
-		if (texture2D == null && sharedMaterial.HasProperty(UWShaderIds.IndexTex))
+		Texture2D lOTexture = (sharedMaterial.HasProperty(UWShaderIds.MainTex) ? (sharedMaterial.mainTexture as Texture2D) : null);
+		if (lOTexture == null && sharedMaterial.HasProperty(UWShaderIds.IndexTex))
 		{
-			texture2D = sharedMaterial.GetTexture(UWShaderIds.IndexTex) as Texture2D;
+			lOTexture = sharedMaterial.GetTexture(UWShaderIds.IndexTex) as Texture2D;
 		}
-		Mesh sharedMesh = component2.sharedMesh;
+		Mesh sharedMesh = lOMeshFilter.sharedMesh;
 		Camera main = Camera.main;
-		if (texture2D == null || !texture2D.isReadable || !sharedMesh.isReadable || sharedMesh.vertexCount < 4 || main == null)
+		if (lOTexture == null || !lOTexture.isReadable || !sharedMesh.isReadable || sharedMesh.vertexCount < 4 || main == null)
 		{
 			return false;
 		}
-		Vector3 vector = main.worldToCameraMatrix.GetRow(2);
-		Vector3 vector2 = vector.normalized;
-		vector.y = 0f;
+		Vector3 lOViewAxis = main.worldToCameraMatrix.GetRow(2);
+		Vector3 lONormal = lOViewAxis.normalized;
+		lOViewAxis.y = 0f;
 		// The tiny z offset keeps the cross product from vanishing when the flattened view axis is
 		// zero.
-		Vector3 vector3 = Vector3.Cross((vector + new Vector3(0f, 0f, 0.0001f)).normalized, Vector3.up).normalized;
-		Vector3 vector4 = Vector3.Cross(vector3, vector2).normalized;
-		Vector3 vector5 = new Vector3(vector4.x, 0f, vector4.z);
+		Vector3 lORight = Vector3.Cross((lOViewAxis + new Vector3(0f, 0f, 0.0001f)).normalized, Vector3.up).normalized;
+		Vector3 lOUp = Vector3.Cross(lORight, lONormal).normalized;
+		Vector3 lOUpLevel = new Vector3(lOUp.x, 0f, lOUp.z);
 		// The up axis leans with the view, but its level part is capped at 0.3826834. With
 		// 0.9238795 upright this stays unit length: 0.9238795² + 0.3826834² ≈ 1.
-		if (vector5.magnitude > 0.3826834f)
+		if (lOUpLevel.magnitude > 0.3826834f)
 		{
-			vector4 = new Vector3(0f, 0.9238795f, 0f) + vector5 * (0.3826834f / vector5.magnitude);
+			lOUp = new Vector3(0f, 0.9238795f, 0f) + lOUpLevel * (0.3826834f / lOUpLevel.magnitude);
 		}
 		Vector3 position = collider.transform.position;
-		float num = Vector3.Dot(pORay.direction, vector2);
-		if (Mathf.Abs(num) < 1E-05f)
+		float lfDot = Vector3.Dot(pORay.direction, lONormal);
+		if (Mathf.Abs(lfDot) < 1E-05f)
 		{
 			return false;
 		}
-		Vector3 vector6 = pORay.origin + pORay.direction * (Vector3.Dot(position - pORay.origin, vector2) / num);
-		float num2 = Vector3.Dot(vector6 - position, vector3);
+		Vector3 lOPlanePoint = pORay.origin + pORay.direction * (Vector3.Dot(position - pORay.origin, lONormal) / lfDot);
+		float lfOffsetX = Vector3.Dot(lOPlanePoint - position, lORight);
 		// Divided by the camera's up height, never by less than 0.9238795, so a tilted view
 		// stretches the offset by at most about 1.082 times.
-		float num3 = Vector3.Dot(vector6 - position, vector4) / Mathf.Max(main.transform.up.y, 0.9238795f);
+		float lfOffsetY = Vector3.Dot(lOPlanePoint - position, lOUp) / Mathf.Max(main.transform.up.y, 0.9238795f);
 		Vector3[] vertices = sharedMesh.vertices;
 		Vector2[] uv = sharedMesh.uv;
 		if (uv == null || uv.Length < 4)
@@ -392,27 +392,27 @@ public static class UWWorldPicker
 			return false;
 		}
 		// Vertex 1 is taken as lying along x from vertex 0, and vertex 3 along y.
-		float num4 = vertices[1].x - vertices[0].x;
-		float num5 = vertices[3].y - vertices[0].y;
-		if (Mathf.Abs(num4) < 1E-05f || Mathf.Abs(num5) < 1E-05f)
+		float lfQuadWidth = vertices[1].x - vertices[0].x;
+		float lfQuadHeight = vertices[3].y - vertices[0].y;
+		if (Mathf.Abs(lfQuadWidth) < 1E-05f || Mathf.Abs(lfQuadHeight) < 1E-05f)
 		{
 			return false;
 		}
-		float num6 = (num2 - vertices[0].x) / num4;
-		float num7 = (num3 - vertices[0].y) / num5;
+		float lfFractionX = (lfOffsetX - vertices[0].x) / lfQuadWidth;
+		float lfFractionY = (lfOffsetY - vertices[0].y) / lfQuadHeight;
 		// Outside the quad counts as missing the pixels, so the hit is skipped.
-		if (num6 < 0f || num6 > 1f || num7 < 0f || num7 > 1f)
+		if (lfFractionX < 0f || lfFractionX > 1f || lfFractionY < 0f || lfFractionY > 1f)
 		{
 			return true;
 		}
-		float num8 = Mathf.Lerp(uv[0].x, uv[1].x, num6);
-		float num9 = Mathf.Lerp(uv[0].y, uv[3].y, num7);
+		float lfU = Mathf.Lerp(uv[0].x, uv[1].x, lfFractionX);
+		float lfV = Mathf.Lerp(uv[0].y, uv[3].y, lfFractionY);
 		// The clamp keeps u = 1 in the last column: with width 64, 64 becomes 63.
-		int x = Mathf.Clamp(Mathf.FloorToInt(num8 * (float)texture2D.width), 0, texture2D.width - 1);
-		int y = Mathf.Clamp(Mathf.FloorToInt(num9 * (float)texture2D.height), 0, texture2D.height - 1);
+		int x = Mathf.Clamp(Mathf.FloorToInt(lfU * (float)lOTexture.width), 0, lOTexture.width - 1);
+		int y = Mathf.Clamp(Mathf.FloorToInt(lfV * (float)lOTexture.height), 0, lOTexture.height - 1);
 		// Without a cutoff property the limit is 0.5, and alpha below it is see-through.
-		float num10 = (sharedMaterial.HasProperty(UWShaderIds.Cutoff) ? sharedMaterial.GetFloat(UWShaderIds.Cutoff) : 0.5f);
-		return texture2D.GetPixel(x, y).a < num10;
+		float lfCutoff = (sharedMaterial.HasProperty(UWShaderIds.Cutoff) ? sharedMaterial.GetFloat(UWShaderIds.Cutoff) : 0.5f);
+		return lOTexture.GetPixel(x, y).a < lfCutoff;
 	}
 
 	/// <summary>
@@ -422,28 +422,28 @@ public static class UWWorldPicker
 	/// </summary>
 	private static float fRayCrossesTriangleAt(Vector3 pOOrigin, Vector3 pODirection, Vector3 pOA, Vector3 pOB, Vector3 pOC)
 	{
-		Vector3 vector = pOB - pOA;
-		Vector3 vector2 = pOC - pOA;
-		Vector3 vector3 = Vector3.Cross(pODirection, vector2);
-		float num = Vector3.Dot(vector, vector3);
-		if (Mathf.Abs(num) < 1E-06f)
+		Vector3 lOEdge1 = pOB - pOA;
+		Vector3 lOEdge2 = pOC - pOA;
+		Vector3 lOPVec = Vector3.Cross(pODirection, lOEdge2);
+		float lfDeterminant = Vector3.Dot(lOEdge1, lOPVec);
+		if (Mathf.Abs(lfDeterminant) < 1E-06f)
 		{
 			return 0f;
 		}
-		float num2 = 1f / num;
-		Vector3 vector4 = pOOrigin - pOA;
-		float num3 = Vector3.Dot(vector4, vector3) * num2;
-		if (num3 < 0f || num3 > 1f)
+		float lfInverse = 1f / lfDeterminant;
+		Vector3 lOTVec = pOOrigin - pOA;
+		float lfU = Vector3.Dot(lOTVec, lOPVec) * lfInverse;
+		if (lfU < 0f || lfU > 1f)
 		{
 			return 0f;
 		}
-		Vector3 vector5 = Vector3.Cross(vector4, vector);
-		float num4 = Vector3.Dot(pODirection, vector5) * num2;
-		if (num4 < 0f || num3 + num4 > 1f)
+		Vector3 lOQVec = Vector3.Cross(lOTVec, lOEdge1);
+		float lfV = Vector3.Dot(pODirection, lOQVec) * lfInverse;
+		if (lfV < 0f || lfU + lfV > 1f)
 		{
 			return 0f;
 		}
-		return Vector3.Dot(vector2, vector5) * num2;
+		return Vector3.Dot(lOEdge2, lOQVec) * lfInverse;
 	}
 
 	/// <summary>Everything along one ray, nearest first, and what of it counts.</summary>
