@@ -47,10 +47,9 @@ public static class UWWorldPicker
 		{
 			return lOA.distance.CompareTo(lOB.distance);
 		});
-		RaycastHit[] array2 = lORayHits;
-		for (int i = 0; i < array2.Length; i++)
+		for (int i = 0; i < lORayHits.Length; i++)
 		{
-			RaycastHit raycastHit = array2[i];
+			RaycastHit raycastHit = lORayHits[i];
 			if (raycastHit.collider == null)
 			{
 				continue;
