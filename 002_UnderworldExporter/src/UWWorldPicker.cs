@@ -33,7 +33,7 @@ public static class UWWorldPicker
 
 	public static Measurement Measure(Ray pORay)
 	{
-		return Measure(pORay, 4000f);
+		return Measure(pORay, Range);
 	}
 
 	public static Measurement Measure(Ray pORay, float pfRange)
@@ -197,7 +197,7 @@ public static class UWWorldPicker
 	public static bool IsPassThroughEffect(int piObjectId)
 	{
 		// Ids 448 to 463 inclusive, except 457 and 458: 450 is an effect, 457 and 464 are not.
-		if (piObjectId >= 448 && piObjectId <= 463 && piObjectId != 457)
+		if (piObjectId >= 448 && piObjectId <= AnimationLastId && piObjectId != 457)
 		{
 			return piObjectId != 458;
 		}
