@@ -369,9 +369,9 @@ public static class UWWorldPicker
 		Vector3 lOUpLevel = new Vector3(lOUp.x, 0f, lOUp.z);
 		// The up axis leans with the view, but its level part is capped at 0.3826834. With
 		// 0.9238795 upright this stays unit length: 0.9238795² + 0.3826834² ≈ 1.
-		if (lOUpLevel.magnitude > 0.3826834f)
+		if (lOUpLevel.magnitude > SpriteLeanLimit)
 		{
-			lOUp = new Vector3(0f, 0.9238795f, 0f) + lOUpLevel * (0.3826834f / lOUpLevel.magnitude);
+			lOUp = new Vector3(0f, SpriteHeightFloor, 0f) + lOUpLevel * (SpriteLeanLimit / lOUpLevel.magnitude);
 		}
 		Vector3 position = collider.transform.position;
 		float lfDot = Vector3.Dot(pORay.direction, lONormal);
@@ -383,7 +383,7 @@ public static class UWWorldPicker
 		float lfOffsetX = Vector3.Dot(lOPlanePoint - position, lORight);
 		// Divided by the camera's up height, never by less than 0.9238795, so a tilted view
 		// stretches the offset by at most about 1.082 times.
-		float lfOffsetY = Vector3.Dot(lOPlanePoint - position, lOUp) / Mathf.Max(main.transform.up.y, 0.9238795f);
+		float lfOffsetY = Vector3.Dot(lOPlanePoint - position, lOUp) / Mathf.Max(main.transform.up.y, SpriteHeightFloor);
 		Vector3[] vertices = sharedMesh.vertices;
 		Vector2[] uv = sharedMesh.uv;
 		if (uv == null || uv.Length < 4)
