@@ -62,12 +62,12 @@ public sealed class UWPlayerTerrainRules
 			return 0;
 		}
 		// A fresh check, separate from the one that may have raised the counter.
-		int num = 2 - (int)UWSkillCheck.Check(piSkill, piLoad);
-		if (num == 0)
+		int liShortfall = 2 - (int)UWSkillCheck.Check(piSkill, piLoad);
+		if (liShortfall == 0)
 		{
 			return 0;
 		}
-		return UWRandom.RollDice(2, num + 2);
+		return UWRandom.RollDice(2, liShortfall + 2);
 	}
 
 	public int TickLava(int piPitTicks, bool pbOnLava, bool pbDragonSkinBoots, int piIntervalTicks, double pdChance)
@@ -86,19 +86,19 @@ public sealed class UWPlayerTerrainRules
 		}
 		this.mbLavaRunning = true;
 		// A floor of 1 keeps the loop below finite.
-		int num = Math.Max(1, piIntervalTicks);
-		int num2 = 0;
+		int liInterval = Math.Max(1, piIntervalTicks);
+		int liHits = 0;
 		// One roll per elapsed interval. With interval 8, a run starting at 100 that is ticked 20
 		// later rolls at 100, 108 and 116.
 		while (this.mlLavaNow >= this.mlNextLavaRoll)
 		{
-			this.mlNextLavaRoll += (long)num;
+			this.mlNextLavaRoll += (long)liInterval;
 			if (UWRandom.NextDouble() < pdChance)
 			{
-				num2++;
+				liHits++;
 			}
 		}
-		return num2;
+		return liHits;
 	}
 
 	public static int SecondsToTicks(float pfSeconds)
