@@ -40,13 +40,13 @@ public sealed class UWPlayerTerrainRules
 			return;
 		}
 		// Acts only on a change: entering water restarts the counter at 96 and leaving clears it.
-		this.SwimCounter = (pbSwimming ? 96 : 0);
+		this.SwimCounter = (pbSwimming ? SwimCounterOnEntering : 0);
 		this.mbWasSwimming = pbSwimming;
 	}
 
 	public int SwimCheck(int piSkill, int piLoad)
 	{
-		if (this.SwimCounter <= 80)
+		if (this.SwimCounter <= SwimCounterCheckThreshold)
 		{
 			return 0;
 		}
@@ -80,7 +80,7 @@ public sealed class UWPlayerTerrainRules
 		}
 		// A new run, or one more than 64 ticks behind, restarts at now. The first roll is then
 		// immediate and older backlog is dropped.
-		if (!this.mbLavaRunning || this.mlNextLavaRoll < this.mlLavaNow - 64L)
+		if (!this.mbLavaRunning || this.mlNextLavaRoll < this.mlLavaNow - LavaBacklogTicks)
 		{
 			this.mlNextLavaRoll = this.mlLavaNow;
 		}
