@@ -72,7 +72,7 @@ public sealed class UWPlayerVariantUw2 : IUWPlayerVariant
 		int liGain = (piGain > 0) ? ((piGain + UWRandom.Next(2)) / 2) : piGain;
 		// Worlds span 8 levels. Dungeon 9 is world 1, so a level above 4 halves again: a gain of 7
 		// becomes 3 or 4, then 2 or 3.
-		if ((piDungeonLevel - 1) / 8 * 2 + 2 < piCharacterLevel)
+		if ((piDungeonLevel - 1) / LevelsPerWorld * 2 + 2 < piCharacterLevel)
 		{
 			return liGain / 2 + 1;
 		}
@@ -160,10 +160,10 @@ public sealed class UWPlayerVariantUw2 : IUWPlayerVariant
 		{
 			return true;
 		}
-		int liLevelInWorld = (piDungeonLevel - 1) % 8 + 1;
+		int liLevelInWorld = (piDungeonLevel - 1) % LevelsPerWorld + 1;
 		// In world 5 (levels 41–48) mana returns only on 41, or on 48 at column 25 or beyond.
 		// Level 48 at column 30 allows it; level 45 never does.
-		return (piDungeonLevel - 1) / 8 != 5 || liLevelInWorld <= 1 || (liLevelInWorld >= 8 && piTileX >= AcademyManaColumn);
+		return (piDungeonLevel - 1) / LevelsPerWorld != AcademyWorld || liLevelInWorld <= 1 || (liLevelInWorld >= LevelsPerWorld && piTileX >= AcademyManaColumn);
 	}
 }
 }
