@@ -22,72 +22,72 @@ public static class UWWorldPickup
 	/// <see cref="Interaction.PickupReachRefusal" />, and the item was in reach.</param>
 	public static bool Take(Interaction pOInteraction, UWEntityInfo pOEntity, int piCount, Destination peDestination, bool pbReachChecked = false)
 	{
-		UWInventory uWInventory = ((pOInteraction != null) ? pOInteraction.Inventory : null);
-		if (pOInteraction == null || pOEntity == null || pOEntity.ObjectData == null || !pOEntity.CanBePickedUp || uWInventory == null)
+		UWInventory lOInventory = ((pOInteraction != null) ? pOInteraction.Inventory : null);
+		if (pOInteraction == null || pOEntity == null || pOEntity.ObjectData == null || !pOEntity.CanBePickedUp || lOInventory == null)
 		{
 			return false;
 		}
 		// Taking to the pointer is refused while the cursor already holds an item.
-		if (peDestination == Destination.Pointer && uWInventory.CursorItem != null)
+		if (peDestination == Destination.Pointer && lOInventory.CursorItem != null)
 		{
 			return false;
 		}
-		UWObject uWObject = pOEntity.ObjectData;
+		UWObject lOObject = pOEntity.ObjectData;
 		// A negative refusal means in reach. Any other value goes to the rules as the message to
 		// show.
-		int iReachRefusal = pbReachChecked ? -1 : pOInteraction.PickupReachRefusal(pOEntity);
-		UWPickupRules.Result result = UWPickupRules.Check(uWObject, piCount, iReachRefusal < 0, uWInventory.Model, (iReachRefusal < 0) ? 94 : iReachRefusal);
-		if (!result.CanTake)
+		int liReachRefusal = pbReachChecked ? -1 : pOInteraction.PickupReachRefusal(pOEntity);
+		UWPickupRules.Result lOResult = UWPickupRules.Check(lOObject, piCount, liReachRefusal < 0, lOInventory.Model, (liReachRefusal < 0) ? 94 : liReachRefusal);
+		if (!lOResult.CanTake)
 		{
-			if (result.MessageIndex >= 0)
+			if (lOResult.MessageIndex >= 0)
 			{
-				pOInteraction.AddGeneralMessage(result.MessageIndex);
+				pOInteraction.AddGeneralMessage(lOResult.MessageIndex);
 			}
 			return false;
 		}
 		// A full pack fails here, before the theft is reported, so a refused take angers no one.
-		if (peDestination == Destination.Pack && !uWInventory.TryStoreAnywhere(uWObject))
+		if (peDestination == Destination.Pack && !lOInventory.TryStoreAnywhere(lOObject))
 		{
 			pOInteraction.AddGeneralMessage(259);
 			return false;
 		}
-		ReportTheft(pOInteraction, uWObject);
-		UWMoonstoneRules.OnTakenFromWorld(uWObject);
+		ReportTheft(pOInteraction, lOObject);
+		UWMoonstoneRules.OnTakenFromWorld(lOObject);
 		if (peDestination == Destination.Pack)
 		{
-			uWInventory.RemoveWorldObject(pOEntity);
+			lOInventory.RemoveWorldObject(pOEntity);
 			return true;
 		}
 		// Only a count between 1 and the stack size splits the stack. If the split fails, the
 		// whole stack is dragged instead.
-		if (piCount > 0 && piCount < UWStackRules.CountAtLeastOne(uWObject) && uWInventory.TakeFromStack(uWObject, piCount))
+		if (piCount > 0 && piCount < UWStackRules.CountAtLeastOne(lOObject) && lOInventory.TakeFromStack(lOObject, piCount))
 		{
 			return true;
 		}
-		uWInventory.BeginDragFromWorld(pOEntity);
-		return uWInventory.CursorItem != null;
+		lOInventory.BeginDragFromWorld(pOEntity);
+		return lOInventory.CursorItem != null;
 	}
 
 	/// <summary>Taking an item that has an owner angers the owner's race around it.</summary>
 	public static void ReportTheft(Interaction pOInteraction, UWObject pOItem)
 	{
-		UWLevelLoader uWLevelLoader = UWScene.LevelLoader;
-		DataImport dataImport = uWLevelLoader != null ? uWLevelLoader.UWDataImporter : null;
-		if (pOItem == null || uWLevelLoader == null || dataImport == null || dataImport.CommonObjectProperties == null)
+		UWLevelLoader lOLevelLoader = UWScene.LevelLoader;
+		DataImport lODataImport = lOLevelLoader != null ? lOLevelLoader.UWDataImporter : null;
+		if (pOItem == null || lOLevelLoader == null || lODataImport == null || lODataImport.CommonObjectProperties == null)
 		{
 			return;
 		}
-		UWCommonObjectProperties.Entry pEntry;
-		if (!dataImport.CommonObjectProperties.TryGet(pOItem.ID, out pEntry) || !pEntry.CanHaveOwner)
+		UWCommonObjectProperties.Entry lOEntry;
+		if (!lODataImport.CommonObjectProperties.TryGet(pOItem.ID, out lOEntry) || !lOEntry.CanHaveOwner)
 		{
 			return;
 		}
-		int iD = pOItem.Owner;
+		int liOwner = pOItem.Owner;
 		// Owner 0 means no owner, so a cleared owner is never reported twice.
-		if (iD != 0)
+		if (liOwner != 0)
 		{
-			UWTriggerSystem.AngerRaceAround(iD, pOItem, new UWTilePos(pOItem.TileX, pOItem.TileY), uWLevelLoader, pOInteraction);
-			if (UWCritterRules.ClearsOwnerAfterTheft(iD))
+			UWTriggerSystem.AngerRaceAround(liOwner, pOItem, new UWTilePos(pOItem.TileX, pOItem.TileY), lOLevelLoader, pOInteraction);
+			if (UWCritterRules.ClearsOwnerAfterTheft(liOwner))
 			{
 				pOItem.Owner = 0;
 			}
