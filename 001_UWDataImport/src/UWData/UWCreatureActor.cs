@@ -461,8 +461,8 @@ namespace UWDataImport.UWData
 				result.HitPoints = (uWCreatureActor.IsDead ? 0 : record.HitPoints);
 				result.Goal = record.Goal;
 				result.IsAlly = record.IsAlly;
-				uWCreatureActor.GetOwnSize(out var _, out var num);
-				result.ObjectHeight = num;
+				uWCreatureActor.GetOwnSize(out var _, out var liHeight);
+				result.ObjectHeight = liHeight;
 				if (uWCreatureActor.mbHasStats)
 				{
 					result.Loudness = uWCreatureActor.mOStats.LoudnessAsTarget;
@@ -514,10 +514,10 @@ namespace UWDataImport.UWData
 			{
 				return 0;
 			}
-			int num = uWLevel.Masterlist.IndexOf(pOObject);
-			if (num >= 0)
+			int liIndex = uWLevel.Masterlist.IndexOf(pOObject);
+			if (liIndex >= 0)
 			{
-				return num;
+				return liIndex;
 			}
 			return 0;
 		}
@@ -547,9 +547,9 @@ namespace UWDataImport.UWData
 			// The start height comes from the tile under the creature, or from the record's floor
 			// level when the tile cannot be read.
 			int pHeight = ((uWTile != null) ? (uWTile.FloorHeight >> 4) : mORecord.FloorLevel);
-			int num = mORoute.StraightLine(mORecord.TileX, mORecord.TileY, piToTileX, piToTileY, pHeight, mOTraverse.Triple);
+			int liLineResult = mORoute.StraightLine(mORecord.TileX, mORecord.TileY, piToTileX, piToTileY, pHeight, mOTraverse.Triple);
 			// Only a StraightLine result of 1 counts as clear.
-			return num == 1;
+			return liLineResult == 1;
 		}
 
 		/// <summary>
@@ -673,8 +673,8 @@ namespace UWDataImport.UWData
 			{
 				return true;
 			}
-			bool flag = iUWDoor.Data != null && UWObjectMechanics.IsDoorSpiked(iUWDoor.Data);
-			if (UWDoorRules.Use(true, flag, iUWDoor.LockState.IsLocked, false, false) != UWDoorRules.UseOutcome.Toggle)
+			bool lbSpiked = iUWDoor.Data != null && UWObjectMechanics.IsDoorSpiked(iUWDoor.Data);
+			if (UWDoorRules.Use(true, lbSpiked, iUWDoor.LockState.IsLocked, false, false) != UWDoorRules.UseOutcome.Toggle)
 			{
 				return false;
 			}
@@ -690,8 +690,8 @@ namespace UWDataImport.UWData
 			if (iUWDoor != null && iUWDoor.LockState.IsLocked)
 			{
 				// The skill is passed negated as the modifier. The result is only traced.
-				bool flag = UWLockRules.Unlock(iUWDoor.LockState, null, null, !iUWDoor.IsClosed, -piSkill, null) == UWLockRules.Outcome.Unlocked;
-				fTrace("picks door {0}: {1}", piDoorIndex, flag ? "unlocked" : "failed");
+				bool lbUnlocked = UWLockRules.Unlock(iUWDoor.LockState, null, null, !iUWDoor.IsClosed, -piSkill, null) == UWLockRules.Outcome.Unlocked;
+				fTrace("picks door {0}: {1}", piDoorIndex, lbUnlocked ? "unlocked" : "failed");
 			}
 		}
 
@@ -718,13 +718,13 @@ namespace UWDataImport.UWData
 		/// </summary>
 		private int[] fMissileVelocities()
 		{
-			int[] array = new int[16];
+			int[] laVelocities = new int[16];
 			DataImport dataImport = fData();
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < laVelocities.Length; i++)
 			{
-				array[i] = ((dataImport == null || dataImport.ObjectProperties == null) ? 15 : dataImport.ObjectProperties.GetRangedSpeed(16 + i));
+				laVelocities[i] = ((dataImport == null || dataImport.ObjectProperties == null) ? 15 : dataImport.ObjectProperties.GetRangedSpeed(16 + i));
 			}
-			return array;
+			return laVelocities;
 		}
 
 		void global::UWDataImport.UWData.ICritterHost.OnSwingStarted(int piAttack)
@@ -818,12 +818,12 @@ namespace UWDataImport.UWData
 			{
 				return;
 			}
-			int num = pOOther.miIndex;
+			int liOtherIndex = pOOther.miIndex;
 			// The side check runs before any roll, so a refused blow has no sound, damage or trace
 			// effect.
 			if (UWAttackResolution.SparesSameSide(false, UWDefenderKind.Creature, mORecord.IsAlly, pOOther.mORecord.IsAlly))
 			{
-				fEvent("blow {0} refused: same side as {1}", piAttack, num);
+				fEvent("blow {0} refused: same side as {1}", piAttack, liOtherIndex);
 				return;
 			}
 			GetOwnSize(out var _, out var pHeight);
@@ -832,7 +832,7 @@ namespace UWDataImport.UWData
 			int part = uWAttackOutcome.Part;
 			UWSkillCheck.ResultEnum result = uWAttackOutcome.Result;
 			pOOther.mIView.PlayStruckSound(in uWAttackOutcome);
-			fEvent("blow {0} at creature {1}: {2} part {3} for {4}", piAttack, num, result, part, uWAttackOutcome.Damage);
+			fEvent("blow {0} at creature {1}: {2} part {3} for {4}", piAttack, liOtherIndex, result, part, uWAttackOutcome.Damage);
 			fDamage(pOOther.mIView.DamageTarget, uWAttackOutcome.Blow);
 			// The visible hit effect appears only when the outcome leaves a trace. The damage
 			// above is applied either way.
@@ -850,12 +850,12 @@ namespace UWDataImport.UWData
 			{
 				return;
 			}
-			int num = UWAttackResolution.PoisonNibble(in pOAttacker, in pOOutcome, vitals.Poison, iUWPlayerAvatar.DamageTypeProof);
+			int liPoison = UWAttackResolution.PoisonNibble(in pOAttacker, in pOOutcome, vitals.Poison, iUWPlayerAvatar.DamageTypeProof);
 			// A negative nibble means no poison takes hold.
-			if (num >= 0)
+			if (liPoison >= 0)
 			{
-				fEvent("poisons the player with {0}", num);
-				vitals.ApplyPoison(num);
+				fEvent("poisons the player with {0}", liPoison);
+				vitals.ApplyPoison(liPoison);
 			}
 		}
 
@@ -980,8 +980,8 @@ namespace UWDataImport.UWData
 			if (dataImport != null && dataImport.ObjectProperties != null)
 			{
 				int rangedDamage = dataImport.ObjectProperties.GetRangedDamage(piObjectId);
-				int num = UWRunicMagic.GetProjectileImpactId(piObjectId);
-				if (!mIWorld.LaunchMissile(this, piObjectId, piPitch, rangedDamage, piDamageType, num, piLaunchSound))
+				int liImpactId = UWRunicMagic.GetProjectileImpactId(piObjectId);
+				if (!mIWorld.LaunchMissile(this, piObjectId, piPitch, rangedDamage, piDamageType, liImpactId, piLaunchSound))
 				{
 					fEvent("missile {0}: no room at the start, none made", piObjectId);
 				}
@@ -1057,13 +1057,13 @@ namespace UWDataImport.UWData
 			}
 			// Death is refused when the Dying stage of the special death declines it. Any
 			// after-talk action is scheduled either way.
-			bool flag = !fSpecialDeath(UWSpecialDeaths.Stage.Dying, out Action pfAfterTalk);
-			if (flag)
+			bool lbRefused = !fSpecialDeath(UWSpecialDeaths.Stage.Dying, out Action pfAfterTalk);
+			if (lbRefused)
 			{
 				fEvent("death refused (whoami {0})", nPCwhoami);
 			}
 			fAfterConversation(pfAfterTalk);
-			return flag;
+			return lbRefused;
 		}
 
 		private bool fSpecialDeath(UWSpecialDeaths.Stage peStage, out Action pfAfterTalk)
@@ -1165,11 +1165,11 @@ namespace UWDataImport.UWData
 
 		public void TakeBlow(int piDamage, int piAttacker)
 		{
-			int num = Math.Max(0, piDamage);
+			int liDamage = Math.Max(0, piDamage);
 			// The traced hit points are a projection clamped at 0. The brain applies the actual
 			// damage.
-			fTrace("damaged {0} by {1} (hp {2})", num, (piAttacker == 1) ? "the player" : piAttacker.ToString(), Math.Max(0, mORecord.HitPoints - num));
-			mOBrain.OnDamaged(this, piAttacker, num);
+			fTrace("damaged {0} by {1} (hp {2})", liDamage, (piAttacker == 1) ? "the player" : piAttacker.ToString(), Math.Max(0, mORecord.HitPoints - liDamage));
+			mOBrain.OnDamaged(this, piAttacker, liDamage);
 		}
 
 		private void fDamage(UWDamageTarget pOTarget, UWBlow pOBlow)
@@ -1395,17 +1395,17 @@ namespace UWDataImport.UWData
 				return false;
 			}
 			// Without stats the sight range is 8.
-			int num = (mbHasStats ? mOStats.SightRange : 8);
-			if (!UWCritterRules.IsWithinTheftSight(mORecord.X - piX8, mORecord.Y - piY8, num))
+			int liSightRange = (mbHasStats ? mOStats.SightRange : 8);
+			if (!UWCritterRules.IsWithinTheftSight(mORecord.X - piX8, mORecord.Y - piY8, liSightRange))
 			{
-				fTrace("theft at {0}/{1} z {2}: out of sight range {3} (from {4}/{5})", piX8, piY8, piZ, num, mORecord.X, mORecord.Y);
+				fTrace("theft at {0}/{1} z {2}: out of sight range {3} (from {4}/{5})", piX8, piY8, piZ, liSightRange, mORecord.X, mORecord.Y);
 				return false;
 			}
 			GetOwnSize(out var _, out var pHeight);
 			// Sight is tested from the top of the creature: its height plus its own height.
-			bool flag = fHasLineOfSight(mORecord.X, mORecord.Y, mORecord.ZPos + pHeight, piX8, piY8, piZ);
-			fTrace("theft at {0}/{1} z {2}: {3} (from {4}/{5} z {6})", piX8, piY8, piZ, flag ? "sees it" : "line blocked", mORecord.X, mORecord.Y, mORecord.ZPos + pHeight);
-			return flag;
+			bool lbSees = fHasLineOfSight(mORecord.X, mORecord.Y, mORecord.ZPos + pHeight, piX8, piY8, piZ);
+			fTrace("theft at {0}/{1} z {2}: {3} (from {4}/{5} z {6})", piX8, piY8, piZ, lbSees ? "sees it" : "line blocked", mORecord.X, mORecord.Y, mORecord.ZPos + pHeight);
+			return lbSees;
 		}
 
 		public void Push(int piHeading, int piSpeed, int piVz)
