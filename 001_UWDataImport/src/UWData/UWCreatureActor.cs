@@ -205,8 +205,8 @@ namespace UWDataImport.UWData
 			miIndex = ((uWLevel == null || pONpc == null) ? 0 : Math.Max(0, uWLevel.Masterlist.IndexOf(pONpc)));
 			// Height must be known before the brain is built, because the brain takes it as a
 			// constructor argument.
-			GetOwnSize(out var _, out var pHeight);
-			mOBrain = new UWCritterBrain(mORecord, pOStats, miIndex, pIServices, pHeight, fMissileVelocities());
+			GetOwnSize(out var _, out var liHeight);
+			mOBrain = new UWCritterBrain(mORecord, pOStats, miIndex, pIServices, liHeight, fMissileVelocities());
 			mOBrain.GoalChanged += fOnGoalChanged;
 			// The spawn position is taken from the record after it is built. HasMoved compares
 			// against these values.
@@ -318,11 +318,11 @@ namespace UWDataImport.UWData
 			// if the step changes it.
 			int interval = mORecord.Interval;
 			mOLastStep = motion.Step(mORecord, miIndex, fMotionKind());
-			if (mOLastStep.HitObject && mIWorld.TryGetStaticObject(mOLastStep.HitObjectIndex, out var pObject))
+			if (mOLastStep.HitObject && mIWorld.TryGetStaticObject(mOLastStep.HitObjectIndex, out var lOObject))
 			{
 				// The step reports a static-object index in the world's numbering. It is turned
 				// into a masterlist index, or 0 when the object is not in the masterlist.
-				mOLastStep.HitObjectIndex = ((pObject != null) ? fIndexOf(pObject) : 0);
+				mOLastStep.HitObjectIndex = ((lOObject != null) ? fIndexOf(lOObject) : 0);
 			}
 			if (mOLastStep.TileChanged)
 			{
@@ -546,8 +546,8 @@ namespace UWDataImport.UWData
 			UWTile uWTile = fGetTileAt(mORecord.TileX, mORecord.TileY);
 			// The start height comes from the tile under the creature, or from the record's floor
 			// level when the tile cannot be read.
-			int pHeight = ((uWTile != null) ? (uWTile.FloorHeight >> 4) : mORecord.FloorLevel);
-			int liLineResult = mORoute.StraightLine(mORecord.TileX, mORecord.TileY, piToTileX, piToTileY, pHeight, mOTraverse.Triple);
+			int liStartHeight = ((uWTile != null) ? (uWTile.FloorHeight >> 4) : mORecord.FloorLevel);
+			int liLineResult = mORoute.StraightLine(mORecord.TileX, mORecord.TileY, piToTileX, piToTileY, liStartHeight, mOTraverse.Triple);
 			// Only a StraightLine result of 1 counts as clear.
 			return liLineResult == 1;
 		}
@@ -566,9 +566,9 @@ namespace UWDataImport.UWData
 			}
 			mORoute = mIWorld.Route;
 			mOTraverse = uWTileTraverse;
-			GetOwnSize(out var _, out var pHeight);
+			GetOwnSize(out var _, out var liHeight);
 			// The flag depends on bit 0x20 of stats row byte 10 and is false without stats.
-			mOTraverse.SetCreature(fMotionKind(), pHeight, mbHasStats && (mOStats.RowByte(10) & 0x20) != 0);
+			mOTraverse.SetCreature(fMotionKind(), liHeight, mbHasStats && (mOStats.RowByte(10) & 0x20) != 0);
 			return true;
 		}
 
@@ -697,17 +697,17 @@ namespace UWDataImport.UWData
 
 		void global::UWDataImport.UWData.ICritterHost.BashDoor(int piDoorIndex, int piDamage)
 		{
-			UWObject pObject = fObjectAt(piDoorIndex);
-			if (pObject != null && mIWorld != null)
+			UWObject lOObject = fObjectAt(piDoorIndex);
+			if (lOObject != null && mIWorld != null)
 			{
-				UWMeleeContact pOContact = mIWorld.DoorContact(pObject);
-				if (pOContact.Kind != 0)
+				UWMeleeContact lOContact = mIWorld.DoorContact(lOObject);
+				if (lOContact.Kind != 0)
 				{
 					fTrace("bashes door {0} for {1}", piDoorIndex, piDamage);
 					// The shown bash value is the damage shifted left 2. For example, 5 shows as
 					// 20.
-					mIWorld.ShowDoorBashed(in pOContact, piDamage << 2);
-					fDamage(pOContact.Target, UWBlow.CreatureBlow(piDamage, miIndex));
+					mIWorld.ShowDoorBashed(in lOContact, piDamage << 2);
+					fDamage(lOContact.Target, UWBlow.CreatureBlow(piDamage, miIndex));
 				}
 			}
 		}
@@ -765,8 +765,8 @@ namespace UWDataImport.UWData
 
 		private void fStrikeObject(in UWMeleeContact pOContact, int piAttack, int piCharge, int piFlank)
 		{
-			UWAttackerStats pOAttacker = fGetAttacker(piAttack, piCharge, piFlank);
-			UWAttackOutcome uWAttackOutcome = UWAttackResolution.Resolve(in pOAttacker, UWAttackResolution.ObjectDefender, -1);
+			UWAttackerStats lOAttacker = fGetAttacker(piAttack, piCharge, piFlank);
+			UWAttackOutcome uWAttackOutcome = UWAttackResolution.Resolve(in lOAttacker, UWAttackResolution.ObjectDefender, -1);
 			fEvent("blow {0}: hits {1} for {2}", piAttack, pOContact.Name ?? "an object", uWAttackOutcome.Rolled);
 			mIWorld.ShowBlowOnObject(this, in pOContact, uWAttackOutcome.HitVolume);
 			if (pOContact.TakesBlows)
@@ -787,20 +787,20 @@ namespace UWDataImport.UWData
 
 		private void fStrikePlayer(int piAttack, int piCharge, int piFlank)
 		{
-			if (!mIWorld.TryGetPlayerAsDefender(out var pIDefender, out var pFeet, out var pTop))
+			if (!mIWorld.TryGetPlayerAsDefender(out var lIDefender, out var liFeet, out var liTop))
 			{
 				return;
 			}
-			GetOwnSize(out var _, out var pHeight);
+			GetOwnSize(out var _, out var liHeight);
 			// The defender's top is its feet plus the third value from TryGetPlayerAsDefender, so
 			// that value is a height above the feet.
-			UWAttackOutcome uWAttackOutcome = fStrikeBody(piAttack, piCharge, piFlank, pHeight, pIDefender, pFeet, pFeet + pTop, out var pOAttacker);
+			UWAttackOutcome uWAttackOutcome = fStrikeBody(piAttack, piCharge, piFlank, liHeight, lIDefender, liFeet, liFeet + liTop, out var lOAttacker);
 			int part = uWAttackOutcome.Part;
 			// A miss still passes the outcome's blow to the damage step. Poison is tried only on a
 			// hit.
 			if (!uWAttackOutcome.Hit)
 			{
-				fEvent("blow {0} {1} (score {2} + flank {3} vs defence {4})", piAttack, (uWAttackOutcome.Result == UWSkillCheck.ResultEnum.CriticalFailure) ? "missed badly" : "missed", pOAttacker.Score, piFlank, pIDefender.Defence);
+				fEvent("blow {0} {1} (score {2} + flank {3} vs defence {4})", piAttack, (uWAttackOutcome.Result == UWSkillCheck.ResultEnum.CriticalFailure) ? "missed badly" : "missed", lOAttacker.Score, piFlank, lIDefender.Defence);
 				mIWorld.ShowBlowOnPlayer(in uWAttackOutcome);
 				fDamage(UWDamageTarget.ThePlayer, uWAttackOutcome.Blow);
 				return;
@@ -808,7 +808,7 @@ namespace UWDataImport.UWData
 			mIWorld.ShowBlowOnPlayer(in uWAttackOutcome);
 			fEvent("blow {0} {1} part {2} for {3} before the armour (charge {4}, flank {5})", piAttack, uWAttackOutcome.Critical ? "critical" : "hit", part, uWAttackOutcome.Rolled, piCharge, piFlank);
 			fDamage(UWDamageTarget.ThePlayer, uWAttackOutcome.Blow);
-			fTryPoisonPlayer(in pOAttacker, in uWAttackOutcome);
+			fTryPoisonPlayer(in lOAttacker, in uWAttackOutcome);
 		}
 
 		private void fStrikeCreature(UWCreatureActor pOOther, int piAttack, int piCharge, int piFlank)
@@ -826,9 +826,9 @@ namespace UWDataImport.UWData
 				fEvent("blow {0} refused: same side as {1}", piAttack, liOtherIndex);
 				return;
 			}
-			GetOwnSize(out var _, out var pHeight);
-			pOOther.GetOwnSize(out var _, out var pHeight2);
-			UWAttackOutcome uWAttackOutcome = fStrikeBody(piAttack, piCharge, piFlank, pHeight, pOOther, pOOther.mORecord.ZPos, pOOther.mORecord.ZPos + pHeight2, out var pOAttacker);
+			GetOwnSize(out var _, out var liHeight);
+			pOOther.GetOwnSize(out var _, out var liOtherHeight);
+			UWAttackOutcome uWAttackOutcome = fStrikeBody(piAttack, piCharge, piFlank, liHeight, pOOther, pOOther.mORecord.ZPos, pOOther.mORecord.ZPos + liOtherHeight, out var lOAttacker);
 			int part = uWAttackOutcome.Part;
 			UWSkillCheck.ResultEnum result = uWAttackOutcome.Result;
 			pOOther.mIView.PlayStruckSound(in uWAttackOutcome);
@@ -916,8 +916,8 @@ namespace UWDataImport.UWData
 
 		private int fPickPartHitBy(int piAttackerFeet, int piAttackerTop)
 		{
-			GetOwnSize(out var _, out var pHeight);
-			return UWArmourProtection.PickBodyPart(mORecord.ZPos, mORecord.ZPos + pHeight, piAttackerFeet, piAttackerTop);
+			GetOwnSize(out var _, out var liHeight);
+			return UWArmourProtection.PickBodyPart(mORecord.ZPos, mORecord.ZPos + liHeight, piAttackerFeet, piAttackerTop);
 		}
 
 		public int GetArmourOfPart(int piPart)
@@ -951,12 +951,12 @@ namespace UWDataImport.UWData
 			IUWWorld world = World;
 			if (world != null && world.Level != null && world.Data != null)
 			{
-				UWCastContext pOContext = UWCastContext.Creature(Index, new UWSpot(new UWTilePos(mORecord.TileX, mORecord.TileY), mORecord.FineX, mORecord.FineY, mORecord.ZPos), mORecord.FullFacing);
-				UWCreatureSpellHost pIHost = new UWCreatureSpellHost(world, pOContext, delegate(int piProjectile)
+				UWCastContext lOContext = UWCastContext.Creature(Index, new UWSpot(new UWTilePos(mORecord.TileX, mORecord.TileY), mORecord.FineX, mORecord.FineY, mORecord.ZPos), mORecord.FullFacing);
+				UWCreatureSpellHost lOHost = new UWCreatureSpellHost(world, lOContext, delegate(int piProjectile)
 				{
 					fReleaseSpellMissile(piProjectile, piPitch);
 				});
-				if (!UWSpellCasting.CastSpell(piSpellIndex, pIHost))
+				if (!UWSpellCasting.CastSpell(piSpellIndex, lOHost))
 				{
 					fEvent("spell {0}: did not take (no magic here)", piSpellIndex);
 				}
@@ -1057,12 +1057,12 @@ namespace UWDataImport.UWData
 			}
 			// Death is refused when the Dying stage of the special death declines it. Any
 			// after-talk action is scheduled either way.
-			bool lbRefused = !fSpecialDeath(UWSpecialDeaths.Stage.Dying, out Action pfAfterTalk);
+			bool lbRefused = !fSpecialDeath(UWSpecialDeaths.Stage.Dying, out Action lfAfterTalk);
 			if (lbRefused)
 			{
 				fEvent("death refused (whoami {0})", nPCwhoami);
 			}
-			fAfterConversation(pfAfterTalk);
+			fAfterConversation(lfAfterTalk);
 			return lbRefused;
 		}
 
@@ -1100,8 +1100,8 @@ namespace UWDataImport.UWData
 			{
 				return null;
 			}
-			fSpecialDeath(UWSpecialDeaths.Stage.Dead, out var pfAfterTalk);
-			return pfAfterTalk;
+			fSpecialDeath(UWSpecialDeaths.Stage.Dead, out var lfAfterTalk);
+			return lfAfterTalk;
 		}
 
 		private static bool fHasSpecialDeath(int piWhoami)
@@ -1350,8 +1350,8 @@ namespace UWDataImport.UWData
 			// OnDeathFinished removes the creature in the same call.
 			if (fHasSpecialDeath(mONpc.NPCwhoami))
 			{
-				fSpecialDeath(UWSpecialDeaths.Stage.Dying, out Action pfAfterTalk);
-				fAfterConversation(pfAfterTalk);
+				fSpecialDeath(UWSpecialDeaths.Stage.Dying, out Action lfAfterTalk);
+				fAfterConversation(lfAfterTalk);
 			}
 			mORecord.HitPoints = 0;
 			mORecord.Animation = 12;
@@ -1401,10 +1401,10 @@ namespace UWDataImport.UWData
 				fTrace("theft at {0}/{1} z {2}: out of sight range {3} (from {4}/{5})", piX8, piY8, piZ, liSightRange, mORecord.X, mORecord.Y);
 				return false;
 			}
-			GetOwnSize(out var _, out var pHeight);
+			GetOwnSize(out var _, out var liHeight);
 			// Sight is tested from the top of the creature: its height plus its own height.
-			bool lbSees = fHasLineOfSight(mORecord.X, mORecord.Y, mORecord.ZPos + pHeight, piX8, piY8, piZ);
-			fTrace("theft at {0}/{1} z {2}: {3} (from {4}/{5} z {6})", piX8, piY8, piZ, lbSees ? "sees it" : "line blocked", mORecord.X, mORecord.Y, mORecord.ZPos + pHeight);
+			bool lbSees = fHasLineOfSight(mORecord.X, mORecord.Y, mORecord.ZPos + liHeight, piX8, piY8, piZ);
+			fTrace("theft at {0}/{1} z {2}: {3} (from {4}/{5} z {6})", piX8, piY8, piZ, lbSees ? "sees it" : "line blocked", mORecord.X, mORecord.Y, mORecord.ZPos + liHeight);
 			return lbSees;
 		}
 
@@ -1481,10 +1481,10 @@ namespace UWDataImport.UWData
 			piHeight = 32;
 			DataImport dataImport = fData();
 			UWCommonObjectProperties uWCommonObjectProperties = ((dataImport != null) ? dataImport.CommonObjectProperties : null);
-			if (uWCommonObjectProperties != null && uWCommonObjectProperties.TryGet(mONpc.ID, out var pEntry))
+			if (uWCommonObjectProperties != null && uWCommonObjectProperties.TryGet(mONpc.ID, out var lOEntry))
 			{
-				piRadius = pEntry.Radius;
-				piHeight = pEntry.Height;
+				piRadius = lOEntry.Radius;
+				piHeight = lOEntry.Height;
 			}
 		}
 
