@@ -116,7 +116,7 @@ namespace UWDataImport.UWData
 
 		public int AttackIndex => miAttackIndex;
 
-		public bool IsAggressive => mORecord.Attitude == 0;
+		public bool IsAggressive => mORecord.Attitude == HostileAttitude;
 
 		public int Attitude => mORecord.Attitude;
 
@@ -275,7 +275,7 @@ namespace UWDataImport.UWData
 			}
 			// Caps catch-up at 8 brain updates per call. A creature that fell far behind the clock
 			// advances over several frames instead of stalling one.
-			for (int i = 0; i < 8 && pOClock.IsDue(mORecord.DueSlot); i++)
+			for (int i = 0; i < MaxUpdatesPerFrame && pOClock.IsDue(mORecord.DueSlot); i++)
 			{
 				int dueSlot = mORecord.DueSlot;
 				UWCritterBrain.Motion motion = mOBrain.Update(this);
@@ -411,7 +411,7 @@ namespace UWDataImport.UWData
 		{
 			// Index 1 is always the player and is snapshotted by the world, not read from the
 			// masterlist.
-			if (piIndex == 1)
+			if (piIndex == PlayerIndex)
 			{
 				if (mIWorld == null)
 				{
@@ -722,7 +722,7 @@ namespace UWDataImport.UWData
 			DataImport dataImport = fData();
 			for (int i = 0; i < laVelocities.Length; i++)
 			{
-				laVelocities[i] = ((dataImport == null || dataImport.ObjectProperties == null) ? 15 : dataImport.ObjectProperties.GetRangedSpeed(16 + i));
+				laVelocities[i] = ((dataImport == null || dataImport.ObjectProperties == null) ? 15 : dataImport.ObjectProperties.GetRangedSpeed(FirstAmmunitionObjectId + i));
 			}
 			return laVelocities;
 		}
@@ -941,7 +941,7 @@ namespace UWDataImport.UWData
 			if (critterTarget.Exists)
 			{
 				// The ammo index is offset by the same base of 16 used for the velocity table.
-				fLaunchProjectile(16 + piAmmoIndex, 64, piPitch);
+				fLaunchProjectile(FirstAmmunitionObjectId + piAmmoIndex, 64, piPitch);
 			}
 		}
 
@@ -1168,7 +1168,7 @@ namespace UWDataImport.UWData
 			int liDamage = Math.Max(0, piDamage);
 			// The traced hit points are a projection clamped at 0. The brain applies the actual
 			// damage.
-			fTrace("damaged {0} by {1} (hp {2})", liDamage, (piAttacker == 1) ? "the player" : piAttacker.ToString(), Math.Max(0, mORecord.HitPoints - liDamage));
+			fTrace("damaged {0} by {1} (hp {2})", liDamage, (piAttacker == PlayerIndex) ? "the player" : piAttacker.ToString(), Math.Max(0, mORecord.HitPoints - liDamage));
 			mOBrain.OnDamaged(this, piAttacker, liDamage);
 		}
 
@@ -1477,8 +1477,8 @@ namespace UWDataImport.UWData
 		public void GetOwnSize(out int piRadius, out int piHeight)
 		{
 			// Fallbacks used when the common object properties have no entry for this ID.
-			piRadius = 2;
-			piHeight = 32;
+			piRadius = FallbackCritterRadius;
+			piHeight = FallbackCritterHeight;
 			DataImport dataImport = fData();
 			UWCommonObjectProperties uWCommonObjectProperties = ((dataImport != null) ? dataImport.CommonObjectProperties : null);
 			if (uWCommonObjectProperties != null && uWCommonObjectProperties.TryGet(mONpc.ID, out var lOEntry))
