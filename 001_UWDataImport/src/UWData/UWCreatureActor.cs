@@ -336,12 +336,12 @@ namespace UWDataImport.UWData
 			}
 			if (mOLastStep.Collided)
 			{
-				object arg2 = ((!mOLastStep.HitClosedDoor) ? (mOLastStep.HitObject ? (" with object " + mOLastStep.HitObjectIndex) : "") : ", closed door");
-				string arg3 = (mOLastStep.HeadingDeflected ? (", deflected to " + mORecord.FineHeading) : "");
-				string arg4 = (mOLastStep.Stuck ? ", stuck" : "");
-				string arg5 = (mOLastStep.Drowned ? ", drowned" : "");
-				string arg6 = (mOLastStep.TouchedCeiling ? ", ceiling" : "");
-				fTrace("step: collided{0}{1}{2}{3}{4}", arg2, arg3, arg4, arg5, arg6);
+				object lOCollidedWith = ((!mOLastStep.HitClosedDoor) ? (mOLastStep.HitObject ? (" with object " + mOLastStep.HitObjectIndex) : "") : ", closed door");
+				string lsDeflected = (mOLastStep.HeadingDeflected ? (", deflected to " + mORecord.FineHeading) : "");
+				string lsStuck = (mOLastStep.Stuck ? ", stuck" : "");
+				string lsDrowned = (mOLastStep.Drowned ? ", drowned" : "");
+				string lsCeiling = (mOLastStep.TouchedCeiling ? ", ceiling" : "");
+				fTrace("step: collided{0}{1}{2}{3}{4}", lOCollidedWith, lsDeflected, lsStuck, lsDrowned, lsCeiling);
 			}
 			mIView.PlaceBody(interval);
 			return mOLastStep;
