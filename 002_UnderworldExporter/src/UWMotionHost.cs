@@ -127,7 +127,7 @@ public sealed class UWMotionHost : MonoBehaviour, IUWMotionWorld
                         continue;
                     }
                     lbAny = true;
-                    int liTop = lOBody.ZPos + (lbEntry ? System.Math.Max(1, (int)lOEntry.Height) : 1);
+                    int liTop = lOBody.ZPos + (lbEntry ? System.Math.Max(1, lOEntry.Height) : 1);
                     if (liTop <= piZBottom || lOBody.ZPos >= piZBottom + piHeight)
                     {
                         continue;

@@ -90,7 +90,7 @@ namespace UWDataImport.UWData
             if (mOProperties != null && mOProperties.TryGet(piItemId, out lOEntry))
             {
                 liRadius = lOEntry.Radius;
-                piHeight = Math.Max(1, (int)lOEntry.Height);
+                piHeight = Math.Max(1, lOEntry.Height);
             }
             fClear();
             int liTileX = piX8 >> 3;
@@ -188,7 +188,7 @@ namespace UWDataImport.UWData
                 return;
             }
             int liBottom = pOBody.ZPos & 127;
-            int liTop = liBottom + Math.Max(1, (int)lOEntry.Height);
+            int liTop = liBottom + Math.Max(1, lOEntry.Height);
             int liFlags = 0;
             if (liTop > piZ && liBottom < piZ + piHeight)
             {

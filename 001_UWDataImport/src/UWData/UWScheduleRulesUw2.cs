@@ -603,7 +603,7 @@ namespace UWDataImport.UWData
 			{
 				UWScheduleUw2.Row loOCopy = UWScheduleBookUw2.Copy(pORow);
 				// Example: a day clock of 70 and a p7 of 5 give step 3 of the next day.
-				loOCopy.Time = ((int)UWPlayerRecordUw2.XClock(pIHost.Record, DayBlock) + lyP[7]) % DaySteps;
+				loOCopy.Time = (UWPlayerRecordUw2.XClock(pIHost.Record, DayBlock) + lyP[7]) % DaySteps;
 				loOCopy.Once = 1;
 				// A full queue drops the retry. The copy is once, but a retry that fails again
 				// queues another.
@@ -624,7 +624,7 @@ namespace UWDataImport.UWData
 				if (lyP[3] > 0 && pOBook.Migrations.Count > 0
 					&& pOBook.Migrations[0].Event == 15 && pORow.Once == 0)
 					UWPlayerRecordUw2.SetXClock(pIHost.Record, 15,
-						(int)UWPlayerRecordUw2.XClock(pIHost.Record, 15) + 1);
+						UWPlayerRecordUw2.XClock(pIHost.Record, 15) + 1);
 				return false;
 			}
 			return pIHost.World != null && pIHost.World.KillCreature(pONpc);
@@ -768,8 +768,8 @@ namespace UWDataImport.UWData
 			{
 				// Example: a draw of 16384 across 3 columns gives 16384 * 3 / 32768 = 1, the
 				// middle column.
-				int liNewX = liX1 + (int)(UWRandom.Next(32768) * (liX2 - liX1 + 1) / 32768);
-				int liNewY = liY1 + (int)(UWRandom.Next(32768) * (liY2 - liY1 + 1) / 32768);
+				int liNewX = liX1 + (UWRandom.Next(32768) * (liX2 - liX1 + 1) / 32768);
+				int liNewY = liY1 + (UWRandom.Next(32768) * (liY2 - liY1 + 1) / 32768);
 				if (UWConversationRulesUw2.TeleportCritter(pIHost.World, pONpc, liNewX, liNewY, lbFlier))
 				{
 					fSetHome(pONpc, liNewX, liNewY);

@@ -362,7 +362,7 @@ public sealed class UWWorldEdit
 	{
 		UWTile oTile = Level != null ? Level.GetTile (piTileX, piTileY) : null;
 
-		if (pOObject == null || oTile == null || (int)oTile.TileType == (int)UWTile.TileTypeEnum.Solid)
+		if (pOObject == null || oTile == null || oTile.TileType == UWTile.TileTypeEnum.Solid)
 			return PlaceResult.Refused;
 
 		//
