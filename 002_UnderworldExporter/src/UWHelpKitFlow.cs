@@ -173,8 +173,7 @@ public sealed class UWHelpKitFlow : IUWHelpFlow
         mOKit.HelpText(new Rect(mfLeft + lfWidth, lfTop, lfWidthText, lfTextHeight), psText, in loLook);
         // The whole row is the hit area, not just the icons. It is never reported when the row is
         // not clickable.
-        bool lbReturn = pbClickable && mOKit.PressedIn(new Rect(mfLeft, lfTop, mfWidth, lfHeight));
-        return lbReturn;
+        return pbClickable && mOKit.PressedIn(new Rect(mfLeft, lfTop, mfWidth, lfHeight));
     }
     public void KeyRow(string psKeys, string psText)
     {

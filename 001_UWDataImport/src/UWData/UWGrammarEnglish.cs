@@ -25,8 +25,7 @@ namespace UWDataImport.UWData
             get
             {
                 // Read again on every access, so a change to the text rule applies at once.
-                string nAlphabet = ParseAlphabet(UWText.T("grammar.rule.alphabet"));
-                return nAlphabet;
+                return ParseAlphabet(UWText.T("grammar.rule.alphabet"));
             }
         }
 
@@ -38,8 +37,7 @@ namespace UWDataImport.UWData
         {
             get
             {
-                string nLower = ParseAlphabetLower(UWText.T("grammar.rule.alphabet.lower"), Alphabet);
-                return nLower;
+                return ParseAlphabetLower(UWText.T("grammar.rule.alphabet.lower"), Alphabet);
             }
         }
 
