@@ -580,7 +580,7 @@ public static class UWItemTargetRules
 
         // Any other lock-category item acts in the world unless it casts a spell. 271 is left out.
         if (pOItem.GetCategory() == UWObject.ObjectCategoryEnum.KeysLockpickLock
-            && liId != 271)
+            && liId != UWLockRules.LockObjectId)
         {
             return TargetKind.World;
         }
@@ -644,7 +644,7 @@ public static class UWItemTargetRules
 
         // This is checked after the bones test. 271 falls through with ordinary items.
         bool lbIsLock = pOItem.GetCategory() == UWObject.ObjectCategoryEnum.KeysLockpickLock;
-        if (lbIsLock && liItem != 271)
+        if (lbIsLock && liItem != UWLockRules.LockObjectId)
         {
             return Action.ToggleLock;
         }

@@ -125,7 +125,7 @@ namespace UWDataImport.UWData
     /// </summary>
     public static bool IsLight(int piObjectId)
     {
-      return (piObjectId >= 144) && (piObjectId <= LitTaper);
+      return (piObjectId >= FirstUnlitLight) && (piObjectId <= LitTaper);
     }
 
     public static bool IsBones(int piObjectId)
@@ -139,7 +139,7 @@ namespace UWDataImport.UWData
     /// </summary>
     public static bool IsDoor(int piObjectId)
     {
-      return (piObjectId >= 320) && (piObjectId <= LastOpenDoor);
+      return (piObjectId >= FirstDoor) && (piObjectId <= LastOpenDoor);
     }
 
     /// <summary>
@@ -152,7 +152,7 @@ namespace UWDataImport.UWData
 
     public static bool IsClosedDoor(int piObjectId)
     {
-      return ((piObjectId >= 320) && (piObjectId <= 327));
+      return ((piObjectId >= FirstClosedDoor) && (piObjectId <= LastClosedDoor));
     }
 
     public static bool IsOpenDoor(int piObjectId)

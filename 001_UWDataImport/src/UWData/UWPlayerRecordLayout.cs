@@ -71,16 +71,14 @@ public static class UWPlayerRecordLayout
         int liDirection = (piHeading & 0xffff) >> 13 & 7;
         int liMapX = (piPositionX & 0xff) >> 5;
         int liMapY = (piPositionY & 0xff) >> 5;
-        // The offsets 2 and 22 are literal here and must match PlayerObjectPlace and
-        // PlayerObjectTile.
         UWBinary.Write16(
             pyBuffer,
-            piObject + 2,
+            piObject + PlayerObjectPlace,
             liLevel | (liDirection << 7) | (liMapY << 10) | (liMapX << 13));
-        int liTile = UWBinary.Read16OrZero(pyBuffer, piObject + 22);
+        int liTile = UWBinary.Read16OrZero(pyBuffer, piObject + PlayerObjectTile);
         UWBinary.Write16(
             pyBuffer,
-            piObject + 22,
+            piObject + PlayerObjectTile,
             (liTile & 0xf) | (((piPositionY >> 8) & 0x3f) << 4) | (((piPositionX >> 8) & 0x3f) << 10));
     }
 }

@@ -1,8 +1,5 @@
 namespace UWDataImport.UWData {
     public static class UWVanillaMath {
-        /// <summary>
-        /// Atan2 tests this same bound as a literal, so the two must change together.
-        /// </summary>
         public const int ArcSineLimit = 23170;
 
         /// <summary>
@@ -84,7 +81,7 @@ namespace UWDataImport.UWData {
             int iAngle;
             // Uses the sine table while its steps stay small and the cosine table beyond, where
             // sine steps grow past a thousand.
-            if (sSine <= 23170 && sSine >= -23170) {
+            if (sSine <= ArcSineLimit && sSine >= -ArcSineLimit) {
                 iAngle = fLookUp(ArcSineTable, (sSine < 0) ? (-sSine) : sSine);
                 if (sSine < 0) {
                     iAngle = 0 - iAngle;

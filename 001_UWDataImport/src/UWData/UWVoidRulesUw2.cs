@@ -18,10 +18,6 @@ namespace UWDataImport.UWData {
 
         public const int AwakenString = 25;
 
-        /// <summary>
-        /// SleepBits and SetSleepBits repeat these offsets as literals, so both must change
-        /// together.
-        /// </summary>
         public const int SleepWordOffset = 98;
 
         public const int SleepBitsShift = 6;
@@ -57,14 +53,14 @@ namespace UWDataImport.UWData {
                 return 0;
             }
 
-            return (UWBinary.ReadU16(pOFile.Record, 98) >> 6) & 7;
+            return (UWBinary.ReadU16(pOFile.Record, SleepWordOffset) >> SleepBitsShift) & SleepBitsMask;
         }
 
         public static void SetSleepBits(UWPlayerFile pOFile, int piValue) {
             // -449 clears only bits 6 to 8, which keeps the void flag in byte 99 of the same word.
             // Values are masked to 3 bits, so 9 is stored as 1.
-            int iWord = UWBinary.ReadU16(pOFile.Record, 98) & -449;
-            UWBinary.Write16(pOFile.Record, 98, iWord | ((piValue & 7) << 6));
+            int iWord = UWBinary.ReadU16(pOFile.Record, SleepWordOffset) & -449;
+            UWBinary.Write16(pOFile.Record, SleepWordOffset, iWord | ((piValue & SleepBitsMask) << SleepBitsShift));
         }
 
         public static void SetInVoid(UWPlayerFile pOFile, bool pbIn) {
