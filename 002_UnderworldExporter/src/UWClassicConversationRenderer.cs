@@ -583,7 +583,7 @@ public sealed class UWClassicConversationRenderer : IUWConversationChoiceRows
         {
             return;
         }
-        mOCanvas = UWUiKit.CreateClassicCanvas(mOParent, "UW Conversation", 90);
+        mOCanvas = UWUiKit.CreateClassicCanvas(mOParent, "UW Conversation", UWUiSorting.ConversationScreen);
         mOFrame = UWUiKit.CreateClassicFrame(mOCanvas.transform, "Frame");
 
         int[] yEdgeTops = UWClassicLayout.Conversation.EdgeTops;

@@ -12,7 +12,7 @@ public sealed class UWDragIcon
 	public UWDragIcon(UWGameUI pOGameUi)
 	{
 		mOGameUi = pOGameUi;
-		mOCanvas = UWUiKit.CreateClassicCanvas(null, "Item Drag Canvas", 1000).gameObject;
+		mOCanvas = UWUiKit.CreateClassicCanvas(null, "Item Drag Canvas", UWUiSorting.ItemDrag).gameObject;
 		mOIcon = UWUiKit.CreateImage(mOCanvas.transform, "DragIcon", UWUiKit.Centre, UWUiKit.Centre, Color.white);
 		mOIcon.rectTransform.sizeDelta = new Vector2(DragIconSize, DragIconSize);
 

@@ -44,7 +44,7 @@ public class UWModernActiveSpells : UWModernPart
         }
         // The caption gets its own layer canvas, stretched over the root. fPlaceTip clamps against
         // this layer's width.
-        RectTransform spellHoverLayer = (RectTransform)UWUiKit.CreateLayerCanvas(pORoot, "Spell hover layer", 42).transform;
+        RectTransform spellHoverLayer = (RectTransform)UWUiKit.CreateLayerCanvas(pORoot, "Spell hover layer", UWUiSorting.ModernSpellTip).transform;
         spellHoverLayer.anchorMin = Vector2.zero;
         spellHoverLayer.anchorMax = Vector2.one;
         spellHoverLayer.offsetMin = Vector2.zero;

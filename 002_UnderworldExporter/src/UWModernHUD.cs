@@ -194,7 +194,7 @@ public class UWModernHud : MonoBehaviour
     private void fBuild()
     {
         // Sort order 40 decides whether this canvas draws over or under other overlay canvases.
-        mOCanvas = UWUiKit.CreateOverlayCanvas(transform, "Modern HUD", 40);
+        mOCanvas = UWUiKit.CreateOverlayCanvas(transform, "Modern HUD", UWUiSorting.ModernHud);
         Transform iRoot = mOCanvas.transform;
 
         // Made first because the heading, rune hollow and input take it. Likewise the scroll is

@@ -394,7 +394,7 @@ public sealed class UWSleepUw2 : MonoBehaviour
         mOBlack = new GameObject("Night", typeof(Canvas));
         Canvas oCanvas = mOBlack.GetComponent<Canvas>();
         oCanvas.renderMode = RenderMode.ScreenSpaceOverlay;
-        oCanvas.sortingOrder = 290;
+        oCanvas.sortingOrder = UWUiSorting.NightUw2;
         mOBlack.transform.SetParent(transform, false);
         GameObject oInner = new GameObject("Black", typeof(RawImage));
         oInner.transform.SetParent(mOBlack.transform, false);

@@ -38,7 +38,7 @@ namespace UnderworldExporter
 
             if (mOPictureCanvas == null)
             {
-                mOPictureCanvas = UWUiKit.CreateLayerCanvas(mORoot, "View picture", 45);
+                mOPictureCanvas = UWUiKit.CreateLayerCanvas(mORoot, "View picture", UWUiSorting.ModernViewPicture);
                 UWUiKit.Stretch((RectTransform)mOPictureCanvas.transform);
 
                 mOPictureFrame = UWUiKit.CreateRawImage(mOPictureCanvas.transform, "Leather",

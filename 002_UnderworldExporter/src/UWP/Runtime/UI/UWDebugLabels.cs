@@ -31,7 +31,7 @@ namespace UWP.Runtime.UI
 
             if (mOCanvas == null)
             {
-                mOCanvas = UWUiKit.CreateOverlayCanvas(mOOwner, "Debug Labels Canvas", 37);
+                mOCanvas = UWUiKit.CreateOverlayCanvas(mOOwner, "Debug Labels Canvas", UWUiSorting.DebugLabels);
                 // Lines are created first so the later Labels group draws on top of them.
                 mOLineGroup = UWUiKit.CreateStretchedGroup(mOCanvas.transform, "Lines");
                 mOLabelGroup = UWUiKit.CreateStretchedGroup(mOCanvas.transform, "Labels");
