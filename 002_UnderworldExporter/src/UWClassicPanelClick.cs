@@ -70,7 +70,7 @@ public sealed class UWClassicPanelClick
     }
 
     /// <summary>
-    /// Checks run in order: trade item, rune book, container, then trade open. Only then is the
+    /// Checks run in order: trade item, rune bag, container, then trade open. Only then is the
     /// item used normally.
     /// </summary>
     public void Use(UWDragSource pOSource, UWObject pOPendingItem)
@@ -79,10 +79,10 @@ public sealed class UWClassicPanelClick
         UWConversationTrade lOTrade = pOSource.Kind == UWDragSource.KindEnum.PlayerTrade ? mOTrade.Trade : null;
         // trade sources pick/unpick for the conversation's trade
         if (lOTrade != null) { lOTrade.TogglePlayerSelected(pOSource.Index); return; }
-        // the rune book (#143) toggles the rune panel unless a trade is open
-        if (lOItem != null && lOItem.ID == 143)
+        // the rune bag (#143) toggles the rune panel unless a trade is open
+        if (lOItem != null && lOItem.ID == UWDataImport.UWData.UWObjectIds.RuneBag)
         {
-            // While trading, the rune book click does nothing.
+            // While trading, the rune bag click does nothing.
             if (mOTrade.Trade == null) mOGameUi.Panel.ToggleRunePanel();
             return;
         }

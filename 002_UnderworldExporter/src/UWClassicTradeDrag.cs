@@ -167,7 +167,7 @@ public sealed class UWClassicTradeDrag
         // item with ID 143 is exempt.
         if (pOPending == null || pOSource.IsTrade
             || pOPending.GetCategory() != UWDataImport.UWData.UWObject.ObjectCategoryEnum.Container
-            || pOPending.ID == 143
+            || pOPending.ID == UWDataImport.UWData.UWObjectIds.RuneBag
             || !IsConversationOpen || pOData == null)
         {
             return false;

@@ -74,7 +74,7 @@ public sealed class UWModernActionBar : MonoBehaviour
         {
             return false;
         }
-        if (pOItem.GetCategory() == UWObject.ObjectCategoryEnum.Container && pOItem.ID != 143)
+        if (pOItem.GetCategory() == UWObject.ObjectCategoryEnum.Container && pOItem.ID != UWObjectIds.RuneBag)
         {
             UWModernUi.Session?.Messages.Say(UWText.T("prompt.not_on_action_bar"));
             return false;

@@ -299,7 +299,7 @@ internal sealed class UWModernBagClicks
         {
             return false;
         }
-        if (pOItem.ID == 143)
+        if (pOItem.ID == UWObjectIds.RuneBag)
         {
             UWModernBags.OpenRunes(pOItem);
         }
@@ -341,7 +341,7 @@ internal sealed class UWModernBagClicks
             return false;
         }
         // Toggles only bags that are not yet open, so this click never closes one.
-        if (item.ID != 143 && !mOBags.OpenBags.Bags.Contains(item))
+        if (item.ID != UWObjectIds.RuneBag && !mOBags.OpenBags.Bags.Contains(item))
         {
             mOBags.OpenBags.Toggle(item);
         }
@@ -421,7 +421,7 @@ internal sealed class UWModernBagClicks
         {
             // ID 143 opens through OpenRunes, and not during a conversation. Other containers
             // toggle their bag window.
-            if (target.ID != 143)
+            if (target.ID != UWObjectIds.RuneBag)
             {
                 mOBags.OpenBags.Toggle(target);
             }

@@ -268,7 +268,7 @@ public sealed class UWModernBags : MonoBehaviour, IUWModernClosable
             bool lbWorn = pOWindow == null && piIndex < 0;
             if (pOItem.GetCategory() == UWObject.ObjectCategoryEnum.Container)
             {
-                if (pOItem.ID == 143)
+                if (pOItem.ID == UWObjectIds.RuneBag)
                 {
                     fAdd("hud.menu.open_runes", () => OpenRunes(pOItem));
                 }

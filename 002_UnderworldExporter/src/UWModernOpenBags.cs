@@ -79,7 +79,7 @@ sealed class UWModernOpenBags
                 // enumerated twice from being toggled twice, which would close it again.
                 if (oItem == null
                         || oItem.GetCategory() != UWObject.ObjectCategoryEnum.Container
-                        || oItem.ID == 143
+                        || oItem.ID == UWObjectIds.RuneBag
                         || mOOpenBags.Contains(oItem)
                         || oLevels.Contains(oItem)) {
                     continue;
