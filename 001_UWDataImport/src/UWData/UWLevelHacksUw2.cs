@@ -4,9 +4,8 @@ namespace UWDataImport.UWData
     using System.Collections.Generic;
 
     /// <summary>
-    /// Named constants for the UW2 level-hack magic numbers (IDS §8.22 / Cat-B B8). Pure data —
-    /// the raw values stay at the call sites; these give every literal a name that traces to the
-    /// spec.
+    /// Named constants for the UW2 level-hack magic numbers. Pure data —
+    /// the raw values stay at the call sites; these give every literal a name.
     /// </summary>
     public static class UWLevelHacksUw2
     {
@@ -15,26 +14,26 @@ namespace UWDataImport.UWData
         /// so on.
         /// </summary>
         public const int LevelsPerWorld = 8;
-        public const int PrisonWorld = 1; // UW2 world index (AWorld) with the goblin alarm + reticulating-spine trigger (spec §8.22)
+        public const int PrisonWorld = 1; // UW2 world index (AWorld) with the goblin alarm + reticulating-spine trigger
         public const int KillornWorld = 2;
         public const int AcademyWorld = 5;
         public const int TombsWorld = 6;
         public const int KeepFallsQuest = 50; // first entry into Prison L1 of the Lost Level ⇒ the keep crashes
-        public const int KeepCrashedQuest = 54; // the keep has crashed exactly once (spec §8.22 Hack E)
-        public const int LothDeadQuest = 7; // Tomb Level 7 cleansed ⇒ the tanar Uw2Wistan is spared (PERSONS §§2.4/4.4)
+        public const int KeepCrashedQuest = 54; // the keep has crashed exactly once
+        public const int LothDeadQuest = 7; // Tomb Level 7 cleansed ⇒ the tanar Uw2Wistan is spared
         public const int GoblinRace = 6; // goblin race id (UW1 3-variant 1..3, UW2 6-only) — for the alarm sweep
-        public const int GoblinAlarmQuest = 60; // the prison alarm has fired once (spec §8.22)
-        public const int TelekinesisWandId = 155; // Academy Telekinesis wand (§8.22 Hack D1/D2.3)
+        public const int GoblinAlarmQuest = 60; // the prison alarm has fired once
+        public const int TelekinesisWandId = 155; // Academy Telekinesis wand
         public const int TelekinesisEffect = 39; // SpellIDMonster "Telekinesis 5"
         public const int WandHomeX8 = 251; // original/_ultima ≈ question_levels*8 + {27,27,52,52}
         public const int WandHomeY8 = 235;
         public const int WandHomeZ = 80; // DANDROP z + 5 (UW2)
-        public const int DoorHackPickSkill = 45; // MapleShaft|WhiteSwordpolish (spec §8.22 D2.4)
+        public const int DoorHackPickSkill = 45; // MapleShaft|WhiteSwordpolish
         public const int FloatingSkullId = 19; // floating skull — destroyed when its beacon dies (original/_ultima 0x0553)
         public const int FallenSkullId = 195; // its landed remains: same cell as the skull (original/_ultima 0x04C2)
-        public const int UndeadRace = 255; // CritterType & 0xF for the code-255 undead archetypes (IDS §8.19)
+        public const int UndeadRace = 255; // CritterType & 0xF for the code-255 undead archetypes
         /// <summary>The would-be spine spawn cells — original/_ultima's hard-coded (tile X,Y) pairs.
-        /// Deliberately dead (spec §8.22 Hack C; IDS §8.18 quirk D3).</summary>
+        /// Deliberately dead.</summary>
         public static readonly int[][] PrisonLevel2Triggers = new[]
         {
             new[] {31, 36}, new[] {35, 34},
@@ -83,7 +82,7 @@ namespace UWDataImport.UWData
         public static bool TombsCleansed(int piLevel, UWPlayerFile pOFile) =>
             WorldOf(piLevel) == TombsWorld && UWPlayerRecordUw2.GetQuest(pOFile, LothDeadQuest) != 0;
 
-        /// <summary>Hack B — the goblin alarm (original GOBLINS.C GoblinAlarm). Sweep the level's
+        /// <summary>The goblin alarm (original GOBLINS.C GoblinAlarm). Sweep the level's
         /// critters for goblin-race ones; if quest 60 is not yet set, then for each goblin whose
         /// attitude is 'all enemies' (0) and not locked (PER bit 7), set quest 60 = 1 and increment
         /// SP clock 15. Apply only on actual level arrival. Returns the number of goblins that raised
@@ -125,7 +124,7 @@ namespace UWDataImport.UWData
             return nSet;
         }
 
-        /// <summary>Hack E (spec §8.22): mark the keep as crashed — without this the ship crawl-away
+        /// <summary>Mark the keep as crashed — without this the ship crawl-away
         /// cutscene (`_ultima.dxe 44FDF4`) never fires. (The caller queues the cutscene.)</summary>
         public static void KeepCrashed(UWPlayerFile pOFile)
         {
@@ -134,7 +133,7 @@ namespace UWDataImport.UWData
             UWPlayerRecordUw2.SetXClock(pOFile, 15, UWPlayerRecordUw2.XClock(pOFile, 15) + 1);
         }
 
-        /// <summary>Hack D2.4's LOCK191 test (`09B17C`): is this the Academy's Telekinesis wand? — id 155,
+        /// <summary>The LOCK191 test (`09B17C`): is this the Academy's Telekinesis wand? — id 155,
         /// DoorDirection, SpellID decodes to "Telekinesis 5" (effect 39, OfType −1).</summary>
         public static bool IsTelekinesisWand(UWObject pOThing, IList<UWObject> pORecords)
         {
@@ -181,10 +180,10 @@ namespace UWDataImport.UWData
             return null;
         }
 
-        /// <summary>Hack D3 (spec §8.22; `09B91C`): the undead genocide sweep. Kills every undead creature
-        /// among the level's active mobiles — CommonObjProps resistances marking it undead (IDS §8.19).
+        /// <summary>The undead genocide sweep (`09B91C`). Kills every undead creature
+        /// among the level's active mobiles — CommonObjProps resistances marking it undead.
         /// Floating skulls are destroyed outright (they become fallen skulls; a fallen skull that cannot be
-        /// placed where it lies gets quality 0, spec §8.22 step 5).
+        /// placed where it lies gets quality 0).
         /// <paramref name="piSkulls"/> = skulls destroyed. Returns the number of undead killed.</summary>
         public static int Genocide(IUWWorld pIWorld, UWObjectClassProperties pOProperties,
             UWCommonObjectProperties pOCommon, out int piSkulls)
