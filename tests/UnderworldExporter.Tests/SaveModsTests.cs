@@ -13,7 +13,7 @@ using Xunit;
 namespace UnderworldExporter.Tests
 {
     /// <summary>Managing mods (their list and order), running with an editor package, and a save loaded under one.</summary>
-    public sealed class SaveModsJobsTests : IDisposable
+    public sealed class SaveModsTests : IDisposable
     {
         private readonly string msRoot = Path.Combine(Path.GetTempPath(), "save-mods-tests-" + Guid.NewGuid().ToString("N"));
 

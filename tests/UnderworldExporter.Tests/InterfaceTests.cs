@@ -16,12 +16,12 @@ namespace UnderworldExporter.Tests
     // (job 34), the track key (job 35) and the final death (job 37). One engine scene per process,
     // so these run in the scene tests' collection.
     [Collection("Test collection for UnderworldExporter.Tests.SceneTests")]
-    public class InterfaceJobsTests : IDisposable
+    public class InterfaceTests : IDisposable
     {
         private readonly string msRoot = Path.Combine(Path.GetTempPath(), "uw-interface-" + Guid.NewGuid().ToString("N"));
         private readonly StandInData.Folders mOFolders;
 
-        public InterfaceJobsTests()
+        public InterfaceTests()
         {
             mOFolders = WriteStandIn(msRoot);
         }

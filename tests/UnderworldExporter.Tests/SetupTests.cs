@@ -17,7 +17,7 @@ namespace UnderworldExporter.Tests
     // opening (4), the main menu's saves, the bar (9), rules.json (10), motion (11), graphics and
     // colour help (12), the frame limit (13), the interface scheme (15), the portable paths (18)
     // and the update check (19).
-    public class SetupJobsTests : IDisposable
+    public class SetupTests : IDisposable
     {
         private readonly string msRoot = Path.Combine(Path.GetTempPath(), "uw-setup-" + Guid.NewGuid().ToString("N"));
         private readonly string msGame = UWUserSettings.Game;
@@ -25,7 +25,7 @@ namespace UnderworldExporter.Tests
         private readonly string msInstallUw2 = UWUserSettings.GogInstallPathUw2;
         private readonly bool mbOpening = UWUserSettings.ShowOpeningSequence;
 
-        public SetupJobsTests()
+        public SetupTests()
         {
             // Nothing here may write the player's own settings.
             UWUserSettings.SaveSuspended = true;
