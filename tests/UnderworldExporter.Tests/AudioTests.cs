@@ -10,7 +10,7 @@ using Xunit;
 namespace UnderworldExporter.Tests
 {
     // Music and sound: the music files played in time, the themes the play asks for, the music
-    // device, the FM chip and the effect table (jobs 16 and 39).
+    // device, the FM chip and the effect table.
     public class AudioTests : IDisposable
     {
         private readonly string msRoot = Path.Combine(Path.GetTempPath(), "uw-audio-" + Guid.NewGuid().ToString("N"));

@@ -9,7 +9,7 @@ using Op = UWDataImport.UWData.UWConversationDisassembler.Opcode;
 
 namespace UnderworldExporter.Tests
 {
-    // The conversation archive, the machine that runs a conversation and what conversations remember (job 29).
+    // The conversation archive, the machine that runs a conversation and what conversations remember.
     public class ConversationTests
     {
         // One archive block: the header, the imports (name, id or address, 1, type (0x010F a variable), return type), the code.

@@ -12,7 +12,7 @@ using static UnderworldExporter.Tests.SceneRun;
 
 namespace UnderworldExporter.Tests
 {
-    // Fights and creatures (job 27): a blow through the combat code to a creature's brain, the
+    // Fights and creatures: a blow through the combat code to a creature's brain, the
     // brain's decisions, the damage and armour rules, the creature's record and the respawn roll.
     [Collection("Session")]
     public class CreatureCombatTests

@@ -9,8 +9,8 @@ using static UnderworldExporter.Tests.SceneRun;
 
 namespace UnderworldExporter.Tests
 {
-    // The debug host in the running scene: the debug display and its keys (job 41) and the test
-    // marks of test-focus.json (job 42). The engine's stand-in is one scene per process, so these
+    // The debug host in the running scene: the debug display and its keys and the test
+    // marks of test-focus.json. The engine's stand-in is one scene per process, so these
     // run in the scene tests' collection, never beside them.
     [Collection("Test collection for UnderworldExporter.Tests.SceneTests")]
     public class DebugTests : IDisposable

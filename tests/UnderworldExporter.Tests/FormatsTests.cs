@@ -6,7 +6,7 @@ using Xunit;
 
 namespace UnderworldExporter.Tests
 {
-    // The archive, compression and mod-delta formats that reading and writing game data rest on (job 44, job 21).
+    // The archive, compression and mod-delta formats that reading and writing game data rest on.
     public class FormatsTests
     {
         private static byte[] Repeating(int piLength)

@@ -5,10 +5,10 @@ using Xunit;
 
 namespace UnderworldExporter.Tests
 {
-    // The interfaces (issue 12): jobs 30-33 and 40-42, and the rules they stand on.
+    // The interfaces and the rules they stand on.
     public class HudTests
     {
-        // ---- job 30: a yes/no question answered ----------------------------------------------
+        // ---- a yes/no question answered -------------------------------------------------------
 
         [Fact]
         public void YesNoQuestionIsAnsweredOnceAndAFrameNeedsExactlyOneKey()
@@ -43,7 +43,7 @@ namespace UnderworldExporter.Tests
             Assert.Equal(1, liSecond);
         }
 
-        // ---- job 31: a classic page click routed by UWClickRules -----------------------------
+        // ---- a classic page click routed by UWClickRules --------------------------------------
 
         [Fact]
         public void APanelClickFindsItsBackpackCellAndTheRightShoulderIsAControl()
@@ -110,7 +110,7 @@ namespace UnderworldExporter.Tests
             Assert.Equal(UWScrollEdgeRules.RightPoleFirst + 4, UWScrollEdgeRules.GetMainRightImage(-1));
         }
 
-        // ---- job 32: bag placement and layout presets ----------------------------------------
+        // ---- bag placement and layout presets -------------------------------------------------
 
         [Fact]
         public void BagsStackAboveThePackAndStepRoundAPanelInTheirWay()
@@ -170,7 +170,7 @@ namespace UnderworldExporter.Tests
             Assert.NotEqual(lOSet[UWModernLayout.ElementEnum.Messages].Key, UWModernBacks.Default(UWModernLayout.ElementEnum.Messages).Key);
         }
 
-        // ---- job 33: the automap's notes -----------------------------------------------------
+        // ---- the automap's notes --------------------------------------------------------------
 
         [Fact]
         public void AMapNoteIsWrittenAndKept()
@@ -199,7 +199,7 @@ namespace UnderworldExporter.Tests
             Assert.Equal(UWAutomapStateUw2.NoteTileLeft, lyLevel[(10 << 6) + 10]);
         }
 
-        // ---- job 40: the help window ---------------------------------------------------------
+        // ---- the help window ------------------------------------------------------------------
 
         [Fact]
         public void HelpSlidesOpenOverAQuarterSecondAndShiftsThePictureLeft()
@@ -226,7 +226,7 @@ namespace UnderworldExporter.Tests
             Assert.True(UWText.HasText(UWHelpSpellsTab.NoteId(UWRunicMagic.FirstGameSpells[0])));
         }
 
-        // ---- job 41: the debug rows and tools ------------------------------------------------
+        // ---- the debug rows and tools ---------------------------------------------------------
 
         [Fact]
         public void TheDebugReportMarksLiveRowsAndTheJumpRefusesATileOffTheMap()
@@ -245,7 +245,7 @@ namespace UnderworldExporter.Tests
             Assert.Equal(UWRunicMagic.FirstGameSpells.Count, UWDebugTools.FindSpells(null, "").Count);
         }
 
-        // ---- job 42: the test marks ----------------------------------------------------------
+        // ---- the test marks -------------------------------------------------------------------
 
         [Fact]
         public void ATestSheetIsReadMarkByMarkAndABadMarkRejectsIt()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace UnderworldExporter.Tests
 {
-    // Questions and typed text (job 30) as the frames bring them: the second game's count prompt
+    // Questions and typed text as the frames bring them: the second game's count prompt
     // holds the clock and the world's input until it is answered, and the keyboard's text reaches
     // a text entry whole, however many characters come in one frame.
     public class InputTests : IDisposable

@@ -12,8 +12,8 @@ using static UnderworldExporter.Tests.SceneRun;
 namespace UnderworldExporter.Tests
 {
     // The first game's classic interface over the stand-in save, driven by keys and the mouse as
-    // the player does: a look under the pointer (job 23), the compass's report (job 31), the map's notes (job 33), the options panel
-    // (job 34), the track key (job 35) and the final death (job 37). One engine scene per process,
+    // the player does: a look under the pointer, the compass's report, the map's notes, the options panel,
+    // the track key and the final death. One engine scene per process,
     // so these run in the scene tests' collection.
     [Collection("Test collection for UnderworldExporter.Tests.SceneTests")]
     public class InterfaceTests : IDisposable
@@ -124,7 +124,7 @@ namespace UnderworldExporter.Tests
             Assert.False(UWScene.LevelLoader.HasWorld);
         }
 
-        // The second game's barter with the storekeeper (job 29): talk, "Let us trade.", a good of
+        // The second game's barter with the storekeeper: talk, "Let us trade.", a good of
         // the pack taken up and put on the player's first slot by a click, "Farewell.": the good
         // comes back to the second game's own pack, not the first game's on the camera.
         [Fact]

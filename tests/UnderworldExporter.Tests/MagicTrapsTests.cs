@@ -8,9 +8,9 @@ using Xunit;
 
 namespace UnderworldExporter.Tests
 {
-    // Magic, traps and use: a spell cast with runes (job 28), keys and picks on locks and things
-    // used on things (jobs 25, 26), a trap chain set off by its trigger, a mantra at a shrine and
-    // a night's rest (job 35), and the refusals and edges of the rules under them.
+    // Magic, traps and use: a spell cast with runes, keys and picks on locks and things
+    // used on things, a trap chain set off by its trigger, a mantra at a shrine and
+    // a night's rest, and the refusals and edges of the rules under them.
     public class MagicTrapsTests
     {
         // Draws the given numbers in turn (scaled draws: value * range / 32768).

@@ -10,7 +10,7 @@ using static UnderworldExporter.Tests.SceneRun;
 
 namespace UnderworldExporter.Tests
 {
-    // The Motion options' head bob (job 11) as the player's scene runs it over a small first-game
+    // The Motion options' head bob as the player's scene runs it over a small first-game
     // installation: walking moves the eye by the bob, and Off leaves it at eye height.
     public class MotionViewTests : IDisposable
     {

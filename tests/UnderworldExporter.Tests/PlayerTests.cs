@@ -6,8 +6,8 @@ using Xunit;
 
 namespace UnderworldExporter.Tests
 {
-    // The player: creation to a record (job 6), PLAYER.DAT written and read back, a motion step
-    // (job 22) and the rules of the vitals the jobs rest on. The tests set the current session, so
+    // The player: creation to a record, PLAYER.DAT written and read back, a motion step
+    // and the rules of the vitals they rest on. The tests set the current session, so
     // they run in the session collection.
     [Collection("Session")]
     public class PlayerTests

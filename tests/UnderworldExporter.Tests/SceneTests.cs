@@ -10,8 +10,8 @@ using static UnderworldExporter.Tests.SceneRun;
 namespace UnderworldExporter.Tests
 {
     // The scene as the player builds it, run frame by frame over a small first-game installation:
-    // the main menu and quitting (job 5), changing level through the loader (job 36), and the
-    // world's surface over a loaded level (job 45).
+    // the main menu and quitting, changing level through the loader, and the
+    // world's surface over a loaded level.
     public class SceneTests : IDisposable
     {
         private const int SackId = 128;

@@ -9,8 +9,7 @@ using Xunit;
 
 namespace UnderworldExporter.Tests
 {
-    // The installation, the settings file, the game switch, the save slots and the key bindings
-    // (jobs 1-3, 7-8, 14).
+    // The installation, the settings file, the game switch, the save slots and the key bindings.
     public class SettingsTests : IDisposable
     {
         private readonly string msRoot = Path.Combine(Path.GetTempPath(), "uw-settings-" + Guid.NewGuid().ToString("N"));

@@ -13,10 +13,10 @@ using static UnderworldExporter.Tests.SceneRun;
 
 namespace UnderworldExporter.Tests
 {
-    // The start-up and setup bar's jobs that other files leave untested: the first run's folder, the
-    // opening (4), the main menu's saves, the bar (9), rules.json (10), motion (11), graphics and
-    // colour help (12), the frame limit (13), the interface scheme (15), the portable paths (18)
-    // and the update check (19).
+    // The parts of the start-up and setup bar that other files leave untested: the first run's folder, the
+    // opening, the main menu's saves, the bar, rules.json, motion, graphics and
+    // colour help, the frame limit, the interface scheme, the portable paths
+    // and the update check.
     public class SetupTests : IDisposable
     {
         private readonly string msRoot = Path.Combine(Path.GetTempPath(), "uw-setup-" + Guid.NewGuid().ToString("N"));

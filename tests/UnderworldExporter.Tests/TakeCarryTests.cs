@@ -9,7 +9,7 @@ using static UnderworldExporter.Tests.SceneRun;
 
 namespace UnderworldExporter.Tests
 {
-    // Taking a stack from the world, the count asked, and putting the part down again (job 24), one
+    // Taking a stack from the world, the count asked, and putting the part down again, one
     // item taken by a click and put in the pack, food eaten, and the fight key, in the scene as the
     // player builds it over a small first-game installation on a 1280 by 800 screen.
     public class TakeCarryTests : IDisposable

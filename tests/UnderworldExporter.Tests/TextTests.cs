@@ -9,7 +9,7 @@ using Xunit;
 
 namespace UnderworldExporter.Tests
 {
-    // The game's strings, the languages over them and the grammar that shapes names (job 17, and every text of 23/29/30/40).
+    // The game's strings, the languages over them and the grammar that shapes names.
     public class TextTests
     {
         // A STRINGS.PAK the way the game writes one: a Huffman tree shared by all blocks (root last,

@@ -7,7 +7,7 @@ using Xunit;
 namespace UnderworldExporter.Tests
 {
     // The game's data model: objects, tiles, levels and object tables, read, changed and written
-    // back (job 44).
+    // back.
     public class WorldDataTests
     {
         private const int TextureTableSize = 122;
