@@ -261,19 +261,19 @@ public sealed class UWCreatureWorld : UWDataImport.UWData.ICreatureWorld {
         continue;
       }
       // Flattened to match fFlatDistance, so door and scan distances compare on the same plane.
-      Vector3 rel = lOD.Centre - pOBody;
-      rel.y = 0f;
+      Vector3 lOOffset = lOD.Centre - pOBody;
+      lOOffset.y = 0f;
       // The along-blow distance is clamped to the 40-unit reach, so lateral offset is measured
       // from the nearest point on that segment. A door 60 units straight ahead clamps to 40 and
       // sits 20 off it.
-      float lfAhead = Vector3.Dot(rel, lODir);
+      float lfAhead = Vector3.Dot(lOOffset, lODir);
       if ( lfAhead < 0f )
         continue;
       float lfAlongBlow = Mathf.Clamp(lfAhead, 0f, lfMaxAhead);
-      float lfLateral = (rel - lODir * lfAlongBlow).magnitude;
+      float lfLateral = (lOOffset - lODir * lfAlongBlow).magnitude;
       if ( lfLateral > lfMaxLateral )
         continue;
-      float lfDist = rel.magnitude;
+      float lfDist = lOOffset.magnitude;
       if ( lfDist >= lfBest )
         continue;
       lfBest = lfDist;
@@ -320,7 +320,7 @@ public sealed class UWCreatureWorld : UWDataImport.UWData.ICreatureWorld {
     bool lbHaveOverlap = false;
     foreach ( Collider lOCol in lOOverlaps ) {
       if ( !fIsDefenderCollider(pOAttacker, lOCol, out UWCritter lOCrit
-          , out bool lbP) ) {
+          , out bool lbIsPlayer) ) {
         continue;
       }
       // Overlaps are ranked by distance to the collider's bounds centre, not to its surface.
@@ -328,7 +328,7 @@ public sealed class UWCreatureWorld : UWDataImport.UWData.ICreatureWorld {
       if ( !lbHaveOverlap || lfD < lfOverlapDist ) {
         lfOverlapDist = lfD;
         pODefender = lOCrit;
-        pbPlayer = lbP;
+        pbPlayer = lbIsPlayer;
         lbHaveOverlap = true;
       }
     }
@@ -359,10 +359,10 @@ public sealed class UWCreatureWorld : UWDataImport.UWData.ICreatureWorld {
       if ( lOHitIter.collider.GetComponentInParent<UWProjectileFlight>() != null )
         continue;
       UWCritter lOCritHit;
-      bool lbPH;
+      bool lbIsPlayer;
       bool lbIsDef = fIsDefenderCollider(pOAttacker, lOHitIter.collider
           , out lOCritHit
-          , out lbPH);
+          , out lbIsPlayer);
       // A critter that is not a valid defender (the attacker itself, or one that takes no blows)
       // is ignored rather than blocking the swing.
       if ( lOCritHit != null && !lbIsDef )
@@ -386,7 +386,7 @@ public sealed class UWCreatureWorld : UWDataImport.UWData.ICreatureWorld {
       lfCastDist = lOHitIter.distance;
       pOHit = lOHitIter;
       pODefender = lOCritHit;
-      pbPlayer = lbPH;
+      pbPlayer = lbIsPlayer;
       lbHaveCast = true;
       lbCastDefender = lbIsDef;
     }

@@ -297,10 +297,10 @@ namespace UWDataImport.Presentation {
 
 			foreach ( int liI in new[] { 1, 3 } ) {
 
-				float lfDx = piX - (float)UWMainFrame.PageCircles[liI, 0];
-				float lfDy = piY - (float)UWMainFrame.PageCircles[liI, 1];
+				float lfDx = piX - UWMainFrame.PageCircles[liI, 0];
+				float lfDy = piY - UWMainFrame.PageCircles[liI, 1];
 
-				if ( Math.Abs( (float)Math.Sqrt( lfDx * lfDx + lfDy * lfDy ) - (float)UWMainFrame.PageCircles[liI, 2] ) <= (float)UWMainFrame.PageCircles[liI, 3] ) return true;
+				if ( Math.Abs( (float)Math.Sqrt( lfDx * lfDx + lfDy * lfDy ) - UWMainFrame.PageCircles[liI, 2] ) <= UWMainFrame.PageCircles[liI, 3] ) return true;
 			}
 
 			return false;
@@ -399,11 +399,11 @@ namespace UWDataImport.Presentation {
 					// enough accent still lets later circles try.
 					for ( int liI = 0; !lbMark && liI < UWMainFrame.PageCircles.GetLength( 0 ); liI++ ) {
 
-						float lfDx = liX - (float)UWMainFrame.PageCircles[liI, 0];
-						float lfDy = liY - (float)UWMainFrame.PageCircles[liI, 1];
-						float lfRadius = (float)UWMainFrame.PageCircles[liI, 2];
+						float lfDx = liX - UWMainFrame.PageCircles[liI, 0];
+						float lfDy = liY - UWMainFrame.PageCircles[liI, 1];
+						float lfRadius = UWMainFrame.PageCircles[liI, 2];
 						float lfDistance = (float)Math.Sqrt( lfDx * lfDx + lfDy * lfDy );
-						float lfThickness = (float)UWMainFrame.PageCircles[liI, 3];
+						float lfThickness = UWMainFrame.PageCircles[liI, 3];
 
 						// the recesses are cut on the radius, not on the ring
 						if ( pOCarve != null && lfRadius > 3.0f && lfDistance < lfRadius - lfThickness ) {
@@ -454,7 +454,7 @@ namespace UWDataImport.Presentation {
 		/// The UW1 figure over the main backdrop: the creation-screen body picture, when present,
 		/// marks the inside of the body.
 		/// </summary>
-		public static UWPicture BuildFigureUw1( UWTextures pOTextures, int piBody, UWPicture lOBody, IList<UWPicture> pOArmour, IList<(int X, int Y)> pOAt, out int piOriginX, out int piOriginY ) {
+		public static UWPicture BuildFigureUw1( UWTextures pOTextures, int piBody, UWPicture pOBody, IList<UWPicture> pOArmour, IList<(int X, int Y)> pOAt, out int piOriginX, out int piOriginY ) {
 
 			UWTexture lOCreation = null;
 			// A creation image that cannot be fetched counts as absent. The body is then freed by
@@ -462,19 +462,16 @@ namespace UWDataImport.Presentation {
 			try { lOCreation = pOTextures.GetTextureByType( UWTexture.TextureTypes.CHRBTNS, UWPaperdollBuilder.CreationBodyImage + piBody ); } catch { lOCreation = null; }
 			byte[] lyCreation = lOCreation?.GetMainPaletteIndices();
 
-			return ComposeFigure( UWMainFrame.Picture( pOTextures ), lOBody, piBody, lyCreation, lyCreation != null ? lOCreation.Width : 0, lyCreation != null ? lOCreation.Height : 0, pOArmour, pOAt, out piOriginX, out piOriginY );
+			return ComposeFigure( UWMainFrame.Picture( pOTextures ), pOBody, piBody, lyCreation, lyCreation != null ? lOCreation.Width : 0, lyCreation != null ? lOCreation.Height : 0, pOArmour, pOAt, out piOriginX, out piOriginY );
 		}
 
 		/// <summary>The shipped freeing: see BuildFigureUw1, takes pre-built body and armour pictures (pieces may be built with other game profiles).</summary>
 		public static UWPicture ComposeFigure( UWPicture pOMain, UWPicture pOBody, int piBody, byte[] pyCreation, int piCreationWidth, int piCreationHeight, IList<UWPicture> pOArmour, IList<(int X, int Y)> pOAt, out int piOriginX, out int piOriginY ) {
 
-			UWPicture lOMain = pOMain;
-			UWPicture lOBody = pOBody;
-
 			int liLeft = PaperdollBodyX;
 			int liTop = PaperdollBodyY;
-			int liRight = PaperdollBodyX + lOBody.Width;
-			int liBottom = PaperdollBodyY + lOBody.Height;
+			int liRight = PaperdollBodyX + pOBody.Width;
+			int liBottom = PaperdollBodyY + pOBody.Height;
 
 			// The result is the union of the body and every non-null piece. For example, a body at
 			// 260 with width 20 and a piece at 255 with width 30 give left 255 and right 285, so
@@ -490,16 +487,16 @@ namespace UWDataImport.Presentation {
 
 			UWPicture lOResult = new UWPicture( liRight - liLeft, liBottom - liTop );
 
-			UWMask lOInside = new UWMask( lOBody.Width, lOBody.Height );
+			UWMask lOInside = new UWMask( pOBody.Width, pOBody.Height );
 			// True when the body pixel matches any backdrop pixel in the 5x5 window around the
 			// body pixel's own place.
 			bool fPageNear( int piX, int piY ) {
 
-				UWColor32 lOBodyPixel = lOBody.Get( piX, piY );
+				UWColor32 lOBodyPixel = pOBody.Get( piX, piY );
 
 				for ( int liDy = -2; liDy <= 2; liDy++ )
 					for ( int liDx = -2; liDx <= 2; liDx++ ) {
-						UWColor32 lOPagePixel = lOMain.Get( PaperdollBodyX + piX + liDx, PaperdollBodyY + piY + liDy );
+						UWColor32 lOPagePixel = pOMain.Get( PaperdollBodyX + piX + liDx, PaperdollBodyY + piY + liDy );
 
 						if ( UWPixelRules.SameRgb( lOBodyPixel, lOPagePixel ) ) return true;
 					}
@@ -516,15 +513,13 @@ namespace UWDataImport.Presentation {
 
 					// A side is open when the neighbour lies outside the body picture, or is
 					// outside the mask and not outline black.
-					if ( !lOInside.Contains( liX, liY ) || ( !lOInside[liX, liY] && !UWPixelRules.IsOutlineBlack( lOBody.Get( liX, liY ) ) ) ) return true;
+					if ( !lOInside.Contains( liX, liY ) || ( !lOInside[liX, liY] && !UWPixelRules.IsOutlineBlack( pOBody.Get( liX, liY ) ) ) ) return true;
 				}
 
 				return false;
 			}
 
-			byte[] lyCrea = pyCreation;
-
-			if ( lyCrea != null ) {
+			if ( pyCreation != null ) {
 
 				//	inside = non-zero creation pixel; then two border layers are peeled off where the
 				//	body pixel equals the backdrop, or where the side is open and the backdrop colour is near
@@ -537,29 +532,29 @@ namespace UWDataImport.Presentation {
 						int liBodyX = liX + liOffsetX;
 						int liBodyY = liY + liOffsetY;
 
-						if ( lyCrea[liY * piCreationWidth + liX] != 0 && liBodyX < lOBody.Width && liBodyY < lOBody.Height ) lOInside[liBodyX, liBodyY] = true;
+						if ( pyCreation[liY * piCreationWidth + liX] != 0 && liBodyX < pOBody.Width && liBodyY < pOBody.Height ) lOInside[liBodyX, liBodyY] = true;
 					}
 
 				for ( int liLayer = 0; liLayer < 2; liLayer++ ) {
 
 					List<int> lOEdge = new List<int>();
 
-					for ( int liY = 0; liY < lOBody.Height; liY++ )
-						for ( int liX = 0; liX < lOBody.Width; liX++ ) {
+					for ( int liY = 0; liY < pOBody.Height; liY++ )
+						for ( int liX = 0; liX < pOBody.Width; liX++ ) {
 
-							int liIndex = liY * lOBody.Width + liX;
+							int liIndex = liY * pOBody.Width + liX;
 
 							if ( lOInside.Bits[liIndex] ) {
 
 								// The border tests come first, so neighbour indices are only read
 								// for pixels away from the picture edge. An edge pixel is one with
 								// a 4-neighbour outside the mask.
-								bool lbL = liX == 0 || liY == 0 || liX == lOBody.Width - 1 || liY == lOBody.Height - 1 || !lOInside.Bits[liIndex - 1] || !lOInside.Bits[liIndex + 1] || !lOInside.Bits[liIndex - lOBody.Width] || !lOInside.Bits[liIndex + lOBody.Width];
+								bool lbEdge = liX == 0 || liY == 0 || liX == pOBody.Width - 1 || liY == pOBody.Height - 1 || !lOInside.Bits[liIndex - 1] || !lOInside.Bits[liIndex + 1] || !lOInside.Bits[liIndex - pOBody.Width] || !lOInside.Bits[liIndex + pOBody.Width];
 
-								UWColor32 lOBodyPixel = lOBody.Get( liX, liY );
-								UWColor32 lOPagePixel = lOMain.Get( PaperdollBodyX + liX, PaperdollBodyY + liY );
+								UWColor32 lOBodyPixel = pOBody.Get( liX, liY );
+								UWColor32 lOPagePixel = pOMain.Get( PaperdollBodyX + liX, PaperdollBodyY + liY );
 
-								if ( lbL && ( UWPixelRules.SameRgb( lOBodyPixel, lOPagePixel ) || ( fOpenSide( liX, liY ) && fPageNear( liX, liY ) ) ) ) lOEdge.Add( liIndex );
+								if ( lbEdge && ( UWPixelRules.SameRgb( lOBodyPixel, lOPagePixel ) || ( fOpenSide( liX, liY ) && fPageNear( liX, liY ) ) ) ) lOEdge.Add( liIndex );
 							}
 						}
 
@@ -569,15 +564,15 @@ namespace UWDataImport.Presentation {
 					foreach ( int liIndex in lOEdge ) lOInside.Bits[liIndex] = false;
 				}
 			} else {
-				UWPicture lOFree = UWPageFreer.Free( lOMain, lOBody, PaperdollBodyX, PaperdollBodyY, true );
+				UWPicture lOFree = UWPageFreer.Free( pOMain, pOBody, PaperdollBodyX, PaperdollBodyY, true );
 
 				for ( int liI = 0; liI < lOInside.Bits.Length; liI++ ) lOInside.Bits[liI] = lOFree.Pixels[liI].A > 0;
 			}
 
-			for ( int liY = 0; liY < lOBody.Height; liY++ ) {
-				for ( int liX = 0; liX < lOBody.Width; liX++ ) {
+			for ( int liY = 0; liY < pOBody.Height; liY++ ) {
+				for ( int liX = 0; liX < pOBody.Width; liX++ ) {
 
-					UWColor32 lOBodyPixel = lOBody.Get( liX, liY );
+					UWColor32 lOBodyPixel = pOBody.Get( liX, liY );
 
 					// Outline-black pixels that are off the mask are still drawn wherever
 					// lOInside.AnyAround holds for them.
@@ -606,7 +601,7 @@ namespace UWDataImport.Presentation {
 					for ( int liY = 0; liY < lOU.Height; liY++ )
 						for ( int liX = 0; liX < lOU.Width; liX++ ) lOMask.Set( liX, liY, lOU.Get( liX, liY ).A > 0 ? lOU.Get( liX, liY ) : UWPixelOps.Black );
 
-					UWPicture lOFreed = UWPageFreer.Free( lOMain, lOMask, liOutX, liOutY, false );
+					UWPicture lOFreed = UWPageFreer.Free( pOMain, lOMask, liOutX, liOutY, false );
 
 					for ( int liY = 0; liY < lOU.Height; liY++ )
 						for ( int liX = 0; liX < lOU.Width; liX++ ) {

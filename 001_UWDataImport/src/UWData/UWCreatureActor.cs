@@ -116,7 +116,7 @@ namespace UWDataImport.UWData
 
 		public int AttackIndex => miAttackIndex;
 
-		public bool IsAggressive => mORecord.Attitude == 0;
+		public bool IsAggressive => mORecord.Attitude == HostileAttitude;
 
 		public int Attitude => mORecord.Attitude;
 
@@ -205,8 +205,8 @@ namespace UWDataImport.UWData
 			miIndex = ((uWLevel == null || pONpc == null) ? 0 : Math.Max(0, uWLevel.Masterlist.IndexOf(pONpc)));
 			// Height must be known before the brain is built, because the brain takes it as a
 			// constructor argument.
-			GetOwnSize(out var _, out var pHeight);
-			mOBrain = new UWCritterBrain(mORecord, pOStats, miIndex, pIServices, pHeight, fMissileVelocities());
+			GetOwnSize(out var _, out var liHeight);
+			mOBrain = new UWCritterBrain(mORecord, pOStats, miIndex, pIServices, liHeight, fMissileVelocities());
 			mOBrain.GoalChanged += fOnGoalChanged;
 			// The spawn position is taken from the record after it is built. HasMoved compares
 			// against these values.
@@ -275,7 +275,7 @@ namespace UWDataImport.UWData
 			}
 			// Caps catch-up at 8 brain updates per call. A creature that fell far behind the clock
 			// advances over several frames instead of stalling one.
-			for (int i = 0; i < 8 && pOClock.IsDue(mORecord.DueSlot); i++)
+			for (int i = 0; i < MaxUpdatesPerFrame && pOClock.IsDue(mORecord.DueSlot); i++)
 			{
 				int dueSlot = mORecord.DueSlot;
 				UWCritterBrain.Motion motion = mOBrain.Update(this);
@@ -318,11 +318,11 @@ namespace UWDataImport.UWData
 			// if the step changes it.
 			int interval = mORecord.Interval;
 			mOLastStep = motion.Step(mORecord, miIndex, fMotionKind());
-			if (mOLastStep.HitObject && mIWorld.TryGetStaticObject(mOLastStep.HitObjectIndex, out var pObject))
+			if (mOLastStep.HitObject && mIWorld.TryGetStaticObject(mOLastStep.HitObjectIndex, out var lOObject))
 			{
 				// The step reports a static-object index in the world's numbering. It is turned
 				// into a masterlist index, or 0 when the object is not in the masterlist.
-				mOLastStep.HitObjectIndex = ((pObject != null) ? fIndexOf(pObject) : 0);
+				mOLastStep.HitObjectIndex = ((lOObject != null) ? fIndexOf(lOObject) : 0);
 			}
 			if (mOLastStep.TileChanged)
 			{
@@ -336,12 +336,12 @@ namespace UWDataImport.UWData
 			}
 			if (mOLastStep.Collided)
 			{
-				object arg2 = ((!mOLastStep.HitClosedDoor) ? (mOLastStep.HitObject ? (" with object " + mOLastStep.HitObjectIndex) : "") : ", closed door");
-				string arg3 = (mOLastStep.HeadingDeflected ? (", deflected to " + mORecord.FineHeading) : "");
-				string arg4 = (mOLastStep.Stuck ? ", stuck" : "");
-				string arg5 = (mOLastStep.Drowned ? ", drowned" : "");
-				string arg6 = (mOLastStep.TouchedCeiling ? ", ceiling" : "");
-				fTrace("step: collided{0}{1}{2}{3}{4}", arg2, arg3, arg4, arg5, arg6);
+				object lOCollidedWith = ((!mOLastStep.HitClosedDoor) ? (mOLastStep.HitObject ? (" with object " + mOLastStep.HitObjectIndex) : "") : ", closed door");
+				string lsDeflected = (mOLastStep.HeadingDeflected ? (", deflected to " + mORecord.FineHeading) : "");
+				string lsStuck = (mOLastStep.Stuck ? ", stuck" : "");
+				string lsDrowned = (mOLastStep.Drowned ? ", drowned" : "");
+				string lsCeiling = (mOLastStep.TouchedCeiling ? ", ceiling" : "");
+				fTrace("step: collided{0}{1}{2}{3}{4}", lOCollidedWith, lsDeflected, lsStuck, lsDrowned, lsCeiling);
 			}
 			mIView.PlaceBody(interval);
 			return mOLastStep;
@@ -411,7 +411,7 @@ namespace UWDataImport.UWData
 		{
 			// Index 1 is always the player and is snapshotted by the world, not read from the
 			// masterlist.
-			if (piIndex == 1)
+			if (piIndex == PlayerIndex)
 			{
 				if (mIWorld == null)
 				{
@@ -461,8 +461,8 @@ namespace UWDataImport.UWData
 				result.HitPoints = (uWCreatureActor.IsDead ? 0 : record.HitPoints);
 				result.Goal = record.Goal;
 				result.IsAlly = record.IsAlly;
-				uWCreatureActor.GetOwnSize(out var _, out var num);
-				result.ObjectHeight = num;
+				uWCreatureActor.GetOwnSize(out var _, out var liHeight);
+				result.ObjectHeight = liHeight;
 				if (uWCreatureActor.mbHasStats)
 				{
 					result.Loudness = uWCreatureActor.mOStats.LoudnessAsTarget;
@@ -514,10 +514,10 @@ namespace UWDataImport.UWData
 			{
 				return 0;
 			}
-			int num = uWLevel.Masterlist.IndexOf(pOObject);
-			if (num >= 0)
+			int liIndex = uWLevel.Masterlist.IndexOf(pOObject);
+			if (liIndex >= 0)
 			{
-				return num;
+				return liIndex;
 			}
 			return 0;
 		}
@@ -546,10 +546,10 @@ namespace UWDataImport.UWData
 			UWTile uWTile = fGetTileAt(mORecord.TileX, mORecord.TileY);
 			// The start height comes from the tile under the creature, or from the record's floor
 			// level when the tile cannot be read.
-			int pHeight = ((uWTile != null) ? (uWTile.FloorHeight >> 4) : mORecord.FloorLevel);
-			int num = mORoute.StraightLine(mORecord.TileX, mORecord.TileY, piToTileX, piToTileY, pHeight, mOTraverse.Triple);
+			int liStartHeight = ((uWTile != null) ? (uWTile.FloorHeight >> 4) : mORecord.FloorLevel);
+			int liLineResult = mORoute.StraightLine(mORecord.TileX, mORecord.TileY, piToTileX, piToTileY, liStartHeight, mOTraverse.Triple);
 			// Only a StraightLine result of 1 counts as clear.
-			return num == 1;
+			return liLineResult == 1;
 		}
 
 		/// <summary>
@@ -566,9 +566,9 @@ namespace UWDataImport.UWData
 			}
 			mORoute = mIWorld.Route;
 			mOTraverse = uWTileTraverse;
-			GetOwnSize(out var _, out var pHeight);
+			GetOwnSize(out var _, out var liHeight);
 			// The flag depends on bit 0x20 of stats row byte 10 and is false without stats.
-			mOTraverse.SetCreature(fMotionKind(), pHeight, mbHasStats && (mOStats.RowByte(10) & 0x20) != 0);
+			mOTraverse.SetCreature(fMotionKind(), liHeight, mbHasStats && (mOStats.RowByte(10) & 0x20) != 0);
 			return true;
 		}
 
@@ -673,8 +673,8 @@ namespace UWDataImport.UWData
 			{
 				return true;
 			}
-			bool flag = iUWDoor.Data != null && UWObjectMechanics.IsDoorSpiked(iUWDoor.Data);
-			if (UWDoorRules.Use(true, flag, iUWDoor.LockState.IsLocked, false, false) != UWDoorRules.UseOutcome.Toggle)
+			bool lbSpiked = iUWDoor.Data != null && UWObjectMechanics.IsDoorSpiked(iUWDoor.Data);
+			if (UWDoorRules.Use(true, lbSpiked, iUWDoor.LockState.IsLocked, false, false) != UWDoorRules.UseOutcome.Toggle)
 			{
 				return false;
 			}
@@ -690,24 +690,24 @@ namespace UWDataImport.UWData
 			if (iUWDoor != null && iUWDoor.LockState.IsLocked)
 			{
 				// The skill is passed negated as the modifier. The result is only traced.
-				bool flag = UWLockRules.Unlock(iUWDoor.LockState, null, null, !iUWDoor.IsClosed, -piSkill, null) == UWLockRules.Outcome.Unlocked;
-				fTrace("picks door {0}: {1}", piDoorIndex, flag ? "unlocked" : "failed");
+				bool lbUnlocked = UWLockRules.Unlock(iUWDoor.LockState, null, null, !iUWDoor.IsClosed, -piSkill, null) == UWLockRules.Outcome.Unlocked;
+				fTrace("picks door {0}: {1}", piDoorIndex, lbUnlocked ? "unlocked" : "failed");
 			}
 		}
 
 		void global::UWDataImport.UWData.ICritterHost.BashDoor(int piDoorIndex, int piDamage)
 		{
-			UWObject pObject = fObjectAt(piDoorIndex);
-			if (pObject != null && mIWorld != null)
+			UWObject lOObject = fObjectAt(piDoorIndex);
+			if (lOObject != null && mIWorld != null)
 			{
-				UWMeleeContact pOContact = mIWorld.DoorContact(pObject);
-				if (pOContact.Kind != 0)
+				UWMeleeContact lOContact = mIWorld.DoorContact(lOObject);
+				if (lOContact.Kind != 0)
 				{
 					fTrace("bashes door {0} for {1}", piDoorIndex, piDamage);
 					// The shown bash value is the damage shifted left 2. For example, 5 shows as
 					// 20.
-					mIWorld.ShowDoorBashed(in pOContact, piDamage << 2);
-					fDamage(pOContact.Target, UWBlow.CreatureBlow(piDamage, miIndex));
+					mIWorld.ShowDoorBashed(in lOContact, piDamage << 2);
+					fDamage(lOContact.Target, UWBlow.CreatureBlow(piDamage, miIndex));
 				}
 			}
 		}
@@ -718,13 +718,13 @@ namespace UWDataImport.UWData
 		/// </summary>
 		private int[] fMissileVelocities()
 		{
-			int[] array = new int[16];
+			int[] laVelocities = new int[16];
 			DataImport dataImport = fData();
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < laVelocities.Length; i++)
 			{
-				array[i] = ((dataImport == null || dataImport.ObjectProperties == null) ? 15 : dataImport.ObjectProperties.GetRangedSpeed(16 + i));
+				laVelocities[i] = ((dataImport == null || dataImport.ObjectProperties == null) ? 15 : dataImport.ObjectProperties.GetRangedSpeed(FirstAmmunitionObjectId + i));
 			}
-			return array;
+			return laVelocities;
 		}
 
 		void global::UWDataImport.UWData.ICritterHost.OnSwingStarted(int piAttack)
@@ -765,8 +765,8 @@ namespace UWDataImport.UWData
 
 		private void fStrikeObject(in UWMeleeContact pOContact, int piAttack, int piCharge, int piFlank)
 		{
-			UWAttackerStats pOAttacker = fGetAttacker(piAttack, piCharge, piFlank);
-			UWAttackOutcome uWAttackOutcome = UWAttackResolution.Resolve(in pOAttacker, UWAttackResolution.ObjectDefender, -1);
+			UWAttackerStats lOAttacker = fGetAttacker(piAttack, piCharge, piFlank);
+			UWAttackOutcome uWAttackOutcome = UWAttackResolution.Resolve(in lOAttacker, UWAttackResolution.ObjectDefender, -1);
 			fEvent("blow {0}: hits {1} for {2}", piAttack, pOContact.Name ?? "an object", uWAttackOutcome.Rolled);
 			mIWorld.ShowBlowOnObject(this, in pOContact, uWAttackOutcome.HitVolume);
 			if (pOContact.TakesBlows)
@@ -787,20 +787,20 @@ namespace UWDataImport.UWData
 
 		private void fStrikePlayer(int piAttack, int piCharge, int piFlank)
 		{
-			if (!mIWorld.TryGetPlayerAsDefender(out var pIDefender, out var pFeet, out var pTop))
+			if (!mIWorld.TryGetPlayerAsDefender(out var lIDefender, out var liFeet, out var liTop))
 			{
 				return;
 			}
-			GetOwnSize(out var _, out var pHeight);
+			GetOwnSize(out var _, out var liHeight);
 			// The defender's top is its feet plus the third value from TryGetPlayerAsDefender, so
 			// that value is a height above the feet.
-			UWAttackOutcome uWAttackOutcome = fStrikeBody(piAttack, piCharge, piFlank, pHeight, pIDefender, pFeet, pFeet + pTop, out var pOAttacker);
+			UWAttackOutcome uWAttackOutcome = fStrikeBody(piAttack, piCharge, piFlank, liHeight, lIDefender, liFeet, liFeet + liTop, out var lOAttacker);
 			int part = uWAttackOutcome.Part;
 			// A miss still passes the outcome's blow to the damage step. Poison is tried only on a
 			// hit.
 			if (!uWAttackOutcome.Hit)
 			{
-				fEvent("blow {0} {1} (score {2} + flank {3} vs defence {4})", piAttack, (uWAttackOutcome.Result == UWSkillCheck.ResultEnum.CriticalFailure) ? "missed badly" : "missed", pOAttacker.Score, piFlank, pIDefender.Defence);
+				fEvent("blow {0} {1} (score {2} + flank {3} vs defence {4})", piAttack, (uWAttackOutcome.Result == UWSkillCheck.ResultEnum.CriticalFailure) ? "missed badly" : "missed", lOAttacker.Score, piFlank, lIDefender.Defence);
 				mIWorld.ShowBlowOnPlayer(in uWAttackOutcome);
 				fDamage(UWDamageTarget.ThePlayer, uWAttackOutcome.Blow);
 				return;
@@ -808,7 +808,7 @@ namespace UWDataImport.UWData
 			mIWorld.ShowBlowOnPlayer(in uWAttackOutcome);
 			fEvent("blow {0} {1} part {2} for {3} before the armour (charge {4}, flank {5})", piAttack, uWAttackOutcome.Critical ? "critical" : "hit", part, uWAttackOutcome.Rolled, piCharge, piFlank);
 			fDamage(UWDamageTarget.ThePlayer, uWAttackOutcome.Blow);
-			fTryPoisonPlayer(in pOAttacker, in uWAttackOutcome);
+			fTryPoisonPlayer(in lOAttacker, in uWAttackOutcome);
 		}
 
 		private void fStrikeCreature(UWCreatureActor pOOther, int piAttack, int piCharge, int piFlank)
@@ -818,21 +818,21 @@ namespace UWDataImport.UWData
 			{
 				return;
 			}
-			int num = pOOther.miIndex;
+			int liOtherIndex = pOOther.miIndex;
 			// The side check runs before any roll, so a refused blow has no sound, damage or trace
 			// effect.
 			if (UWAttackResolution.SparesSameSide(false, UWDefenderKind.Creature, mORecord.IsAlly, pOOther.mORecord.IsAlly))
 			{
-				fEvent("blow {0} refused: same side as {1}", piAttack, num);
+				fEvent("blow {0} refused: same side as {1}", piAttack, liOtherIndex);
 				return;
 			}
-			GetOwnSize(out var _, out var pHeight);
-			pOOther.GetOwnSize(out var _, out var pHeight2);
-			UWAttackOutcome uWAttackOutcome = fStrikeBody(piAttack, piCharge, piFlank, pHeight, pOOther, pOOther.mORecord.ZPos, pOOther.mORecord.ZPos + pHeight2, out var pOAttacker);
+			GetOwnSize(out var _, out var liHeight);
+			pOOther.GetOwnSize(out var _, out var liOtherHeight);
+			UWAttackOutcome uWAttackOutcome = fStrikeBody(piAttack, piCharge, piFlank, liHeight, pOOther, pOOther.mORecord.ZPos, pOOther.mORecord.ZPos + liOtherHeight, out var lOAttacker);
 			int part = uWAttackOutcome.Part;
 			UWSkillCheck.ResultEnum result = uWAttackOutcome.Result;
 			pOOther.mIView.PlayStruckSound(in uWAttackOutcome);
-			fEvent("blow {0} at creature {1}: {2} part {3} for {4}", piAttack, num, result, part, uWAttackOutcome.Damage);
+			fEvent("blow {0} at creature {1}: {2} part {3} for {4}", piAttack, liOtherIndex, result, part, uWAttackOutcome.Damage);
 			fDamage(pOOther.mIView.DamageTarget, uWAttackOutcome.Blow);
 			// The visible hit effect appears only when the outcome leaves a trace. The damage
 			// above is applied either way.
@@ -850,12 +850,12 @@ namespace UWDataImport.UWData
 			{
 				return;
 			}
-			int num = UWAttackResolution.PoisonNibble(in pOAttacker, in pOOutcome, vitals.Poison, iUWPlayerAvatar.DamageTypeProof);
+			int liPoison = UWAttackResolution.PoisonNibble(in pOAttacker, in pOOutcome, vitals.Poison, iUWPlayerAvatar.DamageTypeProof);
 			// A negative nibble means no poison takes hold.
-			if (num >= 0)
+			if (liPoison >= 0)
 			{
-				fEvent("poisons the player with {0}", num);
-				vitals.ApplyPoison(num);
+				fEvent("poisons the player with {0}", liPoison);
+				vitals.ApplyPoison(liPoison);
 			}
 		}
 
@@ -916,8 +916,8 @@ namespace UWDataImport.UWData
 
 		private int fPickPartHitBy(int piAttackerFeet, int piAttackerTop)
 		{
-			GetOwnSize(out var _, out var pHeight);
-			return UWArmourProtection.PickBodyPart(mORecord.ZPos, mORecord.ZPos + pHeight, piAttackerFeet, piAttackerTop);
+			GetOwnSize(out var _, out var liHeight);
+			return UWArmourProtection.PickBodyPart(mORecord.ZPos, mORecord.ZPos + liHeight, piAttackerFeet, piAttackerTop);
 		}
 
 		public int GetArmourOfPart(int piPart)
@@ -941,7 +941,7 @@ namespace UWDataImport.UWData
 			if (critterTarget.Exists)
 			{
 				// The ammo index is offset by the same base of 16 used for the velocity table.
-				fLaunchProjectile(16 + piAmmoIndex, 64, piPitch);
+				fLaunchProjectile(FirstAmmunitionObjectId + piAmmoIndex, 64, piPitch);
 			}
 		}
 
@@ -951,12 +951,12 @@ namespace UWDataImport.UWData
 			IUWWorld world = World;
 			if (world != null && world.Level != null && world.Data != null)
 			{
-				UWCastContext pOContext = UWCastContext.Creature(Index, new UWSpot(new UWTilePos(mORecord.TileX, mORecord.TileY), mORecord.FineX, mORecord.FineY, mORecord.ZPos), mORecord.FullFacing);
-				UWCreatureSpellHost pIHost = new UWCreatureSpellHost(world, pOContext, delegate(int piProjectile)
+				UWCastContext lOContext = UWCastContext.Creature(Index, new UWSpot(new UWTilePos(mORecord.TileX, mORecord.TileY), mORecord.FineX, mORecord.FineY, mORecord.ZPos), mORecord.FullFacing);
+				UWCreatureSpellHost lOHost = new UWCreatureSpellHost(world, lOContext, delegate(int piProjectile)
 				{
 					fReleaseSpellMissile(piProjectile, piPitch);
 				});
-				if (!UWSpellCasting.CastSpell(piSpellIndex, pIHost))
+				if (!UWSpellCasting.CastSpell(piSpellIndex, lOHost))
 				{
 					fEvent("spell {0}: did not take (no magic here)", piSpellIndex);
 				}
@@ -980,8 +980,8 @@ namespace UWDataImport.UWData
 			if (dataImport != null && dataImport.ObjectProperties != null)
 			{
 				int rangedDamage = dataImport.ObjectProperties.GetRangedDamage(piObjectId);
-				int num = UWRunicMagic.GetProjectileImpactId(piObjectId);
-				if (!mIWorld.LaunchMissile(this, piObjectId, piPitch, rangedDamage, piDamageType, num, piLaunchSound))
+				int liImpactId = UWRunicMagic.GetProjectileImpactId(piObjectId);
+				if (!mIWorld.LaunchMissile(this, piObjectId, piPitch, rangedDamage, piDamageType, liImpactId, piLaunchSound))
 				{
 					fEvent("missile {0}: no room at the start, none made", piObjectId);
 				}
@@ -1057,13 +1057,13 @@ namespace UWDataImport.UWData
 			}
 			// Death is refused when the Dying stage of the special death declines it. Any
 			// after-talk action is scheduled either way.
-			bool flag = !fSpecialDeath(UWSpecialDeaths.Stage.Dying, out Action pfAfterTalk);
-			if (flag)
+			bool lbRefused = !fSpecialDeath(UWSpecialDeaths.Stage.Dying, out Action lfAfterTalk);
+			if (lbRefused)
 			{
 				fEvent("death refused (whoami {0})", nPCwhoami);
 			}
-			fAfterConversation(pfAfterTalk);
-			return flag;
+			fAfterConversation(lfAfterTalk);
+			return lbRefused;
 		}
 
 		private bool fSpecialDeath(UWSpecialDeaths.Stage peStage, out Action pfAfterTalk)
@@ -1100,8 +1100,8 @@ namespace UWDataImport.UWData
 			{
 				return null;
 			}
-			fSpecialDeath(UWSpecialDeaths.Stage.Dead, out var pfAfterTalk);
-			return pfAfterTalk;
+			fSpecialDeath(UWSpecialDeaths.Stage.Dead, out var lfAfterTalk);
+			return lfAfterTalk;
 		}
 
 		private static bool fHasSpecialDeath(int piWhoami)
@@ -1165,11 +1165,11 @@ namespace UWDataImport.UWData
 
 		public void TakeBlow(int piDamage, int piAttacker)
 		{
-			int num = Math.Max(0, piDamage);
+			int liDamage = Math.Max(0, piDamage);
 			// The traced hit points are a projection clamped at 0. The brain applies the actual
 			// damage.
-			fTrace("damaged {0} by {1} (hp {2})", num, (piAttacker == 1) ? "the player" : piAttacker.ToString(), Math.Max(0, mORecord.HitPoints - num));
-			mOBrain.OnDamaged(this, piAttacker, num);
+			fTrace("damaged {0} by {1} (hp {2})", liDamage, (piAttacker == PlayerIndex) ? "the player" : piAttacker.ToString(), Math.Max(0, mORecord.HitPoints - liDamage));
+			mOBrain.OnDamaged(this, piAttacker, liDamage);
 		}
 
 		private void fDamage(UWDamageTarget pOTarget, UWBlow pOBlow)
@@ -1350,8 +1350,8 @@ namespace UWDataImport.UWData
 			// OnDeathFinished removes the creature in the same call.
 			if (fHasSpecialDeath(mONpc.NPCwhoami))
 			{
-				fSpecialDeath(UWSpecialDeaths.Stage.Dying, out Action pfAfterTalk);
-				fAfterConversation(pfAfterTalk);
+				fSpecialDeath(UWSpecialDeaths.Stage.Dying, out Action lfAfterTalk);
+				fAfterConversation(lfAfterTalk);
 			}
 			mORecord.HitPoints = 0;
 			mORecord.Animation = 12;
@@ -1395,17 +1395,17 @@ namespace UWDataImport.UWData
 				return false;
 			}
 			// Without stats the sight range is 8.
-			int num = (mbHasStats ? mOStats.SightRange : 8);
-			if (!UWCritterRules.IsWithinTheftSight(mORecord.X - piX8, mORecord.Y - piY8, num))
+			int liSightRange = (mbHasStats ? mOStats.SightRange : 8);
+			if (!UWCritterRules.IsWithinTheftSight(mORecord.X - piX8, mORecord.Y - piY8, liSightRange))
 			{
-				fTrace("theft at {0}/{1} z {2}: out of sight range {3} (from {4}/{5})", piX8, piY8, piZ, num, mORecord.X, mORecord.Y);
+				fTrace("theft at {0}/{1} z {2}: out of sight range {3} (from {4}/{5})", piX8, piY8, piZ, liSightRange, mORecord.X, mORecord.Y);
 				return false;
 			}
-			GetOwnSize(out var _, out var pHeight);
+			GetOwnSize(out var _, out var liHeight);
 			// Sight is tested from the top of the creature: its height plus its own height.
-			bool flag = fHasLineOfSight(mORecord.X, mORecord.Y, mORecord.ZPos + pHeight, piX8, piY8, piZ);
-			fTrace("theft at {0}/{1} z {2}: {3} (from {4}/{5} z {6})", piX8, piY8, piZ, flag ? "sees it" : "line blocked", mORecord.X, mORecord.Y, mORecord.ZPos + pHeight);
-			return flag;
+			bool lbSees = fHasLineOfSight(mORecord.X, mORecord.Y, mORecord.ZPos + liHeight, piX8, piY8, piZ);
+			fTrace("theft at {0}/{1} z {2}: {3} (from {4}/{5} z {6})", piX8, piY8, piZ, lbSees ? "sees it" : "line blocked", mORecord.X, mORecord.Y, mORecord.ZPos + liHeight);
+			return lbSees;
 		}
 
 		public void Push(int piHeading, int piSpeed, int piVz)
@@ -1477,14 +1477,14 @@ namespace UWDataImport.UWData
 		public void GetOwnSize(out int piRadius, out int piHeight)
 		{
 			// Fallbacks used when the common object properties have no entry for this ID.
-			piRadius = 2;
-			piHeight = 32;
+			piRadius = FallbackCritterRadius;
+			piHeight = FallbackCritterHeight;
 			DataImport dataImport = fData();
 			UWCommonObjectProperties uWCommonObjectProperties = ((dataImport != null) ? dataImport.CommonObjectProperties : null);
-			if (uWCommonObjectProperties != null && uWCommonObjectProperties.TryGet(mONpc.ID, out var pEntry))
+			if (uWCommonObjectProperties != null && uWCommonObjectProperties.TryGet(mONpc.ID, out var lOEntry))
 			{
-				piRadius = pEntry.Radius;
-				piHeight = pEntry.Height;
+				piRadius = lOEntry.Radius;
+				piHeight = lOEntry.Height;
 			}
 		}
 

@@ -1721,13 +1721,13 @@ namespace UWDataImport.UWData
                     for (int liField = 0; liField < 4; liField++)
                     {
                         // A field the template leaves at its limit is neither tested nor changed.
-                        if (liInto[liField] >= miGrokLimits[liField])
+                        if (liInto[liField] >= miFieldLimits[liField])
                         {
                             continue;
                         }
 
                         // A wanted value equal to the limit matches anything.
-                        lbMatches &= liWant[liField] == liHere[liField] || liWant[liField] == miGrokLimits[liField];
+                        lbMatches &= liWant[liField] == liHere[liField] || liWant[liField] == miFieldLimits[liField];
                         liHere[liField] = liInto[liField];
                     }
 
@@ -1749,14 +1749,14 @@ namespace UWDataImport.UWData
         /// <summary>The wall slot in the raw tile word.</summary>
         public static int WallSlot(UWTile pOTile)
         {
-            // Bits 16..21 of the raw word; the uint cast keeps the shift from carrying the sign.
-            return (int)((uint)pOTile.RawTileData >> 16) & 0x3f;
+            // Bits 16..21 of the raw word; the word is a uint, so the shift does not carry the sign.
+            return (int)(pOTile.RawTileData >> 16) & 0x3f;
         }
 
         public static int FloorSlot(UWTile pOTile)
         {
             // Bits 10..13 of the raw word.
-            return (int)((uint)pOTile.RawTileData >> 10) & 0x0f;
+            return (int)(pOTile.RawTileData >> 10) & 0x0f;
         }
 
         /// <summary>The oscillator trap: raises or lowers height, floor or wall one step, within its bounds.</summary>
@@ -4093,7 +4093,7 @@ namespace UWDataImport.UWData
         /// One limit per field, in ChangeFields order; a value at its limit is both a wildcard and
         /// a leave-alone value.
         /// </summary>
-        private static readonly int[] miGrokLimits = { 63, 15, 10, 15 };
+        private static readonly int[] miFieldLimits = { 63, 15, 10, 15 };
         /// <summary>
         /// Indexed by the machine's choice, 0..7.
         /// </summary>

@@ -21,7 +21,7 @@ namespace UWDataImport.UWData
         /// Melee hands stay visible while sheathing after combat ends. Ranged weapons are never
         /// drawn here.
         /// </summary>
-        public bool DrawWWeapon => !HasRangedWeapon && (mIsCombatModeActive || meAttackStatus == AttackStatusEnum.Seathing);
+        public bool DrawWeapon => !HasRangedWeapon && (mIsCombatModeActive || meAttackStatus == AttackStatusEnum.Seathing);
 
         public AttackStatusEnum State => meAttackStatus;
 
@@ -70,7 +70,7 @@ namespace UWDataImport.UWData
             Release,
             PowerDown
         }
-        WeaponCoordinate mCurrentWeaponCoodinate;
+        WeaponCoordinate mCurrentWeaponCoordinate;
 
         public UWTexture Frame => mCurrentWeaponFrame;
         public int FrameVersion { get; private set; }
@@ -79,7 +79,7 @@ namespace UWDataImport.UWData
 
         public WeaponCoordinate GetWeaponOffset()
         {
-            return mCurrentWeaponCoodinate;
+            return mCurrentWeaponCoordinate;
         }
 
         public void Init(UWWeaponAnimations pOWeapons, UWPowerGem pOGem, WeaponTypes peStartWeapon)
@@ -92,7 +92,7 @@ namespace UWDataImport.UWData
             mIsCombatModeActive = false;
             mPowerGem = pOGem;
             // Init must run before Tick, which uses mPowerGem without a null check.
-            fUpdatePowerGemTeture(mPowerGem.Inactive);
+            fUpdatePowerGemTexture(mPowerGem.Inactive);
         }
 
         public void SetWeaponType(WeaponTypes peWeapon, bool pbNothingVisible = false)
@@ -164,7 +164,7 @@ namespace UWDataImport.UWData
                 CurrentReadyWeaponTime = 0;
                 mCurrentWeaponFrameIndex = 0;
                 fUpdateWeapon();
-                fUpdatePowerGemTeture(mPowerGem.Unpowered);
+                fUpdatePowerGemTexture(mPowerGem.Unpowered);
                 CombatModeEntered?.Invoke();
                 // Returning here stops the tick that enters combat from also reading attack input.
                 return;
@@ -177,7 +177,7 @@ namespace UWDataImport.UWData
                 // pending swap.
                 meAttackStatus = AttackStatusEnum.Seathing;
                 CurrentReadyWeaponTime = 1;
-                fUpdatePowerGemTeture(mPowerGem.Inactive);
+                fUpdatePowerGemTexture(mPowerGem.Inactive);
                 mCurrentWeaponFrameIndex = 0;
                 fUpdateWeapon();
                 CombatModeLeft?.Invoke();
@@ -232,7 +232,7 @@ namespace UWDataImport.UWData
                             mCurrentWeaponFrameIndex = 0;
                             mCurrentAttackAnimationDuration = 0;
                             fUpdateWeapon();
-                            fUpdatePowerGemTeture(mPowerGem.Unpowered);
+                            fUpdatePowerGemTexture(mPowerGem.Unpowered);
                         }
                     }
                 }
@@ -286,15 +286,15 @@ namespace UWDataImport.UWData
 
                     if (frame <= 1)
                     {
-                        fUpdatePowerGemTeture(mPowerGem.Unpowered);
+                        fUpdatePowerGemTexture(mPowerGem.Unpowered);
                     }
                     else if (frame - 2 < mPowerGem.Powering.Count)
                     {
-                        fUpdatePowerGemTeture(mPowerGem.Powering[frame - 2]);
+                        fUpdatePowerGemTexture(mPowerGem.Powering[frame - 2]);
                     }
                     else
                     {
-                        fUpdatePowerGemTeture(mPowerGem.FullyPowered[0]);
+                        fUpdatePowerGemTexture(mPowerGem.FullyPowered[0]);
                     }
 
                     // Reset so that reaching full charge again starts the cycle at its first
@@ -311,7 +311,7 @@ namespace UWDataImport.UWData
                         mMaxAttackPowerAnimationTime = 0;
                     }
 
-                    fUpdatePowerGemTeture(mPowerGem.FullyPowered[(int)mMaxAttackPowerAnimationTime]);
+                    fUpdatePowerGemTexture(mPowerGem.FullyPowered[(int)mMaxAttackPowerAnimationTime]);
                 }
 
                 if (mbReleaseRequested)
@@ -327,7 +327,7 @@ namespace UWDataImport.UWData
                     fUpdateWeapon();
                     if (HasRangedWeapon)
                     {
-                        fUpdatePowerGemTeture(mPowerGem.Unpowered);
+                        fUpdatePowerGemTexture(mPowerGem.Unpowered);
                     }
                 }
             }
@@ -347,7 +347,7 @@ namespace UWDataImport.UWData
                     {
                         meAttackStatus = AttackStatusEnum.Ready;
                         fUpdateWeapon();
-                        fUpdatePowerGemTeture(mPowerGem.Unpowered);
+                        fUpdatePowerGemTexture(mPowerGem.Unpowered);
                     }
                 }
             }
@@ -377,7 +377,7 @@ namespace UWDataImport.UWData
                 {
                     meAttackStatus = AttackStatusEnum.Ready;
                     fUpdateWeapon();
-                    fUpdatePowerGemTeture(mPowerGem.Unpowered);
+                    fUpdatePowerGemTexture(mPowerGem.Unpowered);
                 }
             }
         }
@@ -396,20 +396,20 @@ namespace UWDataImport.UWData
                 case AttackStatusEnum.PowerUp:
                 case AttackStatusEnum.PowerDown:
                     mCurrentWeaponFrame = mCurrentWeaponAnimation.GetPowerupFrame(AttackType, mCurrentWeaponFrameIndex);
-                    mCurrentWeaponCoodinate = mCurrentWeaponAnimation.GetPowerupCoord(AttackType,mCurrentWeaponFrameIndex);
+                    mCurrentWeaponCoordinate = mCurrentWeaponAnimation.GetPowerupCoord(AttackType,mCurrentWeaponFrameIndex);
                     break;
                 case AttackStatusEnum.PoweUpComplete:
                     // Holds frame 3, the last of the four wind-up frames.
                     mCurrentWeaponFrame = mCurrentWeaponAnimation.GetPowerupFrame(AttackType,3);
-                    mCurrentWeaponCoodinate = mCurrentWeaponAnimation.GetPowerupCoord(AttackType,3);
+                    mCurrentWeaponCoordinate = mCurrentWeaponAnimation.GetPowerupCoord(AttackType,3);
                     break;
                 case AttackStatusEnum.Release:
                     mCurrentWeaponFrame = mCurrentWeaponAnimation.GetReleaseFrame(AttackType, mCurrentWeaponFrameIndex);
-                    mCurrentWeaponCoodinate = mCurrentWeaponAnimation.GetReleaseCoord(AttackType, mCurrentWeaponFrameIndex);
+                    mCurrentWeaponCoordinate = mCurrentWeaponAnimation.GetReleaseCoord(AttackType, mCurrentWeaponFrameIndex);
                     break;
                 default:
                     mCurrentWeaponFrame = mCurrentWeaponAnimation.GetReadyFrame();
-                    mCurrentWeaponCoodinate = mCurrentWeaponAnimation.GetReadyCoord();
+                    mCurrentWeaponCoordinate = mCurrentWeaponAnimation.GetReadyCoord();
                     break;
             }
             // Raised on every rebuild so that readers can detect a new frame or offset.
@@ -419,7 +419,7 @@ namespace UWDataImport.UWData
         UWPowerGem mPowerGem;
         float mMaxAttackPowerAnimationTime;
 
-        private void fUpdatePowerGemTeture( UWTexture pTexture)
+        private void fUpdatePowerGemTexture( UWTexture pTexture)
         {
             // A null texture leaves the current gem picture in place.
             if (pTexture == null) return;
