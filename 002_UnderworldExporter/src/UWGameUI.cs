@@ -163,11 +163,6 @@ public class UWGameUI : MonoBehaviour
             return;
         }
 
-        if (mOInteraction == null)
-        {
-            mOInteraction = this.GetComponent<Interaction>();
-        }
-
         if (mOKeys == null)
         {
             mOKeys = new UWGameUiKeys(this);
