@@ -725,11 +725,17 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
         if (Current != null && Current.mbPagingHeld)
         {
             Current.mbPagingHeld = false;
-            UWGameClock.Release("paging");
-            if (UWControlScheme.Shared != null)
-            {
-                UWControlScheme.Shared.ReleaseInput("paging");
-            }
+            fReleasePaging();
+        }
+    }
+
+    // The clock and input held while pages wait behind "More.." are let go.
+    private static void fReleasePaging()
+    {
+        UWGameClock.Release("paging");
+        if (UWControlScheme.Shared != null)
+        {
+            UWControlScheme.Shared.ReleaseInput("paging");
         }
     }
 
@@ -826,11 +832,7 @@ public sealed partial class UWGameScreenUw2 : MonoBehaviour
             // press is let go.
             msiPageEndedFrame = Time.frameCount;
             msbPageRelease = true;
-            UWGameClock.Release("paging");
-            if (UWControlScheme.Shared != null)
-            {
-                UWControlScheme.Shared.ReleaseInput("paging");
-            }
+            fReleasePaging();
         }
     }
 
