@@ -72,7 +72,7 @@ namespace UWDataImport.UWData
                     {
                         string sNewId = sLine.Substring(NewPrefix.Length, iNewTab - NewPrefix.Length);
                         if (UWText.HasText(sNewId)
-                            && sLine == NewPrefix + sNewId + "\t" + UWTextLanguageFile.Escape(UWText.English(sNewId)))
+                            && sLine == fNewLine(sNewId))
                             continue;
                     }
                     oPending.Add(sLine);
@@ -136,7 +136,7 @@ namespace UWDataImport.UWData
                 {
                     // A missing id is written commented out in English, so it stays inactive until
                     // the translator removes the prefix.
-                    oFile.Append(NewPrefix).Append(sId).Append('\t').Append(UWTextLanguageFile.Escape(UWText.English(sId))).Append('\n');
+                    oFile.Append(fNewLine(sId)).Append('\n');
                     oResult.Added.Add(sId);
                 }
             }
@@ -160,6 +160,12 @@ namespace UWDataImport.UWData
             // Every line ends with LF, so the written file has no CR at all.
             foreach (string sLine in plsLines)
                 pOText.Append(sLine).Append('\n');
+        }
+
+        // The commented-out English line written for an id the file lacks.
+        private static string fNewLine(string psId)
+        {
+            return NewPrefix + psId + "\t" + UWTextLanguageFile.Escape(UWText.English(psId));
         }
     }
 }
