@@ -258,6 +258,30 @@ namespace UnderworldExporter.Tests
             Assert.Contains(lOCaster.Calls, c => c.StartsWith("MovePlayer"));
         }
 
+        // Area sheet lightning's runes ask for random squares (the minor's type bits 1); when every
+        // roll picks, its twelve bolts strike the open squares ahead.
+        [Fact]
+        public void AreaSheetLightningStrikesTwelveRandomSquares()
+        {
+            UWGameSession lOSession = fSession(0);
+            UWLevel lOLevel = fLevel();
+            for (int liX = 0; liX < 64; liX++)
+            {
+                for (int liY = 0; liY < 64; liY++)
+                {
+                    lOLevel.GetTile(liX, liY).TileType = UWTile.TileTypeEnum.open;
+                }
+            }
+            IUWWorld lIWorld = fWorld(lOSession, lOLevel, new List<int>(), out Fake<IUWWorld> lOWorld);
+            IUw2Caster lICaster = Fake<IUw2Caster>.Make(out Fake<IUw2Caster> lOCaster);
+            lOCaster.Answers["World"] = a => lIWorld;
+            lOCaster.Answers["Cast"] = a => UWCastContext.ThePlayer;
+            lOCaster.Answers["HasPlayer"] = a => true;
+
+            Assert.True(UWAreaSpellRulesUw2.Cast(1 << 6 | UWAreaSpellRulesUw2.SheetLightningMinor, lICaster));
+            Assert.Equal(12, lOWorld.Calls.Count(c => c.StartsWith("StrikeTile")));
+        }
+
         [Fact]
         public void EnchantingAScrollThatCastsOnUseIsRefusedAndTheScrollIsKept()
         {

@@ -33,9 +33,9 @@ namespace UWDataImport.UWData {
         /// </summary>
         private static readonly Entry[] mOEntries = {
             new Entry( 100, 1, 2), // area reveal:        100 objects checked
-            new Entry(   6, 4, 2), // area flame wind:    six flames
             new Entry(  12, 4, 2), // area sheet:         twelve sheets
             new Entry(  10, 4, 2), // area confusion:     ten creatures
+            new Entry(   6, 4, 2), // area flame wind:    six flames
             new Entry(  50, 4, 2), // area repel undead:  fifty points of skill
             new Entry(  50, 0, 1), // area shockwave:     fifty points, at the caster
             new Entry(   5, 3, 1)  // area frost:         five flakes, three steps out

@@ -147,10 +147,11 @@ namespace UWDataImport.UWData
             return (piMinorClass >> ClassShift) & 3;
         }
 
-        /// <summary>An area spell's target type, from the bits above the effect.</summary>
+        /// <summary>An area spell's target type: the bits above the effect, kept in place as the
+        /// area walk's types are.</summary>
         public static int GetAreaTargetType(int piMinorClass)
         {
-            return (piMinorClass >> ClassShift) & 3;
+            return piMinorClass & (3 << ClassShift);
         }
 
         /// <summary>The first game's projectile for a missile effect, from 1; -1 for none.</summary>
