@@ -59,7 +59,7 @@ public sealed class UWCharacter : MonoBehaviour, IUWVitalsHost
         if (lOData == null) return;
         if (lOLoader.CurrentLevel != null)
         {
-            UWLoreCheck.ResetAttempts(lOLoader.CurrentLevel.Masterlist, lOData.CommonObjectProperties);
+            UWLoreCheck.ResetLevelAttempts(lOLoader.CurrentLevel.Masterlist, lOData.CommonObjectProperties);
         }
         UWInventoryModel lOInventory = UWPlayerAvatar.CurrentVitals != null && UWGameRun.IsSecondGameWorld && UWGameScreenUw2.Current != null
             ? UWGameScreenUw2.Current.Inventory

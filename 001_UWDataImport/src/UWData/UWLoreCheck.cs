@@ -105,7 +105,7 @@ namespace UWDataImport.UWData
 
         // Clears the attempted flag on every identifiable object of a level's masterlist, skipping
         // the mobile slots; the stored result stays.
-        public static void ResetAttempts(IList<UWObject> pOMasterlist, UWCommonObjectProperties pOCommon)
+        public static void ResetLevelAttempts(IList<UWObject> pOMasterlist, UWCommonObjectProperties pOCommon)
         {
             if (pOMasterlist == null)
             {
