@@ -111,7 +111,7 @@ public sealed class UWHudMap
         // Made the last child of the game frame so the book is drawn over the rest of the hud.
         mMapBackgroundImage.transform.SetAsLastSibling();
         fSetMapModal(true);
-        UWAudioService.MusicUw1?.Request(MapEraseCursor);
+        UWAudioService.MusicUw1?.Request(UWMusicDirectorUw1.Interruption);
         return true;
     }
 
