@@ -45,8 +45,10 @@ public static class UWWorldPickup
 			}
 			return false;
 		}
+		// A count between 1 and the stack size takes that many into the pack and leaves the rest.
+		UWObject lOStored = peDestination == Destination.Pack && piCount > 0 && piCount < UWStackRules.CountAtLeastOne(lOObject) ? lOObject.CloneWithQuantity(piCount) : lOObject;
 		// A full pack fails here, before the theft is reported, so a refused take angers no one.
-		if (peDestination == Destination.Pack && !lOInventory.TryStoreAnywhere(lOObject))
+		if (peDestination == Destination.Pack && !lOInventory.TryStoreAnywhere(lOStored))
 		{
 			pOInteraction.AddGeneralMessage(259);
 			return false;
@@ -55,6 +57,11 @@ public static class UWWorldPickup
 		UWMoonstoneRules.OnTakenFromWorld(lOObject);
 		if (peDestination == Destination.Pack)
 		{
+			if (lOStored != lOObject)
+			{
+				lOObject.Quantity = (ushort)(UWStackRules.Count(lOObject) - piCount);
+				return true;
+			}
 			lOInventory.RemoveWorldObject(pOEntity);
 			return true;
 		}

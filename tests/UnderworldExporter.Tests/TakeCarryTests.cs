@@ -105,6 +105,12 @@ namespace UnderworldExporter.Tests
             lODrag.SmokeEndEmptyDrag();
             Assert.Equal(UWItemDrag.DragState.Idle, lODrag.State);
             Assert.Null(lODrag.WorldDragRefusal());
+
+            // Straight into the pack, two of the three take two and leave the one.
+            Assert.True(UWWorldPickup.Take(UWScene.Interaction, lOBody, 2, UWWorldPickup.Destination.Pack, true));
+            Assert.Equal(1, UWStackRules.Count(lOCoins));
+            Assert.Equal(3, fCoinsOnLevel(lOLoader));
+            Assert.Contains(lOPack.Model.Backpack, pO => pO != null && pO.ID == CoinId && UWStackRules.Count(pO) == 2);
         }
 
         // The right button goes down on the thing in the view, which takes it as the world's
