@@ -45,8 +45,10 @@ public static class UWWorldPickup
 			}
 			return false;
 		}
-		// A count between 1 and the stack size takes that many into the pack and leaves the rest.
-		UWObject lOStored = peDestination == Destination.Pack && piCount > 0 && piCount < UWStackRules.CountAtLeastOne(lOObject) ? lOObject.CloneWithQuantity(piCount) : lOObject;
+		// Only a count between 1 and the stack size takes part of the stack: into the pack that
+		// many are stored and the rest left.
+		bool lbPart = piCount > 0 && piCount < UWStackRules.CountAtLeastOne(lOObject);
+		UWObject lOStored = peDestination == Destination.Pack && lbPart ? lOObject.CloneWithQuantity(piCount) : lOObject;
 		// A full pack fails here, before the theft is reported, so a refused take angers no one.
 		if (peDestination == Destination.Pack && !lOInventory.TryStoreAnywhere(lOStored))
 		{
@@ -57,17 +59,19 @@ public static class UWWorldPickup
 		UWMoonstoneRules.OnTakenFromWorld(lOObject);
 		if (peDestination == Destination.Pack)
 		{
-			if (lOStored != lOObject)
+			if (lbPart)
 			{
 				lOObject.Quantity = (ushort)(UWStackRules.Count(lOObject) - piCount);
-				return true;
 			}
-			lOInventory.RemoveWorldObject(pOEntity);
+			else
+			{
+				lOInventory.RemoveWorldObject(pOEntity);
+			}
 			return true;
 		}
-		// Only a count between 1 and the stack size splits the stack. If the split fails, the
-		// whole stack is dragged instead.
-		if (piCount > 0 && piCount < UWStackRules.CountAtLeastOne(lOObject) && lOInventory.TakeFromStack(lOObject, piCount))
+		// To the pointer, the part is split off; if the split fails, the whole stack is dragged
+		// instead.
+		if (lbPart && lOInventory.TakeFromStack(lOObject, piCount))
 		{
 			return true;
 		}
